@@ -1,0 +1,6 @@
+public enum Ferr2D_LoopMode
+{
+	Stop,
+	Loop,
+	Next
+}

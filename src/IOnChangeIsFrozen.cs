@@ -1,0 +1,3 @@
+public interface IOnChangeIsFrozen {
+    void OnChangeIsFrozen(bool isFrozen);
+}

@@ -1,0 +1,6 @@
+public interface IOnDestroy {
+    /// <summary>
+    /// Same signature as IDetachOnDestroy, so one method can implement both interfaces.
+    /// </summary>
+    void OnDestroyCustom();
+}
