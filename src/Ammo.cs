@@ -379,7 +379,7 @@ public class Ammo : MonoBehaviour, ICollisionReceiver
                         {
                             if (!isAutoHelper && damageInfo.weaponType != WeaponType.Grenade && (!hitObject.isBoss || hitObject.getHealthPercentage() < 0.25f))
                             {
-                                hitObject.SetIsFrozen(set: true);
+                                hitObject.SetIsFrozen(value: true);
                                 hitObject.RecalculateElementalTimers();
                             }
                         }
@@ -395,7 +395,7 @@ public class Ammo : MonoBehaviour, ICollisionReceiver
 
                     if (GameData.FindInstance().sessionData.inventory.modifiers[81] > 0f && !isAutoHelper && damageInfo.weaponType != WeaponType.Grenade || damageInfo.weaponType == WeaponType.Grenade && damageInfo.elementalType == ElementalType.Ice)
                     {
-                        hitObject.SetIsFrozen(set: true);
+                        hitObject.SetIsFrozen(value: true);
                         hitObject.RecalculateElementalTimers();
                     }
 

@@ -10,6 +10,7 @@ public class ChooseEnabled : MonoBehaviour, PersistentObject.IPersistentStatus
     public int enabledOdds = 1;
     public int disabledOdds = 1;
     private int chosenEnabled = -1;	
+    enum ChosenType { Disabled, Enabled }
 
     // interface implementation
     public void ApplyStatus(PersistentObject.Status status)

@@ -194,7 +194,7 @@ public class DamageableObjectEnemy : DamageableObjectBase, IOnChangeIsFrozen
         (lastDamageInfo.type == DamageType.Explosion && lastDamageInfo.weaponType == WeaponType.Bazooka))
     {
       // Modifier value is a percent chance: 30 beats Range(0,100) 30 times in 100.
-      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) ModifierIndex.ExplodeEnemiesChance] >
+      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.EnemyExplosionChance] >
         UnityEngine.Random.Range(0, 100))
       {
         var explosion = Instantiate(PrefabReference.GetInstance().GetPrefab("ExplosionPrefab"), transform.position,
@@ -205,7 +205,7 @@ public class DamageableObjectEnemy : DamageableObjectBase, IOnChangeIsFrozen
 
     // Explosion on stomp chance
     if (lastDamageInfo.type == DamageType.Stomp &&
-      GameData.FindInstance().sessionData.inventory.modifiers[(int) ModifierIndex.StompKonstakten] >
+      GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.StompKonstakten] >
         UnityEngine.Random.Range(0, 100))
     {
       var explosion = Instantiate(PrefabReference.GetInstance().GetPrefab("ExplosionPrefab"), transform.position,
@@ -236,26 +236,26 @@ public class DamageableObjectEnemy : DamageableObjectBase, IOnChangeIsFrozen
     if (!isSpawn)
     {
       // Permanent ink
-      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) ModifierIndex.PermanentInk] > 0)
+      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.PermanentInk] > 0)
       {
         // Range(1,5) returns 1 to 4.
         GameData.FindInstance().sessionData.player.ConsumeInk(UnityEngine.Random.Range(1, 5));
       }
 
       // hp after fire killing
-      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) ModifierIndex.FirearmKillHP] > 0 &&
+      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.FirearmKillHP] > 0 &&
           DamageInfo.IsPlayerFirearm(lastDamageInfo.weaponType))
       {
         GameData.FindInstance().sessionData.AddHP((int) GameData.FindInstance().sessionData.inventory.
-          modifiers[(int) ModifierIndex.FirearmKillHP]);
+          modifiers[(int) Inventory.Modifier.FirearmKillHP]);
       }
 
       // hp after combo killing
-      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) ModifierIndex.ComboKillHP] > 0)
+      if (GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.ComboKillHP] > 0)
       {
         // HP scales with the current combo: modifier 2 at combo 5 gives 10.
         GameData.FindInstance().sessionData.AddHP((int) GameData.FindInstance().sessionData.inventory.
-          modifiers[(int) ModifierIndex.ComboKillHP] * comboSystem.actualCombo);
+          modifiers[(int) Inventory.Modifier.ComboKillHP] * comboSystem.actualCombo);
       }
 
       HeroStats.IncrementWinStat(damageInfo.source);

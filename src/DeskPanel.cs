@@ -324,7 +324,7 @@ public class DeskPanel : MonoBehaviour
   {
     SetActivePage(ActivePage.Handbook);
     UIRoot.Get.transform.GetComponentInChildren<HandbookPanel>(true).gameObject.SetActive(true);
-    handbookPanel.firstSkillButton.HighlightFirstButton();
+    GameplayTools.HighlightFirstButton(handbookPanel.firstSkillButton);
     isOnTop = false;
   }
 

@@ -74,7 +74,7 @@ public class GameData : MonoBehaviour
             return result;
         }
 
-        public float GetModifier(bool getForNextLevel)
+        public float GetModifier(bool getForNextLevel = false)
         {
             // The bonus grows linearly with level. Example: 4 upgrades at 5 percent give 1.2, or
             // 1.25 when asking for the next level.
@@ -193,6 +193,10 @@ public class GameData : MonoBehaviour
         FullLoadad,
         BackFromDead,
         BarrelMultiKill,
+        CivPerfectionist,
+        SoleSurvivor,
+        SoleSurvivorII,
+        Speedrunner,
 
         NumAchievements
     }
@@ -437,7 +441,7 @@ public class GameData : MonoBehaviour
             temp.name = ((PlayerColorType)i).ToString();
         }
 
-        while (contextualTutorialsStatus.Count < (int)TutorialUI.ContextualTutorialStep.Last)
+        while (contextualTutorialsStatus.Count < (int)TutorialUI.ContextualTutorialStep.NumSteps)
         {
             contextualTutorialsStatus.Add(false);
         }
@@ -948,8 +952,8 @@ public class GameData : MonoBehaviour
         // bonus scales with missing health: at 40 percent health, a LowHealthCritAdd of 10 adds 6.
         // Each ComboCriticalChance level adds 3 per combo shield. The cast to int truncates only
         // the first part of the sum.
-        int temp = (int)(GetPlayerParameter(PlayerParameterType.CriticalChance).value * 5 + sessionData.inventory.modifiers[(int)UsableItemType.ValueModifier.EnemyCritChancePctAdd] +
-                    sessionData.inventory.modifiers[(int)UsableItemType.ValueModifier.LowHealthCritAdd]*(100 - GameData.FindInstance().sessionData.GetHealthPercent())/100f) +
+        int temp = (int)(GetPlayerParameter(PlayerParameterType.CriticalChance).value * 5 + sessionData.inventory.modifiers[(int)Inventory.Modifier.EnemyCritChancePctAdd] +
+                    sessionData.inventory.modifiers[(int)Inventory.Modifier.LowHealthCritAdd]*(100 - GameData.FindInstance().sessionData.GetHealthPercent())/100f) +
                           GetPlayerParameter(PlayerParameterType.ComboCriticalChance).value * 3 * sessionData.player.comboShieldCounter;
 
         // Written to both the lifetime stats and the session stats so that both show the same
@@ -965,8 +969,8 @@ public class GameData : MonoBehaviour
         // are in percent. Example: level 5 with a 20 percent item gives 2 + 0.5 + 0.2 = 2.7,
         // stored as 270.
         float temp = 2 + GetPlayerParameter(PlayerParameterType.CriticalDamage).value * 0.1f +
-                    sessionData.inventory.modifiers[(int)UsableItemType.ValueModifier.EnemyCritDamagePct] * 0.01f + 
-                    sessionData.inventory.modifiers[(int)UsableItemType.ValueModifier.LowHealthCritDamagePct] * (100 - GameData.FindInstance().sessionData.GetHealthPercent()) / 100f / 100f;
+                    sessionData.inventory.modifiers[(int)Inventory.Modifier.EnemyCritDamagePct] * 0.01f + 
+                    sessionData.inventory.modifiers[(int)Inventory.Modifier.LowHealthCritDamagePct] * (100 - GameData.FindInstance().sessionData.GetHealthPercent()) / 100f / 100f;
         heroStats.statsValues[(int)HeroStats.StatsNames.CriticalChanceDamage] = (int)(temp * 100);
         sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.CriticalChanceDamage] = (int)(temp * 100);
         return temp;

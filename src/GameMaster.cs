@@ -138,7 +138,7 @@ public class GameMaster : MonoBehaviour
     public void KillPlayer(PlatformerCharacter2D player)
     {
         gm.musicManager.bossFightStatus = MusicManager.BossFightStatus.None;
-        GameData.FindInstance().heroStats.statsValues[ (int) HeroStats.StatsType.PlayerDeaths]++;
+        GameData.FindInstance().heroStats.statsValues[ (int) HeroStats.StatsNames.PlayerDeaths]++;
         mainCamera.GetComponent<CameraShake>().DoShake(0.3f);
         gm.inGameUi.GuiShake(2.0f);
         gm.comboSystem.ResetCombo();
@@ -158,7 +158,7 @@ public class GameMaster : MonoBehaviour
         character.isDashing = false;
         character.isDead = true;
 
-        if (GameData.FindInstance().sessionData.inventory.modifiers[(int)SessionInventory.ModifiersType.OnPlayerDeadExplosion] > 0)
+        if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.OnPlayerDeadExplosion] > 0)
         {
             Instantiate(PrefabReference.GetInstance().GetPrefab("PlayerExplosionPrefab"), player.transform.position, Quaternion.identity);
         }
@@ -188,34 +188,34 @@ public class GameMaster : MonoBehaviour
         names.Add("Level"); values.Add(Application.loadedLevelName);
         names.Add("Total time"); values.Add((int)GameData.FindInstance().totalGameTime);
         names.Add("Session time"); values.Add((int)GameData.FindInstance().sessionData.sessionTime);
-        names.Add("Total deaths"); values.Add(GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsType.PlayerDeaths]);
-        names.Add("Total skill points used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.HeroSkillPointSpent]);
-        names.Add("Skill points used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.HeroSkillPointSpent]);
-        names.Add("Ink items"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.InkItems]);
-        names.Add("Levels visited"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.LevelsVisited]);
+        names.Add("Total deaths"); values.Add(GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.PlayerDeaths]);
+        names.Add("Total skill points used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent]);
+        names.Add("Skill points used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent]);
+        names.Add("Ink items"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.InkItems]);
+        names.Add("Levels visited"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.LevelsVisited]);
         names.Add("Killer"); values.Add(character.killer.source.ToString());
         names.Add("Hero Level"); values.Add(GameData.FindInstance().playerHeroLevel);
         names.Add("Level increase"); values.Add(GameData.FindInstance().CalculateLevelsGain());
-        names.Add("Ink collected"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.InkAquired]);
-        names.Add("Ink dropped"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.InkDropped]);
-        names.Add("Pages completed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.PagesCompleted]);
-        names.Add("Grenades used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.GrenadesUsed]);
-        names.Add("Superpower used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.ChronoSpiritsUsed]);
-        names.Add("Max combo"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.MaxCombo]);
-        names.Add("Damage dealt"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.DamageDealt]);
-        names.Add("DPS"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.DamageDealt]/GameData.FindInstance().sessionData.sessionTime);
-        names.Add("Enemies killed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.EnemiesKilled]);
-        names.Add("Bosses killed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.BossKilled]);
-        names.Add("Dashes per s"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.Dashes] / GameData.FindInstance().sessionData.sessionTime);
-        names.Add("Stomps per s"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.Stomps] / GameData.FindInstance().sessionData.sessionTime);
+        names.Add("Ink collected"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.InkCollected]);
+        names.Add("Ink dropped"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.CurrentInk]);
+        names.Add("Pages completed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.Stories]);
+        names.Add("Grenades used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.GrenadesUsed]);
+        names.Add("Superpower used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SuperpowerUsed]);
+        names.Add("Max combo"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.MaxCombo]);
+        names.Add("Damage dealt"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageDealt]);
+        names.Add("DPS"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageDealt]/GameData.FindInstance().sessionData.sessionTime);
+        names.Add("Enemies killed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.EnemiesKilled]);
+        names.Add("Bosses killed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.BossesKilled]);
+        names.Add("Dashes per s"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DashesUsed] / GameData.FindInstance().sessionData.sessionTime);
+        names.Add("Stomps per s"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.StompsUsed] / GameData.FindInstance().sessionData.sessionTime);
         // Converts a per-second rate to a per-minute one. For example, 6 stomp kills in 120 s of
         // session gives 6 / 120 * 60 = 3.
-        names.Add("Stomp kills per m"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.StompKills] / GameData.FindInstance().sessionData.sessionTime * 60f);
-        names.Add("Area skipped"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.ExploredAreaSkipped]);
-        names.Add("Health orbs regen"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.HealthOrbsRecovered]);
-        names.Add("Items absorbed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.ItemsAbsorbed]);
-        names.Add("Combo breaks damage"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.ComboBreakedByDamage]);
-        names.Add("Combo breaks timeout"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsType.ComboBreakedByTimeout]);
+        names.Add("Stomp kills per m"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.StompKills] / GameData.FindInstance().sessionData.sessionTime * 60f);
+        names.Add("Area skipped"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.AreaSkipped]);
+        names.Add("Health orbs regen"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.HealthOrbsRegen]);
+        names.Add("Items absorbed"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.ItemsAbsorbed]);
+        names.Add("Combo breaks damage"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.ComboBreakDamage]);
+        names.Add("Combo breaks timeout"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.ComboBreakTimeout]);
         names.Add("Player health"); values.Add(GameData.FindInstance().sessionData.GetActualPlayerHP());
         names.Add("Max health"); values.Add(GameData.FindInstance().sessionData.GetMaxPlayerHP());
         names.Add("Is using pad"); values.Add(GameOptions.FindInstance().isUsingPad);

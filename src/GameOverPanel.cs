@@ -199,7 +199,7 @@ public class GameOverPanel : MonoBehaviour
         playerKiller = GameData.FindInstance().sessionData.player.killer;
 
         // Keeps the previous sprite if no entry matches the killer's source.
-        if (playerKiller.source != DamageSource.None)
+        if (playerKiller.source != DamageSource.NotSet)
         {
             foreach (EnemyImageInfo enemyImage in possibleEnemiesImages)
             {
@@ -220,7 +220,7 @@ public class GameOverPanel : MonoBehaviour
         // The tutorial overlay shows only when the tutorial stat is below 2 and there is enough
         // ink for a level. In that case, replay and quit are blocked and dimmed so the player has
         // to use upgrade.
-        bool shouldReadTutorial = GameData.FindInstance().heroStats.statsValues[(int)StatsList.TutorialCompletition] >= 2 || !hasEnoughInkForLevelUp;
+        bool shouldReadTutorial = GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.HandbookVersion] >= 2 || !hasEnoughInkForLevelUp;
         transform.FindChild("Tutorial").gameObject.SetActive(!shouldReadTutorial);
 
         if (!SteamManager.Initialized)
@@ -325,7 +325,7 @@ public class GameOverPanel : MonoBehaviour
 
         // Total damage divided by session time. With format "#.##", a zero result shows as an
         // empty string.
-        dpsValue.text = (GameData.FindInstance().sessionData.heroStats.statsValues[(int)StatsList.totalDamage] / GameData.FindInstance().sessionData.sessionTime).ToString("#.##");
+        dpsValue.text = (GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageDealt] / GameData.FindInstance().sessionData.sessionTime).ToString("#.##");
         if (GameData.FindInstance().BestDPS())
         {
             dpsValue.color = CommonTools.uiYellowColor;

@@ -96,7 +96,7 @@ public class GameplayTools
 		while (remainingMultiKills > 0){
 			remainingMultiKills--;
 			if(GameData.FindInstance ().sessionData.inventory.modifiers [36] > 0.0f){
-				if(damageInfo.type==DamageType.Pistol || damageInfo.weaponType==WeaponType.Bazooka){
+				if(damageInfo.type==DamageType.Bullet || damageInfo.weaponType==WeaponType.Bazooka){
 					var createdInk=spawnCollectibles.InstantiateCollectible(spawnCollectibles.spawnedCollectible);
 					createdInk.SetInkAmmount(spawnCollectibles.enemyBaseInk,1.5f);
 					// Spawned bonus ink is also added to stat 3 in both the global hero stats and
@@ -108,7 +108,7 @@ public class GameplayTools
 			// Modifier 37 acts as a percent chance: Random.Range(0,100) gives 0..99, so a value of
 			// 100 or more always drops health.
 			if(Random.Range(0,100)<GameData.FindInstance ().sessionData.inventory.modifiers [37]){
-				if(damageInfo.type==DamageType.Pistol || damageInfo.weaponType==WeaponType.Bazooka){
+				if(damageInfo.type==DamageType.Bullet || damageInfo.weaponType==WeaponType.Bazooka){
 					var createdInk=spawnCollectibles.InstantiateCollectible(spawnCollectibles.healthCollectible);
 					createdInk.SetHealthAmmount(5,1.4f);
 				}

@@ -234,7 +234,7 @@ public class InGameUI: MonoBehaviour
         comboGui.transform.FindChild("Base").GetComponent<Animator>().SetBool("Visible", true);
         // The record notice shows at most once per combo; comboRecordActive blocks repeats until
         // HideComboGui clears it.
-        if (comboSystem.actualCombo > gameData.heroStats.statsValues[(int)HeroStats.StatName.ComboRecord] && !comboRecordActive)
+        if (comboSystem.actualCombo > gameData.heroStats.statsValues[(int)HeroStats.StatsNames.MaxCombo] && !comboRecordActive)
         {
             comboBest.GetComponentInChildren<Text>().text = LanguageManager.Instance.GetTextValue("Combo.NewRecord");
             comboBest.GetComponent<Animator>().SetTrigger("Show");

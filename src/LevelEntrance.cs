@@ -135,7 +135,7 @@ public class LevelEntrance : MonoBehaviour
 			    (destinationLevel != null && destinationLevel.HasBoss))
 			{ // if going to boss
 				// The marker only shows after at least one boss has been defeated.
-				if (GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifierType.Defeated_Boss] <= 0)
+				if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.Defeated_Boss] <= 0)
 					continue;
 				string markerPrefab = "Prefabs/UI/BossMarker_01";
 				GameObject signMarker = Instantiate(PrefabReference.GetInstance().GetPrefab(markerPrefab), transform.position, Quaternion.identity) as GameObject;

@@ -92,7 +92,7 @@ public class LoadoutPanel : MonoBehaviour
 		// goPrevious is ignored; changeSuperPower moves the power in place through ref.
 		gameData.sessionData.player.changeSuperPower(ref gameData.sessionData.player.power);
 		superPowerText.text = LanguageManager.Instance.GetTextValue("SuperPower." + gameData.sessionData.player.power);
-		gameData.playerCustomizables[(int)GameData.CustomizableName.SuperPower].value = (int)gameData.sessionData.player.power;
+		gameData.playerCustomizables[(int)GameData.PlayerCustomizableType.SuperPower].value = (int)gameData.sessionData.player.power;
 	}
 
 	public bool CheckPlayerAvailabilities()

@@ -120,7 +120,7 @@ public class MainMenu : MonoBehaviour {
 			// Non-expo builds ask about stats sharing once, by swapping the main panel for the
 			// popup. Expo builds skip the question and set sharing with name.
 			if(!GameData.FindInstance().BuildVersion.isExpoBuild){
-				if(GameData.FindInstance().statsSharingFlag == GameData.StatsSharingFlag.notAsked){
+				if(GameData.FindInstance().statsSharingFlag == GameData.StatsSharingFlag.NotSet){
 					UIRoot.Get.transform.GetComponentInChildren<MainPanel>(true).gameObject.SetActive(false);
 					UIRoot.Get.transform.GetComponentInChildren<ShareInfoPopUP>(true).gameObject.SetActive(true);
 				}

@@ -138,7 +138,7 @@ public class MusicManager : MonoBehaviour {
 		float volumeChangeSpeed = 0.3f;
 		audioSource.volume = userMusicVolume * Mathf.Max (volumeKoeff, audioSource.volume - Time.unscaledDeltaTime * volumeChangeSpeed);
 		// The border is clamped to 25..50; e.g. with 25 and combo 8, (8+2)/5 gives clip index 2.
-		int combosInStageTopBorder = GameData.FindInstance ().heroStats.statsValues [(int)CharacterBadge.BadgeEffectType.AdditionalEnemiesInStage];
+		int combosInStageTopBorder = GameData.FindInstance ().heroStats.statsValues [(int)HeroStats.StatsNames.MaxCombo];
 		if (combosInStageTopBorder < 25) {
 			combosInStageTopBorder = 25;
 		}

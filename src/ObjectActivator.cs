@@ -26,7 +26,7 @@ public class ObjectActivator : MonoBehaviour {
 				if (World.FindInstance ().recentlyLoadedScene != null) {
 					// Deactivates the recently loaded scene only when its name contains "Room".
 					if (World.FindInstance ().recentlyLoadedScene.Value.name.Contains ("Room")) {
-						World.FindInstance ().DeactivateLoadedScene ();
+						World.FindInstance ().DeactivateLoadedScene (World.FindInstance ().recentlyLoadedScene.Value.name);
 					}
 				}
 			}

@@ -162,7 +162,7 @@ public class Package : MonoBehaviour
 					if((isGolden && info.itemRarity == ItemInfo.ItemRarity.Legendary) || (!isGolden && info.itemRarity != ItemInfo.ItemRarity.Legendary))
 					{
 						//also check if its been assigned to a boss, if thats the case the player needs to have won before
-						if(GameData.FindInstance().heroStats.winCount[(int)info.requiredBoss] > 0 || info.requiredBoss == PlatformerCharacter2D.BossType.None)
+						if(GameData.FindInstance().heroStats.winCount[(int)info.requiredBoss] > 0 || info.requiredBoss == DamageSource.NotSet)
 						{
 							storedItems.Add(item);
 						}
@@ -261,7 +261,7 @@ public class Package : MonoBehaviour
 					if(info.itemRarity == ItemInfo.ItemRarity.Legendary)
 					{
 						//also check if its been assigned to a boss, if thats the case the player needs to have won before
-						if(GameData.FindInstance().heroStats.winCount[(int)info.requiredBoss] > 0 || info.requiredBoss == PlatformerCharacter2D.BossType.None)
+						if(GameData.FindInstance().heroStats.winCount[(int)info.requiredBoss] > 0 || info.requiredBoss == DamageSource.NotSet)
 						{
 							availableItems.Add(item);
 						}

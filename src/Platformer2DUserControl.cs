@@ -329,7 +329,7 @@ public class Platformer2DUserControl : MonoBehaviour
             {
                 // The dash cooldown threshold grows with the DashReloadTime modifier. A value of 0
                 // gives a threshold of 1. Dashing is also refused mid-stomp.
-                if (!character.tutorialBlockDashing && character.isDashingAllowed < (1 + GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifiers.DashReloadTime]) && !character.isStomping)
+                if (!character.tutorialBlockDashing && character.isDashingAllowed < (1 + GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.DashReloadTime]) && !character.isStomping)
                 {
                     if (!character.isDashing)
                     {

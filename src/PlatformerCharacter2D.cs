@@ -1166,7 +1166,7 @@ public class PlatformerCharacter2D : MonoBehaviour {
 	}
 	public void DamagePlayer(int damage, Vector3 velocity, DamageInfo info, float cameraShakeValue)
 	{
-		if (info.source == DamageSource.Unknown)
+		if (info.source == DamageSource.NotSet)
 		{
 			Debug.Log("Damage info not set");
 		}

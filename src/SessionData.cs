@@ -100,21 +100,21 @@ public class SessionData : MonoBehaviour {
     /// </summary>
     public int GetActualPlayerHP()
     {
-        heroStats.statsValues[(int)HeroStats.Stat.Health] = playerData.Health;
+        heroStats.statsValues[(int)HeroStats.StatsNames.Health] = playerData.Health;
 
-        return heroStats.statsValues[(int)HeroStats.Stat.Health];
+        return heroStats.statsValues[(int)HeroStats.StatsNames.Health];
     }
 
     public void SetMaxHPInHeroStats()
     {
-        heroStats.statsValues[(int)HeroStats.Stat.MaxHealth] = GetMaxPlayerHP();
+        heroStats.statsValues[(int)HeroStats.StatsNames.HealthPoints] = GetMaxPlayerHP();
     }
 
     public int GetArmor()
     {
-        // Effective armor is Armor minus ArmorDowngrade, e.g. 5 − 2 = 3. GetTotalArmor ignores the
-        // downgrade.
-        return (int)inventory.modifiers[(int)Inventory.Modifier.Armor] - (int)inventory.modifiers[(int)Inventory.Modifier.ArmorDowngrade];
+        // Effective armor is Armor minus ArmorDamage, e.g. 5 − 2 = 3. GetTotalArmor ignores the
+        // wear.
+        return (int)inventory.modifiers[(int)Inventory.Modifier.Armor] - (int)inventory.modifiers[(int)Inventory.Modifier.ArmorDamage];
     }
 
     public int GetTotalArmor()
@@ -124,7 +124,7 @@ public class SessionData : MonoBehaviour {
 
     /// <summary>
     /// Keeps the health ratio when max changes, e.g. 75/150 is 50%, and +50 gives max 200 and
-    /// health 100. With 0 and no HealthBonus, max resets to the base parameter × 100 and health
+    /// health 100. With 0 and no BonusHealth, max resets to the base parameter × 100 and health
     /// stays as it is.
     /// </summary>
     public void ModifyHP(int additionalHp)
@@ -132,7 +132,7 @@ public class SessionData : MonoBehaviour {
         // Must be read before MaxHealth changes.
         float percent = GetHealthPercent();
         playerData.MaxHealth = GetMaxPlayerHP() + additionalHp;
-        if (additionalHp == 0 && inventory.modifiers[(int)Inventory.Modifier.HealthBonus] <= 0)
+        if (additionalHp == 0 && inventory.modifiers[(int)Inventory.Modifier.BonusHealth] <= 0)
             playerData.MaxHealth = Mathf.RoundToInt(GameData.FindInstance().GetPlayerParameter(GameData.PlayerParameterType.HealthPoints).GetModifier(false) * 100);
         playerData.Health = additionalHp != 0 ? (int)(playerData.MaxHealth * percent / 100f) : playerData.Health;
         if (GameMaster.gm.inGameUi)

@@ -278,8 +278,8 @@ public class ShopUI : MonoBehaviour
             int price = itemsPrice[itemIndex];
             GameData.FindInstance().ink -= itemsPrice[itemIndex];
             // Ink spent is added to both the persistent and the per-session statistics.
-            GameData.FindInstance().heroStats.statsValues[(int)HeroStats.Stat.InkSpent] += price;
-            GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.Stat.InkSpent] += price;
+            GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.InkSpent] += price;
+            GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.InkSpent] += price;
             BuyItem(itemIndex);
         }
     }

@@ -158,7 +158,7 @@ public class SkillboxButton : MonoBehaviour
         if (specificParameter.CheckMaxValue())
         {
             // text info translations
-            if (specificParameter.typeOfSkillUpgrade == GameData.TypeOfSkillUpgrade.Percentage)
+            if (specificParameter.typeOfSkillUpgrade == GameData.TypeOfSkillUpgrade.Percent)
             {
                 // Shown value = startValue + percentIncreasePerUpgrade * value. Example: start 10,
                 // step 5, value 3 gives "15 %"... no: 10 + 5 * 3 = 25 %.
@@ -200,7 +200,7 @@ public class SkillboxButton : MonoBehaviour
         else
         {
             // text info translations
-            if (specificParameter.typeOfSkillUpgrade == GameData.TypeOfSkillUpgrade.Percentage)
+            if (specificParameter.typeOfSkillUpgrade == GameData.TypeOfSkillUpgrade.Percent)
             {
                 upgradeHero.currentInfoText.text = upgradeHero.languageManager.GetTextValue("PlayerParameter.Current") + ":  " + (specificParameter.startValue + specificParameter.percentIncreasePerUpgrade * specificParameter.value) + " %" + "\n" +
                                               upgradeHero.languageManager.GetTextValue("PlayerParameter.Next") + ":  " + (specificParameter.startValue + specificParameter.percentIncreasePerUpgrade * (specificParameter.value + 1)) + " %";
@@ -278,8 +278,8 @@ public class SkillboxButton : MonoBehaviour
             specificParameter.value += 1;
             // Points spent are accumulated in both the persistent and the per-session stats, and
             // DowngradeParameter subtracts them again.
-            GameData.FindInstance().heroStats.statsValues[(int)CharacterStatsType.SkillPoints] += cost;
-            GameData.FindInstance().sessionData.heroStats.statsValues[(int)CharacterStatsType.SkillPoints] += cost;
+            GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] += cost;
+            GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] += cost;
 
             // Record in Flurry & GA.
             List<string> names = new List<string>();
@@ -334,8 +334,8 @@ public class SkillboxButton : MonoBehaviour
         int cost = specificParameter.GetCurrentUpgradeCost();
 
         GameData.FindInstance().actualSkillPointCounter += cost;
-        GameData.FindInstance().heroStats.statsValues[(int)CharacterStatsType.SkillPoints] -= cost;
-        GameData.FindInstance().sessionData.heroStats.statsValues[(int)CharacterStatsType.SkillPoints] -= cost;
+        GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] -= cost;
+        GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] -= cost;
 
         upgradeHero.playerUpgradedHero = true;
 

@@ -58,15 +58,15 @@ public class SpawnCollectiblesOnDestroy : MonoBehaviour, IOnDestroy
             // Combo 1 gives 0 and combo 5 or more gives 1, so the combo multiplier below runs from
             // 1 to 2.5.
             comboFactor = Mathf.Min(1f, (comboSystem.actualCombo - 1) / 4f);
-            var stompModifier = 0.01f * (GetComponent<DamageableObjectBase>().lastDamageInfo.type == DamageType.Stomp ? (int)GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.InkDropStomp] : 0);
+            var stompModifier = 0.01f * (GetComponent<DamageableObjectBase>().lastDamageInfo.type == DamageType.Stomp ? (int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.InkDropStomp] : 0);
             // With a modifier of 50 at 40% health this adds 50 * 60 / 100 / 100 = 0.3.
-            var healthModifier = GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.InkDropHealth] * (100f - GameData.FindInstance().sessionData.GetHealthPercent()) / 100f / 100f;
-            var comboModifier = GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.InkDropStreak] * comboSystem.enemyDeathCounter * 0.01f;
-            var critModifier = (GetComponent<DamageableObjectBase>().lastDamageInfo.isCritical ? GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.InkDropCrit] * 0.01f : 0f);
-            var luckModifier = GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.InkDropLuck] * 0.01f;
-            var statusEffectModifier = ((GetComponent<DamageableObjectBase>().isBurning || GetComponent<DamageableObjectBase>().isFrozen) ? GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.InkDropStatus] * 0.01f : 0f);
-            var superComboModifier = (GetComponent<DamageableObjectEnemy>().killedWithSuperPower ? GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.SuperPowerInkDrop].value * 0.25f : 0f);
-            var grenadeModifier = (GetComponent<DamageableObjectBase>().lastDamageInfo.weaponType == WeaponType.Grenade ? GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GrenadeInkDrop].value * 0.1f : 0f);
+            var healthModifier = GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.InkDropHealth] * (100f - GameData.FindInstance().sessionData.GetHealthPercent()) / 100f / 100f;
+            var comboModifier = GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.InkDropStreak] * comboSystem.enemyDeathCounter * 0.01f;
+            var critModifier = (GetComponent<DamageableObjectBase>().lastDamageInfo.isCritical ? GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.InkDropCrit] * 0.01f : 0f);
+            var luckModifier = GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.InkDropLuck] * 0.01f;
+            var statusEffectModifier = ((GetComponent<DamageableObjectBase>().isBurning || GetComponent<DamageableObjectBase>().isFrozen) ? GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.InkDropStatus] * 0.01f : 0f);
+            var superComboModifier = (GetComponent<DamageableObjectEnemy>().killedWithSuperPower ? GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.SuperPowerBonusInk].value * 0.25f : 0f);
+            var grenadeModifier = (GetComponent<DamageableObjectBase>().lastDamageInfo.weaponType == WeaponType.Grenade ? GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GrenadesBonusInk].value * 0.1f : 0f);
 
             // All bonuses add to one multiplier; with base 30, full combo and a bonus sum of 0.2
             // this gives (int)(30 * 2.5 * 1.2) = 90.
@@ -145,8 +145,8 @@ public class SpawnCollectiblesOnDestroy : MonoBehaviour, IOnDestroy
         if (!isCustomInkDrop)
         {   
             var superComboHealthBonus = GetComponent<DamageableObjectEnemy>().killedWithSuperPower ? GameData.FindInstance().GetPlayerParameter(GameData.PlayerParameterType.SuperPowerBonusHealth).value * 4 : 0;
-            var comboHealthChance = GameData.FindInstance().GetPlayerParameter(GameData.PlayerParameterType.HealthDropChance).value * 10 + GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.HealthDropChance] * Mathf.Max(0f, (50f - GameData.FindInstance().sessionData.GetHealthPercent()) / 50f) + superComboHealthBonus;
-            var stompHealthChance = GetComponent<DamageableObjectBase>().lastDamageInfo.type == DamageType.Stomp ? (int)GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.StompHealthDrop] + GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.HealthDropChance] * (100f - GameData.FindInstance().sessionData.GetHealthPercent()) / 100f : 0f;
+            var comboHealthChance = GameData.FindInstance().GetPlayerParameter(GameData.PlayerParameterType.HealthDropChance).value * 10 + GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.HealthDropChance] * Mathf.Max(0f, (50f - GameData.FindInstance().sessionData.GetHealthPercent()) / 50f) + superComboHealthBonus;
+            var stompHealthChance = GetComponent<DamageableObjectBase>().lastDamageInfo.type == DamageType.Stomp ? (int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.StompHealthDrop] + GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.HealthDropChance] * (100f - GameData.FindInstance().sessionData.GetHealthPercent()) / 100f : 0f;
             
             // The combo roll counts only at combo 3 or more, where comboFactor reaches 0.5; the
             // stomp roll is independent.
@@ -158,9 +158,9 @@ public class SpawnCollectiblesOnDestroy : MonoBehaviour, IOnDestroy
         }
 
         // This bonus applies to every kill, custom drops included.
-        if (GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.ExtraHealthOnKill] > 0)
+        if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.ExtraHealthOnKill] > 0)
         {
-            InstantiateCollectible(healthCollectible).SetHealthAmmount((int)GameData.FindInstance().sessionData.inventory.modifiers[(int)ModifiersSO.Type.ExtraHealthOnKill], 0.6f);
+            InstantiateCollectible(healthCollectible).SetHealthAmmount((int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.ExtraHealthOnKill], 0.6f);
         }
     }
 

@@ -36,7 +36,7 @@ public class SpawnConsumablesOnDestroy : MonoBehaviour, IOnDestroy
 
         // Players without the potion parameter reach at most tier 1 through the clamped
         // extra-potion modifier; otherwise that bonus adds one tier.
-        GetDropablePotions(GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.PotionDropChance].value > 0 ? GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.PotionDropChance].value + Mathf.Clamp((int)gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraPotion], 0, 1) : Mathf.Clamp((int)gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraPotion], 0, 1));
+        GetDropablePotions(GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.PotionsDrinker].value > 0 ? GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.PotionsDrinker].value + Mathf.Clamp((int)gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraPotion], 0, 1) : Mathf.Clamp((int)gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraPotion], 0, 1));
         
         // Both countdowns tick on every kill, before either is checked.
         HeroStats.DecrementStat(HeroStats.StatsNames.PotionDropAfter);
@@ -44,14 +44,14 @@ public class SpawnConsumablesOnDestroy : MonoBehaviour, IOnDestroy
         
         if (gameSession.heroStats.statsValues[(int)HeroStats.StatsNames.GrenadesDropAfter] <= 0)
         {
-            if (GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GrenadeDropChance].value > 0 || gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraGrenade] > 0)
+            if (GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GranadesDropFromEnemies].value > 0 || gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraGrenade] > 0)
             {
                 Consumable instantiatedConsumable = InstantiateConsumable(grenadesConsumable);
                 MakeAbleToCollect(instantiatedConsumable);
                 // The interval shrinks with upgrades; with no upgrades it is 10 to 30 kills, and
                 // grenade parameter 2 gives 7 to 21.
-                gameSession.heroStats.statsValues[(int)HeroStats.StatsNames.GrenadesDropAfter] = (int)UnityEngine.Random.Range(minKillCounterValue * (1f - gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraGrenade] * 0.01f - GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GrenadeDropChance].value * 0.15f),
-                    maxKillCounterValue * (1f - gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraGrenade] * 0.01f - GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GrenadeDropChance].value * 0.15f));
+                gameSession.heroStats.statsValues[(int)HeroStats.StatsNames.GrenadesDropAfter] = (int)UnityEngine.Random.Range(minKillCounterValue * (1f - gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraGrenade] * 0.01f - GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GranadesDropFromEnemies].value * 0.15f),
+                    maxKillCounterValue * (1f - gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraGrenade] * 0.01f - GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GranadesDropFromEnemies].value * 0.15f));
                 // A grenade drop ends the call, so the same kill never also drops a potion.
                 return;
             }
@@ -61,8 +61,8 @@ public class SpawnConsumablesOnDestroy : MonoBehaviour, IOnDestroy
         {
             Consumable instantiatedConsumable = InstantiateConsumable(droppableConsumables[UnityEngine.Random.Range(0, droppableConsumables.Count)]);
             MakeAbleToCollect(instantiatedConsumable);
-            gameSession.heroStats.statsValues[(int)HeroStats.StatsNames.PotionDropAfter] = (int)UnityEngine.Random.Range(minKillCounterValue * (1f - gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraPotion] * 0.01f),
-                                                                            maxKillCounterValue * (1f - gameSession.inventory.modifiers[(int)ModifiersSO.Type.ExtraPotion] * 0.01f));
+            gameSession.heroStats.statsValues[(int)HeroStats.StatsNames.PotionDropAfter] = (int)UnityEngine.Random.Range(minKillCounterValue * (1f - gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraPotion] * 0.01f),
+                                                                            maxKillCounterValue * (1f - gameSession.inventory.modifiers[(int)Inventory.Modifier.ExtraPotion] * 0.01f));
 
             HeroStats.IncrementStat(HeroStats.StatsNames.ActivePotions, 1);
         }

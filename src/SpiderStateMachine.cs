@@ -122,7 +122,7 @@ public class SpiderStateMachine : StateMachineComponent, IDisableOnFreeze, IOnDa
 		// Each point of the modifier shortens the vision range by 1%. For example, a value of 20
 		// turns 25 units into 20, and a value of 100 or more means the spider never sees the
 		// player.
-		float distanceMultiplier = 1.0f - GameData.FindInstance().sessionData.inventory.modifiers[Modifier.LESS_ENEMIES_VISION_DISTANCE]*0.01f;
+		float distanceMultiplier = 1.0f - GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.LESS_ENEMIES_VISION_DISTANCE]*0.01f;
 
 		if (distance < attackPlayerDistance*distanceMultiplier)
 		{

@@ -161,8 +161,8 @@ public class StatsPanel : MonoBehaviour
 
         reloadSpeed.text = resul + "%";
 
-        armorValue.text = GameData.FindInstance().sessionData.heroStats.GetArmor() + "/"
-                          + GameData.FindInstance().sessionData.heroStats.GetTotalArmor();
+        armorValue.text = GameData.FindInstance().sessionData.GetArmor() + "/"
+                          + GameData.FindInstance().sessionData.GetTotalArmor();
 
         playerLevelValue.text = GameData.FindInstance().playerHeroLevel +"";
         actualSkillPointsValue.text = GameData.FindInstance().actualSkillPointCounter +"";

@@ -147,19 +147,19 @@ public class TutorialUI : MonoBehaviour {
         args.Add("Session time");
         values.Add((int) GameData.FindInstance().sessionData.sessionTime);
         args.Add("Total deaths");
-        values.Add(GameData.FindInstance().heroStats.statsValues[(int)HeroStatsController.StatType.Deaths]);
+        values.Add(GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.PlayerDeaths]);
         args.Add("Levels visited");
-        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStatsController.StatType.LevelsVisited]);
+        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.LevelsVisited]);
         args.Add("Ink collected");
-        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStatsController.StatType.Ink]);
+        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.InkCollected]);
         args.Add("Ink dropped");
-        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStatsController.StatType.InkDropped]);
+        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.CurrentInk]);
         args.Add("Damage dealt");
-        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStatsController.StatType.DamageDealt]);
+        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageDealt]);
         args.Add("DPS");
         // Damage per second over the session; for example, 600 damage in 120 seconds reports 5. A
         // session time of zero gives a float division by zero rather than an exception.
-        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStatsController.StatType.DamageDealt] / GameData.FindInstance().sessionData.sessionTime);
+        values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageDealt] / GameData.FindInstance().sessionData.sessionTime);
         GameMaster.gm.ReportEvent("TutorialStep", args, values);
         // Incrementing moves Initial to Map and Map to NumSteps, which matches no step and ends
         // the linear tutorial.

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Collections;
-using ObjectiveC.Jetfuel;
 using SmartLocalization;
 
 
@@ -701,9 +700,9 @@ public class World : MonoBehaviour
 	{
 		Granades grenadeSystem = GameData.FindInstance().sessionData.player.GetComponent<Granades>();
 
-		if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Roguelike.InventoryItem.ModifierType.RepairGrenadesOnNewLevel] > 0)
+		if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.RepairGrenadesOnNewLevel] > 0)
 		{
-			grenadeSystem.AddGrenades((int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Roguelike.InventoryItem.ModifierType.RepairGrenadesOnNewLevel]);
+			grenadeSystem.AddGrenades((int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.RepairGrenadesOnNewLevel]);
 		}
 
 		// Update stats
@@ -728,7 +727,7 @@ public class World : MonoBehaviour
 			additiveElementsLoaded = false;
 		}
 
-		if (GameData.FindInstance().currentTutorialStep != TutorialUI.LinearTutorialStep.None)
+		if (GameData.FindInstance().currentTutorialStep != TutorialUI.LinearTutorialStep.Initial)
 			GameData.FindInstance().wasTutorial = true;
 
 		if (GameData.FindInstance().wasTutorial)
@@ -746,7 +745,7 @@ public class World : MonoBehaviour
 		SceneManager.LoadScene(WorldGenerator.initialLevel, LoadSceneMode.Single);
 
 		// Reveal map if player bought it in a shop
-		if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Roguelike.InventoryItem.ModifierType.RevealMap] > 0)
+		if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.RevealMap] > 0)
 		{
 			worldMap.RevealMap();
 		}
@@ -765,18 +764,18 @@ public class World : MonoBehaviour
 			{
 				if (GameData.FindInstance().sessionData.GetHealthPercent() >= 100.0f)
 				{
-					GameData.FindInstance().achievements[(int)Achievements.AchievementsCollection.CivPerfectionist].conditionMet = true;
+					GameData.FindInstance().achievements[(int)GameData.AchievementName.CivPerfectionist].conditionMet = true;
 				}
 				
 				if (GameData.FindInstance ().sessionData.heroStats.statsValues [(int)HeroStats.StatsNames.GotDamagedCounter] == 0)
 				{
-					GameData.FindInstance().achievements[(int)Achievements.AchievementsCollection.SoleSurvivor].conditionMet = true;
+					GameData.FindInstance().achievements[(int)GameData.AchievementName.SoleSurvivor].conditionMet = true;
 				}
 				
 				if (GameData.FindInstance ().sessionData.heroStats.statsValues [(int)HeroStats.StatsNames.GotDamagedCounter] == 0 &&
 				    GameData.FindInstance().sessionData.GetHealthPercent() >= 100.0f)
 				{
-					GameData.FindInstance().achievements[(int)Achievements.AchievementsCollection.SoleSurvivorII].conditionMet = true;
+					GameData.FindInstance().achievements[(int)GameData.AchievementName.SoleSurvivorII].conditionMet = true;
 				}
 
 				Debug.Log (GameData.FindInstance ().totalGameTime - GameData.FindInstance ().sessionData.pageStartTime);
@@ -784,7 +783,7 @@ public class World : MonoBehaviour
 				// Check if player has speedrunned the page in under 30 seconds
 				if (GameData.FindInstance().totalGameTime - GameData.FindInstance().sessionData.pageStartTime < 30)
 				{
-					GameData.FindInstance().achievements[(int)Achievements.AchievementsCollection.Speedrunner].conditionMet = true;
+					GameData.FindInstance().achievements[(int)GameData.AchievementName.Speedrunner].conditionMet = true;
 				}
 			}
 
@@ -810,31 +809,31 @@ public class World : MonoBehaviour
 		Debug.Log (GameData.FindInstance ().sessionData.pageStartTime);
 
 		// Reset some values for this level
-		GameData.FindInstance().sessionData.player.teleportUsagesCounter = GameData.FindInstance().playerParameters[(int)PlayerParameters.Value.BaseTeleportUsages].value +
-			(int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Roguelike.InventoryItem.ModifierType.IncTeleportUsages];
+		GameData.FindInstance().sessionData.player.teleportUsagesCounter = GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.Teleport].value +
+			(int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.Teleport];
 		GameMaster.gm.comboSystem.RefreshCombo();
 
 		// Level up grenades on leveling
-		if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Roguelike.InventoryItem.ModifierType.LevelUpGrenades] > UnityEngine.Random.Range(0,100))
+		if (GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.LevelUpGrenades] > UnityEngine.Random.Range(0,100))
 		{
 			GameData.FindInstance().sessionData.player.GetComponent<Granades>().RestackGrenades();
 		}
 
 		// Explosive materials upgrade from tech tree
 		// +3 Grenades per level
-		if (GameData.FindInstance().playerParameters[(int)PlayerParameters.Value.HaveExplosiveMaterials].value > 0)
+		if (GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.GranadesOnNextWorld].value > 0)
 		{
 			GameData.FindInstance().sessionData.player.GetComponent<Granades>().AddGrenades(3);
 		}
 
 		// Add health from inventory modifiers
-		GameData.FindInstance().sessionData.AddHP((int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Roguelike.InventoryItem.ModifierType.IncreaseHealth]);
+		GameData.FindInstance().sessionData.AddHP((int)GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.IncreaseHealth]);
 
 		// Not healing turn upgrade from tree: repair armor per level
-		if (GameData.FindInstance().playerParameters[(int)PlayerParameters.Value.NotHealingTurn].value > 0)
+		if (GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.ArmorRepairOnNewPage].value > 0)
 		{
 			GameData.FindInstance().sessionData.inventory.RepairArmor (
-				GameData.FindInstance().playerParameters[(int)PlayerParameters.Value.NotHealingTurn].value);
+				GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.ArmorRepairOnNewPage].value);
 		}
 
 		if (World.FindInstance().worldSubIndex != 0)

@@ -10,6 +10,7 @@ using UnityEngine.EventSystems;
 using SmartLocalization;
 
 public class WorldMap : MonoBehaviour {
+	enum SideButtonIndex { A, B, RB }
 	public List<Sprite> mapTiles;
 	public List<Sprite> mapTilesFilled;
 	public List<Sprite> entrancesSprites;
@@ -142,7 +143,7 @@ public class WorldMap : MonoBehaviour {
 
 		// Any positive RevealFullMap modifier reveals the whole map after the visit state above
 		// has been applied.
-		if(GameData.FindInstance().sessionData.inventory.modifiers[(int)PartEffect.Type.RevealFullMap] > 0) {
+		if(GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.RevealMap] > 0) {
 			RevealMap();
 		}
 	}

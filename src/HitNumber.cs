@@ -1,11 +1,13 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ExpNumber : MonoBehaviour {
+public class HitNumber : MonoBehaviour {
     public Color color;
     public string txt;
     public float size;
     public float lifeTime;
+    // Sideways drift in units per second, picked at random so numbers of close hits part.
+    public float randSpeed;
     private Text text;
     private Text text2;
     private Text text3;
@@ -19,11 +21,13 @@ public class ExpNumber : MonoBehaviour {
         text3 = transform.FindChild("Canvas").FindChild("Text3").GetComponent<Text>();
         UpdateTxt();
         actualTime = lifeTime;
+        randSpeed = Random.Range(-1f, 1f);
 	}
 	
 	// Update is called once per frame
 	void Update () {
         actualTime -= Time.deltaTime;
+        transform.position += new Vector3(randSpeed * Time.deltaTime, 0f, 0f);
 
         // During the last 0.4 s, alpha drops by deltaTime per frame, i.e. one unit per second, so
         // it fades only partly before destruction.

@@ -1,0 +1,141 @@
+// Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter and
+// AnimatorUpdateMode. There is no controller and no transition: the Animator keeps the parameters set on it
+// (in the order they were first set) and the state that Play/CrossFade name; a state's normalizedTime grows
+// by one each second (one second a clip) times speed, on scaled time or, in UnscaledTime mode, unscaled time.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        UnscaledTime = 2
+    }
+
+    public class AnimatorControllerParameter
+    {
+        internal string m_Name;
+        internal float m_Value;
+
+        public string name { get { return m_Name; } }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string m_Name;
+        internal float m_NormalizedTime;
+
+        public float normalizedTime { get { return m_NormalizedTime; } }
+
+        public bool IsName(string name) { return m_Name != null && m_Name == name; }
+
+        // No controller gives a state a tag, so every state has Unity's default tag, the empty string.
+        public bool IsTag(string tag) { return m_Name != null && tag == ""; }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        string m_State;
+        // normalizedTime = m_TimeBase + (clock - m_ClockStart) * speed
+        float m_TimeBase;
+        float m_ClockStart;
+        float m_Speed = 1f;
+        AnimatorUpdateMode m_UpdateMode = AnimatorUpdateMode.Normal;
+
+        public bool isInitialized { get { return true; } }
+
+        public AnimatorControllerParameter[] parameters { get { return m_Parameters.ToArray(); } }
+
+        public AnimatorControllerParameter GetParameter(int index) { return m_Parameters[index]; }
+
+        float Clock { get { return m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time; } }
+
+        float StateTime { get { return m_TimeBase + (Clock - m_ClockStart) * m_Speed; } }
+
+        // Folds the time passed so far into the base, so that a new speed or clock applies from now on.
+        void Rebase()
+        {
+            m_TimeBase = StateTime;
+            m_ClockStart = Clock;
+        }
+
+        public float speed
+        {
+            get { return m_Speed; }
+            set { Rebase(); m_Speed = value; }
+        }
+
+        public AnimatorUpdateMode updateMode
+        {
+            get { return m_UpdateMode; }
+            set {
+                Rebase();
+                m_UpdateMode = value;
+                m_ClockStart = Clock;
+            }
+        }
+
+        AnimatorControllerParameter Parameter(string name)
+        {
+            foreach (AnimatorControllerParameter p in m_Parameters) {
+                if (p.m_Name == name) return p;
+            }
+            AnimatorControllerParameter added = new AnimatorControllerParameter { m_Name = name };
+            m_Parameters.Add(added);
+            return added;
+        }
+
+        float Value(string name)
+        {
+            foreach (AnimatorControllerParameter p in m_Parameters) {
+                if (p.m_Name == name) return p.m_Value;
+            }
+            return 0f;
+        }
+
+        public void SetBool(string name, bool value) { Parameter(name).m_Value = value ? 1f : 0f; }
+        public bool GetBool(string name) { return Value(name) != 0f; }
+        public void SetInteger(string name, int value) { Parameter(name).m_Value = value; }
+
+        // A trigger stays set until ResetTrigger (no controller consumes it).
+        public void SetTrigger(string name) { Parameter(name).m_Value = 1f; }
+        public void ResetTrigger(string name) { Parameter(name).m_Value = 0f; }
+
+        public void Play(string stateName)
+        {
+            m_State = stateName;
+            m_TimeBase = 0f;
+            m_ClockStart = Clock;
+        }
+
+        // No transitions: the state changes at once.
+        public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
+        public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName); }
+
+        public void ForceStateNormalizedTime(float normalizedTime)
+        {
+            m_TimeBase = normalizedTime;
+            m_ClockStart = Clock;
+        }
+
+        public bool IsInTransition(int layerIndex) { return false; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { m_Name = m_State, m_NormalizedTime = m_State != null ? StateTime : 0f };
+        }
+
+        // Never in a transition, so there is no next state.
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+
+        // Back to no state and every parameter at its default.
+        public void Rebind()
+        {
+            foreach (AnimatorControllerParameter p in m_Parameters) p.m_Value = 0f;
+            m_State = null;
+            m_TimeBase = 0f;
+            m_ClockStart = Clock;
+        }
+    }
+}

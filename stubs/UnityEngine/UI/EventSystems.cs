@@ -1,0 +1,134 @@
+// Stand-in for the Unity engine (UnityEngine.EventSystems): UIBehaviour, EventSystem (the current one and its
+// selected object; selecting sends OnSelect to the object's ISelectHandlers), EventTrigger (entries whose
+// callbacks run on the events they name), the event data and the handler interfaces. No input module: a host
+// or a test raises pointer and submit events by calling the handlers.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+    }
+
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public interface IPointerEnterHandler : IEventSystemHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface ISubmitHandler : IEventSystemHandler
+    {
+        void OnSubmit(BaseEventData eventData);
+    }
+
+    public interface ISelectHandler : IEventSystemHandler
+    {
+        void OnSelect(BaseEventData eventData);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        // Enabled event systems, the current one first.
+        static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+
+        GameObject m_CurrentSelected;
+
+        public static EventSystem current
+        {
+            get {
+                s_Systems.RemoveAll(s => s == null);
+                return s_Systems.Count > 0 ? s_Systems[0] : null;
+            }
+            set {
+                s_Systems.Remove(value);
+                if (value != null) s_Systems.Insert(0, value);
+            }
+        }
+
+        public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            if (m_CurrentSelected == selected) return;
+            m_CurrentSelected = selected;
+            if (selected == null) return;
+            BaseEventData data = new BaseEventData(this);
+            foreach (ISelectHandler handler in selected.GetComponents<ISelectHandler>()) {
+                if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
+                handler.OnSelect(data);
+            }
+        }
+
+        protected virtual void OnEnable()
+        {
+            s_Systems.Remove(this);
+            s_Systems.Add(this);
+        }
+
+        protected virtual void OnDisable()
+        {
+            s_Systems.Remove(this);
+        }
+    }
+
+    public enum EventTriggerType
+    {
+        PointerEnter = 0,
+        Select = 9
+    }
+
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, ISelectHandler
+    {
+        [System.Serializable]
+        public class TriggerEvent : UnityEvent<BaseEventData>
+        {
+        }
+
+        [System.Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerEnter;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        List<Entry> m_Delegates;
+
+        public List<Entry> triggers
+        {
+            get {
+                if (m_Delegates == null) m_Delegates = new List<Entry>();
+                return m_Delegates;
+            }
+            set { m_Delegates = value; }
+        }
+
+        void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry entry in triggers.ToArray()) {
+                if (entry.eventID == id && entry.callback != null) entry.callback.Invoke(eventData);
+            }
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
+        public virtual void OnSelect(BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
+    }
+}
