@@ -28,7 +28,7 @@ public class AutoShootingCoroutine : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-
+        playerCenterPoint = PlatformerCharacter2D.FindPlayerCenterPoint();
     }
 
     // Update is called once per frame

@@ -22,6 +22,7 @@ public class BossRail01StateMachine : BossStateMachine2
 
     protected override void Start()
     {
+        stateInactive = new BossStateMachine2.StateInactive(this);
         BossStateMachine2.StateShooting stateMainCannon = new BossStateMachine2.StateShooting(this)
         {
             firearms = mainCannonFirearms,
@@ -42,8 +43,6 @@ public class BossRail01StateMachine : BossStateMachine2
             minSpeed = rocketMinSpeed,
             minNumBulletsInRow = 1
         };
-
-        stateInactive = new BossStateMachine2.StateInactive(this);
 
         AddState(stateInactive);
         AddState(stateMainCannon);

@@ -18,6 +18,9 @@ public class BossRail03StateMachine : BossStateMachine2 {
     public List<Transform> mainCannonSecondFirePoints;
 
     protected override void Start() {
+        // The idle state is constructed first (a state registers itself when constructed), so the
+        // machine starts idle.
+        stateInactive = new StateInactive(this);
         // Fires the main cannon barrels one after another, starting from a random one, at least 12
         // shots per row.
         var stateShooting3 = new StateShooting2(this) {
@@ -43,9 +46,6 @@ public class BossRail03StateMachine : BossStateMachine2 {
             minNumBulletsInRow = 1
         };
 
-        // The idle state is added first and kept in a field; the order of AddState calls matters
-        // if the base class starts in the first added state.
-        stateInactive = new StateInactive(this);
         AddState(stateInactive);
         AddState(stateShooting4);
         AddState(stateShooting3);

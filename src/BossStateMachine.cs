@@ -49,7 +49,7 @@ public class BossStateMachine : StateMachineComponent, IOnDestroy
         else {
             bossUI = UIRoot.Get.transform.FindChild("Cutscene_BossFight").gameObject;
         }
-        bossUI.GetComponentInChildren<Animator>().enabled = true;
+        bossUI.GetComponentInChildren<Animator>(true).enabled = true;
         bossUI.SetActive(true);
         bossUI.GetComponent<BossUI>().DisplayBoss(
             damageableObject.damageInfo,

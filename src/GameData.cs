@@ -1064,7 +1064,7 @@ public class GameData : MonoBehaviour
     public bool BestDPS()
     {
         // Divides by sessionTime as a float, so a zero session time gives infinity or NaN here.
-        float currentDPS = sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageTaken] / sessionData.sessionTime;
+        float currentDPS = sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageDealt] / sessionData.sessionTime;
         if (currentDPS > heroStats.statsValues[(int)HeroStats.StatsNames.DPS_MAX])
         {
             heroStats.statsValues[(int)HeroStats.StatsNames.DPS_MAX] = Mathf.RoundToInt(currentDPS);

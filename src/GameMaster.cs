@@ -34,6 +34,7 @@ public class GameMaster : MonoBehaviour
     public float enemiesGlobalHealth = 1.0f;
     public float enemiesGlobalDamage = 1.0f;
     public GameObject polynavPrefab;
+    public string analyticsAddress = "http://analytics.example/_analytics/event.php5";
     #endregion
     #region Private variables
     internal MusicManager musicManager = null;
@@ -108,7 +109,6 @@ public class GameMaster : MonoBehaviour
                 RandomizeName();
             }
             OnlineRequestsModule onlineRequestsModule = new OnlineRequestsModule();
-            onlineRequestsModule.Initialize();
             Debug.Log(playerName);
         }
     }
@@ -272,7 +272,7 @@ public class GameMaster : MonoBehaviour
                 postData["parameters"] = valuesString;
                 // The upload is asynchronous, so this method does not wait for the server and
                 // never sees its reply.
-                client.UploadValuesAsync(new Uri("http://analytics.example/_analytics/event.php5"), "POST", postData);
+                client.UploadValuesAsync(new Uri(analyticsAddress), "POST", postData);
             }
             catch (Exception)
             {
@@ -370,6 +370,7 @@ public class GameMaster : MonoBehaviour
 
     public static void LoadInitialLevel()
     {
-        SceneManager.LoadScene(ChooseInitialLevel(), LoadSceneMode.Single);
+        WorldGenerator.initialLevel = ChooseInitialLevel();
+        SceneManager.LoadScene(WorldGenerator.initialLevel, LoadSceneMode.Single);
     }
 }

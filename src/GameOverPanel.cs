@@ -306,9 +306,7 @@ public class GameOverPanel : MonoBehaviour
         }
 
         inkColletedValue.text = GameData.FindInstance().sessionData.heroStats.GetInkCollected().ToString();
-        // Unlike the other stats, this record is found by comparing the session value with the
-        // stored total directly.
-        if (GameData.FindInstance().sessionData.heroStats.GetInkCollected() > GameData.FindInstance().heroStats.GetInkCollected())
+        if (GameData.FindInstance().BestInkCollected())
         {
             inkColletedValue.color = CommonTools.uiYellowColor;
             personalBestList[3].SetActive(true);

@@ -98,6 +98,20 @@ public class HeroStats
         {
             stats.statsValues[(int)stat] = setValue ? value : stats.statsValues[(int)stat] + value;
         }
+
+        // A challenge on this stat is completed once its copy (session or lifetime) reaches the
+        // required value, and the in-game UI announces it.
+        GameData gameData = GameData.FindInstance();
+        foreach (GameData.Challenge challenge in gameData.challenges)
+        {
+            HeroStats counted = challenge.isSessionBased ? gameData.sessionData.heroStats : gameData.heroStats;
+            if (challenge.relatedStat == stat && challenge.CanBeCompleted && counted.statsValues[(int)stat] >= challenge.requiredValue)
+            {
+                challenge.isCompleted = true;
+                challenge.hadBeenCompletedThisSession = true;
+                GameMaster.gm.inGameUi.StartCoroutine(GameMaster.gm.inGameUi.ChallengeComplete(challenge));
+            }
+        }
     }
 
     /// <summary>

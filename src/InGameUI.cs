@@ -142,17 +142,17 @@ public class InGameUI: MonoBehaviour
         {
             comboText.text = comboSystem.actualCombo.ToString();
             comboText.transform.localPosition = new Vector3(135.6f, comboText.transform.localPosition.y, comboText.transform.localPosition.z);
-            xTextTransform.localPosition = new Vector3(90.8f, xTextTransform.transform.localPosition.y, xTextTransform.transform.localPosition.y);
+            xTextTransform.localPosition = new Vector3(90.8f, xTextTransform.transform.localPosition.y, xTextTransform.transform.localPosition.z);
 
             // Wider numbers push the "x" left: one digit at 90.8, two at 78.7, three or more at 72
             // with the number itself moved to 144.
             if (comboSystem.actualCombo > 9)
             {
-                xTextTransform.localPosition = new Vector3(78.7f, xTextTransform.transform.localPosition.y, xTextTransform.transform.localPosition.y);
+                xTextTransform.localPosition = new Vector3(78.7f, xTextTransform.transform.localPosition.y, xTextTransform.transform.localPosition.z);
             }
             if (comboSystem.actualCombo > 99)
             {
-                xTextTransform.localPosition = new Vector3(72f, xTextTransform.transform.localPosition.y, xTextTransform.transform.localPosition.y);
+                xTextTransform.localPosition = new Vector3(72f, xTextTransform.transform.localPosition.y, xTextTransform.transform.localPosition.z);
                 comboText.transform.localPosition = new Vector3(144f, comboText.transform.localPosition.y, comboText.transform.localPosition.z);
             }
         }

@@ -99,9 +99,8 @@ public class JetpackerMelee : MonoBehaviour
 
     private void EnableFire(bool active)
     {
-        // Only acts while the flamethrower is inactive, so a call with false does nothing once it
-        // is on.
-        if (!flameThrowerGameObject.activeInHierarchy)
+        // Only acts when the flamethrower is not already in the asked state.
+        if (flameThrowerGameObject.activeInHierarchy != active)
         {
             flameThrowerGameObject.SetActive(active);
         }

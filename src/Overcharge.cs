@@ -43,12 +43,13 @@ public class Overcharge : SuperPower
     {
         PlayerWeaponController playerWeaponController = GameData.FindInstance().sessionData.player.GetComponent<PlayerWeaponController>();
         hasBeenStarted = true;
-        // Modifier 32 adds a percentage to the multiplier, for example 50 turns 1.2 into 1.8.
+        // Modifier 32 adds a percentage to the multiplier and the critical bonus, for example 50
+        // turns 1.2 into 1.8 and 40 into 60.
         playerWeaponController.firearm.overchargingModifier *= overchargeMultiply  + (overchargeMultiply * (GameData.FindInstance().sessionData.inventory.modifiers[32] * 0.01f));
-        playerWeaponController.firearm.overchargingCritcal += overchargeCritical + (int)(GameData.FindInstance().sessionData.inventory.modifiers[32] * 0.01f);
-        // The last 2 seconds are held back for the warning animation. The total wait is the time
-        // plus modifier 31 percent of it.
-        yield return new WaitForSeconds(time + (time *(GameData.FindInstance().sessionData.inventory.modifiers[31] * 0.01f)) - 2);
+        playerWeaponController.firearm.overchargingCritcal += overchargeCritical + (int)(overchargeCritical * GameData.FindInstance().sessionData.inventory.modifiers[32] * 0.01f);
+        // The last 2 seconds are held back for the warning animation. The total wait is the time,
+        // which already holds modifier 31.
+        yield return new WaitForSeconds(time - 2);
         guiFrameAnimator.SetTrigger("Warning");
         yield return new WaitForSeconds(2);
         EndPower();

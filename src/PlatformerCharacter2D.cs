@@ -1590,8 +1590,8 @@ public class PlatformerCharacter2D : MonoBehaviour {
 	}
 	public void DisplayPlayerComment(List<string> comments)
 	{
-		// The index is 0, 1 or 2 and is skipped when the list is shorter.
-		int textNumber = UnityEngine.Random.Range(0, 3);
+		// The index is 0 to 3 and is skipped when the list is shorter.
+		int textNumber = UnityEngine.Random.Range(0, 4);
 		if (textNumber % 10 < comments.Count)
 		{
 			GameObject comment = GameplayTools.DisplayComicCloud(comments[textNumber % 10], cloudTextTransform, true);

@@ -15,8 +15,6 @@ public class QuitPanel : MonoBehaviour
     {
         mainMenu.buttons.ActiveButton(mainMenu.buttons.LeftButtons[0]);
         mainMenu.buttons.ActiveButton(mainMenu.buttons.RightButtons[0]);
-        mainMenu.buttons.SetSideButton(mainMenu.buttons.LeftButtons[0], "Back", 1);
-        mainMenu.buttons.SetSideButton(mainMenu.buttons.RightButtons[0], "Select", 0);
     }
 
     void Update()

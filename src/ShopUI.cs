@@ -58,7 +58,7 @@ public class ShopUI : MonoBehaviour
         buttons.SetSideButton(buttons.RightButtons[0], "Buy", 0);
         // The lambda reads selectedItem at click time, not at enable time, so it buys whatever
         // slot was last shown by ShowDesription.
-        buttons.RightButtons[0].GetComponent<Button>().onClick.AddListener(() => { BuyItem(selectedItem); });
+        buttons.RightButtons[0].GetComponent<Button>().onClick.AddListener(() => { doAccept(selectedItem); });
         #endregion
 
         GameplayTools.InGameUI(false, true, true);
@@ -135,8 +135,7 @@ public class ShopUI : MonoBehaviour
 
         if (Input.GetButtonDown("Submit"))
         {
-            // Submit pays ink for the slot; the on-screen Buy button instead calls BuyItem
-            // directly, which takes no ink.
+            // Submit pays ink for the slot, like the on-screen Buy button.
             doAccept(selectedItem);
         }
         // Free item
@@ -243,6 +242,7 @@ public class ShopUI : MonoBehaviour
 
         itemsInShop.Clear();
         itemsPrice.Clear();
+        priceModificator = 0;
         
         // Exactly three items are drawn, matching the three UI slots.
         itemsInShop.Add(package.ChooseItem());
@@ -398,6 +398,7 @@ public class ShopUI : MonoBehaviour
             for (int i = 0; i < itemsPrice.Count; i++)
             {
                 itemsPrice[i] = (int)(itemsPrice[i] * (1.0 - 0.01 * (double)priceModificator));
+                itemsPriceText[i].text = itemsPrice[i].ToString();
             }
         }
     }

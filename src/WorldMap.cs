@@ -120,7 +120,7 @@ public class WorldMap : MonoBehaviour {
 				// swaps to a separate texture and appears once the source room is visited.
 				Transform arrow = entrance.image.transform.GetChild(0);
 				Texture2D tex = Resources.Load("Textures/Map_Icon_EntraceArow_02") as Texture2D;
-				arrow.gameObject.GetComponentInChildren<Image>().overrideSprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0, 0));
+				arrow.gameObject.GetComponentInChildren<Image>(true).overrideSprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0, 0));
 				entrance.image.enabled = false;
 				arrow.gameObject.SetActive(entrance.fromLevel.wasVisited);
 			}

@@ -23,6 +23,7 @@ namespace UnityEngine
             Cursor.Clear();
             Application.s_systemLanguage = SystemLanguage.English;
             Application.s_quitRequested = false;
+            Physics2D.ResetState();
         }
 
         // Runs n frames of step seconds (unscaled); stops after the frame in which Application.Quit was called.
@@ -33,6 +34,14 @@ namespace UnityEngine
 
         // The scene of that name: build creates its objects when it loads. Build index = registration order.
         public static void RegisterScene(string name, Action build) { SceneManager.Register(name, build); }
+
+        // Loads the first scene as the player starts a build: before the first frame, so the scenes its
+        // Awake asks for come in at the start of frame 1, ahead of every Start.
+        public static void LoadFirstScene(string name)
+        {
+            SceneManager.LoadScene(name, LoadSceneMode.Single);
+            SceneManager.ProcessLoads();
+        }
 
         // An asset GameObject outside every scene: found by no Find, sent no message; Instantiate makes
         // a live copy.

@@ -1,0 +1,809 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Combat: the player's gun, projectiles, enemy damage and death, explosions and grenades, combo,
+// pickups and drops, in a room reached the way the start reaches it (Scenes, "CommonElements").
+// What the start's scenes leave out of the prefabs these jobs use is added where the prefab holds it.
+public class CombatTests : StandInTest
+{
+	const float X = 60f; // enemies and shots stand this far right, away from the player
+	GameData gameData;
+	SessionData session;
+	Inventory inventory;
+	PlatformerCharacter2D player;
+	PlayerWeaponController weapon;
+	Firearm gun;
+	Granades grenades;
+	ComboSystem combo;
+	TimeManager timeManager;
+	InGameUI ui;
+	GameObject ammoPrefab, grenadePrefab, enemyPrefab, inkPrefab, healthPrefab;
+	readonly StringWriter log = new StringWriter();
+	readonly TextWriter console = Console.Out;
+
+	static GameObject Obj(string name, Transform parent = null, string tag = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent) go.transform.SetParent(parent, false);
+		if (tag != null) go.tag = tag;
+		return go;
+	}
+
+	static T Add<T>(GameObject go) where T : Component { return go.AddComponent<T>(); }
+
+	static T Need<T>(GameObject go) where T : Component
+	{
+		T c = go.GetComponent<T>();
+		return c ? c : go.AddComponent<T>();
+	}
+
+	static GameObject Need(Transform parent, string name)
+	{
+		Transform t = CommonTools.FindInHierarchy(parent, name);
+		return t ? t.gameObject : Obj(name, parent);
+	}
+
+	static GameObject Prefab(string name, Transform parent = null) { return StandIn.NewPrefab(name, parent); }
+
+	static GameObject Body(string name)
+	{
+		GameObject p = StandIn.NewPrefab(name);
+		p.AddComponent<Rigidbody2D>();
+		p.AddComponent<CircleCollider2D>();
+		return p;
+	}
+
+	static ParticleSystem Fx(string name) { return Prefab(name).AddComponent<ParticleSystem>(); }
+
+	static SoundTrigger Sound(GameObject go)
+	{
+		SoundTrigger s = go.AddComponent<SoundTrigger>();
+		s.effects.Add(AudioClip.Create(go.name, 100, 1, 100, false));
+		return s;
+	}
+
+	static Transform HitNumberPrefab(string name)
+	{
+		GameObject p = Prefab(name);
+		Transform canvas = Prefab("Canvas", p.transform).transform;
+		foreach (string t in new[] { "Text", "Text2", "Text3" }) Prefab(t, canvas).AddComponent<Text>();
+		Prefab("Player_HitNumber_Bgr", p.transform);
+		p.AddComponent<HitNumber>();
+		return p.transform;
+	}
+
+	public CombatTests()
+	{
+		Console.SetOut(log);
+		ammoPrefab = Body("Ammo");
+		ammoPrefab.layer = LayerMask.NameToLayer("Ammo");
+		Ammo ammo = ammoPrefab.AddComponent<Ammo>();
+		ammo.fxAmmoHit = Fx("AmmoHit");
+		ammo.fxAmmoHitEnemy = Fx("AmmoHitEnemy");
+		ammo.damageInfo.type = DamageType.Bullet;
+
+		grenadePrefab = Body("Grenade");
+		Ammo g = grenadePrefab.AddComponent<Ammo>();
+		g.fxAmmoHit = Fx("GrenadeHit");
+		g.LifeTime = 0.5f;
+		g.damageInfo = new DamageInfo { source = DamageSource.Player, weaponType = WeaponType.Grenade, type = DamageType.Explosion };
+		Explosion e = grenadePrefab.AddComponent<Explosion>();
+		e.radius = 4f;
+		e.damage = 50;
+		e.collisionLayerMask = ~0;
+		e.damageInfo = g.damageInfo;
+		e.createdParticle = Prefab("GrenadeBlast");
+		e.burningParticles = Prefab("FireBlast");
+		e.freezingParticles = Prefab("IceBlast");
+
+		inkPrefab = Body("Ink");
+		healthPrefab = Body("Health");
+		foreach (GameObject c in new[] { inkPrefab, healthPrefab }) {
+			Prefab("Graphics", c.transform).AddComponent<Animator>();
+			Collectible col = c.AddComponent<Collectible>();
+			col.particleConsumed = Fx("Consumed");
+			col.particleDestroyed = Fx("Destroyed");
+			col.particleOnConsumption = Fx("OnConsumption");
+			col.velocityXRange = col.velocityYRange = 0;
+		}
+		healthPrefab.GetComponent<Collectible>().isHealer = true;
+
+		enemyPrefab = Prefab("Enemy");
+		enemyPrefab.tag = "Enemy";
+		enemyPrefab.AddComponent<Rigidbody2D>().isKinematic = true;
+		enemyPrefab.AddComponent<BoxCollider2D>();
+		DamageableObjectEnemy en = enemyPrefab.AddComponent<DamageableObjectEnemy>();
+		en.fxOnHit = Fx("EnemyHit");
+		en.fxOnDeath = Fx("EnemyDeath");
+		en.burningParticles = Fx("Burning");
+		en.hitNumber = HitNumberPrefab("HitNumber");
+		en.hitNumberPoint = Prefab("HitNumberPoint", enemyPrefab.transform).transform;
+		en.animator = Prefab("Graphics", enemyPrefab.transform).AddComponent<Animator>();
+		en.soundImpact = Sound(Prefab("SoundImpact", enemyPrefab.transform));
+		en.soundDeath = Sound(Prefab("SoundDeath", enemyPrefab.transform));
+		en.damageInfo.source = DamageSource.Spider;
+		en.randomizeInitialAnimationTime = false;
+		en.isImmovable = true;
+		SpawnCollectiblesOnDestroy drops = enemyPrefab.AddComponent<SpawnCollectiblesOnDestroy>();
+		drops.spawnedCollectible = inkPrefab;
+		drops.healthCollectible = healthPrefab;
+	}
+
+	public override void Dispose()
+	{
+		Console.SetOut(console);
+		base.Dispose();
+	}
+
+	// The start's persistent elements, with what the player prefab, the prefab list and the world's
+	// additive scene hold for these jobs.
+	void BuildPersistentElements()
+	{
+		Scenes.BuildPersistentElements();
+		PrefabReference refs = UnityEngine.Object.FindObjectOfType<PrefabReference>();
+		refs.audioSourcePrefab = Prefab("AudioSource");
+		refs.audioSourcePrefab.AddComponent<AudioSource>();
+		GameObject bar = Prefab("EnemyHealthBar");
+		HealthBar healthBar = bar.AddComponent<HealthBar>();
+		healthBar.canvasGroup = bar.AddComponent<CanvasGroup>();
+		healthBar.fill = Prefab("Fill", bar.transform).AddComponent<Image>();
+		GameObject consumables = Prefab("ConsumablesPrefab");
+		SpawnConsumablesOnDestroy spawner = consumables.AddComponent<SpawnConsumablesOnDestroy>();
+		spawner.consumablesPrefabs = new List<GameObject> { Body("Potion") };
+		spawner.grenadesConsumable = Body("GrenadeConsumable");
+		foreach (GameObject c in new[] { spawner.consumablesPrefabs[0], spawner.grenadesConsumable }) {
+			c.AddComponent<Consumable>();
+			Prefab("Sprite", c.transform).AddComponent<SpriteRenderer>();
+		}
+		refs.prefabs.AddRange(new[] { bar, consumables, Prefab("Enemy_Fire_Start"), Prefab("Enemy_Fire_End"),
+			Prefab("Enemy_Frozen_Start"), Prefab("Enemy_Frozen_End"), Prefab("Package_Small") });
+
+		GameObject p = GameObject.FindWithTag("Player");
+		PlatformerCharacter2D c2d = p.GetComponent<PlatformerCharacter2D>();
+		foreach (FieldInfo f in typeof(PlatformerCharacter2D).GetFields())
+			if (f.FieldType == typeof(SoundTrigger)) f.SetValue(c2d, Sound(Obj(f.Name, p.transform)));
+		c2d.hitNumber = HitNumberPrefab("PlayerHitNumber");
+		c2d.hitNumberPoint = Obj("HitNumberPoint", p.transform).transform;
+		c2d.grenadeFullText = Prefab("GrenadeFull").transform;
+		c2d.grenadePickupText = Prefab("GrenadePickup").transform;
+		c2d.defaultGrenades = new[] { grenadePrefab };
+		p.AddComponent<CreateDebrisOnDestroy>().bloodDebris = Body("Blood").GetComponent<Rigidbody2D>();
+		PlayerWeaponController w = p.GetComponent<PlayerWeaponController>();
+		w.soundReload = Sound(Obj("SoundReload", p.transform));
+		w.soundEmptyClip = Sound(Obj("SoundEmptyClip", p.transform));
+		foreach (Firearm f in new[] { w.firearm, c2d.defaultFirearm[0].GetComponent<Firearm>() }) {
+			f.ammo = ammoPrefab;
+			f.firePoint = f.transform.Find("FirePoint");
+			f.weaponType = WeaponType.Revolver;
+			f.fireRate = 5;
+			f.gunClipSize = 3;
+			f.transform.Find("FirePoint_02").localPosition = new Vector3(3, 4, 0);
+		}
+	}
+
+	// The start's UI with the combo record, break and shield icons of the in-game interface.
+	void BuildUIElements()
+	{
+		Scenes.BuildUIElements();
+		InGameUI u = UnityEngine.Object.FindObjectOfType<InGameUI>();
+		if (!u.comboBest) u.comboBest = Obj("ComboBest", u.transform);
+		if (!u.grenadeAdd) u.grenadeAdd = Obj("GrenadeAdd", u.transform);
+		if (!u.multiKillUi) u.multiKillUi = Obj("MultiKill", u.transform);
+		if (!u.grenadesCooldown) u.grenadesCooldown = Add<Image>(Obj("Cooldown", Obj("Grenades", u.transform).transform));
+		Need<Animator>(u.grenadesCooldown.transform.parent.gameObject);
+		if (!u.grenadesCount) u.grenadesCount = Add<Text>(Obj("Count", u.transform));
+		if (!u.grenadeIcon) u.grenadeIcon = Add<Image>(Obj("Icon", u.transform));
+		Need<Animator>(u.comboBest);
+		Need<Text>(Need(u.comboBest.transform, "Text"));
+		Need<Animator>(u.comboBreak);
+		Need<Animator>(u.grenadeAdd);
+		Need<Text>(Need(u.multiKillUi.transform, "MultiKillCount"));
+		Need<Animator>(Need(u.multiKillUi.transform, "Popup"));
+		// The ink counter the player copies for each pickup run: its amount text is its first child.
+		GameObject currentInk = Need(u.scoreText.transform.parent.parent, "CurrentInk");
+		Need<Animator>(currentInk);
+		if (currentInk.transform.childCount == 0) Add<Text>(Obj("Amount", currentInk.transform));
+		foreach (GameObject shaken in new[] { u.gameObject, u.healthBar.gameObject, u.scoreText.transform.parent.parent.gameObject })
+			Need<CameraShake>(shaken);
+		for (int i = 0; i < 3; i++) u.comboShieldsList.Add(Add<Animator>(Obj("Shield" + i, u.transform)).gameObject);
+	}
+
+	// Into a room as the start goes: "CommonElements", then the room it picks.
+	void StartRoom()
+	{
+		StandIn.RegisterScene("PersistentElements", BuildPersistentElements);
+		StandIn.RegisterScene("UIElements", BuildUIElements);
+		StandIn.RegisterScene("AdditionalW01", () => {
+			WorldPrefabReference w = Add<WorldPrefabReference>(Obj("WorldPrefabReference"));
+			w.prefabs = new List<GameObject>();
+			w.playerHitGroundParticleSystem = Fx("HitGround");
+			w.playerHitWallParticleSystem = Fx("HitWall");
+		});
+		Scenes.ResetGameStatics();
+		Scenes.RegisterAll();
+		StandIn.LoadFirstScene("CommonElements");
+		StandIn.RunFrames(2);
+		gameData = GameData.FindInstance();
+		session = gameData.sessionData;
+		inventory = session.inventory;
+		player = session.player;
+		weapon = player.GetComponent<PlayerWeaponController>();
+		gun = weapon.firearm;
+		grenades = player.GetComponent<Granades>();
+		combo = GameMaster.gm.comboSystem;
+		timeManager = combo.GetComponent<TimeManager>();
+		ui = GameMaster.gm.inGameUi;
+		session.playerData.Health = 100;
+		session.playerData.MaxHealth = 150;
+	}
+
+	// No error logged by the engine from a message.
+	void NoErrors()
+	{
+		string s = log.ToString();
+		int i = s.IndexOf("Error:");
+		Assert.True(i < 0, i < 0 ? "" : s.Substring(i, Math.Min(3000, s.Length - i)));
+	}
+
+	DamageableObjectEnemy Enemy(float x, int health = 100)
+	{
+		DamageableObjectEnemy e = UnityEngine.Object.Instantiate(enemyPrefab, new Vector3(X + x, 0, 0), Quaternion.identity).GetComponent<DamageableObjectEnemy>();
+		e.Health = health;
+		return e;
+	}
+
+	Ammo Shot(float x = 0f, Action<Ammo> setup = null)
+	{
+		Ammo a = UnityEngine.Object.Instantiate(ammoPrefab, new Vector3(X + x, 0, 0), Quaternion.identity).GetComponent<Ammo>();
+		a.damageInfo.source = DamageSource.Player;
+		a.damageInfo.weaponType = WeaponType.Revolver;
+		a.hitDamage = 20;
+		a.GetComponent<Rigidbody2D>().velocity = new Vector2(20, 0);
+		setup?.Invoke(a);
+		StandIn.RunFrames(1);
+		return a;
+	}
+
+	static void Hit(Ammo shot, Component target) { shot.OnTriggerEnter2D(target.GetComponent<Collider2D>()); }
+
+	static int Count<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType<T>().Length; }
+
+	int Stat(HeroStats.StatsNames s) { return session.heroStats.statsValues[(int)s]; }
+
+	// ---- 1. player weapon ----
+
+	[Fact]
+	public void HoldingFireShootsAmmoWithTheGunsDamageAlongTheAim()
+	{
+		StartRoom();
+		Input.SetAxis("Fire1", 1f);
+		StandIn.RunFrames(2);
+		Ammo[] shots = UnityEngine.Object.FindObjectsOfType<Ammo>();
+		NoErrors();
+		Assert.Single(shots);
+		Assert.Equal(10, shots[0].hitDamage);
+		Assert.Equal(DamageSource.Player, shots[0].damageInfo.source);
+		// From FirePoint toward FirePoint_02 (3, 4 away) at the gun's speed of 20.
+		Assert.Equal(12f, shots[0].GetComponent<Rigidbody2D>().velocity.x, 3);
+		Assert.Equal(16f, shots[0].GetComponent<Rigidbody2D>().velocity.y, 3);
+		Assert.Equal(2, gun.actualClipSize);
+	}
+
+	[Theory]
+	[InlineData(false, 0f, 1)]
+	[InlineData(true, 0f, 3)]
+	[InlineData(true, 0.3f, 1)]
+	public void HeldFireRepeatsOnlyForRapidfireAndAfterTheSpinUp(bool rapidfire, float spinUp, int shots)
+	{
+		StartRoom();
+		gun.rapidfire = rapidfire;
+		gun.ChangeClipSize(10);
+		gun.accelerationTime = gun.actualAccelerationTime = spinUp;
+		Input.SetAxis("Fire1", 1f);
+		StandIn.RunFrames(30);
+		Assert.Equal(shots, Count<Ammo>());
+	}
+
+	[Fact]
+	public void AnEmptyClipDoesNotFireAndReloadRefillsItAfterTheReloadTime()
+	{
+		StartRoom();
+		gun.actualClipSize = 0;
+		Input.SetAxis("Fire1", 1f);
+		StandIn.RunFrames(3);
+		Assert.Equal(0, Count<Ammo>());
+		Input.SetAxis("Fire1", 0f);
+		Input.SetButton("Reload", true);
+		StandIn.RunFrames(30);
+		Assert.True(gun.isReloading);
+		Assert.Equal(0, gun.actualClipSize);
+		StandIn.RunFrames(35);
+		Assert.False(gun.isReloading);
+		Assert.Equal(3, gun.actualClipSize);
+	}
+
+	[Fact]
+	public void SpreadGrowsUpToItsMaximumWhileFiringAndFallsBackAfter()
+	{
+		StartRoom();
+		gun.rapidfire = true;
+		gun.ChangeClipSize(100);
+		Input.SetAxis("Fire1", 1f);
+		StandIn.RunFrames(150);
+		Assert.Equal(1f, gun.actualSpread);
+		Input.SetAxis("Fire1", 0f);
+		StandIn.RunFrames(30);
+		Assert.InRange(gun.actualSpread, 0.4f, 0.6f);
+		StandIn.RunFrames(60);
+		Assert.Equal(0f, gun.actualSpread);
+	}
+
+	// ---- 2. projectile hits ----
+
+	[Fact]
+	public void AShotDamagesTheEnemyItHitsAndIsDestroyed()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1);
+		Ammo shot = Shot();
+		Hit(shot, enemy);
+		StandIn.RunFrames(1);
+		Assert.Equal(80, enemy.Health);
+		Assert.False(shot);
+		NoErrors();
+	}
+
+	[Fact]
+	public void AHitOnTheBackColliderDoublesTheDamageOfThatHitOnly()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1);
+		GameObject back = Obj("TankBackCollider", enemy.transform, "Enemy");
+		Add<BoxCollider2D>(back);
+		Ammo shot = Shot(0, a => a.isPiercing = true);
+		Hit(shot, back.transform);
+		Assert.Equal(60, enemy.Health);
+		Assert.Equal(20, shot.hitDamage);
+	}
+
+	[Fact]
+	public void AFarHitLosesDamageWithDistance()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(10);
+		Ammo shot = Shot(0, a => { a.reduceDamageOverDistance = true; a.damageReductionFactor = 2; });
+		shot.transform.position = new Vector3(X + 10, 0, 0);
+		StandIn.RunFrames(1);
+		Hit(shot, enemy);
+		// 20 * 1/10 * 10 / 2
+		Assert.Equal(90, enemy.Health);
+	}
+
+	[Fact]
+	public void ACloseHitWithTheCloseRangeModifierIsCriticalAndShownInRed()
+	{
+		StartRoom();
+		inventory.modifiers[90] = 5;
+		DamageableObjectEnemy enemy = Enemy(1);
+		StandIn.RunFrames(1);
+		Hit(Shot(), enemy);
+		Assert.Equal(60, enemy.Health);
+		HitNumber number = UnityEngine.Object.FindObjectOfType<HitNumber>();
+		Assert.Equal("40", number.txt);
+		Assert.Equal(new Color(1, 0, 0, 1), number.color);
+	}
+
+	[Theory]
+	[InlineData(6, true, false)]
+	[InlineData(81, false, true)]
+	public void FireAndIceModifiersIgniteOrFreezeTheTarget(int modifier, bool burning, bool frozen)
+	{
+		StartRoom();
+		inventory.modifiers[modifier] = 100;
+		DamageableObjectEnemy enemy = Enemy(1);
+		StandIn.RunFrames(1);
+		Hit(Shot(), enemy);
+		Assert.Equal(burning, enemy.isBurning);
+		Assert.Equal(frozen, enemy.isFrozen);
+	}
+
+	[Fact]
+	public void APiercingShotKillingTwoCountsAMultikillExtendsTheComboAndHealsPerKill()
+	{
+		StartRoom();
+		inventory.modifiers[27] = 100;
+		inventory.modifiers[73] = 5;
+		gameData.playerParameters[35].value = 1;
+		DamageableObjectEnemy a = Enemy(1, 10), b = Enemy(2, 10);
+		Ammo shot = Shot();
+		Hit(shot, a);
+		Hit(shot, a);
+		Hit(shot, b);
+		Assert.True(a.isDead && b.isDead);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.MultiKills));
+		Assert.True(combo.isMultiKillCombo);
+		Assert.Equal(0.4f, combo.multiKillComboTime, 3);
+		shot.DestroyMe();
+		Assert.Equal(110, session.playerData.Health);
+	}
+
+	[Fact]
+	public void AShotExpiresAfterItsLifetimeAndAMissCostsHealthWithTheModifier()
+	{
+		StartRoom();
+		inventory.modifiers[72] = 5;
+		Ammo shot = Shot();
+		StandIn.RunFrames(30);
+		Assert.True(shot);
+		StandIn.RunFrames(35);
+		Assert.False(shot);
+		Assert.Equal(95, session.playerData.Health);
+	}
+
+	[Fact]
+	public void WithTheModifierPlayerShotsShootDownEnemyShots()
+	{
+		StartRoom();
+		inventory.modifiers[87] = 1;
+		GameObject spit = Body("Spit");
+		spit.tag = "EnemyAmmo";
+		Ammo spitAmmo = spit.AddComponent<Ammo>();
+		spitAmmo.damageInfo.source = DamageSource.Spider;
+		spitAmmo.fxAmmoHit = Fx("SpitHit");
+		GameObject enemyShot = UnityEngine.Object.Instantiate(spit, new Vector3(1, 0, 0), Quaternion.identity);
+		Ammo shot = Shot();
+		Hit(shot, enemyShot.transform);
+		StandIn.RunFrames(1);
+		Assert.False(enemyShot);
+		Assert.True(shot);
+	}
+
+	[Fact]
+	public void ARicochetingShotBouncesOffAWallAndSpawnsItsFragments()
+	{
+		StartRoom();
+		inventory.modifiers[46] = 2;
+		GameObject wall = Obj("Wall", null, "Collision");
+		wall.transform.position = new Vector3(X + 5, 0, 0);
+		Add<BoxCollider2D>(wall).size = new Vector2(1, 20);
+		Ammo shot = Shot(4, a => {
+			a.isRicocheting = true;
+			a.GetComponent<Rigidbody2D>().velocity = new Vector2(20, 20);
+			a.createdProjectiles = ammoPrefab;
+			a.minAmmountOfAdditionalProjectiles = a.maxAmmountOfAdditionalProjectiles = 3;
+		});
+		Hit(shot, wall.transform);
+		StandIn.RunFrames(1);
+		Assert.True(shot);
+		Assert.Equal(new Vector2(-20, 20), shot.GetComponent<Rigidbody2D>().velocity);
+		Assert.Equal(4, Count<Ammo>());
+	}
+
+	[Fact]
+	public void ACollisionProxyPassesTheHitToItsShot()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1);
+		Ammo shot = Shot();
+		GameObject part = Obj("Tip", shot.transform);
+		Add<CircleCollider2D>(part);
+		Add<CollisionProxy>(part).receiver = shot;
+		part.SendMessage("OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
+		Assert.Equal(80, enemy.Health);
+	}
+
+	// ---- 3. enemy damage and death ----
+
+	[Fact]
+	public void BurningDealsATickEveryHalfSecondUntilItGoesOut()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1);
+		StandIn.RunFrames(1);
+		enemy.Ignite(5, 1.1f, new DamageInfo { source = DamageSource.Player });
+		StandIn.RunFrames(32);
+		Assert.InRange(enemy.Health, 94, 97);
+		StandIn.RunFrames(38);
+		Assert.InRange(enemy.Health, 88, 94);
+		Assert.False(enemy.isBurning);
+	}
+
+	[Fact]
+	public void FreezingStopsTheEnemysBehavioursAndAnimatorsUntilItThaws()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1);
+		DealDamageOnContact touch = Add<DealDamageOnContact>(enemy.gameObject);
+		StandIn.RunFrames(1);
+		enemy.SetIsFrozen(true, 1f);
+		Assert.False(touch.enabled);
+		Assert.False(enemy.animator.enabled);
+		StandIn.RunFrames(65);
+		Assert.False(enemy.isFrozen);
+		Assert.True(touch.enabled && enemy.animator.enabled);
+	}
+
+	[Fact]
+	public void AKillCountsForTheComboStatsAndRoomAndDropsInk()
+	{
+		StartRoom();
+		inventory.modifiers[(int)Inventory.Modifier.FirearmKillHP] = 3;
+		DamageableObjectEnemy enemy = Enemy(1, 10);
+		PersistentObject persistent = Add<PersistentObject>(enemy.gameObject);
+		Ammo shot = Shot(0, a => a.damageInfo.weaponType = WeaponType.Shotgun);
+		Hit(shot, enemy);
+		StandIn.RunFrames(10);
+		Assert.False(enemy);
+		Assert.True(persistent.isDestroyed);
+		Assert.Equal(1, combo.actualCombo);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.ShotgunKills));
+		Assert.Equal(1, session.heroStats.winCount[(int)DamageSource.Spider]);
+		Assert.Equal(103, session.playerData.Health);
+		Assert.Equal(3, Count<Collectible>());
+	}
+
+	// ---- 4. explosions and grenades ----
+
+	[Fact]
+	public void AThrownGrenadeExplodesAndDamagesTheEnemyInReachOnly()
+	{
+		StartRoom();
+		DamageableObjectEnemy near = Enemy(0), far = Enemy(0);
+		near.transform.position = weapon.firePoint.position + new Vector3(1.5f, 0, 0);
+		far.transform.position = weapon.firePoint.position + new Vector3(10, 0, 0);
+		Input.SetButton("SuperPower2", true);
+		StandIn.RunFrames(1);
+		Assert.Equal(2, grenades.AvailableUsages);
+		StandIn.RunFrames(40);
+		Assert.True(near.Health < 100);
+		Assert.Equal(100, far.Health);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.GrenadesUsed));
+		NoErrors();
+	}
+
+	Explosion Blast(float x, Action<Explosion> setup = null)
+	{
+		GameObject go = UnityEngine.Object.Instantiate(grenadePrefab, new Vector3(X + x, 0, 0), Quaternion.identity);
+		Explosion e = go.GetComponent<Explosion>();
+		e.doExplode = true;
+		setup?.Invoke(e);
+		go.GetComponent<Ammo>().DestroyMe();
+		return e;
+	}
+
+	[Fact]
+	public void ExplosionDamageFallsOffTowardsTheEdgeOfItsRadius()
+	{
+		StartRoom();
+		DamageableObjectEnemy centre = Enemy(20), edge = Enemy(23);
+		StandIn.RunFrames(1);
+		Blast(20);
+		Assert.Equal(50, centre.Health);
+		// 50 * (1 - 0.75^2 + 0.2)
+		Assert.Equal(69, edge.Health);
+	}
+
+	[Fact]
+	public void AnIncendiaryExplosionIgnitesAndAFreezingOneFreezes()
+	{
+		StartRoom();
+		DamageableObjectEnemy a = Enemy(20), b = Enemy(40);
+		StandIn.RunFrames(1);
+		Blast(20, e => { e.incendiary = true; e.burningDamage = 5; e.burningDuration = 2; });
+		Blast(40, e => { e.freezing = true; e.freezingDuration = 2; });
+		Assert.True(a.isBurning);
+		Assert.True(b.isFrozen);
+	}
+
+	[Fact]
+	public void AGrenadeKillingTwoCountsAMultikillAndHealsWithTheModifier()
+	{
+		StartRoom();
+		inventory.modifiers[76] = 4;
+		DamageableObjectEnemy a = Enemy(20, 10), b = Enemy(21, 10);
+		StandIn.RunFrames(1);
+		Blast(20);
+		Assert.True(a.isDead && b.isDead);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.MultiKills));
+		Assert.Equal(2, Stat(HeroStats.StatsNames.KillsWithGrenades));
+		Assert.Equal(108, session.playerData.Health);
+	}
+
+	[Fact]
+	public void ClusterAndShrapnelGrenadesThrowTheirPieces()
+	{
+		StartRoom();
+		GameObject piece = Body("Piece");
+		piece.AddComponent<SpriteRenderer>();
+		piece.AddComponent<Ammo>().fxAmmoHit = Fx("PieceHit");
+		Blast(20, e => { e.cluster = true; e.fragment = piece; e.maxAmountOFFramgents = 4; e.clusterParticle = Prefab("Small"); });
+		Blast(40, e => { e.shrapnel = true; e.shrapnelGameObject = piece; e.amountOfProjectiles = 5; e.incendiary = true; });
+		StandIn.RunFrames(1);
+		Ammo[] pieces = UnityEngine.Object.FindObjectsOfType<Ammo>();
+		Assert.Equal(9, pieces.Length);
+		Assert.Equal(5, Array.FindAll(pieces, p => p.damageInfo.elementalType == ElementalType.Fire).Length);
+	}
+
+	[Fact]
+	public void ABarrelBelowHalfHealthBlowsAfterItsFuse()
+	{
+		StartRoom();
+		DamageableObjectEnemy barrel = Enemy(20);
+		ExplosiveBarrel fuse = Add<ExplosiveBarrel>(barrel.gameObject);
+		fuse.timeToBlow = 0.5f;
+		fuse.directionArrow = Obj("Arrow", barrel.transform);
+		fuse.barrelContour = Obj("Contour", barrel.transform);
+		fuse.particles = Add<ParticleSystem>(Obj("Fire", barrel.transform));
+		fuse.checkPlayerTriggerInKickRegion = Add<CheckPlayerTrigger>(Obj("Kick", barrel.transform));
+		StandIn.RunFrames(1);
+		barrel.Hit(60, Vector3.zero, new DamageInfo { source = DamageSource.Player }, barrel.transform.position);
+		StandIn.RunFrames(20);
+		Assert.False(barrel.isDead);
+		StandIn.RunFrames(20);
+		Assert.True(barrel.isDead);
+	}
+
+	// ---- 5. combo ----
+
+	[Fact]
+	public void AComboEndsWhenItsTimeRunsOutAndTheUiShowsItsRating()
+	{
+		StartRoom();
+		StandIn.RunFrames(60);
+		for (int i = 0; i < 6; i++) combo.AddHit(new DamageInfo());
+		Assert.Equal(6, session.heroStats.statsValues[(int)HeroStats.StatsNames.MaxCombo]);
+		StandIn.RunFrames(30);
+		Assert.Equal(6, combo.actualCombo);
+		StandIn.RunFrames(40);
+		Assert.Equal(0, combo.actualCombo);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.ComboBreakTimeout));
+		Text rating = ui.comboBreak.transform.Find("comboGrade_01").GetComponent<Text>();
+		Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Combo.Good") + "!", rating.text);
+	}
+
+	[Fact]
+	public void AComboShieldAbsorbsATimeout()
+	{
+		StartRoom();
+		gameData.playerParameters[13].value = 1;
+		StandIn.RunFrames(60);
+		combo.AddHit(new DamageInfo());
+		player.comboShieldCounter = 1;
+		StandIn.RunFrames(70);
+		Assert.Equal(1, combo.actualCombo);
+		Assert.Equal(0, player.comboShieldCounter);
+	}
+
+	[Fact]
+	public void EveryTenthHitGivesAGrenadeAndFromTwentyHitsHeal()
+	{
+		StartRoom();
+		gameData.playerParameters[24].value = 1;
+		gameData.playerParameters[28].value = 1;
+		StandIn.RunFrames(1);
+		grenades.AvailableUsages = 1;
+		for (int i = 0; i < 10; i++) combo.AddHit(new DamageInfo());
+		Assert.Equal(2, grenades.AvailableUsages);
+		for (int i = 0; i < 13; i++) combo.AddHit(new DamageInfo());
+		Assert.Equal(102, session.playerData.Health);
+	}
+
+	[Fact]
+	public void AStompKillGivesTheLongerComboTimeOfItsParameter()
+	{
+		StartRoom();
+		gameData.playerParameters[14].value = 2;
+		gameData.playerParameters[14].percentIncreasePerUpgrade = 50;
+		StandIn.RunFrames(1);
+		combo.AddHit(new DamageInfo { type = DamageType.Stomp });
+		Assert.True(combo.isExtendedComboTime);
+		Assert.Equal(2f, combo.actualTime, 2);
+	}
+
+	// ---- 6. pickups and drops ----
+
+	Collectible Drop(GameObject prefab, float x)
+	{
+		Collectible c = UnityEngine.Object.Instantiate(prefab, player.GetCollectionPoint() + new Vector3(x, 0, 0), Quaternion.identity).GetComponent<Collectible>();
+		c.SetInkAmmount(7, 1f);
+		return c;
+	}
+
+	[Fact]
+	public void InkNearThePlayerIsTakenAddsComboTimeAndReachesTheInkCounter()
+	{
+		StartRoom();
+		combo.AddHit(new DamageInfo());
+		combo.actualTime = 0.5f;
+		Collectible ink = Drop(inkPrefab, 1);
+		StandIn.RunFrames(4);
+		Assert.InRange(combo.actualTime, 0.75f, 0.8f);
+		combo.ResetCombo();
+		Assert.Equal(7, gameData.ink);
+		StandIn.RunFrames(130);
+		Assert.False(ink);
+	}
+
+	[Theory]
+	[InlineData(0, 0)]
+	[InlineData(50, 7)]
+	public void ThePickupRadiusGrowsWithItsUpgrade(int percent, int ink)
+	{
+		StartRoom();
+		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).value = 1;
+		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).percentIncreasePerUpgrade = percent;
+		Drop(inkPrefab, 6);
+		StandIn.RunFrames(4);
+		player.ResetRecentlyConsumedInk();
+		Assert.Equal(ink, gameData.ink);
+	}
+
+	[Fact]
+	public void AHealthOrbHealsAndUntakenInkExpires()
+	{
+		StartRoom();
+		Collectible orb = Drop(healthPrefab, 1);
+		orb.SetHealthAmmount(5, 1f);
+		Collectible ink = Drop(inkPrefab, 50);
+		StandIn.RunFrames(2);
+		Assert.Equal(105, session.playerData.Health);
+		StandIn.RunFrames(200);
+		Assert.False(ink);
+	}
+
+	[Theory]
+	[InlineData(1, 30)]
+	[InlineData(5, 75)]
+	public void AKillDropsItsInkSplitInBubblesMoreWithCombo(int comboBefore, int total)
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(20, 10);
+		StandIn.RunFrames(1);
+		for (int i = 1; i < comboBefore; i++) combo.AddHit(new DamageInfo());
+		Hit(Shot(19), enemy);
+		Collectible[] bubbles = UnityEngine.Object.FindObjectsOfType<Collectible>();
+		Assert.Equal(3, bubbles.Length);
+		int sum = 0;
+		foreach (Collectible c in bubbles) {
+			sum += c.ink;
+			Assert.InRange(c.scale, 0.75f, 1.85f * 0.75f);
+		}
+		Assert.Equal(total, sum);
+		Assert.Equal(total, Stat(HeroStats.StatsNames.CurrentInk));
+	}
+
+	[Fact]
+	public void KillCountdownsDropAGrenadeOrAPotion()
+	{
+		StartRoom();
+		gameData.GetPlayerParameter(GameData.PlayerParameterType.GranadesDropFromEnemies).value = 1;
+		DamageableObjectEnemy a = Enemy(20, 10), b = Enemy(30, 10);
+		StandIn.RunFrames(1);
+		session.heroStats.statsValues[(int)HeroStats.StatsNames.GrenadesDropAfter] = 1;
+		session.heroStats.statsValues[(int)HeroStats.StatsNames.PotionDropAfter] = 1;
+		Hit(Shot(19), a);
+		Assert.Equal(1, Count<Consumable>());
+		Assert.InRange(Stat(HeroStats.StatsNames.GrenadesDropAfter), 8, 25);
+		Hit(Shot(29), b);
+		Assert.Equal(2, Count<Consumable>());
+		Assert.Equal(1, Stat(HeroStats.StatsNames.ActivePotions));
+	}
+
+	// ---- time ----
+
+	[Fact]
+	public void DamageTimeSlowsTimeForItsDurationThenRestoresIt()
+	{
+		StartRoom();
+		timeManager.SetDamageTime(0.5f, 0.5f);
+		StandIn.RunFrames(1);
+		Assert.Equal(0.5f, Time.timeScale);
+		StandIn.RunFrames(31);
+		Assert.Equal(1f, Time.timeScale);
+	}
+}

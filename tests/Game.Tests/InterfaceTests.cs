@@ -1,0 +1,420 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+// The start's scenes with the menu panels a UI scene holds: the main menu started from "MainMenu".
+public class MenuRig
+{
+	public MainMenu menu;
+	public UIButtons buttons;
+	public MainPanel mainPanel;
+	public GameObject ui;
+
+	public static GameObject Go(string name, GameObject parent, bool active = true)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		go.SetActive(active);
+		return go;
+	}
+
+	static Text Label(GameObject parent, string name) => Go(name, parent).AddComponent<Text>();
+
+	static GameObject Button(string name, GameObject parent)
+	{
+		GameObject go = Go(name, parent);
+		go.AddComponent<Button>();
+		go.AddComponent<Animator>();
+		Label(go, "Label");
+		Label(Go("Icon", go).AddComponent<Image>().gameObject, "Key");
+		return go;
+	}
+
+	// A sound prefab with one clip of its name.
+	public static SoundTrigger Sound(string name)
+	{
+		SoundTrigger trigger = StandIn.NewPrefab(name).AddComponent<SoundTrigger>();
+		trigger.effects.Add(AudioClip.Create(name, 44100, 1, 44100, false));
+		return trigger;
+	}
+
+	public static MenuRig Start(Action<MenuRig> extra = null, string first = "MainMenu")
+	{
+		MenuRig rig = new MenuRig();
+		// A standalone build: a Steam build without Steam quits in GameMaster.Awake.
+		StandIn.RegisterScene("PersistentElements", () => {
+			Scenes.BuildPersistentElements();
+			UnityEngine.Object.FindObjectsOfType<BuildVersion>().First().isStandaloneBuild = true;
+		});
+		StandIn.RegisterScene("UIElements", () => rig.BuildUI(extra));
+		Scenes.ResetGameStatics();
+		Scenes.RegisterAll();
+		StandIn.LoadFirstScene(first);
+		StandIn.RunFrames(3);
+		Assert.False(StandIn.QuitRequested);
+		return rig;
+	}
+
+	void BuildUI(Action<MenuRig> extra)
+	{
+		GameObject controller = Go("Controller", null);
+		controller.AddComponent<EventSystem>();
+		controller.AddComponent<MyControllerManager>();
+		Scenes.BuildUIElements();
+		ui = UnityEngine.Object.FindObjectsOfType<UIRoot>().First().gameObject;
+		menu = ui.GetComponentInChildren<MainMenu>(true);
+		buttons = menu.buttons;
+		buttons.LeftButtons = new List<GameObject> { Button("Left0", buttons.gameObject), Button("Left1", buttons.gameObject) };
+		buttons.RightButtons = new List<GameObject> { Button("Right0", buttons.gameObject), Button("Right1", buttons.gameObject) };
+		Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		buttons.possibleImages = new List<Sprite> { sprite, sprite };
+		buttons.keyboardPossibleImages = new List<Sprite> { sprite, sprite };
+		menu.skillPoints = Label(Go("Score", menu.gameObject), "SkillPoints");
+		Label(menu.comicAddons, "Text");
+
+		PrefabReference reference = UnityEngine.Object.FindObjectsOfType<PrefabReference>().First();
+		reference.audioSourcePrefab = StandIn.NewPrefab("AudioSource");
+		reference.audioSourcePrefab.AddComponent<AudioSource>();
+		PlatformerCharacter2D player = UnityEngine.Object.FindObjectsOfType<PlatformerCharacter2D>().First();
+		player.soundHit = Sound("PlayerHit");
+		CreateDebrisOnDestroy debris = player.gameObject.AddComponent<CreateDebrisOnDestroy>();
+		debris.bloodDebris = debris.bloodDebrisBurning = debris.bloodDebrisFrozen = StandIn.NewPrefab("PlayerBlood").AddComponent<Rigidbody2D>();
+
+		InGameUI hud = ui.GetComponentInChildren<InGameUI>(true);
+		foreach (Component shaken in new Component[] { hud, hud.healthBar, hud.scoreText.transform.parent.parent })
+			shaken.gameObject.AddComponent<CameraShake>();
+
+		mainPanel = menu.GetComponentInChildren<MainPanel>(true);
+		mainPanel.gameObject.AddComponent<CanvasGroup>();
+		mainPanel.mainMenu = menu;
+		mainPanel.buttonsName = new List<string>();
+		mainPanel.versionName = Label(mainPanel.gameObject, "Version");
+		mainPanel.buttons = Enumerable.Range(0, 6).Select(i => Button("Button" + i, mainPanel.gameObject)).ToList();
+		mainPanel.buttons[2].GetComponent<Button>().onClick.AddListener(mainPanel.ControlsButton);
+		mainPanel.buttons[5].GetComponent<Button>().onClick.AddListener(mainPanel.QuitButton);
+
+		GameObject quit = Go("QuitPanel", menu.gameObject, false);
+		QuitPanel quitPanel = quit.AddComponent<QuitPanel>();
+		quitPanel.mainMenu = menu;
+		quitPanel.yesButton = Button("Yes", quit).GetComponent<Button>();
+		quitPanel.yesButton.onClick.AddListener(quitPanel.YesButton);
+		Button("No", quit).GetComponent<Button>().onClick.AddListener(quitPanel.NoButton);
+		quitPanel.titleText = Label(quit, "Title");
+		quitPanel.questionText = Label(quit, "Question");
+		quitPanel.yesText = Label(quit, "YesText");
+		quitPanel.noText = Label(quit, "NoText");
+
+		Go("ControlsPanel", menu.gameObject, false).AddComponent<ControlsPanel>();
+		GameObject share = Go("ShareInfoPopUP", ui, false);
+		ShareInfoPopUP popup = share.AddComponent<ShareInfoPopUP>();
+		popup.mainMenu = menu;
+		popup.buttons = buttons;
+		popup.welcomeMsgTop = Label(share, "Top");
+		popup.welcomeMsgBottom = Label(share, "Bottom");
+		popup.questionMsg = Label(share, "Question");
+		Button("YesWithName", share);
+		popup.yesWithNameText = Label(share, "YesWithNameText");
+		popup.yesAnonymousText = Label(share, "YesAnonymousText");
+		popup.noDontShareText = Label(share, "NoText");
+		extra?.Invoke(this);
+	}
+}
+
+// Menus, HUD and camera, tutorial, sound and cheats, run from the main menu scene (MenuRig).
+public class InterfaceTests : StandInTest
+{
+	MenuRig rig;
+	GameData Data => GameData.FindInstance();
+	T Panel<T>() where T : Component => rig.ui.GetComponentInChildren<T>(true);
+
+	static readonly Type DevTools = typeof(GameMaster).Assembly.GetType("DeveloperTools");
+	static bool Immortal
+	{
+		get => (bool)DevTools.GetField("isPlayerImmortal").GetValue(null);
+		set => DevTools.GetField("isPlayerImmortal").SetValue(null, value);
+	}
+
+	void Start(Action<MenuRig> extra = null) { rig = MenuRig.Start(extra); }
+
+	[Fact]
+	public void FirstStartAsksForStatsSharingThenShowsTheMainPanel()
+	{
+		Start();
+		Assert.True(Panel<ShareInfoPopUP>().gameObject.activeSelf);
+		Assert.False(rig.mainPanel.gameObject.activeSelf);
+
+		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.SharingAnonymous);
+		StandIn.RunFrames(1);
+		Assert.Equal(GameData.StatsSharingFlag.SharingAnonymous, Data.statsSharingFlag);
+		Assert.False(Panel<ShareInfoPopUP>().gameObject.activeSelf);
+		Assert.True(rig.mainPanel.gameObject.activeSelf);
+		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
+		Assert.True(rig.menu.backgroundImage01.enabled && rig.menu.comicAddons.activeSelf);
+	}
+
+	[Fact]
+	public void ControlsPanelOpensFromTheMainPanelAndBackReturns()
+	{
+		Start();
+		rig.mainPanel.buttons[2].GetComponent<Button>().onClick.Invoke();
+		StandIn.RunFrames(1);
+		Assert.True(Panel<ControlsPanel>().gameObject.activeSelf);
+		Assert.False(rig.mainPanel.gameObject.activeSelf);
+		Assert.False(rig.menu.comicAddons.activeSelf);
+		Assert.Equal(MainMenu.Panel.Controls, rig.menu.actualPanel);
+
+		rig.menu.Back(Panel<ControlsPanel>().gameObject);
+		StandIn.RunFrames(1);
+		Assert.False(Panel<ControlsPanel>().gameObject.activeSelf);
+		Assert.True(rig.mainPanel.gameObject.activeSelf);
+		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
+	}
+
+	[Fact]
+	public void ClickingAMenuButtonPlaysTheClickSound()
+	{
+		SoundTrigger trigger = null;
+		Start(r => {
+			trigger = MenuRig.Sound("TriggerUIClick");
+			trigger.volume = 0.8f;
+			trigger.pitch = 1.2f;
+			UnityEngine.Object.FindObjectsOfType<PrefabReference>().First().prefabs.Add(trigger.gameObject);
+		});
+		AudioClip click = trigger.effects[0];
+		GameOptions.FindInstance().userSoundModifier = 0.5f;
+		rig.mainPanel.buttons[0].GetComponent<PlaySoundOnButtonAction>().OnPointerClick(null);
+
+		AudioSource sound = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == click);
+		Assert.True(sound.isPlaying);
+		Assert.Equal(0.4f, sound.volume, 4);
+		Assert.Equal(1.8f, sound.pitch, 4);
+		Assert.Equal(1f, sound.spatialBlend);
+	}
+
+	// The combo counter in the HUD: the number and its "x" move left as the number widens; the bar
+	// shows the time left, red for a multi-kill combo.
+	[Theory]
+	[InlineData(7, 90.8f, 135.6f)]
+	[InlineData(12, 78.7f, 135.6f)]
+	[InlineData(150, 72f, 144f)]
+	public void ComboCounterShowsTheComboAndItsTimeLeft(int combo, float xLabel, float number)
+	{
+		Start();
+		InGameUI hud = Panel<InGameUI>();
+		Transform x = hud.comboGui.transform.Find("x");
+		x.localPosition = new Vector3(0f, 12f, 0f);
+		ComboSystem system = GameMaster.gm.comboSystem;
+		system.actualCombo = combo;
+		system.baseComboTime = 2f;
+		system.isMultiKillCombo = true;
+		system.multiKillComboTime = 2f;
+		system.actualTime = 1f;
+		StandIn.RunFrames(1);
+		system.actualTime = 1f;
+		StandIn.RunFrames(1);
+
+		Text count = hud.comboGui.transform.Find("comboCount").GetComponent<Text>();
+		Assert.Equal(combo.ToString(), count.text);
+		Assert.Equal(number, count.transform.localPosition.x, 3);
+		Assert.Equal(new Vector3(xLabel, 12f, 0f), x.localPosition);
+		Image bar = hud.comboGui.transform.Find("comboBar").GetComponent<Image>();
+		Assert.Equal(0.25f, bar.fillAmount, 3);
+		Assert.Equal(new Color(1f, 0f, 0f), bar.color);
+	}
+
+	[Fact]
+	public void HurtPlayerBloodiesTheGuiCamera()
+	{
+		Start();
+		PlatformerCharacter2D player = Data.sessionData.player;
+		GuiCamera gui = GameMaster.gm.guiCamera;
+		GameOptions.FindInstance().toogleHitNumber = false;
+		Assert.False(gui.bloodAnimator.GetBool("Blood"));
+		player.DamagePlayer(5, Vector3.zero, new DamageInfo { source = DamageSource.Saw });
+		Assert.True(gui.bloodAnimator.GetBool("Blood"));
+		Assert.Equal(player.GetComponent<CreateDebrisOnDestroy>().bloodDebrisOnHit,
+			UnityEngine.Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("PlayerBlood")));
+	}
+
+	[Fact]
+	public void EndOfTheLastPageThanksForPlaying()
+	{
+		Start(r => MenuRig.Go("ThankYouForPlaying", r.ui, false).AddComponent<ThankYouForPlayingPanel>());
+		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		World world = World.FindInstance();
+		world.worldIndex = 1;
+		world.worldSubIndex = 3;
+		world.InitGoToNextWorld();
+		StandIn.RunFrames(2);
+		Assert.True(Panel<ThankYouForPlayingPanel>().gameObject.activeInHierarchy);
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
+	}
+
+	// The cheat panel's buttons as its scene wires them; opening it pauses, Cancel closes it.
+	[Fact]
+	public void CheatPanelButtonsChangeTheGameWhilePaused()
+	{
+		CheatsPanel cheats = null;
+		Start(r => {
+			cheats = MenuRig.Go("CheatsPanel", r.ui, false).AddComponent<CheatsPanel>();
+			cheats.mainMenu = r.menu;
+			cheats.buttons = new List<GameObject>();
+			foreach (string name in new[] { "AddSkillPoint", "MakePlayerImmortal", "SkipTutorial" })
+			{
+				GameObject button = MenuRig.Go(name, cheats.gameObject);
+				button.AddComponent<Button>().onClick.AddListener(() => typeof(CheatsPanel).GetMethod(name).Invoke(cheats, null));
+				cheats.buttons.Add(button);
+			}
+		});
+		Immortal = false;
+		int points = Data.actualSkillPointCounter;
+		cheats.gameObject.SetActive(true);
+		Assert.Equal(0f, Time.timeScale);
+		foreach (GameObject button in cheats.buttons) button.GetComponent<Button>().onClick.Invoke();
+
+		Assert.Equal(points + 10, Data.actualSkillPointCounter);
+		Assert.True(Immortal);
+		Assert.Equal(TutorialUI.LinearTutorialStep.NumSteps, Data.currentTutorialStep);
+		Immortal = false;
+
+		Input.SetButton("Cancel", true);
+		StandIn.RunFrames(1);
+		Assert.False(cheats.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	// Developer keys work in an expo build only with Right Shift held.
+	[Theory]
+	[InlineData(true, 10)]
+	[InlineData(false, 0)]
+	public void DeveloperKeysNeedRightShiftInAnExpoBuild(bool shift, int added)
+	{
+		Start(r => typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(DevTools)
+			.Invoke(MenuRig.Go("DeveloperTools", null), null));
+		Data.BuildVersion.isExpoBuild = true;
+		int points = Data.actualSkillPointCounter;
+		Input.SetKey(KeyCode.RightShift, shift);
+		Input.SetKey(KeyCode.F7, true);
+		Input.SetKey(KeyCode.F2, true);
+		StandIn.RunFrames(1);
+		Assert.Equal(points + added, Data.actualSkillPointCounter);
+		Assert.Equal(shift, Data.currentTutorialStep == TutorialUI.LinearTutorialStep.NumSteps);
+	}
+
+	// Outside menus and boss fights the music layer follows the combo against the best combo:
+	// clip (combo + 2) / (border / 5), border the best combo clamped to 25..50.
+	[Theory]
+	[InlineData(0, 0, 0)]
+	[InlineData(8, 0, 2)]
+	[InlineData(8, 40, 1)]
+	[InlineData(40, 60, 4)]
+	public void MusicLayerFollowsTheCombo(int combo, int bestCombo, int layer)
+	{
+		Start();
+		MusicManager music = UnityEngine.Object.FindObjectsOfType<MusicManager>().First();
+		AudioSource source = music.GetComponents<AudioSource>()[0];
+		Assert.Equal(music.menuClips[0], source.clip);
+		Assert.True(source.isPlaying);
+
+		music.clips = Enumerable.Range(0, 5).Select(i => AudioClip.Create("Layer" + i, 44100, 1, 44100, false)).ToList();
+		typeof(MusicManager).GetField("menuStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(music, MusicManager.MenuStatus.None);
+		music.PlayClip = 0;
+		StandIn.RunFrames(1);
+		Data.heroStats.statsValues[(int)HeroStats.StatsNames.MaxCombo] = bestCombo;
+		GameMaster.gm.comboSystem.actualCombo = combo;
+		GameMaster.gm.comboSystem.actualTime = 1f;
+		StandIn.RunFrames(1);
+		Assert.Equal(music.clips[layer], source.clip);
+		Assert.True(source.isPlaying);
+	}
+
+	// The linear tutorial's map step: shown outside the tutorial world; holding ShowMap opens the
+	// room's blockades, hides the panel and moves on to the end of the linear tutorial, saved.
+	[Fact]
+	public void MapStepOpensTheBlockadesAndEndsTheLinearTutorial()
+	{
+		TutorialUI tutorial = null;
+		Start(r => {
+			tutorial = MenuRig.Go("Tutorial", r.ui, false).AddComponent<TutorialUI>();
+			GameObject canvas = MenuRig.Go("Canvas", tutorial.gameObject);
+			canvas.AddComponent<Animator>();
+			MenuRig.Go("TutorialInfo", canvas);
+			MenuRig.Go("Title", canvas).AddComponent<Text>();
+			MenuRig.Go("Text_01", MenuRig.Go("TextPanel_01", canvas)).AddComponent<Text>();
+			GameObject two = MenuRig.Go("TextPanel_02", canvas);
+			MenuRig.Go("Text_01", two).AddComponent<Text>();
+			MenuRig.Go("Text_02", two).AddComponent<Text>();
+			GameObject video = MenuRig.Go("Video", canvas);
+			video.AddComponent<RawImage>().texture = new MovieTexture();
+			video.AddComponent<MovieController>();
+			tutorial.doneAnimator = MenuRig.Go("Done", canvas).AddComponent<Animator>();
+		});
+		new GameObject("Comic_Text");
+		GameObject blockades = new GameObject("F2d_Blockades");
+		blockades.AddComponent<Ferr2D_Path>().pathVerts = new List<Vector2> { Vector2.zero, Vector2.up, new Vector2(1f, 1f) };
+		blockades.AddComponent<Ferr2DT_PathTerrain>();
+		BlockadeWall wall = new GameObject("Blockade").AddComponent<BlockadeWall>();
+		Animator wallAnimator = MenuRig.Go("Graphics", wall.gameObject).AddComponent<Animator>();
+		wall.hideParticles = StandIn.NewPrefab("Dust").AddComponent<ParticleSystem>();
+		Data.currentTutorialStep = TutorialUI.LinearTutorialStep.Map;
+		Data.sessionData.sessionTime = 10f;
+		tutorial.gameObject.SetActive(true);
+		StandIn.RunFrames(2);
+		Assert.True(tutorial.canvas.activeSelf);
+
+		Input.SetButton("ShowMap", true);
+		StandIn.RunFrames(1);
+		Assert.True(wallAnimator.GetBool("Hide"));
+		Assert.False(tutorial.doneAnimator.GetBool("Visible"));
+		Assert.Equal(TutorialUI.LinearTutorialStep.NumSteps, Data.currentTutorialStep);
+		Assert.Equal((int)TutorialUI.LinearTutorialStep.NumSteps, PlayerPrefs.GetInt("ContextualTutorialStep2"));
+	}
+
+	[Fact]
+	public void QuitFromTheMainPanelQuitsTheGame()
+	{
+		Start();
+		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		rig.mainPanel.buttons[5].GetComponent<Button>().onClick.Invoke();
+		StandIn.RunFrames(1);
+		Assert.True(Panel<QuitPanel>().gameObject.activeSelf);
+		Assert.False(rig.mainPanel.gameObject.activeSelf);
+
+		Panel<QuitPanel>().yesButton.onClick.Invoke();
+		Assert.True(StandIn.QuitRequested);
+	}
+
+	// The Back side button of the quit panel, on its first opening as on later ones.
+	[Fact]
+	public void BackSideButtonClosesTheQuitPanel()
+	{
+		Start();
+		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		for (int opening = 0; opening < 2; opening++)
+		{
+			rig.mainPanel.buttons[5].GetComponent<Button>().onClick.Invoke();
+			StandIn.RunFrames(1);
+			rig.buttons.LeftButtons[0].GetComponent<Button>().onClick.Invoke();
+			StandIn.RunFrames(1);
+			Assert.False(Panel<QuitPanel>().gameObject.activeSelf);
+			Assert.True(rig.mainPanel.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void ProbeRoom()
+	{
+		var log = new System.IO.StringWriter(); var o = Console.Out; Console.SetOut(log);
+		rig = MenuRig.Start(null, "CommonElements");
+		StandIn.RunFrames(120);
+		Console.SetOut(o);
+		Console.Error.WriteLine(log.ToString().Substring(0, Math.Min(6000, log.ToString().Length)));
+		Console.Error.WriteLine("DBG " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + " " + Camera.main.transform.position + " " + Data.sessionData.player.transform.position + " " + Camera.main.GetComponent<CameraController>().enabled);
+	}
+}

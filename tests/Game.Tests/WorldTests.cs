@@ -1,0 +1,337 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The generated world: pages, rooms and their entrances, page changes, the map and fast travel.
+// The start's own path (start/Program.cs, start/Scenes.cs) builds the persistent objects and enters
+// the first room; rooms here also hold their entrances and two persistent crates.
+public class WorldTests : StandInTest
+{
+	readonly TextWriter console = Console.Out;
+	readonly StringWriter log = new StringWriter();
+	World world;
+	PlatformerCharacter2D player;
+
+	public WorldTests()
+	{
+		Console.SetOut(log);
+	}
+
+	public override void Dispose()
+	{
+		Console.SetOut(console);
+		GameMaster.loadingAllLevels = true;
+		base.Dispose();
+	}
+
+	// ---- Builders ----------------------------------------------------------------------------------
+
+	// The start's room path ("--room"); with entrances, the rooms are registered before the start's
+	// empty ones and the persistent scenes get what the entrances, page change and map use.
+	void Start(bool entrances = false)
+	{
+		StandIn.Reset();
+		StandIn.PersistentDataPath = dataPath;
+		Scenes.ResetGameStatics();
+		foreach (LevelDescription description in World.ReadLevelDescriptions(out byte[] _))
+		{
+			LevelDescription room = description;
+			if (entrances) StandIn.RegisterScene(room.name, () => BuildRoom(room));
+		}
+		Scenes.RegisterAll();
+		StandIn.LoadFirstScene("CommonElements");
+		StandIn.RunFrames(1);
+		world = World.FindInstance();
+		player = GameData.FindInstance().sessionData.player;
+		if (entrances) AddSceneObjects();
+		StandIn.RunFrames(30);
+	}
+
+	static void BuildRoom(LevelDescription room)
+	{
+		Scenes.BuildRoom(room.name);
+		List<GameObject> lights = Enumerable.Range(0, 12).Select(i => StandIn.NewPrefab("EntranceLight_" + i)).ToList();
+		for (int i = 0; i < room.entrancesPositions.Count; i++)
+		{
+			GameObject go = new GameObject("LevelEntrance_" + room.entrancesDirections[i]);
+			go.transform.position = room.entrancesPositions[i];
+			LevelEntrance entrance = go.AddComponent<LevelEntrance>();
+			entrance.direction = room.entrancesDirections[i];
+			entrance.EntranceVerts = new List<int>();
+			entrance.EntranceBackgroundVerts = new List<int>();
+			// The wall that closes the passage.
+			GameObject wall = new GameObject("Wall");
+			wall.transform.SetParent(go.transform, false);
+			entrance.DisableIfActive = new List<GameObject> { wall };
+			entrance.DisableIfInactive = new List<GameObject>();
+			entrance.entranceLights = lights;
+		}
+		for (int id = 1; id <= 2; id++)
+		{
+			new GameObject("Crate_" + id).AddComponent<PersistentObject>().SceneUniqueObjectID = id;
+		}
+	}
+
+	void AddSceneObjects()
+	{
+		world.gameObject.name = "WorldManager";
+		List<GameObject> prefabs = PrefabReference.GetInstance().prefabs;
+		foreach (string name in new[] { "LevelEntrance_Light_NextPage_01", "LevelEntrance_Light_NextPage_02" })
+		{
+			prefabs.Add(StandIn.NewPrefab(name));
+		}
+		GameObject travel = StandIn.NewPrefab("FastTravel_Btn");
+		FastTravelButton travelButton = travel.AddComponent<FastTravelButton>();
+		travelButton.button = StandIn.NewPrefab("Button", travel.transform).AddComponent<Button>();
+		prefabs.Add(travel);
+		player.teleportParticleSystem = StandIn.NewPrefab("TeleportFx").AddComponent<ParticleSystem>();
+
+		WorldMap map = world.worldMap;
+		GameObject tutorial = Child(map.transform.parent.gameObject, "Tutorial_FastTravel");
+		tutorial.AddComponent<Text>();
+		tutorial.AddComponent<SmartLocalization.Editor.LocalizedText>();
+		GameObject usages = Child(map.transform.parent.gameObject, "TeleportUsages");
+		map.teleportUsages = Child(usages, "Count").AddComponent<Text>();
+		map.teleportTitleText = Child(usages, "Title").AddComponent<Text>();
+		map.teleportUsagesFieldText = Child(usages, "Field").AddComponent<Text>();
+
+		GameObject ui = GameObject.Find("UI");
+		GameMaster.gm.inGameUi = ui.GetComponentInChildren<InGameUI>();
+		// The page cutscene plays while the game is paused.
+		GameMaster.gm.inGameUi.openNextPageCutscene.AddComponent<DisableAfterAnimation>();
+		GameMaster.gm.inGameUi.openNextPageCutscene.GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+		Inactive(ui, "ShopUI").AddComponent<ShopUI>();
+		GameObject bossCutscene = Child(ui, "Cutscene_BossFight");
+		Child(bossCutscene, "Animation").AddComponent<Animator>();
+		bossCutscene.SetActive(false);
+		Inactive(ui, "ThankYou").AddComponent<ThankYouForPlayingPanel>();
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		return child;
+	}
+
+	static GameObject Inactive(GameObject parent, string name)
+	{
+		GameObject child = Child(parent, name);
+		child.SetActive(false);
+		return child;
+	}
+
+	// Generates the page again after drawing seed numbers, as a later page would.
+	void Generate(string initialLevel, int page, int seed)
+	{
+		for (int i = 0; i < seed; i++) UnityEngine.Random.Range(0, 1000);
+		typeof(World).Assembly.GetType("WorldGenerator").GetField("initialLevel").SetValue(null, initialLevel);
+		world.worldSubIndex = page;
+		world.CreateNewWorld();
+	}
+
+	IEnumerable<Level> Rooms()
+	{
+		return world.levelsGrid.Cast<Level>().Distinct();
+	}
+
+	LevelEntrance Entrance(LevelEntrance.Direction direction)
+	{
+		return CommonTools.FindObjectsOfTypeInScene<LevelEntrance>(false).First(e => e.direction == direction);
+	}
+
+	// The player runs out through the current room's open entrance on that side.
+	void Walk(LevelEntrance.Direction direction)
+	{
+		Vector3 outward = LevelEntrance.DirectionToVector(direction);
+		player.transform.position = Entrance(direction).transform.position + outward * 3f;
+		Input.SetAxis("Horizontal", outward.x);
+		StandIn.RunFrames(3);
+		Input.SetAxis("Horizontal", 0f);
+	}
+
+	// Every room is reached from the current one through open entrances; every open entrance that
+	// leads into the grid meets an open entrance of the neighbour, facing back.
+	void AssertConnected()
+	{
+		foreach (Level level in world.levelsGrid) Assert.NotNull(level);
+		HashSet<Level> reached = new HashSet<Level> { world.currentLevel };
+		Queue<Level> queue = new Queue<Level>(reached);
+		while (queue.Count > 0)
+		{
+			Level level = queue.Dequeue();
+			for (int k = 0; k < level.areEntrancesDisabled.Count; k++)
+			{
+				Level target = world.GetLevelFromGridPosition(level.GetEntranceTargetGridPosition(k));
+				if (level.areEntrancesDisabled[k] || target == null) continue;
+				Assert.True(level.FindMatchingEntrance(k, target, out Vector2 _), level.description.name + " entrance " + k);
+				if (reached.Add(target)) queue.Enqueue(target);
+			}
+		}
+		Assert.Equal(Rooms().Count(), reached.Count);
+	}
+
+	// ---- World generation --------------------------------------------------------------------------
+
+	[Theory]
+	[InlineData("W01_Room_11_00_01", 0)]
+	[InlineData("W01_Room_11_00_04", 2)]
+	[InlineData("W02_Room_11_00_02", 1)]
+	[InlineData("W02_Room_11_00_05", 2)]
+	public void GeneratedPageIsConnectedWithExitPackagesShopAndBosses(string start, int page)
+	{
+		Start();
+		for (int seed = 1; seed <= 3; seed++)
+		{
+			Generate(start, page, seed * 13);
+
+			Assert.Equal(new[] { 6, 4 }, new[] { world.worldWidth, world.worldHeight });
+			Assert.Equal(start.StartsWith("W02") ? 1 : 0, world.worldIndex);
+			Assert.Same(world.levelsGrid[0, 3], world.currentLevel);
+			Assert.Equal(start, world.currentLevel.description.name);
+			Assert.True(world.currentLevel.forceNoEnemies);
+			AssertConnected();
+			// The way on: the bottom-right room opens right, out of the grid; on the third page it
+			// is a room with the warning sign.
+			Level exit = world.levelsGrid[5, 0];
+			Assert.Contains(Enumerable.Range(0, exit.areEntrancesDisabled.Count),
+				k => !exit.areEntrancesDisabled[k] && exit.GetEntranceTargetGridPosition(k) == new Vector2(6.5f, 0.5f));
+			Assert.True(page != 2 || exit.description.hasWarningSign > 0);
+
+			List<Level> packages = Rooms().Where(l => l.hasPackage).ToList();
+			Assert.InRange(packages.Count, 3 + page, 4 + page);
+			Assert.All(packages, l => Assert.True(l.description.numPackages > 0 && l.description.bosses.Count == 0 && !l.forceNoEnemies));
+			Assert.Equal(page > 0 ? 1 : 0, Rooms().Count(l => l.hasShop));
+			Assert.All(Rooms().Where(l => l.hasShop), l => Assert.True(l.hasPackage));
+			List<Level> bosses = Rooms().Where(l => l.HasBoss).ToList();
+			Assert.Equal(page, bosses.Count);
+			Assert.All(bosses, l => Assert.Contains(l.chosenBoss, l.description.bosses));
+		}
+	}
+
+	[Fact]
+	public void TutorialPageIsFixedLineOfRoomsWithoutPackages()
+	{
+		Start();
+		Generate("W00_Room_01_02_01", 0, 0);
+
+		Assert.True(world.isTutorial);
+		Assert.True(GameData.FindInstance().wasTutorial);
+		Assert.Equal(new[] { 18, 1 }, new[] { world.worldWidth, world.worldHeight });
+		Assert.Equal("01 01 01 02 03 03 04 04 05 05 05 07 07 07 09 08 06 06".Split(' '),
+			Enumerable.Range(0, 18).Select(x => world.levelsGrid[x, 0].description.name.Substring(15)));
+		Assert.Same(world.levelsGrid[0, 0], world.currentLevel);
+		AssertConnected();
+		Assert.DoesNotContain(Rooms(), l => l.hasPackage || l.HasBoss);
+	}
+
+	// Main bosses 1 to 3 keep their wins and losses at 26 to 28: one never fought is chosen first,
+	// then one never beaten.
+	[Theory]
+	[InlineData(new[] { 26 }, new[] { 27 }, 3)]
+	[InlineData(new[] { 26, 28 }, new[] { 27, 28 }, 2)]
+	public void MainBossPageHoldsBossNotFoughtOrNotBeaten(int[] wins, int[] losses, int expected)
+	{
+		Start();
+		HeroStats stats = GameData.FindInstance().heroStats;
+		foreach (int i in wins) stats.winCount[i] = 1;
+		foreach (int i in losses) stats.lossCount[i] = 1;
+		Generate("W01_Room_11_00_01", 3, 0);
+
+		Assert.Equal(new[] { 2, 1 }, new[] { world.worldWidth, world.worldHeight });
+		Assert.Same(world.levelsGrid[0, 0], world.levelsGrid[1, 0]);
+		Assert.Same(world.levelsGrid[0, 0], world.currentLevel);
+		Assert.Equal("W01_Room_21_MainBoss_0" + expected + "_", world.currentLevel.description.name);
+		Assert.True(world.currentLevel.isMainBossLevel);
+		Assert.Equal("W01BossMain0" + expected, world.currentLevel.chosenBoss.ToString());
+		Assert.False(world.currentLevel.hasPackage);
+	}
+
+	// ---- Rooms and entrances ----------------------------------------------------------------------
+
+	[Fact]
+	public void WalkingOutOfRoomEntersNeighbourAtFacingEntrance()
+	{
+		Start(true);
+		Level first = world.currentLevel;
+		Level next = world.levelsGrid[1, 3];
+		int k = first.description.entrancesDirections.IndexOf(LevelEntrance.Direction.Right);
+		first.FindMatchingEntrance(k, next, out Vector2 facing);
+
+		Walk(LevelEntrance.Direction.Right);
+
+		Assert.Same(next, world.currentLevel);
+		Assert.Equal(next.description.name, GameMaster.gm.currentSceneName);
+		Assert.Equal(next.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(facing - next.position, (Vector2)player.transform.position);
+		Assert.True(next.wasVisited && first.canFastTravel);
+		Assert.Equal(1, first.numTimesWasLeft);
+		Assert.Equal(1, GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.LevelsVisited]);
+		Assert.DoesNotContain("Error", log.ToString());
+	}
+
+	[Fact]
+	public void EntrancesOpenOrCloseAsGenerated()
+	{
+		Start(true);
+		Level first = world.currentLevel;
+		// Each entrance of the room: a closed one shows its wall and loses its script.
+		foreach (LevelEntrance.Direction direction in first.description.entrancesDirections)
+		{
+			bool disabled = first.areEntrancesDisabled[first.description.entrancesDirections.IndexOf(direction)];
+			GameObject go = GameObject.Find("LevelEntrance_" + direction);
+			Assert.Equal(disabled, go.transform.Find("Wall").gameObject.activeSelf);
+			Assert.Equal(disabled, go.GetComponent<LevelEntrance>() == null);
+		}
+		// The way right is the only way on from the top-left corner but down.
+		Assert.Contains(false, first.areEntrancesDisabled);
+	}
+
+	[Fact]
+	public void PlayerStartsAtSpawnPointOfFirstRoom()
+	{
+		Start(true);
+		Assert.Equal(GameObject.Find("SpawnPoint_01").transform.position, player.transform.position);
+		Assert.True(world.placeAtClosestEntrance);
+	}
+
+	// What was destroyed in a room stays destroyed when the player comes back: the preloaded scene
+	// is kept, or (without preloading) the reloaded room gets its stored state back.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ComingBackKeepsDestroyedObjectsDestroyed(bool preload)
+	{
+		GameMaster.loadingAllLevels = preload;
+		Start(true);
+		UnityEngine.Object.DestroyImmediate(GameObject.Find("Crate_1"));
+
+		Walk(LevelEntrance.Direction.Right);
+		Walk(LevelEntrance.Direction.Left);
+
+		Assert.Same(world.levelsGrid[0, 3], world.currentLevel);
+		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		List<string> crates = CommonTools.FindObjectsOfTypeInScene<PersistentObject>(false).Select(c => c.name).ToList();
+		Assert.Equal(new[] { "Crate_2" }, crates);
+	}
+
+	[Fact]
+	public void Probe()
+	{
+		Start(true);
+		world.LoadLevel(world.levelsGrid[5, 0]);
+		StandIn.RunFrames(2);
+		console.WriteLine("cur " + world.currentLevel.description.name + " " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Walk(LevelEntrance.Direction.Right);
+		console.WriteLine("sub " + world.worldSubIndex + " ts " + Time.timeScale);
+		StandIn.RunFrames(200);
+		console.WriteLine("sub " + world.worldSubIndex + " ts " + Time.timeScale + " cur " + world.currentLevel.description.name + " " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		foreach (string line in log.ToString().Split('\n')) if (line.Contains("Unable") || line.Contains("rror") || line.Contains("xception") || line.Contains("Returning")) console.WriteLine(line);
+		int at = log.ToString().IndexOf("Exception"); if (at >= 0) console.WriteLine(log.ToString().Substring(at, 1200));
+	}
+}
