@@ -166,8 +166,8 @@ public class DamageableObjectEnemy : DamageableObjectBase, IOnChangeIsFrozen
   {
     // Check if it was killed with superpower
     if (GameData.FindInstance().sessionData.player.superPowers[0].isActive ||
-        damageInfo.weaponType == WeaponType.Drone ||
-        damageInfo.weaponType == WeaponType.Turret ||
+        lastDamageInfo.weaponType == WeaponType.Drone ||
+        lastDamageInfo.weaponType == WeaponType.Turret ||
         isFrozen && damageInfo.activeSuperPower == PlatformerCharacter2D.Powers.IceBlast)
     {
       // Drone and turret kills also count as superpower kills. Spawned enemies set the flag but

@@ -64,7 +64,7 @@ public class ExplodeOnPlayerContact : MonoBehaviour, IOnDestroy, IDisableOnFreez
                 }
                 timeToExplode -= Time.deltaTime;
             }
-            if (timeToExplode <= 0f)
+            if (timeToExplode <= 0f && !exploded)
             {
                 Explode();
             }

@@ -323,8 +323,8 @@ public class Explosion : MonoBehaviour, IOnDestroy
         // 5.
         overlapingCircleArray = Physics2D.OverlapCircleAll(explosive.position, radius + radius * 0.01f * GameData.FindInstance().sessionData.inventory.modifiers[15], collisionLayerMask);
 
-        // Modifier 14 raises damage by that percent, truncated; this changes only the local copy,
-        // while GetDamage below still returns the field.
+        // Modifier 14 raises damage by that percent, truncated, for this blast only (the field
+        // keeps its value).
         damage += (int)(damage * 0.01f * GameData.FindInstance().sessionData.inventory.modifiers[14]);
 
         foreach (Collider2D item in overlapingCircleArray)
@@ -387,7 +387,7 @@ public class Explosion : MonoBehaviour, IOnDestroy
 					} 
 				}
 
-                if (incendiary)
+                if (incendiary && hittableDamageableObject)
                 {
                     // Operator precedence makes this (not Bazooka) XOR (chance roll), OR Bazooka
                     // with modifier 80. Non-bazooka ignites unless the roll succeeds.
@@ -399,7 +399,7 @@ public class Explosion : MonoBehaviour, IOnDestroy
                     hittable.GetComponent<DamageableObjectEnemy>().RecalculateElementalTimers();
                 }
 
-                if (freezing)
+                if (freezing && hittableDamageableObject)
                 {
                     if (damageInfo.weaponType != WeaponType.Bazooka ^ (gameData.sessionData.inventory.modifiers[7] > 0 && UnityEngine.Random.Range(0, 100) < gameData.sessionData.inventory.modifiers[7] / 10)
                         || (damageInfo.weaponType == WeaponType.Bazooka && GameData.FindInstance().sessionData.inventory.modifiers[81] > 0))
@@ -419,7 +419,7 @@ public class Explosion : MonoBehaviour, IOnDestroy
 
                 // Damage factor is 1-(1-s)^2+0.2 capped at 1, e.g. s=0.5 gives 0.95, s=0 still
                 // gives 0.2, so edge targets take a fifth of damage.
-                float totalDamage = GetDamage() * Mathf.Min(1f,1f - (1 - explosiveStrength) * (1 - explosiveStrength) + 0.2f); // lekkie zwieksznie mozliwosci skakania
+                float totalDamage = damage * Mathf.Min(1f,1f - (1 - explosiveStrength) * (1 - explosiveStrength) + 0.2f); // lekkie zwieksznie mozliwosci skakania
 
                 if (directlyHitEnemy && hittableDamageableObject == directlyHitEnemy && doubleDamage)
                     totalDamage *= 2;

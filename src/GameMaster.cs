@@ -189,7 +189,7 @@ public class GameMaster : MonoBehaviour
         names.Add("Total time"); values.Add((int)GameData.FindInstance().totalGameTime);
         names.Add("Session time"); values.Add((int)GameData.FindInstance().sessionData.sessionTime);
         names.Add("Total deaths"); values.Add(GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.PlayerDeaths]);
-        names.Add("Total skill points used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent]);
+        names.Add("Total skill points used"); values.Add(GameData.FindInstance().heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent]);
         names.Add("Skill points used"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent]);
         names.Add("Ink items"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.InkItems]);
         names.Add("Levels visited"); values.Add(GameData.FindInstance().sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.LevelsVisited]);

@@ -91,8 +91,13 @@ public static class Program
 			for (int x = 0; x < world.worldWidth; x++)
 			{
 				Level level = world.levelsGrid[x, y];
-				row += (level == null ? "-" : level.description.name) + (level != null && level.hasShop ? "(shop)"
-					: level != null && level.hasPackage ? "(package)" : level != null && level.HasBoss ? "(" + level.chosenBoss + ")" : "") + " ";
+				if (level == null)
+				{
+					row += "- ";
+					continue;
+				}
+				row += level.description.name + (level.hasShop ? "(shop) " : level.hasPackage ? "(package) "
+					: level.HasBoss ? "(" + level.chosenBoss + ") " : " ");
 			}
 			Console.WriteLine(row);
 		}

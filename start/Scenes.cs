@@ -28,9 +28,7 @@ public static class Scenes
 		CommonElementsLoader.wasPersistentElementsLoaded = false;
 		SetStatic(typeof(CommonElementsLoader), "previouslyLoadedWorld", -1);
 		World.additiveElementsLoaded = false;
-		Type generator = typeof(World).Assembly.GetType("WorldGenerator");
-		SetStatic(generator, "initialLevel", null);
-		SetStatic(generator, "isFirstGeneration", false);
+		SetStatic(typeof(World).Assembly.GetType("WorldGenerator"), "initialLevel", null);
 		CameraController.cameraDistance = CameraController.baseCameraDistance;
 	}
 

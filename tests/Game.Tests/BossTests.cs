@@ -594,7 +594,7 @@ public class BossTests : StandInTest
 		b.AddComponent<PolyNavAgent>();
 		Gun(b, "Gun");
 		var head = Add<Animator>(b, "Head");
-		var boss = (BossStateMachine)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(kind).Invoke(b, null);
+		var boss = Machine(b, kind);
 		Set(boss, "headAnimator", head);
 		if (boss is BossSpider01StateMachine s1) {
 			s1.damageCollider = Add<CheckPlayerTrigger>(b, "Body");
@@ -604,7 +604,7 @@ public class BossTests : StandInTest
 			s3.headFirearm = Gun(head.gameObject);
 			s3.handFirearms = new List<Firearm> { Gun(b, "HandL"), Gun(b, "HandR") };
 		}
-		Fitted(boss, DamageSource.BossSpider01, 100);
+		Fitted(boss, SourceOf(kind), 100);
 		var seen = FightToDeath(boss, 8f);
 		Assert.Superset(new HashSet<string> { "StateInactive", first, second }, seen);
 		AssertNoErrors();
@@ -620,10 +620,10 @@ public class BossTests : StandInTest
 		var minion = new GameObject("Minion");
 		var minionHp = Damageable(minion, DamageSource.Sundew03, 10, minion.AddComponent<Animator>());
 		var b = Child(bossRoot, "Boss").gameObject;
-		var boss = (BossStateMachine)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(kind).Invoke(b, null);
+		var boss = Machine(b, kind);
 		Set(boss, "headFirearm", Gun(b, "Head"));
 		Set(boss, "seedsFirearm", Gun(b, "Seeds"));
-		Fitted(boss, DamageSource.BossSundew01, 100);
+		Fitted(boss, SourceOf(kind), 100);
 		var seen = FightToDeath(boss, 8f);
 		Assert.Superset(new HashSet<string> { "StateInactive", "StateShooting", "StateShooting2" }, seen);
 		StandIn.RunFrames(10);
@@ -631,6 +631,13 @@ public class BossTests : StandInTest
 		Assert.False(minion);
 		AssertNoErrors();
 	}
+
+	static BossStateMachine Machine(GameObject b, Type kind)
+	{
+		return (BossStateMachine)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(kind).Invoke(b, null);
+	}
+
+	static DamageSource SourceOf(Type kind) { return (DamageSource)Enum.Parse(typeof(DamageSource), kind.Name.Replace("StateMachine", "")); }
 
 	// The rest of a boss prefab around its machine: collider, animator, damage side, and its ink
 	// drop (a custom drop of nothing, so no bubbles are made).
@@ -684,12 +691,14 @@ public class BossTests : StandInTest
 	static void CloseCutscene(MainBossUI w)
 	{
 		StandIn.RunFrames(2);
+		Assert.NotNull(GameObject.Find("PlayerPuppet"));   // the player's still copy beside the story
 		Input.SetButton("Submit", true);
 		StandIn.RunFrames(1);
 		Input.SetButton("Submit", false);
 		Assert.Equal(0f, Time.timeScale);
 		w.GetComponent<Animator>().Play("Hidden");
 		StandIn.RunFrames(2);
+		Assert.Null(GameObject.Find("PlayerPuppet"));
 	}
 
 	// The main bosses: the cutscene intro, their attack cycle (and W01BossMain01's shield, 02's

@@ -115,6 +115,7 @@ public class CombatTests : StandInTest
 
 		enemyPrefab = Prefab("Enemy");
 		enemyPrefab.tag = "Enemy";
+		enemyPrefab.layer = LayerMask.NameToLayer("Enemy");
 		enemyPrefab.AddComponent<Rigidbody2D>().isKinematic = true;
 		enemyPrefab.AddComponent<BoxCollider2D>();
 		DamageableObjectEnemy en = enemyPrefab.AddComponent<DamageableObjectEnemy>();
@@ -292,6 +293,7 @@ public class CombatTests : StandInTest
 		Assert.Equal(12f, shots[0].GetComponent<Rigidbody2D>().velocity.x, 3);
 		Assert.Equal(16f, shots[0].GetComponent<Rigidbody2D>().velocity.y, 3);
 		Assert.Equal(2, gun.actualClipSize);
+		Assert.True(GameObject.FindWithTag("MainCamera").GetComponent<CameraShake>().Shaking);
 	}
 
 	[Theory]
@@ -464,6 +466,20 @@ public class CombatTests : StandInTest
 	}
 
 	[Fact]
+	public void AnEnemyShotHurtsThePlayerAndBreaksTheCombo()
+	{
+		StartRoom();
+		combo.AddHit(new DamageInfo());
+		Ammo spit = Shot(0, a => { a.damageInfo.source = DamageSource.Spider; a.hitDamage = 15; });
+		Hit(spit, player);
+		StandIn.RunFrames(1);
+		Assert.False(spit);
+		Assert.Equal(85, session.playerData.Health);
+		Assert.Equal(0, combo.actualCombo);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.ComboBreakDamage));
+	}
+
+	[Fact]
 	public void ARicochetingShotBouncesOffAWallAndSpawnsItsFragments()
 	{
 		StartRoom();
@@ -547,6 +563,34 @@ public class CombatTests : StandInTest
 		Assert.Equal(3, Count<Collectible>());
 	}
 
+	[Fact]
+	public void AKillByADroneShotCountsAsASuperPowerKill()
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1, 10);
+		Hit(Shot(0, a => a.damageInfo.weaponType = WeaponType.Drone), enemy);
+		Assert.True(enemy.killedWithSuperPower);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.SuperPowerKills));
+	}
+
+	[Theory]
+	[InlineData(true, 0.5f)]
+	[InlineData(false, 0f)]
+	public void AHitPushesTheEnemyBackUnlessThatWouldTakeItOffALedge(bool ground, float push)
+	{
+		StartRoom();
+		DamageableObjectEnemy enemy = Enemy(1);
+		enemy.isImmovable = false;
+		if (ground) {
+			GameObject floor = Obj("Floor");
+			floor.transform.position = new Vector3(X, -1, 0);
+			Add<BoxCollider2D>(floor).size = new Vector2(20, 1);
+		}
+		StandIn.RunFrames(1);
+		Hit(Shot(), enemy);
+		Assert.Equal(X + 1 + push, enemy.transform.position.x, 3);
+	}
+
 	// ---- 4. explosions and grenades ----
 
 	[Fact]
@@ -564,6 +608,23 @@ public class CombatTests : StandInTest
 		Assert.Equal(100, far.Health);
 		Assert.Equal(1, Stat(HeroStats.StatsNames.GrenadesUsed));
 		NoErrors();
+	}
+
+	[Fact]
+	public void AnIncendiaryGrenadeThrownBesideAnEnemyBurnsItAndSparesThePlayer()
+	{
+		StartRoom();
+		Explosion fire = grenadePrefab.GetComponent<Explosion>();
+		fire.incendiary = true;
+		fire.burningDamage = 5;
+		fire.burningDuration = 2;
+		DamageableObjectEnemy near = Enemy(0);
+		near.transform.position = weapon.firePoint.position + new Vector3(1.5f, 0, 0);
+		Input.SetButton("SuperPower2", true);
+		StandIn.RunFrames(40);
+		NoErrors();
+		Assert.True(near.Health < 100);
+		Assert.True(near.isBurning);
 	}
 
 	Explosion Blast(float x, Action<Explosion> setup = null)
@@ -586,6 +647,17 @@ public class CombatTests : StandInTest
 		Assert.Equal(50, centre.Health);
 		// 50 * (1 - 0.75^2 + 0.2)
 		Assert.Equal(69, edge.Health);
+	}
+
+	[Fact]
+	public void TheExplosionDamageModifierRaisesTheDamageByItsPercent()
+	{
+		StartRoom();
+		inventory.modifiers[14] = 50;
+		DamageableObjectEnemy centre = Enemy(20);
+		StandIn.RunFrames(1);
+		Blast(20);
+		Assert.Equal(25, centre.Health);
 	}
 
 	[Fact]
@@ -775,6 +847,17 @@ public class CombatTests : StandInTest
 		}
 		Assert.Equal(total, sum);
 		Assert.Equal(total, Stat(HeroStats.StatsNames.CurrentInk));
+	}
+
+	[Fact]
+	public void WithTheModifierEveryKillAlsoDropsAHealthOrbOfThatSize()
+	{
+		StartRoom();
+		inventory.modifiers[(int)Inventory.Modifier.ExtraHealthOnKill] = 6;
+		DamageableObjectEnemy enemy = Enemy(1, 10);
+		Hit(Shot(), enemy);
+		Collectible orb = Array.Find(UnityEngine.Object.FindObjectsOfType<Collectible>(), c => c.isHealer);
+		Assert.Equal(6, orb.bonusHealth);
 	}
 
 	[Fact]

@@ -358,7 +358,8 @@ public class HazardTests : StandInTest
 		var bomb = new GameObject("Bomb");
 		bomb.AddComponent<Rigidbody2D>();
 		var body = bomb.AddComponent<DamageableObjectBase>();
-		body.enabled = false;   // its Start (health bar, effects) is the damage job's
+		// Its Start (health bar, effects), the combo and the death sound belong to other jobs: off here.
+		body.enabled = false;
 		Set(body, "comboSystem", GameMaster.gm.comboSystem);
 		GameMaster.gm.comboSystem.comboDisabled = true;
 		body.fxOnDeath = StandIn.NewPrefab("Boom").AddComponent<ParticleSystem>();
@@ -379,7 +380,7 @@ public class HazardTests : StandInTest
 		Assert.Equal(0, arena.HitsTaken());
 		StandIn.RunFrames(15);
 
-		Assert.True(body.isDead, arena.Log + arena.HitsTaken());
+		Assert.True(body.isDead);
 		Assert.Equal(1, arena.HitsTaken());
 		StandIn.RunFrames(30);
 		Assert.False(bomb);

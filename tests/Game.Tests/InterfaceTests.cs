@@ -5,9 +5,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
-// The start's scenes with the menu panels a UI scene holds: the main menu started from "MainMenu".
+// The start's scenes (a standalone build) with what the UI scene's prefabs hold beyond them: side
+// buttons, the main panel's references, quit, controls and stats-sharing panels, sounds and shakes.
 public class MenuRig
 {
 	public MainMenu menu;
@@ -139,7 +139,7 @@ public class InterfaceTests : StandInTest
 		set => DevTools.GetField("isPlayerImmortal").SetValue(null, value);
 	}
 
-	void Start(Action<MenuRig> extra = null) { rig = MenuRig.Start(extra); }
+	void Start(Action<MenuRig> extra = null, string first = "MainMenu") { rig = MenuRig.Start(extra, first); }
 
 	[Fact]
 	public void FirstStartAsksForStatsSharingThenShowsTheMainPanel()
@@ -407,14 +407,86 @@ public class InterfaceTests : StandInTest
 		}
 	}
 
-	[Fact]
-	public void ProbeRoom()
+	// In a room (the start's "CommonElements" path) the camera follows the player's camera point
+	// but keeps its view inside the room's camera borders: 35 x 27 units, 1.5 units inset, widened
+	// 2 units to the left by this room's borders, half a 16:9 view of size 5 wide (8.89).
+	[Theory]
+	[InlineData(-50f, 8.39f)]
+	[InlineData(17.5f, 17.5f)]
+	[InlineData(50f, 24.61f)]
+	public void CameraFollowsThePlayerWithinTheRoom(float playerX, float cameraX)
 	{
-		var log = new System.IO.StringWriter(); var o = Console.Out; Console.SetOut(log);
-		rig = MenuRig.Start(null, "CommonElements");
-		StandIn.RunFrames(120);
-		Console.SetOut(o);
-		Console.Error.WriteLine(log.ToString().Substring(0, Math.Min(6000, log.ToString().Length)));
-		Console.Error.WriteLine("DBG " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + " " + Camera.main.transform.position + " " + Data.sessionData.player.transform.position + " " + Camera.main.GetComponent<CameraController>().enabled);
+		Start(null, "CommonElements");
+		StandIn.RunFrames(10);
+		Assert.Equal("W01_Room_11_00_02", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Camera.main.GetComponent<CameraController>().Smoothing = new Vector2(4f, 4f);
+		GameOptions.FindInstance().isUsingPad = true;
+		Data.sessionData.player.transform.position = new Vector3(playerX, 2f, 0f);
+		StandIn.RunFrames(240);
+		Assert.Equal(cameraX, Camera.main.transform.position.x, 1);
+		Assert.Equal(6.2f, Camera.main.transform.position.y, 2);
+	}
+
+	// A new game on a fresh save (PlayGamePanel's comic pick calls StartNewGame) starts in the
+	// tutorial's first room; the marker nearest to where the player entered takes the player.
+	[Fact]
+	public void TutorialRoomPlacesThePlayerAtTheNearestMarker()
+	{
+		const string room = "W00_Room_01_02_01";
+		Tutorial near = null;
+		StandIn.RegisterScene(room, () => {
+			Scenes.BuildRoom(room);
+			near = new GameObject("TutorialNear").AddComponent<Tutorial>();
+			near.transform.position = new Vector3(4f, 3f, 0f);
+			new GameObject("TutorialFar").AddComponent<Tutorial>().transform.position = new Vector3(60f, 3f, 0f);
+		});
+		Start(r => MenuRig.Go("Shop", r.ui, false).AddComponent<ShopUI>());
+		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		GameplayTools.StartNewGame(0);
+		StandIn.RunFrames(5);
+		Assert.True(World.FindInstance().isTutorial);
+		Assert.Equal(near.transform.position, Data.sessionData.player.transform.position);
+	}
+
+	// The player's comic cloud: its text shown in the cloud beside the speaker, gone after its
+	// display time when it removes itself.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ComicCloudShowsItsTextAndRemovesItself(bool autoDestroy)
+	{
+		Start(r => {
+			GameObject prefab = StandIn.NewPrefab("TextCloud");
+			prefab.AddComponent<TextCloud>();
+			StandIn.NewPrefab("Text", prefab.transform).AddComponent<Text>();
+			UnityEngine.Object.FindObjectsOfType<PrefabReference>().First().prefabs.Add(prefab);
+		});
+		Transform mouth = MenuRig.Go("CloudPoint", Data.sessionData.player.gameObject).transform;
+		GameObject cloud = GameplayTools.DisplayComicCloud("Ouch!", mouth, autoDestroy);
+		Assert.Equal("Ouch!", cloud.GetComponentInChildren<Text>().text);
+		Assert.Equal(Data.sessionData.player.transform, cloud.transform.parent);
+		StandIn.RunFrames(170);
+		Assert.True(cloud);
+		StandIn.RunFrames(20);
+		Assert.Equal(!autoDestroy, (bool)cloud);
+	}
+
+	// The crosshair's ammo bar shows the clip left of the player's gun, red with a warning below 30%.
+	[Theory]
+	[InlineData(2, true)]
+	[InlineData(8, false)]
+	public void CrosshairAmmoBarShowsTheClipLeft(int ammo, bool low)
+	{
+		Start(null, "CommonElements");
+		StandIn.RunFrames(10);
+		Firearm gun = Data.sessionData.player.GetComponent<PlayerWeaponController>().firearm;
+		Crosshair crosshair = Data.sessionData.player.crosshair;
+		gun.gunClipSize = 10;
+		gun.actualClipSize = ammo;
+		StandIn.RunFrames(1);
+		Image bar = crosshair.transform.Find("UICanvas/AmmoBar").GetComponent<Image>();
+		Assert.Equal(ammo / 10f, bar.fillAmount, 4);
+		Assert.Equal(low ? Color.red : crosshair.ammoBarColor, bar.color);
+		Assert.Equal(low, crosshair.transform.Find("Crosshair_AmmoBar_Warning").gameObject.activeSelf);
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Level looks: the variant choices a room makes as Level generates it, and the effects spawned
@@ -146,5 +147,28 @@ public class LooksTests : StandInTest
 		Assert.Equal(facing, gib.transform.localScale.x);
 		Assert.Equal(facing, Mathf.Sign(gib.velocity.x));
 		Assert.True(gib.velocity.y > 0f);
+	}
+
+	// A comic image of the current, next or remaining world (of three), set when its panel shows.
+	[Theory]
+	[InlineData(ChooseUIImageByWorld.Origin.Actual, 1, 1)]
+	[InlineData(ChooseUIImageByWorld.Origin.Next, 1, 2)]
+	[InlineData(ChooseUIImageByWorld.Origin.Next, 2, 0)]
+	[InlineData(ChooseUIImageByWorld.Origin.Last, 0, 2)]
+	[InlineData(ChooseUIImageByWorld.Origin.Last, 1, 0)]
+	public void ComicImageFollowsTheWorld(ChooseUIImageByWorld.Origin origin, int worldIndex, int shown)
+	{
+		Start();
+		world.worldIndex = worldIndex;
+		GameObject panel = new GameObject("Panel");
+		panel.SetActive(false);
+		Image image = MenuRig.Go("Comic", panel).AddComponent<Image>();
+		ChooseUIImageByWorld chooser = image.gameObject.AddComponent<ChooseUIImageByWorld>();
+		chooser.comicOrigin = origin;
+		List<Sprite> sprites = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
+		chooser.possibleImages = sprites.Select(sprite => new ChooseUIImageByWorld.ByWorldSpritesList { sprites = new List<Sprite> { sprite } }).ToList();
+
+		panel.SetActive(true);
+		Assert.Same(sprites[shown], image.sprite);
 	}
 }

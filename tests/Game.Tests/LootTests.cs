@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -11,6 +16,57 @@ public class LootTests : StandInTest
 {
 	PlayerRig rig;
 	GameData Data => rig.gameData;
+	Reports reports;
+
+	public override void Dispose()
+	{
+		reports?.Dispose();
+		base.Dispose();
+	}
+
+	// The analytics server (GameMaster.analyticsAddress): the decoded reports the game posts.
+	sealed class Reports : IDisposable
+	{
+		readonly HttpListener listener = new HttpListener();
+		readonly List<string> posted = new List<string>();
+		public readonly string Address;
+
+		public Reports()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			listener.Prefixes.Add(Address);
+			listener.Start();
+			Task.Run(() => {
+				try {
+					while (true) {
+						HttpListenerContext c = listener.GetContext();
+						using (StreamReader r = new StreamReader(c.Request.InputStream)) lock (posted) posted.Add(WebUtility.UrlDecode(r.ReadToEnd()));
+						c.Response.Close();
+					}
+				} catch (Exception) { }
+			});
+		}
+
+		public string WaitFor(string eventName)
+		{
+			for (int i = 0; i < 200; i++) {
+				lock (posted) { string found = posted.Find(p => p.Contains("eventname=" + eventName)); if (found != null) return found; }
+				Thread.Sleep(25);
+			}
+			return null;
+		}
+
+		public void Dispose() { listener.Close(); }
+	}
+
+	void Listen()
+	{
+		reports = new Reports();
+		rig.gm.analyticsAddress = reports.Address;
+	}
 
 	static GameObject Go(string name, Transform parent, bool active = true)
 	{
@@ -191,6 +247,35 @@ public class LootTests : StandInTest
 		rig.AssertNoErrors();
 	}
 
+	// A gun rolls its damage from its own up to 1.2 times (world 1) and replaces the player's gun.
+	[Fact]
+	public void LootPackageGunGetsRandomStatsAndReplacesTheGun()
+	{
+		LootRig(PuppetParts);
+		GameObject prefab = rig.player.defaultFirearm[1];
+		prefab.GetComponent<ItemInfo>().worldAssignment = 0;
+		prefab.GetComponent<Firearm>().damage = 20;
+		prefab.GetComponent<Firearm>().reloadTime = 1f;
+		Firearm old = rig.player.GetComponent<PlayerWeaponController>().firearm;
+		PackageUI ui = PackageScreen();
+		Package package = NewPackage(prefab);
+		StandIn.RunFrames(2);
+		for (int i = 0; i < 5; i++) {
+			Firearm rolled = package.ChooseItem().GetComponent<Firearm>();
+			Assert.InRange(rolled.damage, 20, 23);
+			Assert.InRange(rolled.reloadTime, 1f, 1.2f);
+			UnityEngine.Object.Destroy(rolled.gameObject);
+		}
+		Open(package);
+		Firearm gun = package.instantiated.GetComponent<Firearm>();
+		ui.doAccept();
+		StandIn.RunFrames(1);
+		Assert.Same(gun, rig.player.GetComponent<PlayerWeaponController>().firearm);
+		Assert.False(old);
+		Assert.True(gun.transform.Find("Gun_01").GetComponent<SpriteRenderer>().enabled);
+		rig.AssertNoErrors();
+	}
+
 	// The item the rule forbids is never rolled; the allowed helmet always is.
 	[Theory]
 	[InlineData("duplicate")]
@@ -227,8 +312,10 @@ public class LootTests : StandInTest
 		Package package = NewPackage(Item("Helmet", ItemInfo.ItemType.Helmet, ink: 52));
 		StandIn.RunFrames(2);
 		Open(package);
+		Listen();
 		GameObject item = package.instantiated;
 		ui.doChooseInk();
+		Assert.Contains("parameters=Item name;Helmet;Item value;20", reports.WaitFor("ItemAbsorbed"));
 		Assert.Equal(20, package.packageValue);
 		Assert.Equal(20, Data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.CurrentInk]);
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Collectible>().Length);
@@ -262,6 +349,46 @@ public class LootTests : StandInTest
 		StandIn.RunFrames(1);
 		Assert.False(worn);
 		Assert.Equal(armor, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.Armor]);
+		rig.AssertNoErrors();
+	}
+
+	// A boss room's package after a flawless victory: two legendary items to choose from; taking
+	// one opens the room's blockades.
+	[Fact]
+	public void GoldenPackageOffersLegendariesAndOpensTheBlockades()
+	{
+		LootRig();
+		rig.world.currentLevel.description.bosses.Add(DamageSource.Saw);
+		PrefabReference.GetInstance().prefabs.Add(StandIn.NewPrefab("Package_Show"));
+		GameObject screen = Go("GoldenPackageUI", rig.uiRoot.transform, false);
+		GoldenPackageUI ui = screen.AddComponent<GoldenPackageUI>();
+		ui.itemsInterfacePictures = new[] { Icon("Item0", screen.transform), Icon("Item1", screen.transform) };
+		ui.var1Description = Panel("Var1", Go("Desc1", screen.transform).transform).gameObject;
+		Transform desc2 = Go("Desc2", screen.transform).transform;
+		ui.var2Description_1 = Panel("Var2a", desc2).gameObject; ui.var2Description_2 = Panel("Var2b", desc2).gameObject;
+		ui.titleText = Add<Text>("Title", screen.transform);
+		ui.acceptButton = TextButton("Accept", screen.transform); ui.absorbButton = TextButton("Absorb", screen.transform);
+		Ferr2D_Path blockade = Add<Ferr2D_Path>("F2d_Blockades", null);
+		blockade.ignoredCollisionVerts.Add(new Vector2(1f, 1f));
+		BlockadeWall wall = Add<Animator>("Wall", null).gameObject.AddComponent<BlockadeWall>();
+		wall.hideParticles = StandIn.NewPrefab("Dust").AddComponent<ParticleSystem>();
+		Package package = NewPackage(Item("Plain", ItemInfo.ItemType.Helmet), Item("L1", ItemInfo.ItemType.Helmet, rarity: ItemInfo.ItemRarity.Legendary), Item("L2", ItemInfo.ItemType.Body, rarity: ItemInfo.ItemRarity.Legendary));
+		package.flawlessVictory = true;
+		package.blockadeWalls = new List<BlockadeWall> { wall };
+		StandIn.RunFrames(2);
+		Assert.True(package.isGolden);
+		Open(package);
+		Assert.True(ui.gameObject.activeSelf);
+		var offered = ui.itemsInPackage.ConvertAll(i => i.GetComponent<ItemInfo>().nameOfItem);
+		offered.Sort();
+		Assert.Equal(new List<string> { "L1", "L2" }, offered);
+		ui.ShowDesription(1);
+		GameObject chosen = ui.itemsInPackage[1];
+		ui.doAccept();
+		Assert.Contains(chosen.GetComponent<InventoryItem>(), Data.sessionData.inventory.inventoryItems);
+		Assert.Empty(blockade.ignoredCollisionVerts);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Dust(Clone)");
+		Assert.Equal(1f, Time.timeScale);
 		rig.AssertNoErrors();
 	}
 
@@ -501,7 +628,11 @@ public class LootTests : StandInTest
 		LootRig(PuppetParts);
 		Data.ink = 350;
 		Session.statsValues[(int)HeroStats.StatsNames.EnemiesKilled] = 12;
+		Data.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] = 10;
+		Session.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] = 2;
+		Listen();
 		GameOverPanel panel = Die();
+		Assert.Contains("Total skill points used;10;Skill points used;2;", reports.WaitFor("PlayerDied"));
 		Assert.True(panel.gameObject.activeSelf);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal(1, Data.heroStats.statsValues[(int)HeroStats.StatsNames.PlayerDeaths]);
@@ -586,11 +717,21 @@ public class LootTests : StandInTest
 		p.toggleGroup = go.AddComponent<ToggleGroup>();
 		p.pages = new List<GameObject>();
 		p.toggleTabs = new List<Toggle>();
-		for (int i = 0; i < 4; i++) { p.pages.Add(Go("Page" + i, go.transform)); p.toggleTabs.Add(Add<Toggle>("Tab" + i, go.transform)); }
+		for (int i = 0; i < 4; i++) {
+			p.pages.Add(Go("Page" + i, go.transform));
+			Toggle tab = Add<Toggle>("Tab" + i, go.transform);
+			tab.group = p.toggleGroup;
+			// The inspector's call on every change of the tab: activePage(its index).
+			int page = i;
+			tab.onValueChanged.AddListener(on => p.activePage(page));
+			p.toggleTabs.Add(tab);
+		}
 		p.stats = Go("Stats", go.transform);
 		p.inventoryItemIcons = new List<ItemIcon> { Icon("Pack0", go.transform), Icon("Pack1", go.transform) };
 		p.backpackItemInfo = Panel("PackInfo", go.transform);
 		p.challengesListGrid = Go("Grid", go.transform);
+		p.challengesListButtonPrefab = StandIn.NewPrefab("ChallengeButton");
+		p.challengesListButtonPrefab.AddComponent<ChallengeListButton>();
 		p.challengeListButtonsList = new List<ChallengeListButton>();
 		p.arrowL = Go("L", go.transform); p.arrowR = Go("R", go.transform);
 		return p;
@@ -623,6 +764,26 @@ public class LootTests : StandInTest
 		Assert.False(panel.toggleTabs[0].isOn);
 		panel.ShowBackpackItemInfo(0);
 		Assert.Equal("Coin", panel.backpackItemInfo.name.text);
+		rig.AssertNoErrors();
+	}
+
+	// The challenge page lists the challenges open to complete and those completed in this run.
+	// (Its buttons fill their texts in Start from the live main menu, which this rig does not run.)
+	[Fact]
+	public void StatsPanelChallengePageListsOpenAndJustCompletedChallenges()
+	{
+		LootRig(PuppetParts);
+		List<GameData.Challenge> all = Data.challenges;
+		all[1].isUnlocked = true;
+		all[2].isUnlocked = all[2].isCompleted = all[2].hadBeenCompletedThisSession = true;
+		all[3].isUnlocked = all[3].isCompleted = true;
+		StatsPanel panel = StatsScreen();
+		panel.gameObject.SetActive(true);
+		Assert.True(panel.stats.activeSelf);
+		panel.ChangePage(true);
+		Assert.True(panel.pages[3].activeSelf);
+		Assert.False(panel.stats.activeSelf);
+		Assert.Equal(new List<string> { "KillSundews", "KillBosses" }, panel.challengeListButtonsList.ConvertAll(b => b.relatedChallenge.name));
 		rig.AssertNoErrors();
 	}
 
@@ -795,7 +956,9 @@ public class LootTests : StandInTest
 		SkillRig();
 		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]));
 		Data.actualSkillPointCounter = 5;
+		Listen();
 		Press(ui, Crit, 0);
+		Assert.Contains("parameters=Skill name;CriticalChance;Skill value;1;Upgrade cost;1", reports.WaitFor("SkillUpgraded"));
 		Press(ui, Crit, 0);
 		Assert.Equal(2, Param(Crit).value);
 		Assert.Equal(1, Data.actualSkillPointCounter);

@@ -26,6 +26,7 @@ public class WorldTests : StandInTest
 	{
 		Console.SetOut(console);
 		GameMaster.loadingAllLevels = true;
+		Scenes.ResetGameStatics();
 		base.Dispose();
 	}
 
@@ -38,10 +39,12 @@ public class WorldTests : StandInTest
 		StandIn.Reset();
 		StandIn.PersistentDataPath = dataPath;
 		Scenes.ResetGameStatics();
-		foreach (LevelDescription description in World.ReadLevelDescriptions(out byte[] _))
+		if (entrances)
 		{
-			LevelDescription room = description;
-			if (entrances) StandIn.RegisterScene(room.name, () => BuildRoom(room));
+			foreach (LevelDescription room in World.ReadLevelDescriptions(out byte[] _))
+			{
+				StandIn.RegisterScene(room.name, () => BuildRoom(room));
+			}
 		}
 		Scenes.RegisterAll();
 		StandIn.LoadFirstScene("CommonElements");
@@ -52,7 +55,10 @@ public class WorldTests : StandInTest
 		StandIn.RunFrames(30);
 	}
 
-	static void BuildRoom(LevelDescription room)
+	// Rooms also hold a spot with two variants, the second holding a package.
+	bool packageSpots;
+
+	void BuildRoom(LevelDescription room)
 	{
 		Scenes.BuildRoom(room.name);
 		List<GameObject> lights = Enumerable.Range(0, 12).Select(i => StandIn.NewPrefab("EntranceLight_" + i)).ToList();
@@ -71,6 +77,15 @@ public class WorldTests : StandInTest
 			entrance.DisableIfInactive = new List<GameObject>();
 			entrance.entranceLights = lights;
 		}
+		if (packageSpots)
+		{
+			GameObject spot = new GameObject("PackageSpot");
+			spot.AddComponent<PersistentObject>().SceneUniqueObjectID = 3;
+			ChooseVariant variant = spot.AddComponent<ChooseVariant>();
+			variant.variants = new List<GameObject> { Inactive(spot, "Empty"), Inactive(spot, "WithPackage") };
+			Child(variant.variants[1], "Package").AddComponent<Package>();
+		}
+		if (room.name.StartsWith("W01_Room_21_MainBoss")) new GameObject("W01_Background_FERR_01");
 		for (int id = 1; id <= 2; id++)
 		{
 			new GameObject("Crate_" + id).AddComponent<PersistentObject>().SceneUniqueObjectID = id;
@@ -321,17 +336,224 @@ public class WorldTests : StandInTest
 	}
 
 	[Fact]
-	public void Probe()
+	public void RoomWithShopGetsItsPackageSpotAsShop()
+	{
+		packageSpots = true;
+		Start(true);
+		Level next = world.levelsGrid[1, 3];
+		next.hasPackage = next.hasShop = true;
+		Walk(LevelEntrance.Direction.Right);
+
+		Package package = CommonTools.FindObjectOfTypeInScene<Package>();
+		Assert.Equal("WithPackage", package.transform.parent.name);
+		Assert.True(package.isShop);
+		Assert.False(GameObject.Find("PackageSpot").transform.Find("Empty").gameObject.activeSelf);
+	}
+
+	// ---- Page end and next page or world ----------------------------------------------------------
+
+	// On the shipped path GameMaster.Awake starts the online requests; GameData's level costs are
+	// inspector data.
+	void StartForPageEnd()
 	{
 		Start(true);
+		new OnlineRequestsModule();
+		GameData.FindInstance().heroLevelCostList = new List<int> { 100, 200, 300 };
+	}
+
+	// The player stands in the page's bottom-right room and walks out through its right exit.
+	void LeavePage(int page, int worldIndex = 0)
+	{
+		world.worldSubIndex = page;
 		world.LoadLevel(world.levelsGrid[5, 0]);
 		StandIn.RunFrames(2);
-		console.WriteLine("cur " + world.currentLevel.description.name + " " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		world.worldIndex = worldIndex;
 		Walk(LevelEntrance.Direction.Right);
-		console.WriteLine("sub " + world.worldSubIndex + " ts " + Time.timeScale);
-		StandIn.RunFrames(200);
-		console.WriteLine("sub " + world.worldSubIndex + " ts " + Time.timeScale + " cur " + world.currentLevel.description.name + " " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		foreach (string line in log.ToString().Split('\n')) if (line.Contains("Unable") || line.Contains("rror") || line.Contains("xception") || line.Contains("Returning")) console.WriteLine(line);
-		int at = log.ToString().IndexOf("Exception"); if (at >= 0) console.WriteLine(log.ToString().Substring(at, 1200));
+	}
+
+	bool Achieved(GameData.AchievementName name)
+	{
+		return GameData.FindInstance().achievements[(int)name].conditionMet;
+	}
+
+	[Fact]
+	public void LeavingPageThroughExitOpensNextPage()
+	{
+		StartForPageEnd();
+		SessionData session = GameData.FindInstance().sessionData;
+		Level[,] oldGrid = world.levelsGrid;
+		player.teleportUsagesCounter = 0;
+
+		LeavePage(0);
+		GameObject cutscene = GameMaster.gm.inGameUi.openNextPageCutscene;
+		Assert.Equal(1, world.worldSubIndex);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(cutscene.activeSelf);
+		// The cutscene's animation (its default state) runs to its end, on unscaled time; a second
+		// later the closing part unpauses the game.
+		cutscene.GetComponent<Animator>().Play("Open");
+		StandIn.RunFrames(150);
+
+		Assert.NotSame(oldGrid, world.levelsGrid);
+		Assert.StartsWith("W01_Room_11_00_0", world.currentLevel.description.name);
+		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Single(Rooms(), l => l.hasShop);
+		Assert.Single(Rooms(), l => l.HasBoss);
+		Assert.Equal(GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.Teleport].value, player.teleportUsagesCounter);
+		Assert.Equal(1, session.heroStats.statsValues[(int)HeroStats.StatsNames.Stories]);
+		Assert.True(GameObject.Find("UI").transform.GetComponentInHierarchy<ShopUI>().needsNewItems);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(cutscene.activeSelf);
+	}
+
+	// A page done without damage at full health in under 30 seconds earns the page achievements.
+	[Theory]
+	[InlineData(0, 0, 10f, true, true, true)]
+	[InlineData(0, 1, 40f, true, false, false)]
+	[InlineData(5, 1, 10f, false, false, false)]
+	public void PageAchievementsFollowDamageAndTime(int damageTaken, int timesDamaged, float seconds, bool perfectionist, bool survivor, bool speedrunner)
+	{
+		StartForPageEnd();
+		GameData data = GameData.FindInstance();
+		data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageTaken] = damageTaken;
+		data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.GotDamagedCounter] = timesDamaged;
+		data.sessionData.pageStartTime = data.totalGameTime - seconds;
+		world.worldSubIndex = 1;
+
+		world.GoToNextWorld();
+
+		Assert.Equal(perfectionist, Achieved(GameData.AchievementName.CivPerfectionist));
+		Assert.Equal(survivor, Achieved(GameData.AchievementName.SoleSurvivor));
+		Assert.Equal(survivor && perfectionist, Achieved(GameData.AchievementName.SoleSurvivorII));
+		Assert.Equal(speedrunner, Achieved(GameData.AchievementName.Speedrunner));
+		Assert.Equal(0, data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.GotDamagedCounter]);
+	}
+
+	[Fact]
+	public void LastPageOfFirstWorldLeadsToMainBossPage()
+	{
+		StartForPageEnd();
+		LeavePage(2);
+		StandIn.RunFrames(2);
+
+		Assert.Equal(3, world.worldSubIndex);
+		Assert.True(world.currentLevel.isMainBossLevel);
+		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.True(GameObject.Find("UI").transform.Find("Cutscene_BossFight").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void LastPageOfSecondWorldEndsRunInMainMenu()
+	{
+		StartForPageEnd();
+		LeavePage(2, 1);
+		StandIn.RunFrames(2);
+
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Null(world.levelsGrid);
+		Assert.True(UIRoot.Get.GetComponentInChildren<ThankYouForPlayingPanel>(true).gameObject.activeSelf);
+		Assert.True(UIRoot.Get.GetComponentInChildren<MainMenu>(true).gameObject.activeSelf);
+	}
+
+	// ---- Map and fast travel ------------------------------------------------------------------------
+
+	Transform MapGroup(string name)
+	{
+		return world.worldMap.transform.Find(name);
+	}
+
+	[Fact]
+	public void MapDrawsTilesPassagesAndIconsOfGeneratedPage()
+	{
+		Start();
+		Generate("W01_Room_11_00_01", 2, 0);
+		StandIn.RunFrames(1);
+
+		Assert.Equal(24, MapGroup("Tiles").childCount);
+		int passages = Rooms().Sum(l => Enumerable.Range(0, l.areEntrancesDisabled.Count).Count(k => !l.areEntrancesDisabled[k]
+			&& (l.description.entrancesDirections[k] == LevelEntrance.Direction.Right || l.description.entrancesDirections[k] == LevelEntrance.Direction.Up)));
+		Assert.Equal(passages, MapGroup("Entrances").childCount);
+		Transform packages = world.worldMap.packagesGroup.transform;
+		Assert.Equal(Rooms().Count(l => l.hasPackage), packages.childCount);
+		Assert.Single(packages.Cast<Transform>(), t => t.name.StartsWith("Icon_Shop"));
+		Assert.Equal(Rooms().Count(l => l.description.bosses.Count > 0), world.worldMap.bossesGroup.transform.childCount);
+		// The icons show once their room was visited, or all of them when the map is revealed.
+		Assert.DoesNotContain(packages.Cast<Transform>(), t => t.gameObject.activeSelf);
+		world.worldMap.RevealMap();
+		Assert.All(packages.Cast<Transform>().Concat(world.worldMap.bossesGroup.transform.Cast<Transform>()), t => Assert.True(t.gameObject.activeSelf));
+	}
+
+	[Fact]
+	public void MapMarksVisitedRoomsAndFollowsPlayer()
+	{
+		Start(true);
+		Walk(LevelEntrance.Direction.Right);
+		WorldMap map = world.worldMap;
+		Image Tile(int x, int y) => MapGroup("Tiles").Cast<Transform>().Select(t => t.GetComponent<Image>())
+			.First(i => i.transform.localPosition == new Vector3(64 * x, 64 * y));
+
+		Assert.Same(map.mapTilesFilled[9], Tile(0, 3).overrideSprite);
+		Assert.Same(map.mapTilesFilled[9], Tile(1, 3).overrideSprite);
+		Assert.Same(map.mapTiles[Tile(2, 3).GetComponent<MapTile>().imageIndex], Tile(2, 3).overrideSprite);
+		// The passage walked through is open and has no arrow, both its rooms being visited.
+		Image passage = MapGroup("Entrances").Cast<Transform>().Select(t => t.GetComponent<Image>())
+			.First(i => i.transform.localPosition == new Vector3(64, 64 * 3.5f));
+		Assert.Equal(map.openEntrancesColors[0], passage.color);
+		Assert.False(passage.transform.GetChild(0).gameObject.activeSelf);
+
+		Input.SetButton("ShowMap", true);
+		StandIn.RunFrames(2);
+		Assert.True(map.canvas.enabled);
+		Vector2 icon = map.transform.Find("Player(Clone)").GetComponent<RectTransform>().anchoredPosition;
+		Assert.InRange(icon.x, 64f, 128f);
+		Assert.InRange(icon.y, 192f, 256f);
+		Input.SetButton("ShowMap", false);
+		StandIn.RunFrames(1);
+		Assert.False(map.canvas.enabled);
+	}
+
+	[Fact]
+	public void FastTravelSpendsChargeAndLoadsChosenRoom()
+	{
+		Start(true);
+		Level first = world.currentLevel;
+		Walk(LevelEntrance.Direction.Right);
+		player.teleportUsagesCounter = 2;
+
+		Input.SetButton("ShowMap", true);
+		StandIn.RunFrames(1);
+		Input.SetButton("SuperPower2", true);
+		StandIn.RunFrames(1);
+		Input.SetButton("SuperPower2", false);
+		StandIn.RunFrames(1);
+		// The passage walked through takes the player back to the room it came from.
+		FastTravelButton back = UnityEngine.Object.FindObjectsOfType<FastTravelButton>()
+			.First(b => b.transform.parent.localPosition == new Vector3(64, 64 * 3.5f));
+		Assert.Equal(LevelEntrance.Direction.Left, back.direction);
+		EventSystem.current.SetSelectedGameObject(back.button.gameObject);
+		Input.SetButton("SuperPower2", true);
+		StandIn.RunFrames(2);
+
+		Assert.Same(first, world.currentLevel);
+		Assert.Equal(first.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(1, player.teleportUsagesCounter);
+		// At the entrance of that passage, set down on the ground.
+		Assert.Equal(Entrance(LevelEntrance.Direction.Right).transform.position.x, player.transform.position.x);
+		Assert.False(world.worldMap.canvas.enabled);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<FastTravelButton>());
+	}
+
+	[Fact]
+	public void DevModeRevealMapShowsEverythingAndGivesCharges()
+	{
+		Start();
+		Generate("W01_Room_11_00_01", 1, 0);
+		StandIn.RunFrames(1);
+		world.worldMap.DevModeRevealMap();
+
+		Assert.Equal(999, player.teleportUsagesCounter);
+		Assert.All(world.worldMap.packagesGroup.transform.Cast<Transform>(), t => Assert.True(t.gameObject.activeSelf));
+		// Passages not yet opened take the page's closed colour (the way out of the page excepted).
+		Assert.All(MapGroup("Entrances").Cast<Transform>().Where(t => t.localPosition.x < 64 * 6), t => Assert.Equal(world.worldMap.closedEntrancesColors[1], t.GetComponent<Image>().color));
 	}
 }
