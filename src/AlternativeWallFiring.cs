@@ -37,7 +37,7 @@ public class AlternativeWallFiring : ShootingStateMachine
         // bounce point and the player blocks the shot.
         int layers = 1 << 0 | 1 << LayerMask.NameToLayer("Player");    // walls + player
 
-        var hitPoint = CommonTools.RaycastFromTo(firearm.firePoint.position, direction, 1);
+        var hitPoint = CommonTools.RaycastFromTo(firearm.firePoint.position, CommonTools.ToVector2(firearm.firePoint.position) + direction, 1);
 
         // The shot is used only if the player is the first thing hit from the wall point.
         var got_hit = CommonTools.RaycastFromTo(hitPoint.point, GameData.FindInstance().sessionData.player.playerCenter.position, layers);
@@ -147,12 +147,12 @@ public class AlternativeWallFiring : ShootingStateMachine
         {
             base.Update();
 
-            machine.FirearmRotation(machine.wallShootingDirection, machine.firearmRotationSpeed);
+            machine.FirearmRotation(CommonTools.ToVector2(machine.secondFirePoint.position) + machine.wallShootingDirection, machine.firearmRotationSpeed);
 
             // Fires once, only after the firearm has fully turned to the target rotation.
             if (machine.targetRotation == machine.firearm.transform.rotation && !hasAlreadyShot)
             {
-                machine.SetShootingDirection(machine.wallShootingDirection);
+                machine.SetShootingDirection((Vector3)machine.wallShootingDirection);
                 Shoot();
                 hasAlreadyShot = true;
             }
