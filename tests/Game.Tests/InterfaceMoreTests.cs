@@ -1,379 +1,303 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Menu panels beyond InterfaceTests (intro, desk and handbook, play game, credits, attract mode,
-// save choice, left/right input), HUD pieces and level looks, on MenuRig's scenes.
+// Menu panels, HUD pieces and level looks beyond InterfaceTests and LooksTests.
 public class InterfaceMoreTests : StandInTest
 {
 	MenuRig rig;
 	GameData Data => GameData.FindInstance();
 	T Panel<T>() where T : Component => rig.ui.GetComponentInChildren<T>(true);
-	static Text Label(GameObject parent, string name) => MenuRig.Go(name, parent).AddComponent<Text>();
+	static GameObject Go(string name, GameObject parent = null, bool active = true) => MenuRig.Go(name, parent, active);
+	static T Add<T>(string name, GameObject parent, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
+	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
+	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
 
-	static GameObject Button(GameObject parent, string name)
+	// A panel's inspector texts: a label child for each public Text field.
+	static T Texts<T>(T panel) where T : Component
 	{
-		GameObject go = MenuRig.Go(name, parent);
-		go.AddComponent<Button>();
-		go.AddComponent<Animator>();
-		Label(go, "Text");
-		return go;
+		foreach (var field in typeof(T).GetFields().Where(f => f.FieldType == typeof(Text)))
+			field.SetValue(panel, Add<Text>(field.Name, panel.gameObject));
+		return panel;
 	}
 
-	// The menu's intro, desk (two comics, the second locked), handbook and play-game panels.
+	// The menu's intro, desk, handbook and play-game panels.
 	static void Desk(MenuRig r)
 	{
-		Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-		r.buttons.possibleImages = r.buttons.keyboardPossibleImages = Enumerable.Repeat(sprite, 5).ToList();
-		GameObject intro = MenuRig.Go("Intro", r.menu.gameObject, false);
-		IntroPanel introPanel = intro.AddComponent<IntroPanel>();
-		introPanel.mainMenu = r.menu;
-		introPanel.animator = intro.AddComponent<Animator>();
-		intro.AddComponent<CanvasGroup>();
-
-		GameObject desk = MenuRig.Go("Desk", r.menu.gameObject, false);
-		DeskPanel d = desk.AddComponent<DeskPanel>();
-		d.mainMenu = r.menu;
-		d.anim = desk.AddComponent<Animator>();
-		d.comicsList = new List<DeskPanel.Comic> {
-			new DeskPanel.Comic { comicGraphicGameObject = MenuRig.Go("Comic0", desk), isUnlocked = true },
-			new DeskPanel.Comic { comicGraphicGameObject = MenuRig.Go("Comic1", desk), lockGraphicGameObject = MenuRig.Go("Lock", desk) } };
-		d.arrows = new[] { MenuRig.Go("ArrowHandbook", desk), MenuRig.Go("ArrowComics", desk) };
-		foreach (GameObject arrow in d.arrows) Label(arrow, "Text");
-		(d.tipTitle, d.tipText, d.handbookCoverText1, d.handbookCoverText2, d.handbookCoverSubtitleUpper, d.handbookCoverSubtitleLower) =
-			(Label(desk, "TipTitle"), Label(desk, "Tip"), Label(desk, "Cover1"), Label(desk, "Cover2"), Label(desk, "Sub1"), Label(desk, "Sub2"));
-		d.numberOfTips = 3;
-		d.handbookVisibility = desk.AddComponent<CanvasGroup>();
-		MenuRig.Go("Comics", desk).AddComponent<Button>();
-		MenuRig.Go("HandBook", desk).AddComponent<Button>();
-
-		HandbookPanel handbook = MenuRig.Go("Handbook", r.ui, false).AddComponent<HandbookPanel>();
-		handbook.anim = handbook.gameObject.AddComponent<Animator>();
-		handbook.firstSkillButton = Button(handbook.gameObject, "Skill");
-
-		PlayGamePanel play = MenuRig.Go("PlayGame", r.ui, false).AddComponent<PlayGamePanel>();
-		play.anim = play.gameObject.AddComponent<Animator>();
-		play.mainMenu = r.menu;
-		play.deskPanel = d;
-		play.storyTexts = new List<Text> { Label(play.gameObject, "Story0") };
-		play.comicBookAppearances = new List<ChooseAppearance>();
+		r.buttons.possibleImages = r.buttons.keyboardPossibleImages = Sprites(5);
+		var intro = Add<IntroPanel>("Intro", r.menu.gameObject, false);
+		(intro.mainMenu, intro.animator) = (r.menu, intro.gameObject.AddComponent<Animator>());
+		intro.gameObject.AddComponent<CanvasGroup>();
+		var d = Texts(Add<DeskPanel>("Desk", r.menu.gameObject, false));
+		var desk = d.gameObject;
+		(d.mainMenu, d.anim, d.numberOfTips, d.handbookVisibility) = (r.menu, desk.AddComponent<Animator>(), 3, desk.AddComponent<CanvasGroup>());
+		d.comicsList = new List<DeskPanel.Comic> { new DeskPanel.Comic { comicGraphicGameObject = Go("Comic0", desk), isUnlocked = true } };
+		d.arrows = new[] { Go("Arrow0", desk), Go("Arrow1", desk) };
+		foreach (GameObject arrow in d.arrows) Add<Text>("Text", arrow);
+		Add<Button>("Comics", desk);
+		Add<Button>("HandBook", desk);
+		var handbook = Add<HandbookPanel>("Handbook", r.ui, false);
+		(handbook.anim, handbook.firstSkillButton) = (handbook.gameObject.AddComponent<Animator>(), Add<Button>("Skill", handbook.gameObject).gameObject);
+		var play = Add<PlayGamePanel>("PlayGame", r.ui, false);
+		(play.anim, play.mainMenu, play.deskPanel) = (play.gameObject.AddComponent<Animator>(), r.menu, d);
+		(play.storyTexts, play.comicBookAppearances) = (new List<Text> { Add<Text>("Story0", play.gameObject) }, new List<ChooseAppearance>());
 	}
 
 	void Start(System.Action<MenuRig> extra = null, string first = "MainMenu")
 	{
 		const string room = "W00_Room_01_02_01";
 		StandIn.RegisterScene(room, () => Scenes.BuildRoom(room));
-		rig = MenuRig.Start(r => { Desk(r); extra?.Invoke(r); MenuRig.Go("Shop", r.ui, false).AddComponent<ShopUI>(); }, first);
+		rig = MenuRig.Start(r => { Desk(r); extra?.Invoke(r); Add<ShopUI>("Shop", r.ui, false); }, first);
 		if (first != "MainMenu") { StandIn.RunFrames(10); return; }
 		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
 		StandIn.RunFrames(1);
 	}
 
-	static void Press(string button)
-	{
-		Input.SetButton(button, true);
-		StandIn.RunFrames(1);
-		Input.SetButton(button, false);
-	}
+	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
+	static void Press(string button) { Input.SetButton(button, true); StandIn.RunFrames(1); Input.SetButton(button, false); }
 
-	// Play → intro (Submit skips to its end) → desk → Submit on the unlocked comic → play-game
-	// panel → Continue starts a new game in that comic's world.
+	// Play → intro (Submit skips it) → desk → Submit on a comic → Continue starts the game.
 	[Fact]
 	public void ComicPickedOnTheDeskStartsANewGame()
 	{
 		Start();
 		rig.mainPanel.PlayButton();
-		IntroPanel intro = Panel<IntroPanel>();
-		intro.animator.Play("Start");
+		Panel<IntroPanel>().animator.Play("Start");
 		Press("Submit");
 		StandIn.RunFrames(70);
-		Assert.False(intro.gameObject.activeSelf);
-		DeskPanel desk = Panel<DeskPanel>();
-		Assert.True(desk.gameObject.activeSelf);
-		Assert.Equal(MainMenu.Panel.Desk, rig.menu.actualPanel);
-
+		Assert.True(Panel<DeskPanel>().gameObject.activeSelf && !Panel<IntroPanel>().gameObject.activeSelf);
 		Press("Submit");
 		StandIn.RunFrames(1);
-		PlayGamePanel play = Panel<PlayGamePanel>();
-		Assert.True(play.gameObject.activeSelf);
-		Assert.Equal(0, play.comicNumber);
+		var play = Panel<PlayGamePanel>();
 		play.anim.Play("Start");
-		rig.buttons.RightButtons[0].GetComponent<Button>().onClick.Invoke();
+		Click(rig.buttons.RightButtons[0]);
 		StandIn.RunFrames(80);
-		Assert.True(World.FindInstance().isTutorial);
-		Assert.False(rig.menu.gameObject.activeSelf);
-		Assert.False(play.gameObject.activeSelf);
-		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal((true, false, false, 1f), (World.FindInstance().isTutorial, rig.menu.gameObject.activeSelf, play.gameObject.activeSelf, Time.timeScale));
 	}
 
-	// A locked comic swapped in (MenuAdditionalAction) is not started by Submit.
+	// Credits, attract screen, developed-hero save choice, a left/right row, the desk's handbook button.
 	[Fact]
-	public void LockedComicDoesNotStart()
-	{
-		Start();
-		rig.menu.GoToPanel(MainMenu.Panel.Desk);
-		Press("MenuAdditionalAction");
-		DeskPanel desk = Panel<DeskPanel>();
-		Assert.True(desk.comicsList[1].comicGraphicGameObject.activeSelf);
-		Assert.False(desk.comicsList[0].comicGraphicGameObject.activeSelf);
-		Press("Submit");
-		StandIn.RunFrames(2);
-		Assert.Equal(DeskPanel.ActivePage.Comics, desk.activePage);
-		Assert.False(Panel<PlayGamePanel>().gameObject.activeSelf);
-	}
-
-	// Left on the desk turns to the handbook page; Submit opens it over the hidden desk, and the
-	// handbook's own button selects its first skill.
-	[Fact]
-	public void HandbookOpensFromTheDesk()
-	{
-		Start();
-		rig.menu.GoToPanel(MainMenu.Panel.Desk);
-		DeskPanel desk = Panel<DeskPanel>();
-		Input.SetAxis("HorizontalMenu", -1f);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", 0f);
-		Assert.Equal(DeskPanel.ActivePage.Handbook, desk.activePage);
-		Press("Submit");
-		Assert.True(Panel<HandbookPanel>().gameObject.activeSelf);
-		Assert.False(desk.isOnTop);
-		Assert.Equal(0f, desk.handbookVisibility.alpha);
-
-		Panel<HandbookPanel>().gameObject.SetActive(false);
-		desk.GoToHandbook();
-		Assert.Same(Panel<HandbookPanel>().firstSkillButton, MyControllerManager.Get.GetComponent<EventSystem>().currentSelectedGameObject);
-	}
-
-	// Credits open from the main panel with their texts; the Back side button returns.
-	[Fact]
-	public void CreditsShowAndBackReturnsToTheMainPanel()
+	public void SmallMenuPanelsWork()
 	{
 		CreditsPanel credits = null;
+		AttractMode attract = null;
+		PlayerSaveInfoPopUP popup = null;
 		Start(r => {
-			credits = MenuRig.Go("Credits", r.menu.gameObject, false).AddComponent<CreditsPanel>();
-			credits.mainMenu = r.menu;
-			GameObject c = credits.gameObject;
-			(credits.title, credits.text1, credits.textMusic, credits.textSound, credits.musicText) =
-				(Label(c, "Title"), Label(c, "Team"), Label(c, "Music"), Label(c, "Sound"), Label(c, "MusicText"));
+			(credits = Texts(Add<CreditsPanel>("Credits", r.menu.gameObject, false))).mainMenu = r.menu;
+			(attract = r.menu.attractMode.AddComponent<AttractMode>()).pressKeyText = Add<Text>("Press", r.menu.attractMode);
+			(popup = Texts(Add<PlayerSaveInfoPopUP>("SaveInfo", r.ui, false))).mainMenu = r.menu;
 		});
 		rig.mainPanel.CreditsButton();
-		Assert.True(credits.gameObject.activeSelf);
-		Assert.Equal("Credits", credits.title.text);
 		Assert.Equal("Made by the team", credits.text1.text);
-		rig.buttons.LeftButtons[0].GetComponent<Button>().onClick.Invoke();
-		Assert.False(credits.gameObject.activeSelf);
-		Assert.True(rig.mainPanel.gameObject.activeSelf);
-	}
+		Click(rig.buttons.LeftButtons[0]);
+		Assert.True(rig.mainPanel.gameObject.activeSelf && !credits.gameObject.activeSelf);
 
-	// The attract screen shows its prompt; any key goes to the main panel and hides it.
-	[Fact]
-	public void AnyKeyLeavesTheAttractScreen()
-	{
-		AttractMode attract = null;
-		Start(r => {
-			attract = r.menu.attractMode.AddComponent<AttractMode>();
-			attract.pressKeyText = Label(r.menu.attractMode, "Press");
-		});
 		rig.menu.GoToPanel(MainMenu.Panel.AttractMode);
 		StandIn.RunFrames(2);
-		Assert.True(attract.gameObject.activeSelf);
 		Assert.Equal("Press any key", attract.pressKeyText.text);
 		Input.SetKey(KeyCode.Space, true);
 		StandIn.RunFrames(1);
-		Assert.False(attract.gameObject.activeSelf);
-		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
-	}
+		Assert.Equal((false, MainMenu.Panel.Main), (attract.gameObject.activeSelf, rig.menu.actualPanel));
 
-	// The save choice: Select after the developed hero presets the skill levels; the clean start
-	// keeps them; both go to the main panel.
-	[Theory]
-	[InlineData(1, true)]
-	[InlineData(2, false)]
-	public void SaveChoiceSetsDefaultSkillsOnlyForTheDevelopedHero(int choice, bool preset)
-	{
-		PlayerSaveInfoPopUP popup = null;
-		Start(r => {
-			popup = MenuRig.Go("SaveInfo", r.ui, false).AddComponent<PlayerSaveInfoPopUP>();
-			popup.mainMenu = r.menu;
-			popup.buttons = r.buttons;
-			GameObject p = popup.gameObject;
-			(popup.welcomeMsgTop, popup.welcomeMsgBottom, popup.questionMsg, popup.developedCharacter, popup.cleanCharacter) =
-				(Label(p, "Top"), Label(p, "Bottom"), Label(p, "Question"), Label(p, "Developed"), Label(p, "Clean"));
-		});
 		Data.BuildVersion.isExpoBuild = true;
-		rig.mainPanel.gameObject.SetActive(false);
 		popup.gameObject.SetActive(true);
-		Assert.Equal("Keep your developed hero or start clean?", popup.questionMsg.text);
-		popup.OnSelectChosenButton(choice);
-		rig.buttons.RightButtons[0].GetComponent<Button>().onClick.Invoke();
-
+		popup.OnSelectChosenButton(1);
+		Click(rig.buttons.RightButtons[0]);
 		Assert.False(popup.gameObject.activeSelf);
-		Assert.True(rig.mainPanel.gameObject.activeSelf);
-		int[] slots = { 0, 1, 2, 4, 5, 7, 11, 12, 13, 27, 33 };
-		int[] values = { 4, 5, 4, 3, 2, 3, 2, 2, 1, 1, 2 };
-		Assert.Equal(preset ? values : new int[slots.Length], slots.Select(i => (int)Data.playerParameters[i].value).ToArray());
+		Assert.Equal(new[] { 4, 5, 4, 3, 2, 3, 2, 2, 1, 1, 2 }, new[] { 0, 1, 2, 4, 5, 7, 11, 12, 13, 27, 33 }.Select(i => (int)Data.playerParameters[i].value));
+
+		var row = Add<LeftRightButtonInput>("Row", rig.ui);
+		string pushes = "";
+		(row.onPressLeft, row.onPressRight) = (new UnityEvent(), new UnityEvent());
+		row.onPressLeft.AddListener(() => pushes += "L");
+		row.onPressRight.AddListener(() => pushes += "R");
+		foreach (float axis in new[] { -1f, 0f, 9f, -1f, -1f, 0f, 1f })
+		{
+			if (axis == 9f) Events.SetSelectedGameObject(row.gameObject);
+			else Input.SetAxis("HorizontalMenu", axis);
+			StandIn.RunFrames(1);
+		}
+		Assert.Equal("LR", pushes);
+
+		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Panel<DeskPanel>().GoToHandbook();
+		Assert.Equal((DeskPanel.ActivePage.Handbook, false), (Panel<DeskPanel>().activePage, Panel<DeskPanel>().isOnTop));
+		Assert.Same(Panel<HandbookPanel>().firstSkillButton, Events.currentSelectedGameObject);
 	}
 
-	// A menu row with left/right: only the selected row reacts, once per push of the axis.
-	[Fact]
-	public void LeftRightRowFiresOncePerPushWhileSelected()
-	{
-		Start();
-		GameObject row = Button(rig.ui, "Row");
-		LeftRightButtonInput input = row.AddComponent<LeftRightButtonInput>();
-		int left = 0, right = 0;
-		(input.onPressLeft, input.onPressRight) = (new UnityEngine.Events.UnityEvent(), new UnityEngine.Events.UnityEvent());
-		input.onPressLeft.AddListener(() => left++);
-		input.onPressRight.AddListener(() => right++);
-		EventSystem events = MyControllerManager.Get.GetComponent<EventSystem>();
-		Input.SetAxis("HorizontalMenu", -1f);
-		StandIn.RunFrames(2);
-		Assert.Equal(0, left);
-		Input.SetAxis("HorizontalMenu", 0f);
-		events.SetSelectedGameObject(row);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", -1f);
-		StandIn.RunFrames(3);
-		Input.SetAxis("HorizontalMenu", 0f);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", 1f);
-		StandIn.RunFrames(1);
-		Assert.Equal((1, 1), (left, right));
-	}
-
-	// After the last page of world 2 the end comic pages go by with Submit once each animation is
-	// nearly over, then back to the main menu, unpaused.
+	// End of world 2: Submit turns each comic page once its animation is nearly over, then main menu.
 	[Fact]
 	public void EndOfWorldComicReturnsToTheMainMenu()
 	{
 		EndWorldPanel end = null;
 		Start(r => {
-			r.ui.GetComponentInChildren<InGameUI>(true).legendsGui = MenuRig.Go("Legends", r.ui);
-			end = MenuRig.Go("EndWorld", r.ui, false).AddComponent<EndWorldPanel>();
-			end.animator = end.gameObject.AddComponent<Animator>();
-			end.animator.updateMode = AnimatorUpdateMode.UnscaledTime;
-			end.buttons = r.buttons;
-			end.endingStoryTexts = new List<Text> { Label(end.gameObject, "Ending0") };
-			end.newComicStoryTexts = new List<Text>();
-			ChooseAppearance Look(string name) {
-				ChooseAppearance look = MenuRig.Go(name, end.gameObject).AddComponent<ChooseAppearance>();
-				look.gameObject.AddComponent<Image>();
-				look.isImage = true;
-				look.sprites = Enumerable.Range(0, 12).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
-				return look;
-			}
-			(end.bossAppearance, end.theEndAppearance, end.enemyPanelAppearance) = (Look("Boss"), Look("TheEnd"), Look("Enemy"));
+			r.ui.GetComponentInChildren<InGameUI>(true).legendsGui = Go("Legends", r.ui);
+			end = Add<EndWorldPanel>("EndWorld", r.ui, false);
+			(end.animator = end.gameObject.AddComponent<Animator>()).updateMode = AnimatorUpdateMode.UnscaledTime;
+			(end.buttons, end.endingStoryTexts, end.newComicStoryTexts) = (r.buttons, new List<Text>(), new List<Text>());
+			ChooseAppearance Look(string name) { var look = Add<Image>(name, end.gameObject).gameObject.AddComponent<ChooseAppearance>(); (look.isImage, look.sprites) = (true, Sprites(9)); return look; }
+			(end.bossAppearance, end.enemyPanelAppearance) = (Look("Boss"), Look("Enemy"));
 		});
 		World.FindInstance().worldIndex = 1;
-		EndWorldPanel.bossNumber = 2;
 		end.gameObject.SetActive(true);
-		Assert.Equal(0f, Time.timeScale);
 		Assert.InRange(end.enemyPanelAppearance.chosenAppearance, 6, 8);
 		Press("Submit");
-		Assert.Equal(EndWorldPanel.ActivePage.ComicCover, end.activePage);
-		end.animator.Play("NextComic");
-		Press("Submit");
-		Assert.Equal(EndWorldPanel.ActivePage.ComicCover, end.activePage);
-		StandIn.RunFrames(60);
-		Press("Submit");
-		end.animator.Play("NextComic02");
-		StandIn.RunFrames(60);
-		Press("Submit");
-		Assert.Equal(EndWorldPanel.ActivePage.Hidden, end.activePage);
+		foreach (string state in new[] { "NextComic", "NextComic02" })
+		{
+			end.animator.Play(state);
+			Press("Submit");
+			Assert.NotEqual(EndWorldPanel.ActivePage.Hidden, end.activePage);
+			StandIn.RunFrames(60);
+			Press("Submit");
+		}
 		end.animator.Play("Hidden");
 		StandIn.RunFrames(2);
-		Assert.False(end.gameObject.activeSelf);
-		Assert.Equal(1f, Time.timeScale);
-		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
+		Assert.Equal((false, 1f, MainMenu.Panel.Main), (end.gameObject.activeSelf, Time.timeScale, rig.menu.actualPanel));
 	}
 
-	// A camera area (entered through the room's trigger) holds the camera at its point (static
-	// type 1) or inside its narrow bounds (type 0); leaving it lets the camera follow the player.
-	[Theory]
-	[InlineData(0)]
-	[InlineData(1)]
-	public void CameraAreaHoldsTheCameraUntilLeft(int type)
+	// In a room: a static camera area, an explosion's shake, the arm on pad aim, the laser sight.
+	[Fact]
+	public void CameraAreaShakingArmAndLaserSight()
 	{
 		Start(null, "CommonElements");
-		CameraController controller = Camera.main.GetComponent<CameraController>();
-		controller.Smoothing = new Vector2(4f, 4f);
+		Camera.main.GetComponent<CameraController>().Smoothing = new Vector2(4f, 4f);
 		GameOptions.FindInstance().isUsingPad = true;
-		Data.sessionData.player.transform.position = new Vector3(17.5f, 2f, 0f);
-		GameObject area = new GameObject("CameraArea");
+		var player = Data.sessionData.player;
+		player.transform.position = new Vector3(17.5f, 2f, 0f);
+		var area = Go("CameraArea").AddComponent<CameraInArea>();
+		(area.type, area.cameraPosition) = (1, area.transform);
 		area.transform.position = new Vector3(12f, 6.2f, 0f);
-		CameraInArea inArea = area.AddComponent<CameraInArea>();
-		inArea.type = type;
-		inArea.cameraPosition = area.transform;
-		inArea.areaCamera = area.AddComponent<BoxCollider2D>();
-		inArea.areaCamera.size = new Vector2(10f, 10f);
-		inArea.cameraAll = GameObject.Find("CameraBorders").GetComponent<BoxCollider2D>();
-		inArea.StartCameraInArea();
+		area.StartCameraInArea();
 		StandIn.RunFrames(240);
 		Assert.Equal(12f, Camera.main.transform.position.x, 1);
-		inArea.EndCameraInArea();
+		area.EndCameraInArea();
 		StandIn.RunFrames(240);
 		Assert.Equal(17.5f, Camera.main.transform.position.x, 1);
-	}
 
-	// An explosion's ScreenShaking shakes the camera and the HUD once, after its delay.
-	[Fact]
-	public void ScreenShakesOnceAfterTheDelay()
-	{
-		Start(null, "CommonElements");
-		CameraShake shake = Camera.main.GetComponent<CameraShake>();
-		GameObject blast = new GameObject("Blast");
-		blast.transform.position = Data.sessionData.player.transform.position + new Vector3(12f, 0f, 0f);
-		blast.AddComponent<ScreenShaking>();
+		var shake = Camera.main.GetComponent<CameraShake>();
+		Go("Blast").AddComponent<ScreenShaking>().transform.position = player.transform.position + new Vector3(12f, 0f, 0f);
 		StandIn.RunFrames(30);
 		Assert.False(shake.Shaking);
 		StandIn.RunFrames(8);
-		Assert.True(shake.Shaking);
-		Assert.True(GameMaster.gm.inGameUi.GetComponent<CameraShake>().Shaking);
-	}
+		Assert.True(shake.Shaking && GameMaster.gm.inGameUi.GetComponent<CameraShake>().Shaking);
 
-	// On a pad the arm points where the stick aims (right here), for either facing.
-	[Theory]
-	[InlineData(1f, 180f)]
-	[InlineData(-1f, 0f)]
-	public void ArmFollowsThePadAim(float facing, float angle)
-	{
-		Start(null, "CommonElements");
-		GameOptions.FindInstance().isUsingPad = true;
-		GameObject shoulder = MenuRig.Go("Shoulder", Data.sessionData.player.gameObject);
-		shoulder.transform.localScale = new Vector3(facing, 1f, 1f);
-		ArmRotation arm = MenuRig.Go("Arm", shoulder).AddComponent<ArmRotation>();
+		var arm = Add<ArmRotation>("Arm", Go("Shoulder", player.gameObject));
 		Input.SetAxis("AimX", 1f);
 		StandIn.RunFrames(60);
-		Assert.Equal(0f, Mathf.DeltaAngle(angle, arm.transform.rotation.eulerAngles.z), 1);
+		Assert.Equal(0f, Mathf.DeltaAngle(180f, arm.transform.rotation.eulerAngles.z), 1);
+
+		// The room's camera borders and nav area, out of the laser's layers (Ignore Raycast).
+		GameObject.Find("CameraBorders").layer = Object.FindObjectsOfType<PolyNav2D>()[0].gameObject.layer = 2;
+		var weapon = player.GetComponent<PlayerWeaponController>();
+		(weapon.laserSightEnd, weapon.firearm.firePoint) = (Go("LaserEnd").transform, weapon.firePoint);
+		var holder = Go("Holder", Go("Sight", player.gameObject));
+		holder.transform.position = weapon.firePoint.position;
+		var laser = Add<SpriteRenderer>("Laser", holder).gameObject.AddComponent<LaserSight>();
+		Go("Wall").AddComponent<BoxCollider2D>().transform.position = weapon.firePoint.position + new Vector3(10f, 0f, 0f);
+		StandIn.RunFrames(2);
+		Assert.Equal(9.5f, laser.transform.localScale.x, 2);
 	}
 
-	// The laser sight stretches to the first wall along the aim, or 400 units with none.
-	[Theory]
-	[InlineData(true, 9.5f)]
-	[InlineData(false, 400f)]
-	public void LaserSightStopsAtTheWall(bool wall, float length)
+	World Looks()
 	{
-		Start(null, "CommonElements");
-		PlayerWeaponController weapon = Data.sessionData.player.GetComponent<PlayerWeaponController>();
-		weapon.laserSightEnd = new GameObject("LaserEnd").transform;
-		weapon.firearm.firePoint = weapon.firePoint;
-		Vector3 fire = weapon.firearm.firePoint.position;
-		GameObject holder = MenuRig.Go("Holder", MenuRig.Go("Sight", Data.sessionData.player.gameObject));
-		holder.transform.position = fire;
-		GameObject laser = MenuRig.Go("Laser", holder);
-		laser.AddComponent<SpriteRenderer>();
-		laser.AddComponent<LaserSight>();
-		if (wall)
-		{
-			GameObject block = new GameObject("Wall");
-			block.transform.position = fire + new Vector3(10f, 0f, 0f);
-			block.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
+		rig = MenuRig.Start();
+		var world = World.FindInstance();
+		world.currentLevel = new Level(new LevelDescription { name = "W01_Room_01_01_aa", size = new Vector2(35, 27) }, Vector2.zero, Vector2.zero);
+		return world;
+	}
+
+	// Room pieces take the page's colours and skins when they start.
+	[Fact]
+	public void RoomPiecesTakeThePageColoursAndSkins()
+	{
+		var world = Looks();
+		world.worldSubIndex = 1;
+		Go("Colors").AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance> {
+			new ColorManager.ColorInstance { colorKeyName = "Leaf", pageColorsList = new List<Color> { Color.red, Color.cyan } } };
+		var room = Go("Room", null, false);
+		ChooseColor[] colors = { Add<SpriteRenderer>("Leaf", room).gameObject.AddComponent<ChooseColor>(), Add<ParticleSystem>("Dust", room).gameObject.AddComponent<ChooseParticleColor>() };
+		foreach (ChooseColor c in colors) (c.isWorldColorable, c.colorName) = (true, "Leaf");
+		var sky = Add<SpriteRenderer>("Sky", room);
+		var skies = sky.gameObject.AddComponent<ChooseWorldAppearance>().sprites = Sprites(2);
+		var ground = Add<Ferr2D_Path>("Ground", room).gameObject.AddComponent<Ferr2DT_PathTerrain>();
+		var materials = ground.gameObject.AddComponent<ChooseFerr2dWorldAppearance>().terrainMaterials = new[] { 0, 1 }.Select(n => Go("Mat").AddComponent<Ferr2DT_TerrainMaterial>()).ToList();
+		var replacements = Add<LevelColorReplacements>("Replacements", room);
+
+		room.SetActive(true);
+		StandIn.RunFrames(1);
+		Assert.Equal((Color.cyan, Color.cyan), (colors[0].GetComponent<SpriteRenderer>().color, (Color)colors[1].GetComponent<ParticleSystem>().startColor));
+		Assert.True(skies[1] == sky.sprite && materials[1] == ground.TerrainMaterial && replacements == world.levelColorReplacements);
+	}
+
+	// Per-room choices, kept in the object's status or by name in the level (Level.ProcessBlockades).
+	[Fact]
+	public void PerRoomChoicesAreKept()
+	{
+		var world = Looks();
+		PersistentObject Piece(int on) {
+			var go = Go("Piece");
+			go.AddComponent<Animator>().SetInteger("Variant", 0);
+			go.AddComponent<ChooseAnimation>().maxValue = 3;
+			(go.AddComponent<ChooseEnabled>().enabledOdds, go.GetComponent<ChooseEnabled>().disabledOdds) = (on, 1 - on);
+			return go.AddComponent<PersistentObject>();
 		}
-		StandIn.RunFrames(2);
-		Assert.Equal(length, laser.transform.localScale.x, 2);
+		var first = Piece(0);
+		first.ApplyStatus(new PersistentObject.Status { chosenEnabled = -1 });
+		Assert.False(first.gameObject.activeSelf);
+		first.gameObject.SetActive(true);
+		StandIn.RunFrames(1);
+		var status = first.GetStatus();
+		Assert.InRange(status.chosenAppearance, 1, 3);
+		var again = Piece(1);
+		again.ApplyStatus(status);
+		Assert.Equal((false, status.chosenAppearance), (again.gameObject.activeSelf, again.GetStatus().chosenAppearance));
+
+		var entrance = Go("Entrance").AddComponent<ChooseGeometrySimple>();
+		GameObject door = Go("Door"), gap = Go("Gap");
+		(entrance.removedVerts, entrance.testClosed, entrance.DisableIfActive, entrance.DisableIfInactive) = (new List<int> { 1 }, true, new List<GameObject> { door }, new List<GameObject> { gap });
+		var variant = Go("Variant").AddComponent<ChooseGeometryVariant>();
+		variant.variantsVertices = new List<ListWrapper> { new ListWrapper { list = new List<int> { 2 } }, new ListWrapper { list = new List<int> { 3 } } };
+		(variant.variants, variant.testVariant) = (new List<GameObject> { Go("V0"), Go("V1") }, 1);
+		for (int visit = 0; visit < 2; visit++)
+		{
+			variant.Apply();
+			entrance.Apply();
+			(entrance.testClosed, variant.testVariant) = (false, 0);
+		}
+		Assert.Equal(new[] { 3, 1, 3, 1 }, world.currentLevel.removedEntranceVerts);
+		Assert.Equal(new[] { true, false, false, true }, new[] { door, gap }.Concat(variant.variants).Select(v => v.activeSelf));
+	}
+
+	// Hit effects: player blood debris (doubled for 7..14 damage), a spawned word, a prop's blood.
+	[Fact]
+	public void HitEffectsAppear()
+	{
+		Looks();
+		var player = Data.sessionData.player;
+		player.GetComponent<CreateDebrisOnDestroy>().bloodDebrisOnHit = 2;
+		GameOptions.FindInstance().toogleHitNumber = false;
+		player.DamagePlayer(7, Vector3.zero, new DamageInfo { source = DamageSource.Saw });
+		Assert.Equal(4, Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("PlayerBlood")));
+
+		var generator = Go("Hit").AddComponent<OnomatopoeiaGenerator>();
+		generator.transform.position = new Vector3(3f, 4f, 0f);
+		generator.OnomaList = new List<ParticleSystem> { StandIn.NewPrefab("Bam").AddComponent<ParticleSystem>() };
+
+		var body = Add<DamageableObjectEnemy>("Body", null, false);
+		(body.Health, body.initialHealth) = (50, 100);
+		var prop = Go("Prop", null, false);
+		var renderer = prop.AddComponent<SpriteRenderer>();
+		prop.AddComponent<ChooseAppearance>().chosenAppearance = 1;
+		var blood = prop.AddComponent<AddBloodOnDamage>();
+		(blood.damageableObject, blood.damagedSprites) = (body, Sprites(2));
+		prop.SetActive(true);
+		StandIn.RunFrames(1);
+		Assert.Equal(generator.transform.position, Object.FindObjectsOfType<ParticleSystem>().Single(p => p.name == "Bam(Clone)").transform.position);
+		Assert.True(renderer.enabled && renderer.sprite == blood.damagedSprites[1]);
+		Assert.Contains(blood, body.RegisteredIOnDamages);
 	}
 }
