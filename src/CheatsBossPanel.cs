@@ -97,7 +97,7 @@ public class CheatsBossPanel : MonoBehaviour {
                 // Mini-bosses use sub-index 2 and main bosses use sub-index 3. W02 bosses load
                 // world 2 additives, and all others load world 1.
                 int newSubIndex = 2;
-                int WorldIndex = 1; 
+                int WorldIndex = 0; 
                 if (DamageInfo.IsBossSource(b.bossSource) && !DamageInfo.IsMiniBossSource(b.bossSource))
                 {
                     newSubIndex = 3;
@@ -105,7 +105,7 @@ public class CheatsBossPanel : MonoBehaviour {
 
                 if(DamageInfo.IsW02Boss(b.bossSource))
                 {
-                    WorldIndex = 2;
+                    WorldIndex = 1;
                 }
 
                 World.FindInstance().worldSubIndex = newSubIndex; //bosses are at W2 or W3

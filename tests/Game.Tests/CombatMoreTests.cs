@@ -107,6 +107,9 @@ public class CombatMoreTests : StandInTest
 	public void AKickedBarrelFliesAlongTheAimLitAndBlowsOnTouchingAnEnemy()
 	{
 		Call("StartRoom");
+		// The kill may meet an achievement: the online requests run as on the shipped path.
+		new OnlineRequestsModule();
+		UnlockAchievementRequest.achievements.Clear();
 		PlatformerCharacter2D player = Get<PlatformerCharacter2D>("player");
 		ComboSystem combo = Get<ComboSystem>("combo");
 		PlayerWeaponController weapon = player.GetComponent<PlayerWeaponController>();

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs the menus and cheats tests leave out: the options panel's confirm dialog closed without
+// confirming (its options panel is ProgressTests' own, built by its builders), and the developer
+// panel that jumps to a boss, clicked in a room of the start's generated world.
+public class CheatsMoreTests : StandInTest
+{
+	ProgressTests progress;
+	readonly TextWriter console = Console.Out;
+	readonly StringWriter log = new StringWriter();
+
+	public CheatsMoreTests() { Console.SetOut(log); }
+
+	public override void Dispose()
+	{
+		if (progress != null) progress.Dispose();
+		Console.SetOut(console);
+		base.Dispose();
+	}
+
+	object Call(string method)
+	{
+		return typeof(ProgressTests).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(progress, null);
+	}
+
+	// ProgressTests' persistent objects and its options panel (with the confirm dialog) shown.
+	OptionsPanel Options()
+	{
+		progress = new ProgressTests();
+		Console.SetOut(log);
+		Call("Build");
+		return (OptionsPanel)typeof(ProgressTests).GetMethod("BuildOptions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(progress, new object[] { false });
+	}
+
+	// ---- 1. the confirm dialog ----
+
+	// The side Back button closes only the open dialog, with nothing reset; the focus goes back to
+	// the options' first row, and the side button then leaves the options panel.
+	[Fact]
+	public void BackClosesOnlyTheConfirmDialogAndThenLeavesTheOptions()
+	{
+		OptionsPanel options = Options();
+		GameData data = GameData.FindInstance();
+		data.ink = 100;
+		Button back = options.mainMenu.buttons.LeftButtons[0].GetComponent<Button>();
+		options.OnButtonClickResetPlayer();
+		StandIn.RunFrames(1);
+		Assert.True(options.confirmPanel.gameObject.activeSelf);
+		Assert.Same(options.confirmPanel.yesButton.gameObject, EventSystem.current.currentSelectedGameObject);
+
+		back.onClick.Invoke();
+		StandIn.RunFrames(1);
+		Assert.False(options.confirmPanel.gameObject.activeSelf);
+		Assert.True(options.gameObject.activeSelf);
+		Assert.False(data.resetValues);
+		Assert.Equal(100, data.ink);
+		Assert.Same(options.resolutionButtonText.transform.parent.gameObject, EventSystem.current.currentSelectedGameObject);
+
+		options.mainMenu.SetFormerPanel(MainMenu.Panel.None);
+		back.onClick.Invoke();
+		Assert.False(options.gameObject.activeSelf);
+	}
+
+	// ---- 2. the jump to a boss ----
+
+	static GameObject Child(string name, GameObject parent)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	// The developer panel beside the game master (kept across rooms), with its layout element prefab
+	// and one configured boss; shown, it lists a button per boss source.
+	static CheatsBossPanel BossPanel(DamageSource boss, string room, Sprite sprite)
+	{
+		GameObject go = Child("CheatsBossPanel", GameMaster.gm.gameObject);
+		go.SetActive(false);
+		CheatsBossPanel panel = go.AddComponent<CheatsBossPanel>();
+		GameObject element = StandIn.NewPrefab("BossLayoutElement");
+		Child("Image", element).AddComponent<Image>();
+		Child("Button", element).AddComponent<Button>();
+		panel.bossLayoutElementPrefab = element;
+		panel.listsGrid = Child("Grid", go).transform;
+		panel.bossElements = new List<CheatsBossPanel.BossElement> {
+			new CheatsBossPanel.BossElement { bossSource = boss, bossSprite = sprite, scenesNames = new[] { room } } };
+		go.SetActive(true);
+		return panel;
+	}
+
+	// The room's boss spot as its scene holds it: a variant per boss of the room's description, each
+	// inactive until the level places the chosen one (its fight is the bosses' job: it stays off).
+	static void BossSpot()
+	{
+		GameObject spot = new GameObject("Bosses");
+		ChooseVariant variants = spot.AddComponent<ChooseVariant>();
+		variants.variants = new List<GameObject>();
+		foreach (DamageSource source in World.FindInstance().currentLevel.description.bosses)
+		{
+			GameObject boss = Child(source.ToString(), spot);
+			boss.SetActive(false);
+			DamageableObjectEnemy enemy = boss.AddComponent<DamageableObjectEnemy>();
+			enemy.damageInfo.source = source;
+			enemy.enabled = false;
+			boss.AddComponent<BossStateMachine>().enabled = false;
+			variants.variants.Add(boss);
+		}
+	}
+
+	// The boss button: a new world of the boss's world with the boss room as the current level and
+	// that boss placed in it, the additive scenes of that world, the room loaded, the panel closed
+	// and the game unpaused. Mini bosses are on page 2, main bosses on page 3.
+	[Theory]
+	[InlineData(DamageSource.BossSundew01, "W01_Room_04_02_01", 0, 2)]
+	[InlineData(DamageSource.W01BossMain01, "W01_Room_21_MainBoss_01_", 0, 3)]
+	[InlineData(DamageSource.W02BossHeli01, "W02_Room_04_01_01", 1, 2)]
+	public void TheBossButtonGeneratesAWorldAroundTheChosenBossAndLoadsItsRoom(DamageSource boss, string room, int worldIndex, int subIndex)
+	{
+		Program.Begin(true, dataPath);
+		Program.Run(60);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == room) BossSpot(); };
+		Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		CheatsBossPanel panel = BossPanel(boss, room, sprite);
+		Assert.Equal(0f, Time.timeScale);
+		Button button = null;
+		foreach (Transform element in panel.listsGrid)
+			if (element.GetComponentInChildren<Image>().sprite == sprite) button = element.GetComponentInChildren<Button>();
+		List<string> loaded = new List<string>();
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+		button.onClick.Invoke();
+		Program.Run(30);
+
+		World world = World.FindInstance();
+		Assert.True(world.cheatedLevel);
+		Assert.Equal(room, world.currentLevel.description.name);
+		Assert.Equal(boss, world.currentLevel.chosenBoss);
+		Assert.Equal(worldIndex, world.worldIndex);
+		Assert.Equal(subIndex, world.worldSubIndex);
+		foreach (Level level in world.levelsGrid) Assert.StartsWith("W0" + (worldIndex + 1), level.description.name);
+		Assert.Contains("AdditionalW0" + (worldIndex + 1) + "S03", loaded);
+		Assert.DoesNotContain("AdditionalW0" + (2 - worldIndex) + "S03", loaded);
+		Assert.Equal(room, GameMaster.gm.currentSceneName);
+		Assert.True(GameObject.Find(boss.ToString()).activeInHierarchy);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+	}
+}

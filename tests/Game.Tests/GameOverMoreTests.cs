@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using ItemType = ItemInfo.ItemType;
+
+// Game-over buttons and item spawner on the shipped path: start/Scenes.cs plus what the prefabs hold.
+public class GameOverMoreTests : StandInTest
+{
+	readonly TextWriter console = Console.Out;
+	readonly StringWriter log = new StringWriter();
+	GameOverPanel panel;
+	Button again, upgrade, quit;
+	GameData Data => GameData.FindInstance();
+	T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
+
+	public GameOverMoreTests() { Console.SetOut(log); }
+
+	public override void Dispose() { Console.SetOut(console); Scenes.ResetGameStatics(); base.Dispose(); }
+
+	static GameObject Go(string name, Transform parent, bool active = true) { GameObject go = new GameObject(name); go.transform.SetParent(parent, false); go.SetActive(active); return go; }
+
+	static T Add<T>(string name, Transform parent, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
+
+	static GameObject G(string name, GameObject parent = null) => StandIn.NewPrefab(name, parent?.transform);
+
+	static T P<T>(string name, GameObject parent = null) where T : Component => G(name, parent).AddComponent<T>();
+
+	static T Fields<T>(T c) where T : Component
+	{
+		foreach (var f in typeof(T).GetFields())
+			if (f.FieldType == typeof(Text) || f.FieldType == typeof(Image)) f.SetValue(c, f.FieldType == typeof(Text) ? Add<Text>(f.Name, c.transform) : Add<Image>(f.Name, c.transform));
+		return c;
+	}
+
+	void FillUI(Transform root)
+	{
+		GameOverPanel p = panel = Fields(root.GetComponentInChildren<GameOverPanel>(true));
+		p.gameObject.AddComponent<Animator>();
+		Go("Tutorial", p.transform);
+		p.statsTextList = new(); p.personalBestList = new(); p.possibleEnemiesImages = new();
+		for (int i = 0; i < 5; i++) { p.statsTextList.Add(Add<Text>("Stat", p.transform)); p.personalBestList.Add(Add<Text>("Best", p.transform).gameObject); }
+		Button B(Action handler) { Button b = Add<Button>("B", p.transform); b.onClick.AddListener(() => handler()); return b; }
+		(again, quit, upgrade) = (p.playButton = B(p.PlayAgain), p.quitButton = B(p.QuitToMenu), B(p.UpgradeHero));
+		Add<ShopUI>("ShopUI", root, false);
+		InGameUI ui = root.GetComponentInChildren<InGameUI>(true);
+		foreach (Component c in new Component[] { ui, ui.healthBar, ui.scoreText.transform.parent.parent }) c.gameObject.AddComponent<CameraShake>();
+
+		MainMenu menu = root.GetComponentInChildren<MainMenu>(true);
+		GameObject left = Add<Button>("Left_1", menu.buttons.transform).gameObject;
+		Add<Text>("Label", left.transform); Add<Text>("Key", Add<Image>("Icon", left.transform).transform);
+		menu.buttons.LeftButtons.Add(left);
+		menu.buttons.possibleImages = menu.buttons.keyboardPossibleImages = new List<Sprite>(new Sprite[5]);
+		DeskPanel d = Fields(Add<DeskPanel>("Desk", menu.transform, false));
+		(d.mainMenu, d.anim, d.handbookVisibility) = (menu, d.gameObject.AddComponent<Animator>(), d.gameObject.AddComponent<CanvasGroup>());
+		d.comicsList = new() { new() { comicGraphicGameObject = Go("Comic", d.transform), isUnlocked = true } };
+		d.arrows = new[] { Add<Text>("Arrow", d.transform).gameObject, Add<Text>("Arrow", d.transform).gameObject };
+		Add<Button>("Comics", d.transform); Add<Button>("HandBook", d.transform);
+		HandbookPanel h = Add<HandbookPanel>("Handbook", root, false);
+		(h.anim, h.firstSkillButton) = (h.gameObject.AddComponent<Animator>(), Add<Button>("Skill", h.transform).gameObject);
+		PlayGamePanel play = Add<PlayGamePanel>("PlayGame", root, false);
+		(play.anim, play.mainMenu, play.deskPanel) = (play.gameObject.AddComponent<Animator>(), menu, d);
+		play.storyTexts = new(); play.comicBookAppearances = new();
+	}
+
+	// A standalone build: a Steam build without Steam quits.
+	static void FillPersistent(bool expo)
+	{
+		GameData data = GameData.FindInstance();
+		(data.heroLevelCostList, data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (new List<int> { 100, 200, 300 }, true, expo);
+		PrefabReference.GetInstance().audioSourcePrefab = P<AudioSource>("AudioSource").gameObject;
+		PlatformerCharacter2D player = data.sessionData.player;
+		player.soundDie = Add<SoundTrigger>("Sound", player.transform);
+		player.soundDie.effects.Add(AudioClip.Create("die", 100, 1, 1000, false));
+		HitNumber number = P<HitNumber>("HitNumber");
+		GameObject canvas = G("Canvas", number.gameObject);
+		foreach (string n in new[] { "Text", "Text2", "Text3" }) P<Text>(n, canvas);
+		G("Player_HitNumber_Bgr", number.gameObject);
+		(player.hitNumber, player.hitNumberPoint) = (number.transform, player.transform);
+		Transform graphics = player.transform.Find("Graphics");
+		foreach (string part in new[] { "LaserSight", "Body", "Arm_01_All", "Shoe_01", "Shoe_02", "Hat" }) Go(part, graphics);
+		foreach (string eye in new[] { "Eye_01", "Eye_02" }) Go(eye, graphics.Find("Head"));
+		Add<Camera>("PuppetCamera", graphics, false);
+	}
+
+	// The main menu, then a new game from the comic pick.
+	void Play(bool expo = false, Action<Transform> more = null)
+	{
+		StandIn.RegisterScene("PersistentElements", () => { Scenes.BuildPersistentElements(); FillPersistent(expo); });
+		StandIn.RegisterScene("UIElements", () => { Scenes.BuildUIElements(); Transform ui = GameObject.Find("UI").transform; FillUI(ui); more?.Invoke(ui); });
+		Scenes.ResetGameStatics();
+		Scenes.RegisterAll();
+		StandIn.LoadFirstScene("MainMenu");
+		StandIn.RunFrames(3);
+		Ui<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		StandIn.RunFrames(1);
+		PlayGamePanel play = Ui<PlayGamePanel>();
+		play.gameObject.SetActive(true);
+		play.StartCoroutine(play.StartingGame());
+		StandIn.RunFrames(90);
+	}
+
+	// Death with 350 ink; the panel opens a second later. Leaving it first turns all the ink into
+	// levels (costs 100, 200: two levels, 50 ink left).
+	void DieAndPress(Func<Button> button)
+	{
+		Play();
+		(Data.ink, Data.heroStats.statsValues[(int)HeroStats.StatsNames.HandbookVersion]) = (350, 2);
+		GameMaster.gm.KillPlayer(Data.sessionData.player);
+		for (int i = 0; i < 600 && !panel.gameObject.activeSelf; i++) StandIn.RunFrames(1);
+		button().onClick.Invoke();
+		Assert.Equal((2, 2, 50), (Data.playerHeroLevel, Data.actualSkillPointCounter, Data.ink));
+		StandIn.RunFrames(60);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		NoErrors();
+	}
+
+	void NoErrors() => Assert.True(!log.ToString().Contains("Error:"), log.ToString());
+
+	[Fact]
+	public void GameOverPlayAgainStartsANewRun()
+	{
+		Level[,] grid = null;
+		DieAndPress(() => { grid = World.FindInstance().levelsGrid; return again; });
+		// The tutorial never ran: the new world starts in its room again.
+		Assert.NotSame(grid, World.FindInstance().levelsGrid);
+		Assert.Equal("W00_Room_01_02_01", SceneManager.GetActiveScene().name);
+		Assert.True(Data.sessionData.player.isInControl && !Data.sessionData.player.isDead);
+	}
+
+	// Upgrade hero: the handbook (on the menu's desk) selected; Quit to menu: the main panel.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void GameOverMenuButtonsLoadTheMainMenu(bool upgradeHero)
+	{
+		DieAndPress(() => upgradeHero ? upgrade : quit);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Equal(upgradeHero ? MainMenu.Panel.Handbook : MainMenu.Panel.Main, Ui<MainMenu>().GetActualPanel());
+		Assert.Same(upgradeHero ? Ui<HandbookPanel>().firstSkillButton : Ui<MainPanel>().buttons[0], EventSystem.current.currentSelectedGameObject);
+	}
+
+	static GameObject Item(ItemType type)
+	{
+		ItemInfo info = P<ItemInfo>(type.ToString());
+		info.itemType = type; info.properties = new();
+		return info.gameObject.AddComponent<InventoryItem>().gameObject;
+	}
+
+	// The spawner, its list prefabs and a package prefab with a list per item type.
+	static void Spawner(Transform root)
+	{
+		Add<PlayerSaveInfoPopUP>("SaveInfo", root, false);
+		CheatItemsPanel c = Add<CheatItemsPanel>("CheatItems", root, false);
+		c.scrolledListsGrid = Go("Lists", c.transform).transform;
+		G("Grid", c.scrolledItemsListPrefab = G("List"));
+		c.itemOnListPrefab = P<Button>("Entry").gameObject;
+		c.itemOnListPrefab.AddComponent<EventTrigger>(); c.itemOnListPrefab.AddComponent<Image>();
+		GameObject pack = c.packagePrefab = P<BoxCollider2D>("Package").gameObject;
+		P<Animator>("Graphics", pack);
+		GameObject canvas = P<Canvas>("Canvas", pack).gameObject;
+		canvas.AddComponent<Image>(); canvas.AddComponent<Text>();
+		Package package = pack.AddComponent<Package>();
+		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Helmet), Item(ItemType.Helmet) } });
+		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Shoes) } });
+	}
+
+	// An expo build's developer keys: Right Ctrl held, Scroll Lock.
+	[Fact]
+	public void ItemSpawnerListsEveryStoredItemAndEquipsTheClickedOne()
+	{
+		Play(true, Spawner);
+		CheatItemsPanel cheat = Ui<CheatItemsPanel>();
+		Input.SetKey(KeyCode.RightControl, true);
+		Input.SetKey(KeyCode.ScrollLock, true);
+		StandIn.RunFrames(2);
+		Assert.Equal(0f, Time.timeScale);
+		Transform lists = cheat.scrolledListsGrid, old = lists.GetChild(1);
+		Assert.Equal((2, 2, 1), (lists.childCount, lists.GetChild(0).Find("Grid").childCount, old.Find("Grid").childCount));
+		old.Find("Grid").GetChild(0).GetComponent<Button>().onClick.Invoke();
+		StandIn.RunFrames(2);
+		Assert.Contains(Data.sessionData.inventory.inventoryItems, i => i.GetComponent<ItemInfo>().itemType == ItemType.Shoes);
+		// Lists built again from a new package.
+		Assert.False(old);
+		Assert.Equal(2, lists.childCount);
+		Input.SetKey(KeyCode.ScrollLock, false);
+		Input.SetButton("Cancel", true);
+		StandIn.RunFrames(2);
+		Assert.False(cheat.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		NoErrors();
+	}
+}
