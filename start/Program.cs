@@ -66,7 +66,7 @@ public static class Program
 		StandIn.Reset();
 		StandIn.PersistentDataPath = dataPath ?? Path.Combine(AppContext.BaseDirectory, "PersistentData");
 		Scenes.ResetGameStatics();
-		Scenes.AnalyticsAddress = analyticsPort == null ? null : "http://127.0.0.1:" + analyticsPort + "/_analytics/event.php5";
+		Scenes.AnalyticsAddress = "http://127.0.0.1:" + (analyticsPort ?? 8765) + "/_analytics/event.php5";
 		Scenes.RegisterAll();
 
 		string first = room ? "CommonElements" : "MainMenu";

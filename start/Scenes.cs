@@ -11,8 +11,8 @@ using UnityEngine.UI;
 
 public static class Scenes
 {
-	/// <summary>Where GameMaster.analyticsAddress points; null keeps the game's default address.</summary>
-	public static string AnalyticsAddress;
+	/// <summary>Where GameMaster.analyticsAddress points: this machine, never the game's own server.</summary>
+	public static string AnalyticsAddress = "http://127.0.0.1:8765/_analytics/event.php5";
 
 	/// <summary>The rooms of src/Resources/levelDescriptions (the scenes in the build).</summary>
 	public static List<string> RoomNames = new List<string>();
@@ -93,10 +93,7 @@ public static class Scenes
 		gmObject.AddComponent<TimeManager>();
 		gmObject.AddComponent<ComboSystem>();
 		GameMaster gameMaster = gmObject.AddComponent<GameMaster>();
-		if (AnalyticsAddress != null)
-		{
-			gameMaster.analyticsAddress = AnalyticsAddress;
-		}
+		gameMaster.analyticsAddress = AnalyticsAddress;
 		GameObject polynav = StandIn.NewPrefab("PolyNav");
 		polynav.AddComponent<PolygonCollider2D>();
 		polynav.AddComponent<PolyNav2D>();

@@ -43,6 +43,7 @@ public class BossTests : StandInTest
 			data.achievements.Add(new GameData.Achievement((GameData.AchievementName)i));
 		data.achievements[1].requiredValue = 60;
 		GameMaster.gm = core.AddComponent<GameMaster>();
+		GameMaster.gm.analyticsAddress = Scenes.AnalyticsAddress;
 		music = core.AddComponent<MusicManager>();
 		Set(GameMaster.gm, "musicManager", music);
 		Set(GameMaster.gm, "timeManager", core.AddComponent<TimeManager>());

@@ -29,6 +29,7 @@ public sealed class EnemyArena
 		data.sessionData = core.AddComponent<SessionData>();
 		data.sessionData.inventory = core.AddComponent<Inventory>();
 		GameMaster.gm = core.AddComponent<GameMaster>();
+		GameMaster.gm.analyticsAddress = Scenes.AnalyticsAddress;
 		world = core.AddComponent<World>();
 		world.levelTimer = 5f;
 		SetStatic(typeof(GameData), "instance", data);

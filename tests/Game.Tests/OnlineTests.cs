@@ -79,7 +79,7 @@ public class OnlineTests : StandInTest
 			ui.SetActive(false);
 			GameMaster master = gm.AddComponent<GameMaster>();
 			master.inGameUi = ui.AddComponent<InGameUI>();
-			if (analyticsAddress != null) master.analyticsAddress = analyticsAddress;
+			master.analyticsAddress = analyticsAddress ?? Scenes.AnalyticsAddress;
 		});
 		SceneManager.LoadScene("MainMenu");
 		StandIn.RunFrames(1);

@@ -160,6 +160,7 @@ public class PlayerRig
 
         GameObject gmObject = Root("GM", "GM");
         gm = gmObject.AddComponent<GameMaster>();
+        gm.analyticsAddress = Scenes.AnalyticsAddress;
         timeManager = gmObject.AddComponent<TimeManager>();
         combo = gmObject.AddComponent<ComboSystem>();
         gmObject.AddComponent<AudioSource>();
