@@ -47,11 +47,8 @@ public static class Program
 		{
 			PrintRoomPath();
 		}
-		if (analyticsPort != null)
-		{
-			// The game posts its reports without waiting; give them a moment before the process ends.
-			Thread.Sleep(1000);
-		}
+		// The game posts its reports without waiting; give them a moment before the process ends.
+		Thread.Sleep(1000);
 		// The game's own threads (its online requests) end with the process, as when the player closes.
 		Environment.Exit(0);
 		return 0;
