@@ -20,26 +20,28 @@ public class StorageData
 
 	public int GetIntValue(string key, int defaultValue)
 	{
-		object value;
-		return values.TryGetValue(key, out value) && value is int ? (int)value : defaultValue;
+		return GetValue(key, defaultValue);
 	}
 
 	public float GetFloatValue(string key, float defaultValue)
 	{
-		object value;
-		return values.TryGetValue(key, out value) && value is float ? (float)value : defaultValue;
+		return GetValue(key, defaultValue);
 	}
 
 	public bool GetBoolValue(string key, bool defaultValue)
 	{
-		object value;
-		return values.TryGetValue(key, out value) && value is bool ? (bool)value : defaultValue;
+		return GetValue(key, defaultValue);
 	}
 
 	public string GetStringValue(string key, string defaultValue)
 	{
+		return GetValue(key, defaultValue);
+	}
+
+	private T GetValue<T>(string key, T defaultValue)
+	{
 		object value;
-		return values.TryGetValue(key, out value) && value is string ? (string)value : defaultValue;
+		return values.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
 	}
 
 	public void StoreValue(string key, int value)
