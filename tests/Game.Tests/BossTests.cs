@@ -6,6 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Inspector;
 
 // Boss fights: a boss room as the game holds it (GameData, GameMaster with music and combo, World
 // with the current level, the player, the UI root with the boss intro window, boss bar and victory
@@ -288,25 +289,7 @@ public class BossTests : StandInTest
 		return go.transform;
 	}
 
-	static FieldInfo Field(object target, string name)
-	{
-		for (var t = target.GetType(); t != null; t = t.BaseType) {
-			var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) return f;
-		}
-		throw new MissingFieldException(target.GetType().Name, name);
-	}
-
-	static void Set(object target, string field, object value) { Field(target, field).SetValue(target, value); }
-
-	static T Get<T>(object target, string field) { return (T)Field(target, field).GetValue(target); }
-
 	MusicManager.BossFightStatus Stage() { return Get<MusicManager.BossFightStatus>(music, "bossFightStatus"); }
-
-	static void SetStatic(Type type, string field, object value)
-	{
-		type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-	}
 
 	// ---------- framework ----------
 

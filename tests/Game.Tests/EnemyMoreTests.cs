@@ -3,6 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
+using static Inspector;
 
 // The rest of the enemy jobs: bank shots, wall turrets, random-direction shooters, laser sights and
 // the wasp nest. Enemies and bosses are built with EnemyTests' and BossTests' builders.
@@ -32,15 +33,6 @@ public class EnemyMoreTests : StandInTest
 		return (T)typeof(EnemyTests).GetMethod("Machine", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(T)).Invoke(null, new object[] { name });
 	}
 
-	static T Get<T>(object target, string field)
-	{
-		for (var t = target.GetType(); t != null; t = t.BaseType) {
-			var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) return (T)f.GetValue(target);
-		}
-		throw new System.MissingFieldException(target.GetType().Name, field);
-	}
-
 	// Far from the world origin, with the player hidden behind a low wall after being seen, the
 	// shooter fires its rolled bank shots (one here) up at the ceiling, on a line from which the
 	// player is in view, then turns its gun back toward rest and waits.
@@ -60,7 +52,7 @@ public class EnemyMoreTests : StandInTest
 		cover.SetActive(true);
 		StandIn.RunFrames(2);
 		var idle = Assert.IsType<AlternativeWallFiring.StateIdleNotSeeing>(machine.CurrentState);
-		EnemyArena.Set(idle, "shootRounds", 1);
+		Set(idle, "shootRounds", 1);
 		int before = Shots().Length;
 		StandIn.RunFrames(110);   // 2 s before it looks for a bank shot
 		Assert.Equal(before, Shots().Length);

@@ -3,6 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
+using static Inspector;
 
 // A room as the enemies and hazards see it: the persistent objects (GameData with its session and
 // inventory, GameMaster, World with the level timer past its first second, combo system) on an
@@ -114,20 +115,6 @@ public sealed class EnemyArena
 		gun.damage = 0;
 		gun.fxShoot = Child(gun.gameObject, "ShootFx", Vector3.right).gameObject.AddComponent<ParticleSystem>();
 		return gun;
-	}
-
-	public static void Set(object target, string field, object value)
-	{
-		for (var t = target.GetType(); t != null; t = t.BaseType) {
-			var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) { f.SetValue(target, value); return; }
-		}
-		throw new System.MissingFieldException(target.GetType().Name, field);
-	}
-
-	static void SetStatic(System.Type type, string field, object value)
-	{
-		type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
 	}
 }
 

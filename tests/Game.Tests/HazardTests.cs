@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
+using static Inspector;
 
 // Level hazards under the player loop, in the room EnemyArena (EnemyTests.cs) builds. Contacts are raised
 // as the engine would: the hazard gets OnTriggerEnter2D with the player's collider.
