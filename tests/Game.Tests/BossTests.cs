@@ -199,7 +199,7 @@ public class BossTests : StandInTest
 	}
 
 	// A boss as its prefab holds it (see Fitted), with what the setup adds.
-	T Boss<T>(DamageSource source, int health, Vector3 at, Action<T> setup = null) where T : BossStateMachine
+	internal T Boss<T>(DamageSource source, int health, Vector3 at, Action<T> setup = null) where T : BossStateMachine
 	{
 		var b = Child(bossRoot, "Boss").gameObject;
 		b.transform.position = at;
@@ -234,7 +234,7 @@ public class BossTests : StandInTest
 		return s;
 	}
 
-	Firearm Gun(GameObject owner, string name = "Gun")
+	internal Firearm Gun(GameObject owner, string name = "Gun")
 	{
 		var gun = Add<Firearm>(owner, name);
 		gun.ammo = shot;
@@ -243,10 +243,10 @@ public class BossTests : StandInTest
 		return gun;
 	}
 
-	static int Shots() { return UnityEngine.Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("Shot")); }
+	internal static int Shots() { return UnityEngine.Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("Shot")); }
 
 	// The player closes the intro window (Submit), as the window asks.
-	void CloseIntro()
+	internal void CloseIntro()
 	{
 		StandIn.RunFrames(2);
 		Input.SetButton("Submit", true);
@@ -256,13 +256,13 @@ public class BossTests : StandInTest
 	}
 
 	// One player shot on the boss.
-	static void Shoot(BossStateMachine boss, int damage)
+	internal static void Shoot(BossStateMachine boss, int damage)
 	{
 		boss.GetComponent<DamageableObjectEnemy>().Hit(damage, Vector3.right, new DamageInfo { source = DamageSource.Player, type = DamageType.Bullet }, boss.transform.position);
 	}
 
 	// Runs the given time (calling frame before each frame); the names of the states the machine was in.
-	static HashSet<string> StatesSeen(StateMachineComponent machine, float seconds, Action frame = null)
+	internal static HashSet<string> StatesSeen(StateMachineComponent machine, float seconds, Action frame = null)
 	{
 		var seen = new HashSet<string>();
 		for (int i = 0; i < seconds * 60 && machine; i++) {
@@ -273,7 +273,7 @@ public class BossTests : StandInTest
 		return seen;
 	}
 
-	void AssertNoErrors()
+	internal void AssertNoErrors()
 	{
 		string text = log.ToString();
 		int at = text.IndexOf("Error:");
@@ -408,7 +408,7 @@ public class BossTests : StandInTest
 
 	// Runs the fight from the closed intro: the states the boss goes through in the given time, then
 	// the player's shots down to 0 HP.
-	HashSet<string> FightToDeath(BossStateMachine boss, float seconds, Action frame = null, bool closeIntro = true)
+	internal HashSet<string> FightToDeath(BossStateMachine boss, float seconds, Action frame = null, bool closeIntro = true)
 	{
 		if (closeIntro) CloseIntro();
 		var seen = StatesSeen(boss, seconds, frame);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -25,18 +24,13 @@ public class CheatsMoreTests : StandInTest
 		base.Dispose();
 	}
 
-	object Call(string method)
-	{
-		return typeof(ProgressTests).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(progress, null);
-	}
-
 	// ProgressTests' persistent objects and its options panel (with the confirm dialog) shown.
 	OptionsPanel Options()
 	{
 		progress = new ProgressTests();
 		Console.SetOut(log);
-		Call("Build");
-		return (OptionsPanel)typeof(ProgressTests).GetMethod("BuildOptions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(progress, new object[] { false });
+		progress.Build();
+		return progress.BuildOptions();
 	}
 
 	// ---- 1. the confirm dialog ----

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,13 +18,6 @@ public class CombatMoreTests : StandInTest
 		room.Dispose();
 		base.Dispose();
 	}
-
-	object Call(string method, params object[] args)
-	{
-		return typeof(CombatTests).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(room, args);
-	}
-
-	T Get<T>(string field) { return (T)typeof(CombatTests).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(room); }
 
 	static GameObject Child(GameObject parent, string name)
 	{
@@ -54,7 +46,7 @@ public class CombatMoreTests : StandInTest
 		Firearm held = null;
 		// Registered ahead of StartRoom's own scenes: the first registration of a name is the one loaded.
 		StandIn.RegisterScene("PersistentElements", () => {
-			Call("BuildPersistentElements");
+			room.BuildPersistentElements();
 			UnityEngine.Object.FindObjectOfType<World>().worldIndex = worldIndex;
 			held = GameObject.FindWithTag("Player").GetComponent<PlayerWeaponController>().firearm;
 		});
@@ -66,13 +58,13 @@ public class CombatMoreTests : StandInTest
 			w.playerGroundDashEffectPrefab = Effect<ParticleSystem>("Dash");
 			w.playerStompDebrisEffectPrefab = Effect<Rigidbody2D>("Debris");
 		});
-		Call("StartRoom");
+		room.StartRoom();
 		Assert.Equal(worldIndex, World.FindInstance().worldIndex);
 		Assert.Equal(damage, held.GetDamage());
-		Firearm equipped = Get<PlatformerCharacter2D>("player").GetComponent<PlayerWeaponController>().firearm;
+		Firearm equipped = room.player.GetComponent<PlayerWeaponController>().firearm;
 		Assert.NotSame(held, equipped);
 		Assert.Equal(10, equipped.GetDamage());
-		Call("NoErrors");
+		room.NoErrors();
 	}
 
 	// ---- 3. enemy damage: the boss bar ----
@@ -82,7 +74,7 @@ public class CombatMoreTests : StandInTest
 	[InlineData(80, true)]
 	public void TheBossBarWarnsFromAFifthOfTheBossHealthDown(int damage, bool warning)
 	{
-		Call("StartRoom");
+		room.StartRoom();
 		// The UI's boss bar as its prefab holds it: a health bar with its animator and name.
 		GameObject barObject = GameMaster.gm.inGameUi.bossHealthBar;
 		HealthBar bar = barObject.AddComponent<HealthBar>();
@@ -90,7 +82,7 @@ public class CombatMoreTests : StandInTest
 		bar.fill = Child(barObject, "Fill").AddComponent<Image>();
 		Animator barAnimator = Child(barObject, "Animation").AddComponent<Animator>();
 		Child(barObject, "Name").AddComponent<Text>();
-		DamageableObjectEnemy boss = (DamageableObjectEnemy)Call("Enemy", 1f, 100);
+		DamageableObjectEnemy boss = room.Enemy(1f, 100);
 		// A boss is what has a boss machine; its fight (BossTests) is kept off here.
 		boss.gameObject.AddComponent<BossStateMachine>().enabled = false;
 		StandIn.RunFrames(1);
@@ -98,7 +90,7 @@ public class CombatMoreTests : StandInTest
 		boss.Hit(damage, Vector3.zero, new DamageInfo { source = DamageSource.Player }, boss.transform.position);
 		Assert.Equal(100 - damage, boss.Health);
 		Assert.Equal(warning, barAnimator.GetBool("Warning"));
-		Call("NoErrors");
+		room.NoErrors();
 	}
 
 	// ---- 4. explosions: the barrel kick ----
@@ -106,16 +98,16 @@ public class CombatMoreTests : StandInTest
 	[Fact]
 	public void AKickedBarrelFliesAlongTheAimLitAndBlowsOnTouchingAnEnemy()
 	{
-		Call("StartRoom");
+		room.StartRoom();
 		// The kill may meet an achievement: the online requests run as on the shipped path.
 		new OnlineRequestsModule();
 		UnlockAchievementRequest.achievements.Clear();
-		PlatformerCharacter2D player = Get<PlatformerCharacter2D>("player");
-		ComboSystem combo = Get<ComboSystem>("combo");
+		PlatformerCharacter2D player = room.player;
+		ComboSystem combo = room.combo;
 		PlayerWeaponController weapon = player.GetComponent<PlayerWeaponController>();
 		weapon.spreadPoint.localPosition = weapon.firePoint.localPosition + new Vector3(1, 0, 0);
-		DamageableObjectEnemy barrel = (DamageableObjectEnemy)Call("Enemy", 20f, 100);
-		DamageableObjectEnemy enemy = (DamageableObjectEnemy)Call("Enemy", 30f, 100);
+		DamageableObjectEnemy barrel = room.Enemy(20f, 100);
+		DamageableObjectEnemy enemy = room.Enemy(30f, 100);
 		ExplosiveBarrel fuse = barrel.gameObject.AddComponent<ExplosiveBarrel>();
 		fuse.timeToBlow = 5f;
 		fuse.directionArrow = Child(barrel.gameObject, "Arrow");
@@ -140,7 +132,7 @@ public class CombatMoreTests : StandInTest
 		Assert.False(barrel.isDead);
 		barrel.SendMessage("OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
 		Assert.True(barrel.isDead);
-		Call("NoErrors");
+		room.NoErrors();
 	}
 
 	// ---- 5. combo: record and achievement ----
@@ -148,13 +140,13 @@ public class CombatMoreTests : StandInTest
 	[Fact]
 	public void BeatingTheRecordShowsTheNoticeAndPassingTheAchievementValueUnlocksIt()
 	{
-		Call("StartRoom");
+		room.StartRoom();
 		// On the shipped path GameMaster.Awake starts the online requests; a fresh process has
 		// unlocked nothing yet.
 		new OnlineRequestsModule();
 		UnlockAchievementRequest.achievements.Clear();
 		GameData data = GameData.FindInstance();
-		ComboSystem combo = Get<ComboSystem>("combo");
+		ComboSystem combo = room.combo;
 		Text notice = GameMaster.gm.inGameUi.comboBest.GetComponentInChildren<Text>();
 		string newRecord = SmartLocalization.LanguageManager.Instance.GetTextValue("Combo.NewRecord");
 		data.heroStats.statsValues[(int)HeroStats.StatsNames.MaxCombo] = 3;
@@ -170,12 +162,12 @@ public class CombatMoreTests : StandInTest
 		combo.AddHit(new DamageInfo());
 		StandIn.RunFrames(1);
 		Assert.True(awesome.awarded);
-		System.IO.StringWriter log = Get<System.IO.StringWriter>("log");
+		System.IO.StringWriter log = room.log;
 		string sent = "SteamUserStats.SetAchievement(\"AwesomeCombo\")";
 		Stopwatch wait = Stopwatch.StartNew();
 		while (!Logged(log, sent) && wait.ElapsedMilliseconds < 3000) System.Threading.Thread.Sleep(10);
 		Assert.True(Logged(log, sent));
-		Call("NoErrors");
+		room.NoErrors();
 	}
 
 	// The log is written from the requests' thread through Console's synchronized writer.

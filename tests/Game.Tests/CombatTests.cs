@@ -15,15 +15,15 @@ public class CombatTests : StandInTest
 	GameData gameData;
 	SessionData session;
 	Inventory inventory;
-	PlatformerCharacter2D player;
+	internal PlatformerCharacter2D player;
 	PlayerWeaponController weapon;
 	Firearm gun;
 	Granades grenades;
-	ComboSystem combo;
+	internal ComboSystem combo;
 	TimeManager timeManager;
 	InGameUI ui;
 	GameObject ammoPrefab, grenadePrefab, enemyPrefab, inkPrefab, healthPrefab;
-	readonly StringWriter log = new StringWriter();
+	internal readonly StringWriter log = new StringWriter();
 	readonly TextWriter console = Console.Out;
 
 	static GameObject Obj(string name, Transform parent = null, string tag = null)
@@ -143,7 +143,7 @@ public class CombatTests : StandInTest
 
 	// The start's persistent elements, with what the player prefab, the prefab list and the world's
 	// additive scene hold for these jobs.
-	void BuildPersistentElements()
+	internal void BuildPersistentElements()
 	{
 		Scenes.BuildPersistentElements();
 		PrefabReference refs = UnityEngine.Object.FindObjectOfType<PrefabReference>();
@@ -215,7 +215,7 @@ public class CombatTests : StandInTest
 	}
 
 	// Into a room as the start goes: "CommonElements", then the room it picks.
-	void StartRoom()
+	internal void StartRoom()
 	{
 		StandIn.RegisterScene("PersistentElements", BuildPersistentElements);
 		StandIn.RegisterScene("UIElements", BuildUIElements);
@@ -244,14 +244,14 @@ public class CombatTests : StandInTest
 	}
 
 	// No error logged by the engine from a message.
-	void NoErrors()
+	internal void NoErrors()
 	{
 		string s = log.ToString();
 		int i = s.IndexOf("Error:");
 		Assert.True(i < 0, i < 0 ? "" : s.Substring(i, Math.Min(3000, s.Length - i)));
 	}
 
-	DamageableObjectEnemy Enemy(float x, int health = 100)
+	internal DamageableObjectEnemy Enemy(float x, int health = 100)
 	{
 		DamageableObjectEnemy e = UnityEngine.Object.Instantiate(enemyPrefab, new Vector3(X + x, 0, 0), Quaternion.identity).GetComponent<DamageableObjectEnemy>();
 		e.Health = health;

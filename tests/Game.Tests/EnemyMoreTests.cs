@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
@@ -18,21 +17,6 @@ public class EnemyMoreTests : StandInTest
 		base.Dispose();
 	}
 
-	// BossTests' boss room (UI with the intro window and boss bar, package, player) and its helpers.
-	object Room(string method, params object[] args) { return Room(method, null, args); }
-
-	object Room(string method, System.Type generic, params object[] args)
-	{
-		var m = typeof(BossTests).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
-		return (generic != null ? m.MakeGenericMethod(generic) : m).Invoke(bossRoom, args);
-	}
-
-	// EnemyTests' shooting machine (origin, barrel to the right, view 20 x 10, reaction 0.5 s).
-	static T Machine<T>(string name) where T : ShootingStateMachine
-	{
-		return (T)typeof(EnemyTests).GetMethod("Machine", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(T)).Invoke(null, new object[] { name });
-	}
-
 	// Far from the world origin, with the player hidden behind a low wall after being seen, the
 	// shooter fires its rolled bank shots (one here) up at the ceiling, on a line from which the
 	// player is in view, then turns its gun back toward rest and waits.
@@ -43,7 +27,7 @@ public class EnemyMoreTests : StandInTest
 		var cover = Wall(new Vector3(105f, 0f, 0f), new Vector2(1f, 6f));
 		cover.SetActive(false);
 		var ceiling = Wall(new Vector3(105f, 11.6f, 0f), new Vector2(60f, 1f));
-		var machine = Machine<AlternativeWallFiring>("Banker");
+		var machine = EnemyTests.Machine<AlternativeWallFiring>("Banker");
 		machine.GetComponent<ShootingObject>().enabled = false;   // required beside it; the machine does the shooting
 		machine.transform.position = new Vector3(100f, 0f, 0f);
 
@@ -162,12 +146,6 @@ public class EnemyMoreTests : StandInTest
 		arena.AssertNoErrors();
 	}
 
-	// EnemyTests' ShootingObject (origin, gun firing right, head above).
-	static ShootingObject Shooter(string name)
-	{
-		return (ShootingObject)typeof(EnemyTests).GetMethod("Shooter", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { name });
-	}
-
 	// Each frame it rolls a velocity around the gun's and lets the ShootingObject fire only while
 	// that arc (ammo falling under gravity, in a closed room) would land on the player.
 	[Theory]
@@ -181,7 +159,7 @@ public class EnemyMoreTests : StandInTest
 		Wall(new Vector3(-25f, 5f, 0f), new Vector2(1f, 30f));
 		Wall(new Vector3(25f, 5f, 0f), new Vector2(1f, 30f));
 		if (wallBetween) Wall(new Vector3(5f, 0f, 0f), new Vector2(1f, 6f));
-		var shooter = Shooter("Spitter");
+		var shooter = EnemyTests.Shooter("Spitter");
 		shooter.reactionTimeFirst = 0.5f;
 		shooter.timeToFire = 1f;
 		shooter.firearm = shooter.GetComponentInChildren<Firearm>();
@@ -216,7 +194,7 @@ public class EnemyMoreTests : StandInTest
 	{
 		var arena = new EnemyArena(new Vector3(playerX, 0f, 0f));
 		if (wallBetween) Wall(new Vector3(6f, 0f, 0f), new Vector2(1f, 6f));
-		var machine = Machine<ShootingStateMachine>("Sniper");
+		var machine = EnemyTests.Machine<ShootingStateMachine>("Sniper");
 		machine.transform.localScale = new Vector3(2f, 2f, 1f);
 		var holder = machine.firearm.firePoint;
 		for (int i = 0; i < 3; i++) holder = Child(holder.gameObject, "Pivot", Vector3.zero);
@@ -243,38 +221,38 @@ public class EnemyMoreTests : StandInTest
 		wasp.AddComponent<Wasp>();
 		wasp.AddComponent<Rigidbody2D>().gravityScale = 0f;
 		System.Action<WaspNest> setup = b => {
-			b.bulletsFirearm = (Firearm)Room("Gun", b.gameObject, "Bullets");
-			b.waspFirearms = new System.Collections.Generic.List<Firearm> { (Firearm)Room("Gun", b.gameObject, "Wasps"), (Firearm)Room("Gun", b.gameObject, "Wasps") };
+			b.bulletsFirearm = bossRoom.Gun(b.gameObject, "Bullets");
+			b.waspFirearms = new System.Collections.Generic.List<Firearm> { bossRoom.Gun(b.gameObject, "Wasps"), bossRoom.Gun(b.gameObject, "Wasps") };
 			b.waspsAmmoList = new System.Collections.Generic.List<GameObject> { wasp };
 			b.firePointsList = Enumerable.Range(0, 3).Select(g => new WaspNest.FirepointsListWrapper {
 				list = new System.Collections.Generic.List<Transform> { Child(b.gameObject, "Hole", new Vector3(-1f - g, 0f, 0f)), Child(b.gameObject, "Hole", new Vector3(1f + g, 0f, 0f)) } }).ToList();
 		};
-		var nest = (WaspNest)Room("Boss", typeof(WaspNest), DamageSource.WaspElite, 100, new Vector3(0f, 5f, 0f), setup);
-		System.Func<int> shots = () => (int)Room("Shots");
-		Room("CloseIntro");
+		var nest = bossRoom.Boss<WaspNest>(DamageSource.WaspElite, 100, new Vector3(0f, 5f, 0f), setup);
+		System.Func<int> shots = () => BossTests.Shots();
+		bossRoom.CloseIntro();
 
-		var seen = (System.Collections.Generic.HashSet<string>)Room("StatesSeen", nest, 2f, null);
+		var seen = BossTests.StatesSeen(nest, 2f, null);
 		Assert.Contains("StateShooting", seen);
 		Assert.DoesNotContain("StateShooting2", seen);
 		Assert.True(shots() > 0);
 		Assert.Empty(Object.FindObjectsOfType<Wasp>());
 
-		Room("Shoot", nest, 10);
-		Assert.Contains("StateShooting2", (System.Collections.Generic.HashSet<string>)Room("StatesSeen", nest, 1.5f, null));
+		BossTests.Shoot(nest, 10);
+		Assert.Contains("StateShooting2", BossTests.StatesSeen(nest, 1.5f, null));
 		var wasps = Object.FindObjectsOfType<Wasp>();
 		Assert.Equal(new[] { -1f, 1f }, wasps.Select(w => w.transform.position.x).OrderBy(x => x));
 		Assert.All(wasps, w => Assert.Equal(Mathf.Sign(w.transform.position.x), Mathf.Sign(w.GetComponent<Rigidbody2D>().velocity.x)));   // out of the hole, away from the nest
 		int before = shots();
 		StandIn.RunFrames(120);
 		Assert.Equal(before, shots());
-		Room("Shoot", nest, 1);
+		BossTests.Shoot(nest, 1);
 		StandIn.RunFrames(60);
 		Assert.True(shots() > before);
 
-		Room("Shoot", nest, 40);   // 49 %: the second group
+		BossTests.Shoot(nest, 40);   // 49 %: the second group
 		StandIn.RunFrames(90);
 		Assert.Equal(4, Object.FindObjectsOfType<Wasp>().Length);
-		Room("FightToDeath", nest, 1f, null, false);
-		Room("AssertNoErrors");
+		bossRoom.FightToDeath(nest, 1f, null, false);
+		bossRoom.AssertNoErrors();
 	}
 }

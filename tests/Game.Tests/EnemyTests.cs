@@ -152,7 +152,7 @@ public class EnemyTests : StandInTest
 
 	// A shooting machine at the origin: head above, barrel from secondFirePoint to firePoint, view
 	// 20 x 10, reaction 0.5 s, a shot a second.
-	static T Machine<T>(string name) where T : ShootingStateMachine
+	internal static T Machine<T>(string name) where T : ShootingStateMachine
 	{
 		var enemy = new GameObject(name);
 		var anim = enemy.AddComponent<Animator>();
@@ -172,7 +172,7 @@ public class EnemyTests : StandInTest
 	}
 
 	// A ShootingObject at the origin with its gun and head.
-	static ShootingObject Shooter(string name)
+	internal static ShootingObject Shooter(string name)
 	{
 		var enemy = new GameObject(name);
 		enemy.AddComponent<FlippableObject>();

@@ -28,7 +28,7 @@ public class ProgressTests : StandInTest
 
 	// The persistent objects built and started (GameData.Start loads), with the crosshair's base
 	// parts that a loaded crosshair setting recolours and the item info of the weapon prefabs.
-	void Build()
+	internal void Build()
 	{
 		rig = PlayerRig.Build(r => {
 			foreach (GameObject item in r.player.defaultFirearm) item.AddComponent<ItemInfo>().nameOfItem = item.name;
@@ -206,7 +206,7 @@ public class ProgressTests : StandInTest
 
 	// ---- Options ----
 
-	OptionsPanel BuildOptions(bool musicRow = false)
+	internal OptionsPanel BuildOptions(bool musicRow = false)
 	{
 		MainMenu menu = BuildMenu();
 		GameObject go = Child("OptionsPanel", rig.uiRoot.transform);
