@@ -485,6 +485,24 @@ public static class Scenes
 		return child;
 	}
 
+	static T Add<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
+	}
+
+	// A sound the game plays: a SoundTrigger prefab with one silent clip.
+	public static SoundTrigger Sound(string name)
+	{
+		SoundTrigger trigger = StandIn.NewPrefab(name).AddComponent<SoundTrigger>();
+		trigger.effects.Add(Silent(name));
+		return trigger;
+	}
+
+	static AudioClip Silent(string name)
+	{
+		return AudioClip.Create(name, 44100, 1, 44100, false);
+	}
+
 	static List<Sprite> Sprites(int count)
 	{
 		List<Sprite> sprites = new List<Sprite>();

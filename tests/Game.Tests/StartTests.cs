@@ -9,25 +9,15 @@ using Xunit;
 // The program's start, through the same host code (start/Program.cs with start/Scenes.cs).
 public class StartTests : StandInTest
 {
-	readonly TextWriter console = Console.Out;
-	readonly StringWriter log = new StringWriter();
-
 	public StartTests()
 	{
 		Console.SetOut(log);
 	}
 
-	public override void Dispose()
-	{
-		Console.SetOut(console);
-		base.Dispose();
-	}
-
 	[Fact]
 	public void RoomOptionGeneratesWorldEntersFirstRoomAndPlacesPlayer()
 	{
-		Program.Begin(true, dataPath);
-		Program.Run(60);
+		StartRoom();
 
 		World world = World.FindInstance();
 		Assert.Equal(6, world.worldWidth);
@@ -44,7 +34,7 @@ public class StartTests : StandInTest
 
 		Vector3 spawnPoint = GameObject.Find("SpawnPoint_01").transform.position;
 		Assert.Equal(spawnPoint, GameData.FindInstance().sessionData.player.transform.position);
-		Assert.DoesNotContain("Error:", log.ToString());
+		AssertNoErrors();
 		Assert.False(StandIn.QuitRequested);
 	}
 
