@@ -108,9 +108,9 @@ public class GameMaster : MonoBehaviour
             {
                 RandomizeName();
             }
-            OnlineRequestsModule onlineRequestsModule = new OnlineRequestsModule();
             Debug.Log(playerName);
         }
+        OnlineRequestsModule onlineRequestsModule = new OnlineRequestsModule();
     }
 
     public void RandomizeName()

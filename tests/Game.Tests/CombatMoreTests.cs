@@ -99,8 +99,6 @@ public class CombatMoreTests : StandInTest
 	public void AKickedBarrelFliesAlongTheAimLitAndBlowsOnTouchingAnEnemy()
 	{
 		room.StartRoom();
-		// The kill may meet an achievement: the online requests run as on the shipped path.
-		new OnlineRequestsModule();
 		UnlockAchievementRequest.achievements.Clear();
 		PlatformerCharacter2D player = room.player;
 		ComboSystem combo = room.combo;
@@ -141,9 +139,7 @@ public class CombatMoreTests : StandInTest
 	public void BeatingTheRecordShowsTheNoticeAndPassingTheAchievementValueUnlocksIt()
 	{
 		room.StartRoom();
-		// On the shipped path GameMaster.Awake starts the online requests; a fresh process has
-		// unlocked nothing yet.
-		new OnlineRequestsModule();
+		// A fresh process has unlocked nothing yet.
 		UnlockAchievementRequest.achievements.Clear();
 		GameData data = GameData.FindInstance();
 		ComboSystem combo = room.combo;

@@ -352,12 +352,10 @@ public class WorldTests : StandInTest
 
 	// ---- Page end and next page or world ----------------------------------------------------------
 
-	// On the shipped path GameMaster.Awake starts the online requests; GameData's level costs are
-	// inspector data.
+	// GameData's level costs are inspector data.
 	void StartForPageEnd()
 	{
 		Start(true);
-		new OnlineRequestsModule();
 		GameData.FindInstance().heroLevelCostList = new List<int> { 100, 200, 300 };
 	}
 
