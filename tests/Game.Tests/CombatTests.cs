@@ -282,7 +282,7 @@ public class CombatTests : StandInTest
 	public void HoldingFireShootsAmmoWithTheGunsDamageAlongTheAim()
 	{
 		StartRoom();
-		Input.SetAxis("Fire1", 1f);
+		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(2);
 		Ammo[] shots = UnityEngine.Object.FindObjectsOfType<Ammo>();
 		NoErrors();
@@ -306,7 +306,7 @@ public class CombatTests : StandInTest
 		gun.rapidfire = rapidfire;
 		gun.ChangeClipSize(10);
 		gun.accelerationTime = gun.actualAccelerationTime = spinUp;
-		Input.SetAxis("Fire1", 1f);
+		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(30);
 		Assert.Equal(shots, Count<Ammo>());
 	}
@@ -316,10 +316,10 @@ public class CombatTests : StandInTest
 	{
 		StartRoom();
 		gun.actualClipSize = 0;
-		Input.SetAxis("Fire1", 1f);
+		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(3);
 		Assert.Equal(0, Count<Ammo>());
-		Input.SetAxis("Fire1", 0f);
+		Input.SetButton("Fire1", false);
 		Input.SetButton("Reload", true);
 		StandIn.RunFrames(30);
 		Assert.True(gun.isReloading);
@@ -335,10 +335,10 @@ public class CombatTests : StandInTest
 		StartRoom();
 		gun.rapidfire = true;
 		gun.ChangeClipSize(100);
-		Input.SetAxis("Fire1", 1f);
+		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(150);
 		Assert.Equal(1f, gun.actualSpread);
-		Input.SetAxis("Fire1", 0f);
+		Input.SetButton("Fire1", false);
 		StandIn.RunFrames(30);
 		Assert.InRange(gun.actualSpread, 0.4f, 0.6f);
 		StandIn.RunFrames(60);

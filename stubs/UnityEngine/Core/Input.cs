@@ -87,7 +87,13 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) { return s_buttons.Down(buttonName); }
         public static bool GetButtonUp(string buttonName) { return s_buttons.Up(buttonName); }
 
-        public static float GetAxis(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
+        // A button and an axis of one name are one input entry: a held button gives 1 where the axis is 0.
+        public static float GetAxis(string axisName)
+        {
+            float v = s_axes.TryGetValue(axisName, out float set) ? set : 0f;
+            return v == 0f && s_buttons.Held(axisName) ? 1f : v;
+        }
+
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         public static bool GetMouseButton(int button) { return s_keys.Held(KeyCode.Mouse0 + button); }
