@@ -389,7 +389,6 @@ public class WorldTests : StandInTest
 		Assert.True(cutscene.activeSelf);
 		// The cutscene's animation (its default state) runs to its end, on unscaled time; a second
 		// later the closing part unpauses the game.
-		cutscene.GetComponent<Animator>().Play("Open");
 		StandIn.RunFrames(150);
 
 		Assert.NotSame(oldGrid, world.levelsGrid);

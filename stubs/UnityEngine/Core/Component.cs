@@ -49,6 +49,7 @@ namespace UnityEngine
                 if (m_enabled == value) return;
                 m_enabled = value;
                 if (this is MonoBehaviour mb) PlayerLoop.RefreshBehaviour(mb);
+                else if (this is Animator animator) animator.Refresh();
             }
         }
 

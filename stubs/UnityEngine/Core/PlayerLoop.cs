@@ -71,6 +71,7 @@ namespace UnityEngine
             }
             foreach (Component c in go.m_components.ToArray()) {
                 if (c is MonoBehaviour mb) RefreshBehaviour(mb);
+                else if (c is Animator animator) animator.Refresh();
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter and
 // AnimatorUpdateMode. There is no controller and no transition: the Animator keeps the parameters set on it
-// (in the order they were first set) and the state that Play/CrossFade name; a state's normalizedTime grows
-// by one each second (one second a clip) times speed, on scaled time or, in UnscaledTime mode, unscaled time.
+// (in the order they were first set) and the state that Play/CrossFade name; with no state named it plays a
+// default state (no name) from when it was last enabled. A state's normalizedTime grows by one each second
+// (one second a clip) times speed, on scaled time or, in UnscaledTime mode, unscaled time.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -42,8 +43,18 @@ namespace UnityEngine
         float m_ClockStart;
         float m_Speed = 1f;
         AnimatorUpdateMode m_UpdateMode = AnimatorUpdateMode.Normal;
+        // Enabled and active, as the player loop last saw it (a copy starts anew).
+        [System.NonSerialized] bool m_Active;
 
         public bool isInitialized { get { return true; } }
+
+        // Called by the player loop when its enabled state or its object's activity may have changed.
+        internal void Refresh()
+        {
+            if (m_Active == isActiveAndEnabled) return;
+            m_Active = !m_Active;
+            if (m_Active && m_State == null) ForceStateNormalizedTime(0f);
+        }
 
         public AnimatorControllerParameter[] parameters { get { return m_Parameters.ToArray(); } }
 
@@ -123,7 +134,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo { m_Name = m_State, m_NormalizedTime = m_State != null ? StateTime : 0f };
+            return new AnimatorStateInfo { m_Name = m_State, m_NormalizedTime = m_State != null || m_Active ? StateTime : 0f };
         }
 
         // Never in a transition, so there is no next state.
