@@ -261,7 +261,7 @@ public class PowerTests : StandInTest
     }
 
     [Fact]
-    public void PauseStopsTimeAndControlUntilContinue()
+    public void PauseStopsTimeAndControlUntilPressedAgain()
     {
         PauseMenuPanel pause = BuildMenu();
         Modifiers[1] = 0;
@@ -276,11 +276,14 @@ public class PowerTests : StandInTest
         Input.SetAxis("Horizontal", 1f);
         StandIn.RunFrames(3);
         Assert.Equal(0f, rig.body.velocity.x);
-        pause.Continue();
+        Press("Pause");
         Assert.Equal(0.5f, Time.timeScale);
         Assert.True(rig.timeManager.enabled);
         Assert.True(Player.isInControl);
         Assert.False(pause.mainMenu.gameObject.activeSelf);
+        // The panel, opened again, does not take the opening press as a second one.
+        Press("Pause");
+        Assert.True(pause.gameObject.activeInHierarchy);
         rig.AssertNoErrors();
     }
 

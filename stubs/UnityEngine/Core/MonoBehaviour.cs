@@ -13,6 +13,8 @@ namespace UnityEngine
         internal bool m_enableSent;
         internal bool m_started;
         internal bool m_inStartQueue;
+        // The pass (FixedUpdate, Update, LateUpdate) during which it was last enabled: it joins from the next.
+        internal int m_enabledInPass;
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine, null); }

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop. It keeps the live objects, sends the
 // MonoBehaviour messages the way Unity does (Awake then OnEnable when a component becomes active, Start
 // once before its first Update, FixedUpdate on fixed steps, Update, coroutines, LateUpdate, OnDisable,
-// OnDestroy) and destroys objects at the end of the frame.
+// OnDestroy) and destroys objects at the end of the frame. A behaviour enabled or created during a
+// FixedUpdate, Update or LateUpdate pass gets that message from the next such pass on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,6 +31,8 @@ namespace UnityEngine
         static readonly HashSet<GameObject> s_deferredSet = new HashSet<GameObject>(ReferenceEqualityComparer.Instance);
 
         static float s_fixedAccumulator;
+        // Counts the passes of SendToRunning: a behaviour enabled during a pass gets its message from the next.
+        static int s_pass;
 
         internal static void Register(GameObject go)
         {
@@ -91,6 +94,7 @@ namespace UnityEngine
                 }
                 if (mb.m_enabled && !mb.m_enableSent) {
                     mb.m_enableSent = true;
+                    mb.m_enabledInPass = s_pass;
                     if (!mb.m_started && !mb.m_inStartQueue) {
                         mb.m_inStartQueue = true;
                         s_startQueue.Add(mb);
@@ -128,9 +132,10 @@ namespace UnityEngine
         static void SendToRunning(string message)
         {
             int count = behaviours.Count;
+            s_pass++;
             for (int i = 0; i < count; i++) {
                 MonoBehaviour mb = behaviours[i];
-                if (mb.m_destroyed || !mb.m_started || !mb.m_enabled || !mb.m_enableSent) continue;
+                if (mb.m_destroyed || !mb.m_started || !mb.m_enabled || !mb.m_enableSent || mb.m_enabledInPass == s_pass) continue;
                 MethodInfo method = Messages.Find(mb.GetType(), message);
                 if (method != null && mb.m_gameObject.activeInHierarchy) Messages.Call(mb, method);
             }
