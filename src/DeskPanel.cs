@@ -276,9 +276,9 @@ public class DeskPanel : MonoBehaviour
     mainMenu.buttons.DeactivateAllButtons();
     mainMenu.SetFormerPanel(MainMenu.Panel.Main);
 
-    arrows[0].GetComponentInChildren<Text>().text = mainMenu.languageManager.
+    arrows[0].GetComponentInChildren<Text>(true).text = mainMenu.languageManager.
       GetTextValue("MainMenu.Desk.UpgradeHero");
-    arrows[1].GetComponentInChildren<Text>().text = mainMenu.languageManager.
+    arrows[1].GetComponentInChildren<Text>(true).text = mainMenu.languageManager.
       GetTextValue("MainMenu.Desk.PlayGame");
 
     mainMenu.buttons.SetSideButton(mainMenu.buttons.LeftButtons[0], "Back", 1);

@@ -9,4 +9,16 @@ public class HandbookPanel : MonoBehaviour {
     public Animator anim;
 
     public GameObject firstSkillButton;
+
+    // Cancel closes the handbook and hands control back to the desk.
+    void Update()
+    {
+        if (Input.GetButtonDown("Cancel"))
+        {
+            gameObject.SetActive(false);
+            DeskPanel desk = UIRoot.Get.transform.GetComponentInChildren<DeskPanel>();
+            desk.handbookVisibility.alpha = 1;
+            desk.isOnTop = true;
+        }
+    }
 }

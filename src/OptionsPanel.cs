@@ -228,7 +228,7 @@ public class OptionsPanel : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetButtonDown("Cancel"))
+        if (Input.GetButtonDown("Cancel") && !confirmPanel.gameObject.activeSelf)
         {
             mainMenu.Back(this.gameObject);
         }

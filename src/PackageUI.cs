@@ -101,7 +101,7 @@ public class PackageUI : MonoBehaviour {
 			// e.g. inkValue 12 gives 12*2/5 = 4.
 			absorbButton.GetComponentInChildren<Text> ().text = languageManager.GetTextValue ("Package.Button.Absorb") +" ("+package.instantiated.GetComponent<ItemInfo> ().inkValue*2/5+")";
 			acceptButton.GetComponentInChildren<Text> ().text = languageManager.GetTextValue ("Package.Button.Equip");
-			changeButton.GetComponentInChildren<Text> ().text = languageManager.GetTextValue ("Package.Button.Change");
+			changeButton.GetComponentInChildren<Text> (true).text = languageManager.GetTextValue ("Package.Button.Change");
         }
 
         GameplayTools.HighlightFirstButton(gameObject);

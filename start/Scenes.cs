@@ -326,13 +326,16 @@ public static class Scenes
 		ui.AddComponent<UIRoot>();
 
 		UIButtons sideButtons = Child(ui, "SideButtons").AddComponent<UIButtons>();
-		sideButtons.LeftButtons = new List<GameObject> { SideButton(sideButtons.gameObject, "Left_0") };
+		sideButtons.LeftButtons = new List<GameObject>
+		{
+			SideButton(sideButtons.gameObject, "Left_0"), SideButton(sideButtons.gameObject, "Left_1")
+		};
 		sideButtons.RightButtons = new List<GameObject>
 		{
 			SideButton(sideButtons.gameObject, "Right_0"), SideButton(sideButtons.gameObject, "Right_1")
 		};
-		sideButtons.possibleImages = Sprites(3);
-		sideButtons.keyboardPossibleImages = Sprites(3);
+		sideButtons.possibleImages = Sprites(5);
+		sideButtons.keyboardPossibleImages = Sprites(5);
 
 		GameObject menuObject = Child(ui, "MainMenu");
 		MainMenu menu = menuObject.AddComponent<MainMenu>();
@@ -350,15 +353,12 @@ public static class Scenes
 		mainPanel.mainMenu = menu;
 		mainPanel.buttonsName = new List<string>();
 		mainPanel.versionName = Child(mainPanelObject, "Version").AddComponent<Text>();
-		mainPanel.buttons = new List<GameObject>();
-		foreach (string button in new[] { "Play", "Options", "Controls", "Leaderboards", "Credits", "Quit" })
+		mainPanel.buttons = new List<GameObject>
 		{
-			GameObject buttonObject = Child(mainPanelObject, button);
-			buttonObject.AddComponent<Button>();
-			buttonObject.AddComponent<Animator>();
-			Child(buttonObject, "Text").AddComponent<Text>();
-			mainPanel.buttons.Add(buttonObject);
-		}
+			TextButton(mainPanelObject, "Play", mainPanel.PlayButton), TextButton(mainPanelObject, "Options", mainPanel.OptionsButton),
+			TextButton(mainPanelObject, "Controls", mainPanel.ControlsButton), TextButton(mainPanelObject, "Leaderboards", null),
+			TextButton(mainPanelObject, "Credits", mainPanel.CreditsButton), TextButton(mainPanelObject, "Quit", mainPanel.QuitButton)
+		};
 
 		GameObject shareObject = Child(menuObject, "ShareInfoPopUP");
 		shareObject.SetActive(false);
@@ -372,43 +372,66 @@ public static class Scenes
 		share.yesAnonymousText = Child(shareObject, "YesAnonymous").AddComponent<Text>();
 		share.noDontShareText = Child(shareObject, "NoDontShare").AddComponent<Text>();
 
-		BuildInGameUI(ui);
-
-		GameObject gameOver = Child(ui, "GameOverPanel");
-		gameOver.SetActive(false);
-		gameOver.AddComponent<GameOverPanel>();
+		BuildMenuPanels(menu);
+		InGameUI inGameUi = BuildInGameUI(ui);
+		BuildScreens(ui, sideButtons, inGameUi);
+		BuildGameOverPanel(ui);
 	}
 
-	static void BuildInGameUI(GameObject ui)
+	static InGameUI BuildInGameUI(GameObject ui)
 	{
 		GameObject go = Child(ui, "InGameUI");
 		go.AddComponent<CanvasGroup>();
+		go.AddComponent<CameraShake>();
 		InGameUI inGameUi = go.AddComponent<InGameUI>();
 
 		inGameUi.comboGui = Child(go, "Combo");
+		inGameUi.comboGui.AddComponent<CanvasGroup>();
 		Child(inGameUi.comboGui, "Base").AddComponent<Animator>();
 		Child(inGameUi.comboGui, "comboCount").AddComponent<Text>();
 		Child(inGameUi.comboGui, "x").AddComponent<Text>();
 		Child(inGameUi.comboGui, "comboBar").AddComponent<Image>();
+		inGameUi.comboBest = Child(go, "ComboBest");
+		inGameUi.comboBest.AddComponent<CanvasGroup>();
+		inGameUi.comboBest.AddComponent<Animator>();
+		Child(inGameUi.comboBest, "Text").AddComponent<Text>();
 		inGameUi.comboBreak = Child(go, "ComboBreak");
+		inGameUi.comboBreak.AddComponent<CanvasGroup>();
+		inGameUi.comboBreak.AddComponent<Animator>();
 		Child(inGameUi.comboBreak, "comboCount").AddComponent<Text>();
 		Child(inGameUi.comboBreak, "comboGrade_01").AddComponent<Text>();
-		inGameUi.potionInterfaceGameObjects = new List<GameObject>();
+		GameObject potions = Child(go, "Potions");
+		potions.AddComponent<CanvasGroup>();
+		GameObject potion = Child(potions, "Potion_01");
+		potion.AddComponent<Animator>();
+		inGameUi.potionInterfaceGameObjects = new List<GameObject> { potion };
 		inGameUi.armorShield = Child(go, "ArmorShield");
+		inGameUi.armorShield.AddComponent<Animator>();
 		Child(inGameUi.armorShield, "ArmorCount").AddComponent<Text>();
+
 		inGameUi.bossHealthBar = Child(go, "BossHealthBar");
+		HealthBar bossBar = inGameUi.bossHealthBar.AddComponent<HealthBar>();
+		bossBar.canvasGroup = inGameUi.bossHealthBar.AddComponent<CanvasGroup>();
+		bossBar.fill = Child(inGameUi.bossHealthBar, "Fill").AddComponent<Image>();
+		Child(inGameUi.bossHealthBar, "Frame").AddComponent<Animator>();
+		Child(inGameUi.bossHealthBar, "Name").AddComponent<Text>();
 
 		GameObject healthBarObject = Child(go, "HealthBar");
 		HealthBar healthBar = healthBarObject.AddComponent<HealthBar>();
 		healthBar.canvasGroup = healthBarObject.AddComponent<CanvasGroup>();
+		healthBarObject.AddComponent<CameraShake>();
 		healthBar.fill = Child(healthBarObject, "Fill").AddComponent<Image>();
 		inGameUi.healthBar = healthBar;
 
 		GameObject inkBox = Child(go, "InkBox");
 		inkBox.AddComponent<CanvasGroup>();
+		inkBox.AddComponent<CameraShake>();
 		GameObject score = Child(inkBox, "Score");
 		inGameUi.scoreText = Child(score, "ScoreText").AddComponent<Text>();
-		Child(inkBox, "CurrentInk").SetActive(false);
+		GameObject currentInk = Child(inkBox, "CurrentInk");
+		currentInk.SetActive(false);
+		currentInk.AddComponent<Animator>();
+		Child(currentInk, "Ink").AddComponent<Text>();
 
 		GameObject grenades = Child(go, "Grenades");
 		grenades.AddComponent<Animator>();
@@ -428,17 +451,28 @@ public static class Scenes
 
 		inGameUi.multiKillUi = Child(go, "MultiKill");
 		Child(inGameUi.multiKillUi, "Popup").AddComponent<Animator>();
+		Child(inGameUi.multiKillUi, "MultiKillCount").AddComponent<Text>();
 		GameObject fps = Child(go, "FPS");
 		inGameUi.fpsText = Child(Child(fps, "Box"), "FpsText").AddComponent<Text>();
 
 		inGameUi.bossVictoryGui = Child(go, "BossVictory");
+		inGameUi.bossVictoryGui.AddComponent<CanvasGroup>();
+		inGameUi.bossVictoryGui.AddComponent<Animator>();
 		Child(inGameUi.bossVictoryGui, "Text").AddComponent<Text>();
+		inGameUi.legendsGui = Child(go, "Legends");
+		inGameUi.legendsGui.AddComponent<CanvasGroup>();
+		inGameUi.legendsGui.AddComponent<Animator>();
+		Child(inGameUi.legendsGui, "Title").AddComponent<Text>();
+		Child(inGameUi.legendsGui, "Txt").AddComponent<Text>();
 		inGameUi.openNextPageCutscene = Child(go, "OpenNextPageCutscene");
 		inGameUi.openNextPageCutscene.SetActive(false);
-		inGameUi.openNextPageCutscene.AddComponent<Animator>();
+		// The page cutscene plays while the game is paused.
+		inGameUi.openNextPageCutscene.AddComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+		inGameUi.openNextPageCutscene.AddComponent<DisableAfterAnimation>();
+		return inGameUi;
 	}
 
-	// A side button: its label, and its key icon with the key's text.
+	// A side button: its label, its key icon with the key's text, and its charges text (hidden).
 	static GameObject SideButton(GameObject parent, string name)
 	{
 		GameObject button = Child(parent, name);
@@ -447,7 +481,370 @@ public static class Scenes
 		GameObject icon = Child(button, "Icon");
 		icon.AddComponent<Image>();
 		Child(icon, "Key").AddComponent<Text>();
+		GameObject additionalInfo = Child(button, "AdditionalInfo");
+		additionalInfo.SetActive(false);
+		Child(additionalInfo, "Text").AddComponent<Text>();
 		return button;
+	}
+
+	// The menu's panels under MainMenu (the comic pick beside it), each hidden until the menu shows it.
+	static void BuildMenuPanels(MainMenu menu)
+	{
+		GameObject menuObject = menu.gameObject;
+
+		PauseMenuPanel pause = Panel<PauseMenuPanel>(menuObject, "PauseMenuPanel");
+		pause.mainMenu = menu;
+		pause.buttonsName = new List<string>();
+		pause.buttons = new List<GameObject>();
+		foreach (Action click in new Action[] { pause.Continue, pause.StatsButton, pause.OptionsButton, pause.ControlsButton, pause.QuitButton })
+		{
+			pause.buttons.Add(TextButton(pause.gameObject, click.Method.Name, click));
+		}
+
+		OptionsPanel options = Panel<OptionsPanel>(menuObject, "OptionsPanel");
+		options.gameObject.AddComponent<AudioSource>();
+		options.mainMenu = menu;
+		Texts(options);
+		Child(options.musicVolumeButtonText.transform.parent.gameObject, "TempText").SetActive(false);
+		options.contentFragments = new GameObject[0];
+		options.voulmeSliders = new List<Slider> { Add<Slider>(options.gameObject, "SoundSlider"), Add<Slider>(options.gameObject, "MusicSlider") };
+		options.voulmeSliders[0].maxValue = options.voulmeSliders[1].maxValue = 10f;
+		options.voulmeSliders[0].onValueChanged.AddListener(v => options.ChangeVolume(options.voulmeSliders[0]));
+		options.voulmeSliders[1].onValueChanged.AddListener(v => options.ChangeMusicVolume(options.voulmeSliders[1]));
+		options.hitNumberToggle = Add<Toggle>(options.gameObject, "HitNumberToggle");
+		options.chosenColor = Add<Image>(options.gameObject, "ChosenColor");
+		options.crosshairImage = Add<Image>(options.gameObject, "CrosshairImage");
+		options.possibleCrosshairs = Sprites(3);
+		options.possibleCrosshairColors = new List<Color> { Color.white, Color.red, Color.blue };
+		options.supportedLanguages = new List<SmartLocalization.SmartCultureInfo>();
+		ConfirmPanel confirm = Panel<ConfirmPanel>(options.gameObject, "ConfirmPanel");
+		confirm.optionsPanel = options;
+		confirm.questionText = Add<Text>(confirm.gameObject, "Question");
+		confirm.yesButton = TextButton(confirm.gameObject, "Yes", null).GetComponent<Button>();
+		confirm.noButton = TextButton(confirm.gameObject, "No", confirm.Back).GetComponent<Button>();
+		options.confirmPanel = confirm;
+
+		QuitPanel quit = Panel<QuitPanel>(menuObject, "QuitPanel");
+		quit.mainMenu = menu;
+		quit.yesButton = TextButton(quit.gameObject, "Yes", quit.YesButton).GetComponent<Button>();
+		TextButton(quit.gameObject, "No", quit.NoButton);
+		Texts(quit);
+
+		Texts(Panel<CreditsPanel>(menuObject, "CreditsPanel")).mainMenu = menu;
+		Panel<ControlsPanel>(menuObject, "ControlsPanel").mainMenu = menu;
+
+		IntroPanel intro = Panel<IntroPanel>(menuObject, "IntroPanel");
+		intro.mainMenu = menu;
+		intro.animator = intro.gameObject.AddComponent<Animator>();
+		intro.gameObject.AddComponent<CanvasGroup>();
+
+		DeskPanel desk = Texts(Panel<DeskPanel>(menuObject, "DeskPanel"));
+		desk.mainMenu = menu;
+		desk.anim = desk.gameObject.AddComponent<Animator>();
+		desk.handbookVisibility = desk.gameObject.AddComponent<CanvasGroup>();
+		desk.comicsList = new List<DeskPanel.Comic>
+		{
+			new DeskPanel.Comic { comicGraphicGameObject = Child(desk.gameObject, "Comic_01"), isUnlocked = true }
+		};
+		desk.arrows = new[] { Child(desk.gameObject, "Arrow_Left"), Child(desk.gameObject, "Arrow_Right") };
+		foreach (GameObject arrow in desk.arrows)
+		{
+			Child(arrow, "Text").AddComponent<Text>();
+		}
+		TextButton(desk.gameObject, "Comics", desk.StartGameButton);
+		TextButton(desk.gameObject, "HandBook", desk.OpenHandbook);
+
+		// Beside the menu: its start coroutine outlives the menu.
+		PlayGamePanel playGame = Panel<PlayGamePanel>(menuObject.transform.parent.gameObject, "PlayGamePanel");
+		playGame.mainMenu = menu;
+		playGame.deskPanel = desk;
+		playGame.anim = playGame.gameObject.AddComponent<Animator>();
+		playGame.storyTexts = new List<Text> { Add<Text>(playGame.gameObject, "StoryText_0") };
+		playGame.comicBookAppearances = new List<ChooseAppearance>();
+
+		HandbookPanel handbook = Panel<HandbookPanel>(menuObject, "HandbookPanel");
+		handbook.anim = handbook.gameObject.AddComponent<Animator>();
+		UpgradeHeroUI upgrade = Texts(Add<UpgradeHeroUI>(handbook.gameObject, "UpgradeHero"));
+		upgrade.mainMenu = menu;
+		GameObject skillPage = Child(upgrade.gameObject, "Basic");
+		upgrade.skillPages = new List<GameObject> { skillPage };
+		GameObject skillBox = Child(skillPage, "Skill_01");
+		skillBox.AddComponent<Button>();
+		skillBox.AddComponent<Animator>();
+		foreach (string part in new[] { "Icon", "Border", "ColorBgr" })
+		{
+			Add<Image>(skillBox, part);
+		}
+		SkillboxButton skill = skillBox.AddComponent<SkillboxButton>();
+		skill.requirements = new List<SkillboxButton.UnlockRequirement>();
+		skill.progessText = Add<Text>(skillBox, "Progress");
+		skill.progressBar = Add<Image>(Child(skillBox, "Bar"), "Fill");
+		skill.maxedBgrGameObject = Child(skillBox, "Maxed");
+		skill.progresBarLinePrefab = StandIn.NewPrefab("ProgressBarLine");
+		skill.bordersList = Sprites(4);
+		handbook.firstSkillButton = skillBox;
+
+		CustomizeHeroUI customize = Panel<CustomizeHeroUI>(menuObject, "CustomizeHero");
+		customize.mainMenu = menu;
+		customize.randomizeButton = Add<Text>(TextButton(customize.gameObject, "Randomize", customize.Randomize), "RandomizeText");
+		Texts(customize);
+		for (int i = 0; i < 5; i++)
+		{
+			customize.Customizeables.Add(Add<Text>(customize.gameObject, "Customizeable_" + i));
+			customize.Numbers.Add(Add<Text>(customize.gameObject, "Number_" + i));
+		}
+		for (int i = 0; i < 3; i++)
+		{
+			customize.Colors.Add(Add<Text>(customize.gameObject, "Color_" + i));
+			customize.ColorBoxes.Add(Add<Image>(customize.gameObject, "ColorBox_" + i));
+		}
+		Texts(Panel<LoadoutPanel>(menuObject, "LoadoutPanel")).mainMenu = menu;
+
+		StatsPanel stats = Texts(Panel<StatsPanel>(menuObject, "StatsPanel"));
+		stats.mainMenu = menu;
+		stats.statsText = new List<Text>();
+		for (int i = 0; i < 8; i++)
+		{
+			stats.statsText.Add(Add<Text>(stats.gameObject, "Stat_" + i));
+		}
+		stats.helmet = StatsSlot(stats.gameObject, "Helmet", false);
+		stats.body = StatsSlot(stats.gameObject, "Body", false);
+		stats.shoulder = StatsSlot(stats.gameObject, "Shoulder", false);
+		stats.glove = StatsSlot(stats.gameObject, "Glove", false);
+		stats.shoes = StatsSlot(stats.gameObject, "Shoes", false);
+		stats.firearm = StatsSlot(stats.gameObject, "Firearm", true);
+		stats.grenades = StatsSlot(stats.gameObject, "Grenades", true);
+		stats.toggleGroup = stats.gameObject.AddComponent<ToggleGroup>();
+		stats.pages = new List<GameObject>();
+		stats.toggleTabs = new List<Toggle>();
+		for (int i = 0; i < 4; i++)
+		{
+			int page = i;
+			stats.pages.Add(Child(stats.gameObject, "Page_" + i));
+			Toggle tab = Add<Toggle>(stats.gameObject, "Tab_" + i);
+			tab.group = stats.toggleGroup;
+			tab.onValueChanged.AddListener(on => stats.activePage(page));
+			stats.toggleTabs.Add(tab);
+		}
+		stats.stats = Child(stats.gameObject, "Stats");
+		stats.inventoryItemIcons = new List<ItemIcon> { Icon(stats.gameObject, "Backpack_0"), Icon(stats.gameObject, "Backpack_1") };
+		stats.backpackItemInfo = ItemPanel(stats.gameObject, "BackpackInfo");
+		stats.challengesListGrid = Child(stats.gameObject, "ChallengesGrid");
+		stats.challengesListButtonPrefab = StandIn.NewPrefab("ChallengeListButton");
+		stats.challengesListButtonPrefab.AddComponent<ChallengeListButton>();
+		stats.challengeListButtonsList = new List<ChallengeListButton>();
+		stats.arrowL = Child(stats.gameObject, "ArrowL");
+		stats.arrowR = Child(stats.gameObject, "ArrowR");
+	}
+
+	// The screens under UI: package, golden package, shop, end of world, thanks, tutorial, boss windows.
+	static void BuildScreens(GameObject ui, UIButtons sideButtons, InGameUI inGameUi)
+	{
+		PackageUI package = Panel<PackageUI>(ui, "PackageUI");
+		Child(package.gameObject, "Tutorial");
+		Add<Text>(package.gameObject, "TitleText");
+		package.var1MainBox = Child(package.gameObject, "Var1MainBox");
+		package.var1picOfContent = Icon(package.var1MainBox, "PicOfContent");
+		package.var1TxtInfo = Child(package.gameObject, "Var1TxtInfo");
+		ItemPanel(package.var1TxtInfo, "Panel_01");
+		package.originInfo = Child(package.gameObject, "OriginInfo");
+		package.issueNumberOriginText = Add<Text>(package.originInfo, "IssueNumber");
+		package.issueTitleOriginText = Add<Text>(package.originInfo, "IssueTitle");
+		package.var2MainBox = Child(package.gameObject, "Var2MainBox");
+		package.var2picOfContentNew = Icon(package.var2MainBox, "PicOfContentNew");
+		package.var2picOfContentCurrent = Icon(package.var2MainBox, "PicOfContentCurrent");
+		package.var2TxtInfo = Child(package.gameObject, "Var2TxtInfo");
+		ItemPanel(package.var2TxtInfo, "Panel_01");
+		ItemPanel(package.var2TxtInfo, "Panel_02");
+		package.acceptButton = TextButton(package.gameObject, "Accept", package.doAccept);
+		package.absorbButton = TextButton(package.gameObject, "Absorb", package.doChooseInk);
+		package.changeButton = TextButton(package.gameObject, "Change", package.ChangeContent);
+		package.foundText = Add<Text>(package.gameObject, "FoundText");
+
+		GoldenPackageUI golden = Panel<GoldenPackageUI>(ui, "GoldenPackageUI");
+		golden.itemsInterfacePictures = new[] { Icon(golden.gameObject, "Item_0"), Icon(golden.gameObject, "Item_1") };
+		golden.var1Description = ItemPanel(Child(golden.gameObject, "Var1"), "Description").gameObject;
+		GameObject goldenVar2 = Child(golden.gameObject, "Var2");
+		golden.var2Description_1 = ItemPanel(goldenVar2, "Description_1").gameObject;
+		golden.var2Description_2 = ItemPanel(goldenVar2, "Description_2").gameObject;
+		golden.titleText = Add<Text>(golden.gameObject, "TitleText");
+		golden.acceptButton = TextButton(golden.gameObject, "Accept", golden.doAccept);
+		golden.absorbButton = TextButton(golden.gameObject, "Absorb", golden.doChooseInk);
+
+		ShopUI shop = Panel<ShopUI>(ui, "ShopUI");
+		Child(shop.gameObject, "Tutorial");
+		shop.buttons = sideButtons;
+		shop.itemsPrice = new List<int>();
+		shop.itemsInterfacePictures = new ItemIcon[3];
+		shop.sold = new GameObject[3];
+		shop.itemsPriceText = new Text[3];
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject slot = Child(shop.gameObject, "Slot_" + i);
+			shop.itemsInterfacePictures[i] = Icon(slot, "Icon");
+			shop.sold[i] = Child(slot, "Sold");
+			shop.sold[i].SetActive(false);
+			shop.itemsPriceText[i] = Add<Text>(Add<CanvasGroup>(slot, "Price").gameObject, "Text");
+		}
+		shop.var1Destription = ItemPanel(Child(shop.gameObject, "Var1"), "Description").gameObject;
+		GameObject shopVar2 = Child(shop.gameObject, "Var2");
+		shop.var2Destription_1 = ItemPanel(shopVar2, "Description_1").gameObject;
+		shop.var2Destription_2 = ItemPanel(shopVar2, "Description_2").gameObject;
+		shop.inkMasterText = Add<Text>(shop.gameObject, "InkMasterText");
+
+		EndWorldPanel endWorld = Texts(Panel<EndWorldPanel>(ui, "EndWorldPanel"));
+		endWorld.animator = endWorld.gameObject.AddComponent<Animator>();
+		endWorld.animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+		endWorld.buttons = sideButtons;
+		endWorld.endingStoryTexts = new List<Text>();
+		endWorld.newComicStoryTexts = new List<Text>();
+		endWorld.bossAppearance = ImageAppearance(endWorld.gameObject, "Boss");
+		endWorld.theEndAppearance = ImageAppearance(endWorld.gameObject, "TheEnd");
+		endWorld.enemyPanelAppearance = ImageAppearance(endWorld.gameObject, "EnemyPanel");
+		inGameUi.endWorldCutscene = endWorld.gameObject;
+
+		Panel<ThankYouForPlayingPanel>(ui, "ThankYouForPlayingPanel");
+
+		TutorialUI tutorial = Panel<TutorialUI>(ui, "TutorialUI");
+		GameObject tutorialCanvas = Child(tutorial.gameObject, "Canvas");
+		tutorialCanvas.AddComponent<Animator>();
+		Child(tutorialCanvas, "TutorialInfo");
+		Add<Text>(tutorialCanvas, "Title");
+		Add<Text>(Child(tutorialCanvas, "TextPanel_01"), "Text_01");
+		GameObject textPanel02 = Child(tutorialCanvas, "TextPanel_02");
+		Add<Text>(textPanel02, "Text_01");
+		Add<Text>(textPanel02, "Text_02");
+		GameObject video = Child(tutorialCanvas, "Video");
+		video.AddComponent<RawImage>().texture = new MovieTexture();
+		video.AddComponent<MovieController>();
+		tutorial.doneAnimator = Add<Animator>(tutorialCanvas, "Done");
+
+		BossWindow<BossUI>(ui, "BossFight", sideButtons);
+		MainBossUI mainBoss = BossWindow<MainBossUI>(ui, "Cutscene_BossFight", sideButtons);
+		mainBoss.storyTexts = new List<Text> { Add<Text>(mainBoss.gameObject, "StoryText_1") };
+		mainBoss.heroName = Add<Text>(mainBoss.gameObject, "HeroName");
+
+		// The package window caches its title in Start and then hides itself.
+		package.gameObject.SetActive(true);
+	}
+
+	static void BuildGameOverPanel(GameObject ui)
+	{
+		GameOverPanel gameOver = Texts(Panel<GameOverPanel>(ui, "GameOverPanel"));
+		gameOver.gameObject.AddComponent<Animator>();
+		Child(gameOver.gameObject, "Tutorial");
+		gameOver.statsTextList = new List<Text>();
+		gameOver.personalBestList = new List<GameObject>();
+		for (int i = 0; i < 5; i++)
+		{
+			gameOver.statsTextList.Add(Add<Text>(gameOver.gameObject, "Stat_" + i));
+			gameOver.personalBestList.Add(Add<Text>(gameOver.gameObject, "PersonalBest_" + i).gameObject);
+		}
+		gameOver.playButton = gameOver.playButtonText.transform.parent.GetComponent<Button>();
+		gameOver.playButton.onClick.AddListener(gameOver.PlayAgain);
+		gameOver.upgradeButtonText.transform.parent.GetComponent<Button>().onClick.AddListener(gameOver.UpgradeHero);
+		gameOver.quitButton = gameOver.quitButtonText.transform.parent.GetComponent<Button>();
+		gameOver.quitButton.onClick.AddListener(gameOver.QuitToMenu);
+		gameOver.enemyPic = Add<Image>(gameOver.gameObject, "EnemyPic");
+		gameOver.possibleEnemiesImages = new List<GameOverPanel.EnemyImageInfo>();
+		gameOver.heroLevelProgressBar = Add<Image>(gameOver.gameObject, "HeroLevelProgressBar");
+	}
+
+	// A hidden panel of the UI.
+	static T Panel<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject panel = Child(parent, name);
+		panel.SetActive(false);
+		return panel.AddComponent<T>();
+	}
+
+	// A label for each public Text field of a panel; a "...ButtonText" label sits on its button.
+	static T Texts<T>(T panel) where T : Component
+	{
+		foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (field.FieldType != typeof(Text) || field.GetValue(panel) != null) continue;
+			GameObject parent = field.Name.EndsWith("ButtonText") ? TextButton(panel.gameObject, field.Name.Replace("Text", string.Empty), null) : panel.gameObject;
+			field.SetValue(panel, Add<Text>(parent, field.Name));
+		}
+		return panel;
+	}
+
+	// A menu button with its animator and its "Text" label, its click wired.
+	static GameObject TextButton(GameObject parent, string name, Action click)
+	{
+		GameObject button = Child(parent, name);
+		Button component = button.AddComponent<Button>();
+		button.AddComponent<Animator>();
+		if (click != null)
+		{
+			component.onClick.AddListener(click.Invoke);
+		}
+		Child(button, "Text").AddComponent<Text>();
+		return button;
+	}
+
+	static ItemIcon Icon(GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<Button>();
+		ItemIcon icon = go.AddComponent<ItemIcon>();
+		icon.itemPicture = go.AddComponent<Image>();
+		icon.icons = new[] { Add<Image>(go, "Modifier_01"), Add<Image>(go, "Modifier_02") };
+		icon.itemCount = Add<Text>(go, "Count");
+		icon.displayedDMGValue = Add<Text>(Child(go, "DmgBox"), "Dmg");
+		icon.arrowDMGUp = Child(Child(go, "DmgUpBox"), "Up");
+		icon.arrowDMGDown = Child(Child(go, "DmgDownBox"), "Down");
+		icon.displayedArmorValue = Add<Text>(Child(go, "ArmorBox"), "Armor");
+		icon.arrowArmorUp = Child(Child(go, "ArmorUpBox"), "Up");
+		icon.arrowArmorDown = Child(Child(go, "ArmorDownBox"), "Down");
+		return icon;
+	}
+
+	static ItemUI ItemPanel(GameObject parent, string name)
+	{
+		ItemUI panel = Add<ItemUI>(parent, name);
+		panel.gameObject.AddComponent<RectTransform>();
+		panel.name = Add<Text>(panel.gameObject, "Name");
+		panel.pNamePrefab = StandIn.NewPrefab("PropertyName");
+		panel.pNamePrefab.AddComponent<Text>();
+		panel.pValuePrefab = StandIn.NewPrefab("PropertyValue");
+		panel.pValuePrefab.AddComponent<Text>();
+		return panel;
+	}
+
+	static ItemUI StatsSlot(GameObject parent, string name, bool icon)
+	{
+		ItemUI slot = ItemPanel(parent, name);
+		slot.background = Add<Image>(slot.gameObject, "Background");
+		slot.line = Add<Image>(slot.gameObject, "Line");
+		if (icon)
+		{
+			slot.gameObject.AddComponent<ItemIcon>().icons = new Image[0];
+		}
+		return slot;
+	}
+
+	static ChooseAppearance ImageAppearance(GameObject parent, string name)
+	{
+		ChooseAppearance appearance = Add<Image>(parent, name).gameObject.AddComponent<ChooseAppearance>();
+		appearance.isImage = true;
+		appearance.sprites = Sprites(9);
+		return appearance;
+	}
+
+	static T BossWindow<T>(GameObject ui, string name, UIButtons sideButtons) where T : BossUI
+	{
+		T window = Panel<T>(ui, name);
+		window.gameObject.AddComponent<Animator>();
+		window.buttons = sideButtons;
+		window.windowTitle = new List<Text>();
+		window.bossImage = Add<Image>(window.gameObject, "BossImage");
+		window.bossName = Add<Text>(window.gameObject, "BossName");
+		window.comicCommentText = Add<Text>(window.gameObject, "ComicComment");
+		window.playerWinStat = Add<Text>(window.gameObject, "WinStat");
+		window.playerLoseStat = Add<Text>(window.gameObject, "LoseStat");
+		return window;
 	}
 
 	// ---- Rooms ---------------------------------------------------------------------------------------

@@ -75,13 +75,8 @@ public class CombatMoreTests : StandInTest
 	public void TheBossBarWarnsFromAFifthOfTheBossHealthDown(int damage, bool warning)
 	{
 		room.StartRoom();
-		// The UI's boss bar as its prefab holds it: a health bar with its animator and name.
 		GameObject barObject = GameMaster.gm.inGameUi.bossHealthBar;
-		HealthBar bar = barObject.AddComponent<HealthBar>();
-		bar.canvasGroup = barObject.GetComponent<CanvasGroup>() ? barObject.GetComponent<CanvasGroup>() : barObject.AddComponent<CanvasGroup>();
-		bar.fill = Child(barObject, "Fill").AddComponent<Image>();
-		Animator barAnimator = Child(barObject, "Animation").AddComponent<Animator>();
-		Child(barObject, "Name").AddComponent<Text>();
+		Animator barAnimator = barObject.GetComponentInChildren<Animator>(true);
 		DamageableObjectEnemy boss = room.Enemy(1f, 100);
 		// A boss is what has a boss machine; its fight (BossTests) is kept off here.
 		boss.gameObject.AddComponent<BossStateMachine>().enabled = false;

@@ -30,41 +30,10 @@ public class GameOverMoreTests : StandInTest
 
 	static T P<T>(string name, GameObject parent = null) where T : Component => G(name, parent).AddComponent<T>();
 
-	static T Fields<T>(T c) where T : Component
-	{
-		foreach (var f in typeof(T).GetFields())
-			if (f.FieldType == typeof(Text) || f.FieldType == typeof(Image)) f.SetValue(c, f.FieldType == typeof(Text) ? Add<Text>(f.Name, c.transform) : Add<Image>(f.Name, c.transform));
-		return c;
-	}
-
 	void FillUI(Transform root)
 	{
-		GameOverPanel p = panel = Fields(root.GetComponentInChildren<GameOverPanel>(true));
-		p.gameObject.AddComponent<Animator>();
-		Go("Tutorial", p.transform);
-		p.statsTextList = new(); p.personalBestList = new(); p.possibleEnemiesImages = new();
-		for (int i = 0; i < 5; i++) { p.statsTextList.Add(Add<Text>("Stat", p.transform)); p.personalBestList.Add(Add<Text>("Best", p.transform).gameObject); }
-		Button B(Action handler) { Button b = Add<Button>("B", p.transform); b.onClick.AddListener(() => handler()); return b; }
-		(again, quit, upgrade) = (p.playButton = B(p.PlayAgain), p.quitButton = B(p.QuitToMenu), B(p.UpgradeHero));
-		Add<ShopUI>("ShopUI", root, false);
-		InGameUI ui = root.GetComponentInChildren<InGameUI>(true);
-		foreach (Component c in new Component[] { ui, ui.healthBar, ui.scoreText.transform.parent.parent }) c.gameObject.AddComponent<CameraShake>();
-
-		MainMenu menu = root.GetComponentInChildren<MainMenu>(true);
-		GameObject left = Add<Button>("Left_1", menu.buttons.transform).gameObject;
-		Add<Text>("Label", left.transform); Add<Text>("Key", Add<Image>("Icon", left.transform).transform);
-		menu.buttons.LeftButtons.Add(left);
-		menu.buttons.possibleImages = menu.buttons.keyboardPossibleImages = new List<Sprite>(new Sprite[5]);
-		DeskPanel d = Fields(Add<DeskPanel>("Desk", menu.transform, false));
-		(d.mainMenu, d.anim, d.handbookVisibility) = (menu, d.gameObject.AddComponent<Animator>(), d.gameObject.AddComponent<CanvasGroup>());
-		d.comicsList = new() { new() { comicGraphicGameObject = Go("Comic", d.transform), isUnlocked = true } };
-		d.arrows = new[] { Add<Text>("Arrow", d.transform).gameObject, Add<Text>("Arrow", d.transform).gameObject };
-		Add<Button>("Comics", d.transform); Add<Button>("HandBook", d.transform);
-		HandbookPanel h = Add<HandbookPanel>("Handbook", root, false);
-		(h.anim, h.firstSkillButton) = (h.gameObject.AddComponent<Animator>(), Add<Button>("Skill", h.transform).gameObject);
-		PlayGamePanel play = Add<PlayGamePanel>("PlayGame", root, false);
-		(play.anim, play.mainMenu, play.deskPanel) = (play.gameObject.AddComponent<Animator>(), menu, d);
-		play.storyTexts = new(); play.comicBookAppearances = new();
+		panel = root.GetComponentInChildren<GameOverPanel>(true);
+		(again, quit, upgrade) = (panel.playButton, panel.quitButton, panel.upgradeButtonText.transform.parent.GetComponent<Button>());
 	}
 
 	// A standalone build: a Steam build without Steam quits.

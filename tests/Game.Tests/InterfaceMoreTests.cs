@@ -17,41 +17,11 @@ public class InterfaceMoreTests : StandInTest
 	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
 	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
 
-	// A panel's inspector texts: a label child for each public Text field.
-	static T Texts<T>(T panel) where T : Component
-	{
-		foreach (var field in typeof(T).GetFields().Where(f => f.FieldType == typeof(Text)))
-			field.SetValue(panel, Add<Text>(field.Name, panel.gameObject));
-		return panel;
-	}
-
-	// The menu's intro, desk, handbook and play-game panels.
-	static void Desk(MenuRig r)
-	{
-		r.buttons.possibleImages = r.buttons.keyboardPossibleImages = Sprites(5);
-		var intro = Add<IntroPanel>("Intro", r.menu.gameObject, false);
-		(intro.mainMenu, intro.animator) = (r.menu, intro.gameObject.AddComponent<Animator>());
-		intro.gameObject.AddComponent<CanvasGroup>();
-		var d = Texts(Add<DeskPanel>("Desk", r.menu.gameObject, false));
-		var desk = d.gameObject;
-		(d.mainMenu, d.anim, d.numberOfTips, d.handbookVisibility) = (r.menu, desk.AddComponent<Animator>(), 3, desk.AddComponent<CanvasGroup>());
-		d.comicsList = new List<DeskPanel.Comic> { new DeskPanel.Comic { comicGraphicGameObject = Go("Comic0", desk), isUnlocked = true } };
-		d.arrows = new[] { Go("Arrow0", desk), Go("Arrow1", desk) };
-		foreach (GameObject arrow in d.arrows) Add<Text>("Text", arrow);
-		Add<Button>("Comics", desk);
-		Add<Button>("HandBook", desk);
-		var handbook = Add<HandbookPanel>("Handbook", r.ui, false);
-		(handbook.anim, handbook.firstSkillButton) = (handbook.gameObject.AddComponent<Animator>(), Add<Button>("Skill", handbook.gameObject).gameObject);
-		var play = Add<PlayGamePanel>("PlayGame", r.ui, false);
-		(play.anim, play.mainMenu, play.deskPanel) = (play.gameObject.AddComponent<Animator>(), r.menu, d);
-		(play.storyTexts, play.comicBookAppearances) = (new List<Text> { Add<Text>("Story0", play.gameObject) }, new List<ChooseAppearance>());
-	}
-
 	void Start(System.Action<MenuRig> extra = null, string first = "MainMenu")
 	{
 		const string room = "W00_Room_01_02_01";
 		StandIn.RegisterScene(room, () => Scenes.BuildRoom(room));
-		rig = MenuRig.Start(r => { Desk(r); extra?.Invoke(r); Add<ShopUI>("Shop", r.ui, false); }, first);
+		rig = MenuRig.Start(extra, first);
 		if (first != "MainMenu") { StandIn.RunFrames(10); return; }
 		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
 		StandIn.RunFrames(1);
@@ -83,14 +53,15 @@ public class InterfaceMoreTests : StandInTest
 	[Fact]
 	public void SmallMenuPanelsWork()
 	{
-		CreditsPanel credits = null;
 		AttractMode attract = null;
 		PlayerSaveInfoPopUP popup = null;
 		Start(r => {
-			(credits = Texts(Add<CreditsPanel>("Credits", r.menu.gameObject, false))).mainMenu = r.menu;
 			(attract = r.menu.attractMode.AddComponent<AttractMode>()).pressKeyText = Add<Text>("Press", r.menu.attractMode);
-			(popup = Texts(Add<PlayerSaveInfoPopUP>("SaveInfo", r.ui, false))).mainMenu = r.menu;
+			popup = Add<PlayerSaveInfoPopUP>("SaveInfo", r.ui, false);
+			foreach (var field in typeof(PlayerSaveInfoPopUP).GetFields().Where(f => f.FieldType == typeof(Text))) field.SetValue(popup, Add<Text>(field.Name, popup.gameObject));
+			popup.mainMenu = r.menu;
 		});
+		CreditsPanel credits = Panel<CreditsPanel>();
 		rig.mainPanel.CreditsButton();
 		Assert.Equal("Made by the team", credits.text1.text);
 		Click(rig.buttons.LeftButtons[0]);
@@ -133,15 +104,8 @@ public class InterfaceMoreTests : StandInTest
 	[Fact]
 	public void EndOfWorldComicReturnsToTheMainMenu()
 	{
-		EndWorldPanel end = null;
-		Start(r => {
-			r.ui.GetComponentInChildren<InGameUI>(true).legendsGui = Go("Legends", r.ui);
-			end = Add<EndWorldPanel>("EndWorld", r.ui, false);
-			(end.animator = end.gameObject.AddComponent<Animator>()).updateMode = AnimatorUpdateMode.UnscaledTime;
-			(end.buttons, end.endingStoryTexts, end.newComicStoryTexts) = (r.buttons, new List<Text>(), new List<Text>());
-			ChooseAppearance Look(string name) { var look = Add<Image>(name, end.gameObject).gameObject.AddComponent<ChooseAppearance>(); (look.isImage, look.sprites) = (true, Sprites(9)); return look; }
-			(end.bossAppearance, end.enemyPanelAppearance) = (Look("Boss"), Look("Enemy"));
-		});
+		Start();
+		EndWorldPanel end = Panel<EndWorldPanel>();
 		World.FindInstance().worldIndex = 1;
 		end.gameObject.SetActive(true);
 		Assert.InRange(end.enemyPanelAppearance.chosenAppearance, 6, 8);

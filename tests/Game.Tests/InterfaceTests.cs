@@ -6,8 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The start's scenes (a standalone build) with what the UI scene's prefabs hold beyond them: side
-// buttons, the main panel's references, quit, controls and stats-sharing panels, sounds and shakes.
+// The start's scenes (a standalone build) with what the player and prefabs hold beyond them.
 public class MenuRig
 {
 	public MainMenu menu;
@@ -21,26 +20,6 @@ public class MenuRig
 		if (parent != null) go.transform.SetParent(parent.transform, false);
 		go.SetActive(active);
 		return go;
-	}
-
-	static Text Label(GameObject parent, string name) => Go(name, parent).AddComponent<Text>();
-
-	static GameObject Button(string name, GameObject parent)
-	{
-		GameObject go = Go(name, parent);
-		go.AddComponent<Button>();
-		go.AddComponent<Animator>();
-		Label(go, "Label");
-		Label(Go("Icon", go).AddComponent<Image>().gameObject, "Key");
-		return go;
-	}
-
-	// A sound prefab with one clip of its name.
-	public static SoundTrigger Sound(string name)
-	{
-		SoundTrigger trigger = StandIn.NewPrefab(name).AddComponent<SoundTrigger>();
-		trigger.effects.Add(AudioClip.Create(name, 44100, 1, 44100, false));
-		return trigger;
 	}
 
 	public static MenuRig Start(Action<MenuRig> extra = null, string first = "MainMenu")
@@ -62,65 +41,19 @@ public class MenuRig
 
 	void BuildUI(Action<MenuRig> extra)
 	{
-		GameObject controller = Go("Controller", null);
-		controller.AddComponent<EventSystem>();
-		controller.AddComponent<MyControllerManager>();
 		Scenes.BuildUIElements();
 		ui = UnityEngine.Object.FindObjectsOfType<UIRoot>().First().gameObject;
 		menu = ui.GetComponentInChildren<MainMenu>(true);
 		buttons = menu.buttons;
-		buttons.LeftButtons = new List<GameObject> { Button("Left0", buttons.gameObject), Button("Left1", buttons.gameObject) };
-		buttons.RightButtons = new List<GameObject> { Button("Right0", buttons.gameObject), Button("Right1", buttons.gameObject) };
-		Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-		buttons.possibleImages = new List<Sprite> { sprite, sprite };
-		buttons.keyboardPossibleImages = new List<Sprite> { sprite, sprite };
-		menu.skillPoints = Label(Go("Score", menu.gameObject), "SkillPoints");
-		Label(menu.comicAddons, "Text");
+		mainPanel = menu.GetComponentInChildren<MainPanel>(true);
 
 		PrefabReference reference = UnityEngine.Object.FindObjectsOfType<PrefabReference>().First();
 		reference.audioSourcePrefab = StandIn.NewPrefab("AudioSource");
 		reference.audioSourcePrefab.AddComponent<AudioSource>();
 		PlatformerCharacter2D player = UnityEngine.Object.FindObjectsOfType<PlatformerCharacter2D>().First();
-		player.soundHit = Sound("PlayerHit");
+		player.soundHit = Scenes.Sound("PlayerHit");
 		CreateDebrisOnDestroy debris = player.gameObject.AddComponent<CreateDebrisOnDestroy>();
 		debris.bloodDebris = debris.bloodDebrisBurning = debris.bloodDebrisFrozen = StandIn.NewPrefab("PlayerBlood").AddComponent<Rigidbody2D>();
-
-		InGameUI hud = ui.GetComponentInChildren<InGameUI>(true);
-		foreach (Component shaken in new Component[] { hud, hud.healthBar, hud.scoreText.transform.parent.parent })
-			shaken.gameObject.AddComponent<CameraShake>();
-
-		mainPanel = menu.GetComponentInChildren<MainPanel>(true);
-		mainPanel.gameObject.AddComponent<CanvasGroup>();
-		mainPanel.mainMenu = menu;
-		mainPanel.buttonsName = new List<string>();
-		mainPanel.versionName = Label(mainPanel.gameObject, "Version");
-		mainPanel.buttons = Enumerable.Range(0, 6).Select(i => Button("Button" + i, mainPanel.gameObject)).ToList();
-		mainPanel.buttons[2].GetComponent<Button>().onClick.AddListener(mainPanel.ControlsButton);
-		mainPanel.buttons[5].GetComponent<Button>().onClick.AddListener(mainPanel.QuitButton);
-
-		GameObject quit = Go("QuitPanel", menu.gameObject, false);
-		QuitPanel quitPanel = quit.AddComponent<QuitPanel>();
-		quitPanel.mainMenu = menu;
-		quitPanel.yesButton = Button("Yes", quit).GetComponent<Button>();
-		quitPanel.yesButton.onClick.AddListener(quitPanel.YesButton);
-		Button("No", quit).GetComponent<Button>().onClick.AddListener(quitPanel.NoButton);
-		quitPanel.titleText = Label(quit, "Title");
-		quitPanel.questionText = Label(quit, "Question");
-		quitPanel.yesText = Label(quit, "YesText");
-		quitPanel.noText = Label(quit, "NoText");
-
-		Go("ControlsPanel", menu.gameObject, false).AddComponent<ControlsPanel>();
-		GameObject share = Go("ShareInfoPopUP", ui, false);
-		ShareInfoPopUP popup = share.AddComponent<ShareInfoPopUP>();
-		popup.mainMenu = menu;
-		popup.buttons = buttons;
-		popup.welcomeMsgTop = Label(share, "Top");
-		popup.welcomeMsgBottom = Label(share, "Bottom");
-		popup.questionMsg = Label(share, "Question");
-		Button("YesWithName", share);
-		popup.yesWithNameText = Label(share, "YesWithNameText");
-		popup.yesAnonymousText = Label(share, "YesAnonymousText");
-		popup.noDontShareText = Label(share, "NoText");
 		extra?.Invoke(this);
 	}
 }
@@ -180,7 +113,7 @@ public class InterfaceTests : StandInTest
 	{
 		SoundTrigger trigger = null;
 		Start(r => {
-			trigger = MenuRig.Sound("TriggerUIClick");
+			trigger = Scenes.Sound("TriggerUIClick");
 			trigger.volume = 0.8f;
 			trigger.pitch = 1.2f;
 			UnityEngine.Object.FindObjectsOfType<PrefabReference>().First().prefabs.Add(trigger.gameObject);
@@ -244,7 +177,7 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void EndOfTheLastPageThanksForPlaying()
 	{
-		Start(r => MenuRig.Go("ThankYouForPlaying", r.ui, false).AddComponent<ThankYouForPlayingPanel>());
+		Start();
 		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
 		World world = World.FindInstance();
 		world.worldIndex = 1;
@@ -339,22 +272,8 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void MapStepOpensTheBlockadesAndEndsTheLinearTutorial()
 	{
-		TutorialUI tutorial = null;
-		Start(r => {
-			tutorial = MenuRig.Go("Tutorial", r.ui, false).AddComponent<TutorialUI>();
-			GameObject canvas = MenuRig.Go("Canvas", tutorial.gameObject);
-			canvas.AddComponent<Animator>();
-			MenuRig.Go("TutorialInfo", canvas);
-			MenuRig.Go("Title", canvas).AddComponent<Text>();
-			MenuRig.Go("Text_01", MenuRig.Go("TextPanel_01", canvas)).AddComponent<Text>();
-			GameObject two = MenuRig.Go("TextPanel_02", canvas);
-			MenuRig.Go("Text_01", two).AddComponent<Text>();
-			MenuRig.Go("Text_02", two).AddComponent<Text>();
-			GameObject video = MenuRig.Go("Video", canvas);
-			video.AddComponent<RawImage>().texture = new MovieTexture();
-			video.AddComponent<MovieController>();
-			tutorial.doneAnimator = MenuRig.Go("Done", canvas).AddComponent<Animator>();
-		});
+		Start();
+		TutorialUI tutorial = Panel<TutorialUI>();
 		new GameObject("Comic_Text");
 		GameObject blockades = new GameObject("F2d_Blockades");
 		blockades.AddComponent<Ferr2D_Path>().pathVerts = new List<Vector2> { Vector2.zero, Vector2.up, new Vector2(1f, 1f) };
@@ -440,7 +359,7 @@ public class InterfaceTests : StandInTest
 			near.transform.position = new Vector3(4f, 3f, 0f);
 			new GameObject("TutorialFar").AddComponent<Tutorial>().transform.position = new Vector3(60f, 3f, 0f);
 		});
-		Start(r => MenuRig.Go("Shop", r.ui, false).AddComponent<ShopUI>());
+		Start();
 		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
 		GameplayTools.StartNewGame(0);
 		StandIn.RunFrames(5);
