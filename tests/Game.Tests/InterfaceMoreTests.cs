@@ -49,6 +49,46 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal((true, false, false, 1f), (World.FindInstance().isTutorial, rig.menu.gameObject.activeSelf, play.gameObject.activeSelf, Time.timeScale));
 	}
 
+	[Fact]
+	public void CancelInTheConfirmDialogClosesOnlyTheDialog()
+	{
+		Start();
+		Click(rig.mainPanel.buttons[1]);
+		StandIn.RunFrames(1);
+		var options = Panel<OptionsPanel>();
+		options.OnButtonClickResetPlayer();
+		Press("Cancel");
+		Assert.Equal((false, true), (options.confirmPanel.gameObject.activeSelf, options.gameObject.activeSelf));
+	}
+
+	// The desk left (its arrows hidden) and opened again shows its arrow labels.
+	[Fact]
+	public void DeskOpensAgain()
+	{
+		Start();
+		var desk = Panel<DeskPanel>();
+		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Press("Cancel");
+		desk.anim.Play("Desk_Hidden");
+		StandIn.RunFrames(1);
+		Assert.False(desk.gameObject.activeSelf);
+		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Assert.Equal("Upgrade hero", desk.arrows[0].GetComponentInChildren<Text>(true).text);
+	}
+
+	[Fact]
+	public void HandbookIsLeftWithCancelBackToTheDesk()
+	{
+		Start();
+		var desk = Panel<DeskPanel>();
+		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		desk.SetActivePage(DeskPanel.ActivePage.Handbook);
+		Press("Submit");
+		Assert.True(Panel<HandbookPanel>().gameObject.activeSelf);
+		Press("Cancel");
+		Assert.Equal((false, true, true), (Panel<HandbookPanel>().gameObject.activeSelf, desk.gameObject.activeSelf, desk.isOnTop));
+	}
+
 	// Credits, attract screen, developed-hero save choice, a left/right row, the desk's handbook button.
 	[Fact]
 	public void SmallMenuPanelsWork()

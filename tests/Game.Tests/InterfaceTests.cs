@@ -101,7 +101,7 @@ public class InterfaceTests : StandInTest
 		Assert.False(rig.menu.comicAddons.activeSelf);
 		Assert.Equal(MainMenu.Panel.Controls, rig.menu.actualPanel);
 
-		rig.menu.Back(Panel<ControlsPanel>().gameObject);
+		Input.SetButton("Cancel", true);
 		StandIn.RunFrames(1);
 		Assert.False(Panel<ControlsPanel>().gameObject.activeSelf);
 		Assert.True(rig.mainPanel.gameObject.activeSelf);
