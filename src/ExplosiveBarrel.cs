@@ -40,8 +40,9 @@ public class ExplosiveBarrel : MonoBehaviour
             timeToBlow -= Time.deltaTime;
             particles.gameObject.SetActive(true);
         }
-        // The fuse only decreases while burning, so an unlit barrel never blows from this check.
-        if(timeToBlow < 0)
+        // The fuse only decreases while burning, so an unlit barrel never blows from this check;
+        // a barrel already killed waits for its destruction.
+        if(timeToBlow < 0 && !barrelDamageableObject.isDead)
         {
             barrelDamageableObject.Kill(Vector3.zero);
         }

@@ -27,8 +27,32 @@ public class InventoryItem : MonoBehaviour
             }
             player.power = powerParameters.power;
             player.SetSuperPower(powerParameters.power);
-            player.superPowers[0].duration = powerParameters.duration;
-            player.superPowers[0].numRequiredCharges = powerParameters.requiredCharges;
+            SuperPower superPower = player.superPowers[0];
+            // A picked-up power keeps its item's values; its Start resets only a power not picked up.
+            superPower.isPickedUp = true;
+            superPower.duration = powerParameters.duration;
+            superPower.numRequiredCharges = powerParameters.requiredCharges;
+            if (superPower is BulletTime bulletTime)
+            {
+                bulletTime.bulletTimeValue = powerParameters.timeModifier;
+            }
+            if (superPower is Overcharge overcharge)
+            {
+                overcharge.overchargeMultiply = powerParameters.rageWeaponSpeedModifier;
+                overcharge.overchargeCritical = powerParameters.rageCriticalModifier;
+            }
+            if (superPower is IceBlast iceBlast)
+            {
+                iceBlast.radius = powerParameters.radius;
+            }
+            if (superPower is AutoTurretPower turret)
+            {
+                turret.turretDamage = powerParameters.turretDamage;
+            }
+            if (superPower is AutoDronePower drone)
+            {
+                drone.droneDamage = powerParameters.droneDamage;
+            }
         }
     }
 }

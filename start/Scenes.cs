@@ -197,12 +197,18 @@ public static class Scenes
 		go.tag = "Player";
 		go.layer = LayerMask.NameToLayer("Player");
 		go.AddComponent<Rigidbody2D>();
-		go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 3f);
+		// The player's place is at its feet (AlignWithGround puts it on the ground): the body is 3 high above it.
+		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(1f, 3f);
+		box.offset = new Vector2(0f, 1.5f);
 
-		foreach (string point in new[] { "GroundCheck_01", "GroundCheck_02", "GroundCheck_03", "CeilingCheck",
-			"Player_CenterPoint", "Player_TopPoint", "Player_BottomPoint" })
+		string[] points = { "GroundCheck_01", "GroundCheck_02", "GroundCheck_03", "CeilingCheck",
+			"Player_CenterPoint", "Player_TopPoint", "Player_BottomPoint", "DronePosition", "HitNumberPoint" };
+		float[] x = { -0.4f, 0f, 0.4f, 0f, 0f, 0f, 0f, -1f, 0f };
+		float[] y = { 0f, 0f, 0f, 3f, 1.5f, 3f, 0f, 3f, 3f };
+		for (int i = 0; i < points.Length; i++)
 		{
-			Child(go, point);
+			Child(go, points[i]).transform.localPosition = new Vector3(x[i], y[i], 0f);
 		}
 		foreach (string shape in new[] { "DashAdd", "StompAdd", "Player_Shadow", "ReloadBar_01", "ReloadBar_02" })
 		{
@@ -210,7 +216,6 @@ public static class Scenes
 		}
 		Child(go, "Dash").AddComponent<Animator>();
 		Child(go, "Stomp").AddComponent<Animator>();
-		Child(go, "RenderTextureCamera").AddComponent<Camera>();
 		GameObject bloodOnFace = Child(go, "BloodOnFace");
 
 		GameObject graphics = Child(go, "Graphics");
@@ -234,21 +239,41 @@ public static class Scenes
 			partObject.AddComponent<SpriteRenderer>();
 			partObject.AddComponent<ChooseColor>();
 		}
+		Child(head, "Eye_01");
+		Child(head, "Eye_02");
 		foreach (string part in new[] { "Hat_Front", "Hat_Back", "Body_01", "Arm_01", "Arm_02", "Glow_01", "ShoulderArmor_01",
 			"Shoe_02", "Shoe_01_Side", "Shoe_01_Front" })
 		{
 			Child(graphics, part).AddComponent<SpriteRenderer>();
 		}
+		// What a puppet of the graphics (CreatePuppet, PuppetDecapitation) finds, with its camera, off until then.
+		foreach (string part in new[] { "LaserSight", "Body", "Arm_01_All", "Shoe_01", "Hat" })
+		{
+			Child(graphics, part);
+		}
+		Child(graphics, "RenderTextureCamera").AddComponent<Camera>().gameObject.SetActive(false);
 		Firearm firearm = BuildFirearm("Firearm");
 		GameObject weapon = UnityEngine.Object.Instantiate(firearm.gameObject);
 		weapon.name = "Firearm";
 		weapon.transform.SetParent(graphics.transform, false);
 
 		PlatformerCharacter2D character = go.AddComponent<PlatformerCharacter2D>();
+		typeof(PlatformerCharacter2D).GetField("whatIsGround", BindingFlags.Instance | BindingFlags.NonPublic)
+			.SetValue(character, (LayerMask)(1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("CollisionOneWay")));
+		foreach (FieldInfo field in typeof(PlatformerCharacter2D).GetFields())
+		{
+			if (field.FieldType == typeof(SoundTrigger))
+			{
+				field.SetValue(character, Sound(field.Name));
+			}
+		}
+		character.hitNumber = character.armorHitNumber = BuildHitNumber();
+		character.hitNumberPoint = go.transform.Find("HitNumberPoint");
 		character.fxPlayerDead = Child(go, "FxPlayerDead").AddComponent<ParticleSystem>();
 		character.fxPlayerMove = Child(go, "FxPlayerMove").AddComponent<ParticleSystem>();
 		character.fxGroundDash = Child(go, "FxGroundDash").AddComponent<ParticleSystem>();
 		character.fxStompLand = Child(go, "FxStompLand").AddComponent<ParticleSystem>();
+		character.fxPlayerLand = StandIn.NewPrefab("FxPlayerLand").AddComponent<ParticleSystem>();
 		character.bloodOnFace = bloodOnFace;
 		character.headAnimator = headAnimator;
 		character.defaultFirearm = new[] { firearm.gameObject };
@@ -256,6 +281,8 @@ public static class Scenes
 		character.superPowers = new List<SuperPower>();
 		character.superPowerIcons = Sprites(Enum.GetValues(typeof(PlatformerCharacter2D.Powers)).Length);
 		character.basicSuperPowersPrefabs = new List<GameObject>();
+		// The basic powers last as long as each power's own default (None stands for IceBlast).
+		float[] durations = { 5f, 5f, 10f, 6f, 5f, 15f };
 		foreach (PlatformerCharacter2D.Powers power in Enum.GetValues(typeof(PlatformerCharacter2D.Powers)))
 		{
 			if (power == PlatformerCharacter2D.Powers.Granades) continue;
@@ -264,35 +291,67 @@ public static class Scenes
 			ItemInfo info = item.AddComponent<ItemInfo>();
 			info.itemType = ItemInfo.ItemType.SuperPower;
 			info.properties = new List<ItemInfo.Property>();
-			item.AddComponent<SuperPowerParameters>().power = power;
+			SuperPowerParameters parameters = item.AddComponent<SuperPowerParameters>();
+			parameters.power = power;
+			parameters.duration = durations[(int)power];
 			character.basicSuperPowersPrefabs.Add(item);
 		}
 
 		go.AddComponent<Platformer2DUserControl>();
+		go.AddComponent<PositionHistory>();
+		go.AddComponent<CreateDebrisOnDestroy>().bloodDebris = StandIn.NewPrefab("PlayerBloodDebris").AddComponent<Rigidbody2D>();
 		PlayerWeaponController weaponController = go.AddComponent<PlayerWeaponController>();
 		weaponController.firearm = weapon.GetComponent<Firearm>();
 		weaponController.headAnimator = headAnimator;
+		weaponController.soundReload = Sound("SoundReload");
+		weaponController.soundEmptyClip = Sound("SoundEmptyClip");
 		return character;
 	}
 
+	// A gun: its shot and the points along its barrel (the camera looks at the gun itself).
 	static Firearm BuildFirearm(string name)
 	{
 		GameObject weapon = StandIn.NewPrefab(name);
 		Firearm firearm = weapon.AddComponent<Firearm>();
-		foreach (string point in new[] { "FirePoint", "FirePoint_02", "ShellPoint", "SpreadPoint", "CameraPoint" })
+		string[] points = { "ShellPoint", "FirePoint", "FirePoint_02", "SpreadPoint", "CameraPoint" };
+		float[] x = { 0.5f, 1f, 2f, 2f, 0f };
+		for (int i = 0; i < points.Length; i++)
 		{
-			StandIn.NewPrefab(point, weapon.transform);
+			StandIn.NewPrefab(points[i], weapon.transform).transform.localPosition = new Vector3(x[i], 0f, 0f);
 		}
+		firearm.firePoint = weapon.transform.Find("FirePoint");
 		StandIn.NewPrefab("Graphics", weapon.transform).AddComponent<Animator>();
 		StandIn.NewPrefab("Gun_01", weapon.transform).AddComponent<SpriteRenderer>();
 		StandIn.NewPrefab("Hand_02", weapon.transform).AddComponent<SpriteRenderer>();
+
+		GameObject ammo = StandIn.NewPrefab(name + "Ammo");
+		ammo.layer = LayerMask.NameToLayer("Ammo");
+		ammo.AddComponent<Rigidbody2D>();
+		ammo.AddComponent<CircleCollider2D>().isTrigger = true;
+		Ammo shot = ammo.AddComponent<Ammo>();
+		shot.fxAmmoHit = StandIn.NewPrefab("AmmoHit").AddComponent<ParticleSystem>();
+		shot.fxAmmoHitEnemy = StandIn.NewPrefab("AmmoHitEnemy").AddComponent<ParticleSystem>();
+		firearm.ammo = ammo;
+		Item(weapon, "Revolver", ItemInfo.ItemType.Firearm);
 		return firearm;
 	}
 
+	// A grenade: thrown as a shot of the player's that explodes where it ends.
 	static GameObject BuildGrenade()
 	{
 		GameObject grenade = StandIn.NewPrefab("Grenade");
-		grenade.AddComponent<Explosion>();
+		grenade.AddComponent<Rigidbody2D>();
+		grenade.AddComponent<CircleCollider2D>().isTrigger = true;
+		DamageInfo damageInfo = new DamageInfo { source = DamageSource.Player, weaponType = WeaponType.Grenade, type = DamageType.Explosion };
+		Ammo ammo = grenade.AddComponent<Ammo>();
+		ammo.damageInfo = damageInfo;
+		ammo.fxAmmoHit = StandIn.NewPrefab("GrenadeHit").AddComponent<ParticleSystem>();
+		Explosion explosion = grenade.AddComponent<Explosion>();
+		explosion.damageInfo = damageInfo;
+		explosion.radius = 4f;
+		explosion.damage = 50;
+		explosion.collisionLayerMask = 1 << LayerMask.NameToLayer("Enemy") | 1 << LayerMask.NameToLayer("Player");
+		Item(grenade, "Grenade", ItemInfo.ItemType.Grenade);
 		return grenade;
 	}
 
@@ -301,15 +360,43 @@ public static class Scenes
 		GameObject go = new GameObject("Crosshair");
 		GameObject uiCanvas = Child(go, "UICanvas");
 		Child(uiCanvas, "AmmoBar").AddComponent<Image>();
-		foreach (string part in new[] { "Croshair_Recoil_01a", "Croshair_Recoil_02a", "Croshair_Recoil_03a", "Croshair_Recoil_04a" })
+		foreach (string part in new[] { "01a", "02a", "03a", "04a", "01b", "02b", "03b", "04b" })
 		{
-			Child(go, part).AddComponent<SpriteRenderer>();
+			Child(go, "Croshair_Recoil_" + part).AddComponent<SpriteRenderer>();
 		}
 		Child(go, "Crosshair_AmmoBar_Warning").AddComponent<Animator>();
 		Crosshair crosshair = go.AddComponent<Crosshair>();
 		crosshair.player = player;
 		crosshair.crosshairBase = Child(go, "Crosshair_Base");
+		foreach (string part in new[] { "Crosshair_Base_01", "Crosshair_Base_02", "Crosshair_Base_03" })
+		{
+			Child(crosshair.crosshairBase, part).AddComponent<SpriteRenderer>();
+		}
 		crosshair.reloadGraphic = Child(go, "Crosshair_Reload");
+	}
+
+	// The number that rises from the player when hit: three copies of its text and a background.
+	static Transform BuildHitNumber()
+	{
+		HitNumber number = StandIn.NewPrefab("PlayerHitNumber").AddComponent<HitNumber>();
+		number.size = 1f;
+		number.lifeTime = 1f;
+		GameObject canvas = StandIn.NewPrefab("Canvas", number.transform);
+		foreach (string text in new[] { "Text", "Text2", "Text3" })
+		{
+			StandIn.NewPrefab(text, canvas.transform).AddComponent<Text>();
+		}
+		StandIn.NewPrefab("Player_HitNumber_Bgr", number.transform);
+		return number.transform;
+	}
+
+	// What the loadout and packages show of a weapon or grenade.
+	static void Item(GameObject prefab, string name, ItemInfo.ItemType type)
+	{
+		ItemInfo info = prefab.AddComponent<ItemInfo>();
+		info.nameOfItem = name;
+		info.itemType = type;
+		info.properties = new List<ItemInfo.Property>();
 	}
 
 	// ---- UIElements: the "UI" root with the menu, the in-game interface and the game-over panel ------

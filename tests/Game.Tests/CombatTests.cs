@@ -164,26 +164,16 @@ public class CombatTests : StandInTest
 		refs.prefabs.AddRange(new[] { bar, consumables, Prefab("Enemy_Fire_Start"), Prefab("Enemy_Fire_End"),
 			Prefab("Enemy_Frozen_Start"), Prefab("Enemy_Frozen_End"), Prefab("Package_Small") });
 
-		GameObject p = GameObject.FindWithTag("Player");
-		PlatformerCharacter2D c2d = p.GetComponent<PlatformerCharacter2D>();
-		foreach (FieldInfo f in typeof(PlatformerCharacter2D).GetFields())
-			if (f.FieldType == typeof(SoundTrigger)) f.SetValue(c2d, Sound(Obj(f.Name, p.transform)));
-		c2d.hitNumber = HitNumberPrefab("PlayerHitNumber");
-		c2d.hitNumberPoint = Obj("HitNumberPoint", p.transform).transform;
+		PlatformerCharacter2D c2d = GameObject.FindWithTag("Player").GetComponent<PlatformerCharacter2D>();
 		c2d.grenadeFullText = Prefab("GrenadeFull").transform;
 		c2d.grenadePickupText = Prefab("GrenadePickup").transform;
 		c2d.defaultGrenades = new[] { grenadePrefab };
-		p.AddComponent<CreateDebrisOnDestroy>().bloodDebris = Body("Blood").GetComponent<Rigidbody2D>();
-		PlayerWeaponController w = p.GetComponent<PlayerWeaponController>();
-		w.soundReload = Sound(Obj("SoundReload", p.transform));
-		w.soundEmptyClip = Sound(Obj("SoundEmptyClip", p.transform));
-		foreach (Firearm f in new[] { w.firearm, c2d.defaultFirearm[0].GetComponent<Firearm>() }) {
+		foreach (Firearm f in new[] { c2d.GetComponent<PlayerWeaponController>().firearm, c2d.defaultFirearm[0].GetComponent<Firearm>() }) {
 			f.ammo = ammoPrefab;
-			f.firePoint = f.transform.Find("FirePoint");
 			f.weaponType = WeaponType.Revolver;
 			f.fireRate = 5;
 			f.gunClipSize = 3;
-			f.transform.Find("FirePoint_02").localPosition = new Vector3(3, 4, 0);
+			f.transform.Find("FirePoint_02").localPosition = f.firePoint.localPosition + new Vector3(3, 4, 0);
 		}
 	}
 

@@ -73,18 +73,6 @@ public class GameOverMoreTests : StandInTest
 		GameData data = GameData.FindInstance();
 		(data.heroLevelCostList, data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (new List<int> { 100, 200, 300 }, true, expo);
 		PrefabReference.GetInstance().audioSourcePrefab = P<AudioSource>("AudioSource").gameObject;
-		PlatformerCharacter2D player = data.sessionData.player;
-		player.soundDie = Add<SoundTrigger>("Sound", player.transform);
-		player.soundDie.effects.Add(AudioClip.Create("die", 100, 1, 1000, false));
-		HitNumber number = P<HitNumber>("HitNumber");
-		GameObject canvas = G("Canvas", number.gameObject);
-		foreach (string n in new[] { "Text", "Text2", "Text3" }) P<Text>(n, canvas);
-		G("Player_HitNumber_Bgr", number.gameObject);
-		(player.hitNumber, player.hitNumberPoint) = (number.transform, player.transform);
-		Transform graphics = player.transform.Find("Graphics");
-		foreach (string part in new[] { "LaserSight", "Body", "Arm_01_All", "Shoe_01", "Shoe_02", "Hat" }) Go(part, graphics);
-		foreach (string eye in new[] { "Eye_01", "Eye_02" }) Go(eye, graphics.Find("Head"));
-		Add<Camera>("PuppetCamera", graphics, false);
 	}
 
 	// The main menu, then a new game from the comic pick.

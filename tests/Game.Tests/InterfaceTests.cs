@@ -80,10 +80,6 @@ public class MenuRig
 		PrefabReference reference = UnityEngine.Object.FindObjectsOfType<PrefabReference>().First();
 		reference.audioSourcePrefab = StandIn.NewPrefab("AudioSource");
 		reference.audioSourcePrefab.AddComponent<AudioSource>();
-		PlatformerCharacter2D player = UnityEngine.Object.FindObjectsOfType<PlatformerCharacter2D>().First();
-		player.soundHit = Sound("PlayerHit");
-		CreateDebrisOnDestroy debris = player.gameObject.AddComponent<CreateDebrisOnDestroy>();
-		debris.bloodDebris = debris.bloodDebrisBurning = debris.bloodDebrisFrozen = StandIn.NewPrefab("PlayerBlood").AddComponent<Rigidbody2D>();
 
 		InGameUI hud = ui.GetComponentInChildren<InGameUI>(true);
 		foreach (Component shaken in new Component[] { hud, hud.healthBar, hud.scoreText.transform.parent.parent })

@@ -80,7 +80,9 @@ public class PlayerRig
         info.itemType = ItemInfo.ItemType.SuperPower;
         info.properties = new List<ItemInfo.Property>();
         item.AddComponent<InventoryItem>();
-        item.AddComponent<SuperPowerParameters>().power = power == Powers.None ? Powers.IceBlast : power;
+        SuperPowerParameters parameters = item.AddComponent<SuperPowerParameters>();
+        parameters.power = power == Powers.None ? Powers.IceBlast : power;
+        parameters.duration = new[] { 5f, 5f, 10f, 6f, 5f, 15f, 0f }[(int)power];
         return item;
     }
 
@@ -691,5 +693,51 @@ public class PlayerTests : StandInTest
         Assert.Equal(stomp ? 1 : 0, Player.superPowers[0].chargingCounter);
         Assert.Equal(1, Player.jumpCountNow);
         rig.AssertNoErrors();
+    }
+
+    // --- The start's player (start/Scenes.cs) in its first room ---
+
+    [Fact]
+    public void TheStartsPlayerStandsOnTheGround()
+    {
+        StartRoom();
+        Assert.True(GameData.FindInstance().sessionData.player.isOnGround);
+        AssertNoErrors();
+    }
+
+    // A picked-up OverCharge item of 12 s and weapon speed 1.5 gives a power that keeps both.
+    [Fact]
+    public void APickedUpPowerKeepsItsItemsValues()
+    {
+        StartRoom();
+        GameObject item = new GameObject("OverChargeItem");
+        item.AddComponent<ItemInfo>().properties = new List<ItemInfo.Property>();
+        SuperPowerParameters parameters = item.AddComponent<SuperPowerParameters>();
+        (parameters.power, parameters.duration, parameters.rageWeaponSpeedModifier) = (Powers.OverCharge, 12f, 1.5f);
+        GameData.FindInstance().sessionData.inventory.inventoryItems.Add(item.AddComponent<InventoryItem>());
+        item.GetComponent<InventoryItem>().Assign();
+        StandIn.RunFrames(2);
+        Overcharge power = GameData.FindInstance().sessionData.player.GetComponent<Overcharge>();
+        Assert.Equal((12f, 1.5f), (power.duration, power.overchargeMultiply));
+        AssertNoErrors();
+    }
+
+    // A barrel whose fuse has run out explodes once: one combo hit, not one each frame until it is gone.
+    [Fact]
+    public void ABarrelWhoseFuseRanOutExplodesOnce()
+    {
+        StartRoom();
+        GameObject go = new GameObject("Barrel");
+        go.SetActive(false);
+        go.AddComponent<BoxCollider2D>();
+        go.AddComponent<DamageableObjectEnemy>();
+        ExplosiveBarrel barrel = go.AddComponent<ExplosiveBarrel>();
+        barrel.timeToBlow = -1f;
+        barrel.directionArrow = barrel.barrelContour = new GameObject("Arrow");
+        barrel.particles = new GameObject("Fire").AddComponent<ParticleSystem>();
+        barrel.checkPlayerTriggerInKickRegion = new GameObject("Kick").AddComponent<CheckPlayerTrigger>();
+        go.SetActive(true);
+        StandIn.RunFrames(20);
+        Assert.Equal(1, GameMaster.gm.comboSystem.actualCombo);
     }
 }

@@ -105,6 +105,8 @@ public class WorldTests : StandInTest
 		travelButton.button = StandIn.NewPrefab("Button", travel.transform).AddComponent<Button>();
 		prefabs.Add(travel);
 		player.teleportParticleSystem = StandIn.NewPrefab("TeleportFx").AddComponent<ParticleSystem>();
+		// The player on the ground walks with footsteps.
+		PrefabReference.GetInstance().audioSourcePrefab = StandIn.NewPrefab("AudioSource").AddComponent<AudioSource>().gameObject;
 
 		WorldMap map = world.worldMap;
 		GameObject tutorial = Child(map.transform.parent.gameObject, "Tutorial_FastTravel");
