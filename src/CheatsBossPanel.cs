@@ -92,7 +92,6 @@ public class CheatsBossPanel : MonoBehaviour {
 
                 World.FindInstance().cheatedChosenBoss = b.bossSource;
                 World.FindInstance().cheatedLevel = true;
-                World.FindInstance().CreateNewWorld();
 
                 // Mini-bosses use sub-index 2 and main bosses use sub-index 3. W02 bosses load
                 // world 2 additives, and all others load world 1.
@@ -109,6 +108,7 @@ public class CheatsBossPanel : MonoBehaviour {
                 }
 
                 World.FindInstance().worldSubIndex = newSubIndex; //bosses are at W2 or W3
+                World.FindInstance().CreateNewWorld();
                 // This flag is reset so the additive common scenes reload for the chosen world.
                 World.additiveElementsLoaded = false;
                 CommonElementsLoader.LoadWorldAdditive(WorldIndex, World.FindInstance().worldSubIndex);

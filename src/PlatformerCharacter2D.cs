@@ -226,15 +226,7 @@ public class PlatformerCharacter2D : MonoBehaviour {
 		// object.
 		if (World.FindInstance().worldIndex != previouslyLoadedWorld)
 		{
-			Destroy(fxPlayerMove.gameObject);
-			GameObject move = (GameObject)Instantiate(WorldPrefabReference.GetInstance().playerMoveEffectPrefab);
-			move.transform.SetParent(transform, false);
-			fxPlayerMove = move.GetComponent<ParticleSystem>();
-			Destroy(fxGroundDash.gameObject);
-			GameObject dash = (GameObject)Instantiate(WorldPrefabReference.GetInstance().playerGroundDashEffectPrefab);
-			dash.transform.SetParent(transform, false);
-			fxGroundDash = dash.GetComponent<ParticleSystem>();
-			stompDebris = WorldPrefabReference.GetInstance().playerStompDebrisEffectPrefab.GetComponent<Rigidbody2D>();
+			StartCoroutine(ReplaceWorldEffects());
 		}
 		sessionData = GameData.FindInstance().sessionData;
 		if (GameMaster.gm.inGameUi)
@@ -242,6 +234,20 @@ public class PlatformerCharacter2D : MonoBehaviour {
 			GameMaster.gm.inGameUi.healthBar.UpdateHealth(sessionData.playerData.Health, sessionData.playerData.MaxHealth);
 		}
 		previouslyLoadedWorld = World.FindInstance().worldIndex;
+	}
+	// The first room of a world asks for the world's WorldPrefabReference, which loads a frame later.
+	IEnumerator ReplaceWorldEffects()
+	{
+		while (!WorldPrefabReference.GetInstance()) yield return null;
+		Destroy(fxPlayerMove.gameObject);
+		GameObject move = (GameObject)Instantiate(WorldPrefabReference.GetInstance().playerMoveEffectPrefab);
+		move.transform.SetParent(transform, false);
+		fxPlayerMove = move.GetComponent<ParticleSystem>();
+		Destroy(fxGroundDash.gameObject);
+		GameObject dash = (GameObject)Instantiate(WorldPrefabReference.GetInstance().playerGroundDashEffectPrefab);
+		dash.transform.SetParent(transform, false);
+		fxGroundDash = dash.GetComponent<ParticleSystem>();
+		stompDebris = WorldPrefabReference.GetInstance().playerStompDebrisEffectPrefab.GetComponent<Rigidbody2D>();
 	}
 	void LateUpdate()
 	{

@@ -24,10 +24,6 @@ internal class WorldGenerator
         // Every fourth sub-index (3, 7, 11, ...) is a main boss world, which has its own fixed
         // two-cell layout and skips all the random generation below.
         isMainBoss = world.worldSubIndex % 4 == 3;
-        if (world.cheatedLevel)
-        {
-            GenerateCheatBossWorld(initialLevel, world.cheatedChosenBoss);
-        }
 
         if (initialLevel == "W00_Room_01_02_01")
         {
@@ -44,6 +40,11 @@ internal class WorldGenerator
             world.worldWidth = 6;
             world.worldHeight = 4;
 			CreateGrid();
+        }
+
+        if (world.cheatedLevel)
+        {
+            GenerateCheatBossWorld(initialLevel, world.cheatedChosenBoss);
         }
 
         world.placeAtClosestEntrance = false;
@@ -80,9 +81,9 @@ internal class WorldGenerator
         // The starting room is placed at the left edge with its top on the top row. For example, a
         // height of 4 and a rounded room height of 2 give y = 2.
         Vector2 worldPosition = new Vector2(0, Mathf.Round(world.worldHeight - levelDescription.RoundedSize().y));
-        Level level = CreateLevel(levelDescription, worldPosition);
+        Level level = world.cheatedLevel ? world.currentLevel : CreateLevel(levelDescription, worldPosition);
 
-        if (!isMainBoss)
+        if (!isMainBoss && !world.cheatedLevel)
             level.forceNoEnemies = true;
         AddLevelToWorld(level);
 
@@ -219,6 +220,11 @@ internal class WorldGenerator
         world.worldHeight = 1;
         CreateGrid();
         isFirstGeneration = false;
+        if (world.cheatedLevel)
+        {
+            GenerateCheatBossWorld(initialLevel, world.cheatedChosenBoss);
+            return;
+        }
 
         List<int> valueList = new List<int>();
         valueList.Add(0);

@@ -50,6 +50,8 @@ public static class Scenes
 		StandIn.RegisterScene("CommonElements", () => new GameObject("CommonElements").AddComponent<CommonElementsLoader>());
 		StandIn.RegisterScene("PersistentElements", BuildPersistentElements);
 		StandIn.RegisterScene("UIElements", BuildUIElements);
+		StandIn.RegisterScene("AdditionalW01", () => BuildWorldPrefabReference("W01"));
+		StandIn.RegisterScene("AdditionalW02", () => BuildWorldPrefabReference("W02"));
 		foreach (string room in RoomNames)
 		{
 			string name = room;
@@ -73,6 +75,25 @@ public static class Scenes
 		gameData.challenges = new List<GameData.Challenge>();
 		gameData.achievements = new List<GameData.Achievement>();
 		Validate(gameData);
+		// Unlocks and switches (read as value > 0) have one level, the other skills three (ComboRegen
+		// divides by 4 - value). A hero level is a skill point spent: its ink cost rises by 100 a level.
+		string[] switches = { "SeeHidden", "DetectBosses", "GranadesOnNextWorld", "GranadesOnPackage", "ComboGrenades",
+			"SuperGrenade", "GranadesDropFromEnemies", "MultiKillComboTime" };
+		gameData.heroLevelCostList = new List<int> { 100 };
+		foreach (GameData.PlayerParameter parameter in gameData.playerParameters)
+		{
+			parameter.maxValue = parameter.name.StartsWith("Unlock") || Array.IndexOf(switches, parameter.name) >= 0 ? 1 : 3;
+			for (int i = 0; i < parameter.maxValue; i++)
+			{
+				for (int point = 0; point <= i; point++) gameData.heroLevelCostList.Add(100 * (gameData.heroLevelCostList.Count + 1));
+			}
+		}
+		// The achievements whose requiredValue the code reads: combo, seconds, kills.
+		gameData.achievements[(int)GameData.AchievementName.KillBossWithCombo].requiredValue = 50;
+		gameData.achievements[(int)GameData.AchievementName.KillBossInShortTime].requiredValue = 60;
+		gameData.achievements[(int)GameData.AchievementName.AwesomeCombo].requiredValue = 100;
+		gameData.achievements[(int)GameData.AchievementName.MultiKillMaster].requiredValue = 5;
+		gameData.achievements[(int)GameData.AchievementName.BarrelMultiKill].requiredValue = 3;
 		gameData.colorsLists = new List<ColorListWrapper>();
 		for (int i = 0; i < (int)GameData.PlayerColorType.NumColors; i++)
 		{
@@ -88,18 +109,21 @@ public static class Scenes
 		gmObject.AddComponent<AudioSource>();
 		gmObject.AddComponent<AudioSource>();
 		MusicManager music = gmObject.AddComponent<MusicManager>();
-		music.clips = new List<AudioClip> { AudioClip.Create("Music", 44100, 1, 44100, false) };
-		music.menuClips = new List<AudioClip> { AudioClip.Create("MenuMusic", 44100, 1, 44100, false) };
+		// One clip per combo level, one per boss-fight stage.
+		music.clips = new List<AudioClip> { Silent("Music"), Silent("Combo1"), Silent("Combo2"), Silent("Combo3"), Silent("Combo4") };
+		music.bossFightClips = new List<AudioClip> { Silent("Boss1"), Silent("Boss2"), Silent("Boss3") };
+		music.menuClips = new List<AudioClip> { Silent("MenuMusic") };
 		gmObject.AddComponent<TimeManager>();
 		gmObject.AddComponent<ComboSystem>();
 		GameMaster gameMaster = gmObject.AddComponent<GameMaster>();
 		gameMaster.analyticsAddress = AnalyticsAddress;
 		GameObject polynav = StandIn.NewPrefab("PolyNav");
+		polynav.layer = LayerMask.NameToLayer("Ignore Raycast");
 		polynav.AddComponent<PolygonCollider2D>();
 		polynav.AddComponent<PolyNav2D>();
 		gameMaster.polynavPrefab = polynav;
 
-		World world = new GameObject("World").AddComponent<World>();
+		World world = new GameObject("WorldManager").AddComponent<World>();
 		world.backgroundLoadingLevels = new List<string>();
 		// Unity's serializer fills a field of a [Serializable] class with an empty instance.
 		world.currentLevel = (Level)RuntimeHelpers.GetUninitializedObject(typeof(Level));
@@ -107,10 +131,11 @@ public static class Scenes
 
 		BuildPrefabReference();
 
-		GameObject mainCamera = new GameObject("MainCamera");
+		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.tag = "MainCamera";
 		mainCamera.AddComponent<Camera>();
-		mainCamera.AddComponent<CameraController>();
+		// It follows the player with no dead zone (Margin 0).
+		mainCamera.AddComponent<CameraController>().Smoothing = new Vector2(4f, 4f);
 		mainCamera.AddComponent<CameraShake>();
 		new GameObject("Camera_Vinete").transform.SetParent(mainCamera.transform);
 
@@ -131,12 +156,13 @@ public static class Scenes
 
 		PlatformerCharacter2D player = BuildPlayer();
 		sessionData.player = player;
+		player.teleportParticleSystem = StandIn.NewPrefab("TeleportParticle").AddComponent<ParticleSystem>();
 		BuildCrosshair(player);
 	}
 
 	static void BuildWorldMap()
 	{
-		GameObject canvasObject = new GameObject("WorldMapCanvas");
+		GameObject canvasObject = new GameObject("MapCanvas");
 		Canvas canvas = canvasObject.AddComponent<Canvas>();
 		canvas.enabled = false;
 		GameObject mapObject = Child(canvasObject, "WorldMap");
@@ -154,6 +180,14 @@ public static class Scenes
 		map.entrancesSprites = Sprites(2);
 		map.openEntrancesColors = new List<Color> { Color.white, Color.white, Color.white };
 		map.closedEntrancesColors = new List<Color> { Color.black, Color.black, Color.black };
+		Child(canvasObject, "Tutorial");
+		GameObject fastTravelTutorial = Child(canvasObject, "Tutorial_FastTravel");
+		fastTravelTutorial.AddComponent<Text>();
+		fastTravelTutorial.AddComponent<SmartLocalization.Editor.LocalizedText>();
+		GameObject usages = Child(canvasObject, "TeleportUsages");
+		map.teleportUsages = Add<Text>(usages, "Count");
+		map.teleportTitleText = Add<Text>(usages, "Title");
+		map.teleportUsagesFieldText = Add<Text>(usages, "Field");
 	}
 
 	static void BuildPrefabReference()
@@ -182,11 +216,73 @@ public static class Scenes
 		}
 
 		GameObject blood = StandIn.NewPrefab("BloodDebris_02");
-		blood.AddComponent<BloodDebris>();
+		blood.AddComponent<Rigidbody2D>();
+		BloodDebris bloodDebris = blood.AddComponent<BloodDebris>();
+		bloodDebris.bloodStainPrefab = StandIn.NewPrefab("BloodStain");
+		bloodDebris.bloodStainPrefab.AddComponent<SpriteRenderer>();
+		bloodDebris.stainSprites = Sprites(3).ToArray();
 		reference.prefabs.Add(blood);
 
-		reference.prefabs.Add(StandIn.NewPrefab("F2D_DeckBorder"));
-		reference.prefabs.Add(StandIn.NewPrefab("SuperPower_Active"));
+		reference.audioSourcePrefab = StandIn.NewPrefab("AudioSource");
+		reference.audioSourcePrefab.AddComponent<AudioSource>();
+
+		GameObject bar = StandIn.NewPrefab("EnemyHealthBar");
+		HealthBar healthBar = bar.AddComponent<HealthBar>();
+		healthBar.canvasGroup = bar.AddComponent<CanvasGroup>();
+		healthBar.fill = StandIn.NewPrefab("Fill", bar.transform).AddComponent<Image>();
+		reference.prefabs.Add(bar);
+
+		GameObject consumables = StandIn.NewPrefab("ConsumablesPrefab");
+		SpawnConsumablesOnDestroy spawner = consumables.AddComponent<SpawnConsumablesOnDestroy>();
+		spawner.consumablesPrefabs = new List<GameObject> { Consumable("Potion") };
+		spawner.grenadesConsumable = Consumable("GrenadeConsumable");
+		reference.prefabs.Add(consumables);
+
+		GameObject cloud = StandIn.NewPrefab("TextCloud");
+		cloud.AddComponent<TextCloud>();
+		StandIn.NewPrefab("Text", cloud.transform).AddComponent<Text>();
+		reference.prefabs.Add(cloud);
+
+		GameObject travel = StandIn.NewPrefab("FastTravel_Btn");
+		travel.AddComponent<FastTravelButton>().button = StandIn.NewPrefab("Button", travel.transform).AddComponent<Button>();
+		reference.prefabs.Add(travel);
+
+		reference.prefabs.Add(Sound("TriggerUIClick").gameObject);
+		reference.prefabs.Add(Sound("TriggerUISelect").gameObject);
+		foreach (string name in new[] { "F2D_DeckBorder", "SuperPower_Active", "Package_Small", "Package_Show", "Enemy_Fire_Start",
+			"Enemy_Fire_End", "Enemy_Frozen_Start", "Enemy_Frozen_End", "LevelEntrance_Light_NextPage_01", "LevelEntrance_Light_NextPage_02" })
+		{
+			reference.prefabs.Add(StandIn.NewPrefab(name));
+		}
+
+		referenceObject.AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance>();
+	}
+
+	// A potion or grenade that an enemy drops.
+	static GameObject Consumable(string name)
+	{
+		GameObject consumable = StandIn.NewPrefab(name);
+		consumable.AddComponent<Rigidbody2D>();
+		consumable.AddComponent<CircleCollider2D>();
+		consumable.AddComponent<Consumable>();
+		StandIn.NewPrefab("Sprite", consumable.transform).AddComponent<SpriteRenderer>();
+		return consumable;
+	}
+
+	// The world's additive scene ("AdditionalW01", "AdditionalW02"): its WorldPrefabReference with the
+	// player's move, dash and stomp effects, the shots' hit effects and the world's own prefabs.
+	static void BuildWorldPrefabReference(string world)
+	{
+		WorldPrefabReference reference = new GameObject(world + "PrefabReference").AddComponent<WorldPrefabReference>();
+		reference.prefabs = new List<GameObject>();
+		reference.playerMoveEffectPrefab = StandIn.NewPrefab(world + "_FxPlayerMove");
+		reference.playerMoveEffectPrefab.AddComponent<ParticleSystem>();
+		reference.playerGroundDashEffectPrefab = StandIn.NewPrefab(world + "_FxGroundDash");
+		reference.playerGroundDashEffectPrefab.AddComponent<ParticleSystem>();
+		reference.playerStompDebrisEffectPrefab = StandIn.NewPrefab(world + "_StompDebris");
+		reference.playerStompDebrisEffectPrefab.AddComponent<Rigidbody2D>();
+		reference.playerHitGroundParticleSystem = StandIn.NewPrefab(world + "_HitGround").AddComponent<ParticleSystem>();
+		reference.playerHitWallParticleSystem = StandIn.NewPrefab(world + "_HitWall").AddComponent<ParticleSystem>();
 	}
 
 	// ---- The player and the children it finds by name ------------------------------------------------
@@ -466,6 +562,7 @@ public static class Scenes
 		new GameObject("SpawnPoint_01").transform.position = new Vector3(size.x / 2f, 2f, 0f);
 
 		BoxCollider2D borders = new GameObject("CameraBorders").AddComponent<BoxCollider2D>();
+		borders.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
 		borders.isTrigger = true;
 		borders.offset = size / 2f;
 		borders.size = size;
@@ -474,6 +571,8 @@ public static class Scenes
 		Ferr2D_Path path = blockades.AddComponent<Ferr2D_Path>();
 		path.pathVerts = new List<Vector2> { new Vector2(0, 0), new Vector2(0, size.y), size, new Vector2(size.x, 0) };
 		blockades.AddComponent<Ferr2DT_PathTerrain>();
+		// The main boss page's background, hidden by the loader.
+		if (name.StartsWith("W01_Room_21_MainBoss")) new GameObject("W01_Background_FERR_01");
 	}
 
 	// ---- Helpers -------------------------------------------------------------------------------------

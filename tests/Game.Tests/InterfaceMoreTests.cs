@@ -164,7 +164,6 @@ public class InterfaceMoreTests : StandInTest
 	public void CameraAreaShakingArmAndLaserSight()
 	{
 		Start(null, "CommonElements");
-		Camera.main.GetComponent<CameraController>().Smoothing = new Vector2(4f, 4f);
 		GameOptions.FindInstance().isUsingPad = true;
 		var player = Data.sessionData.player;
 		player.transform.position = new Vector3(17.5f, 2f, 0f);
@@ -190,8 +189,6 @@ public class InterfaceMoreTests : StandInTest
 		StandIn.RunFrames(60);
 		Assert.Equal(0f, Mathf.DeltaAngle(180f, arm.transform.rotation.eulerAngles.z), 1);
 
-		// The room's camera borders and nav area, out of the laser's layers (Ignore Raycast).
-		GameObject.Find("CameraBorders").layer = Object.FindObjectsOfType<PolyNav2D>()[0].gameObject.layer = 2;
 		var weapon = player.GetComponent<PlayerWeaponController>();
 		(weapon.laserSightEnd, weapon.firearm.firePoint) = (Go("LaserEnd").transform, weapon.firePoint);
 		var holder = Go("Holder", Go("Sight", player.gameObject));
@@ -216,7 +213,7 @@ public class InterfaceMoreTests : StandInTest
 	{
 		var world = Looks();
 		world.worldSubIndex = 1;
-		Go("Colors").AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance> {
+		ColorManager.cm.availableColorsList = new List<ColorManager.ColorInstance> {
 			new ColorManager.ColorInstance { colorKeyName = "Leaf", pageColorsList = new List<Color> { Color.red, Color.cyan } } };
 		var room = Go("Room", null, false);
 		ChooseColor[] colors = { Add<SpriteRenderer>("Leaf", room).gameObject.AddComponent<ChooseColor>(), Add<ParticleSystem>("Dust", room).gameObject.AddComponent<ChooseParticleColor>() };

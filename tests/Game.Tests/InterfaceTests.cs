@@ -180,10 +180,8 @@ public class InterfaceTests : StandInTest
 	{
 		SoundTrigger trigger = null;
 		Start(r => {
-			trigger = MenuRig.Sound("TriggerUIClick");
-			trigger.volume = 0.8f;
-			trigger.pitch = 1.2f;
-			UnityEngine.Object.FindObjectsOfType<PrefabReference>().First().prefabs.Add(trigger.gameObject);
+			trigger = PrefabReference.GetInstance().GetPrefab("TriggerUIClick").GetComponent<SoundTrigger>();
+			(trigger.volume, trigger.pitch) = (0.8f, 1.2f);
 		});
 		AudioClip click = trigger.effects[0];
 		GameOptions.FindInstance().userSoundModifier = 0.5f;
