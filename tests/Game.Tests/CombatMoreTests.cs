@@ -26,13 +26,6 @@ public class CombatMoreTests : StandInTest
 		return go;
 	}
 
-	static GameObject Effect<T>(string name) where T : Component
-	{
-		GameObject p = StandIn.NewPrefab(name);
-		p.AddComponent<T>();
-		return p;
-	}
-
 	// ---- 1. player weapon: world scaling ----
 
 	// The weapon's first LevelStart scales the gun it holds by 1.6 in world index 1 only. On the
@@ -49,14 +42,6 @@ public class CombatMoreTests : StandInTest
 			room.BuildPersistentElements();
 			UnityEngine.Object.FindObjectOfType<World>().worldIndex = worldIndex;
 			held = GameObject.FindWithTag("Player").GetComponent<PlayerWeaponController>().firearm;
-		});
-		// The world's additive scene with the player effects a change of world swaps in.
-		StandIn.RegisterScene("AdditionalW01", () => {
-			WorldPrefabReference w = new GameObject("WorldPrefabReference").AddComponent<WorldPrefabReference>();
-			w.prefabs = new System.Collections.Generic.List<GameObject>();
-			w.playerMoveEffectPrefab = Effect<ParticleSystem>("Move");
-			w.playerGroundDashEffectPrefab = Effect<ParticleSystem>("Dash");
-			w.playerStompDebrisEffectPrefab = Effect<Rigidbody2D>("Debris");
 		});
 		room.StartRoom();
 		Assert.Equal(worldIndex, World.FindInstance().worldIndex);

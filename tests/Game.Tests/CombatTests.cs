@@ -141,29 +141,10 @@ public class CombatTests : StandInTest
 		base.Dispose();
 	}
 
-	// The start's persistent elements, with what the player prefab, the prefab list and the world's
-	// additive scene hold for these jobs.
+	// The start's persistent elements, with what the player prefab holds for these jobs.
 	internal void BuildPersistentElements()
 	{
 		Scenes.BuildPersistentElements();
-		PrefabReference refs = UnityEngine.Object.FindObjectOfType<PrefabReference>();
-		refs.audioSourcePrefab = Prefab("AudioSource");
-		refs.audioSourcePrefab.AddComponent<AudioSource>();
-		GameObject bar = Prefab("EnemyHealthBar");
-		HealthBar healthBar = bar.AddComponent<HealthBar>();
-		healthBar.canvasGroup = bar.AddComponent<CanvasGroup>();
-		healthBar.fill = Prefab("Fill", bar.transform).AddComponent<Image>();
-		GameObject consumables = Prefab("ConsumablesPrefab");
-		SpawnConsumablesOnDestroy spawner = consumables.AddComponent<SpawnConsumablesOnDestroy>();
-		spawner.consumablesPrefabs = new List<GameObject> { Body("Potion") };
-		spawner.grenadesConsumable = Body("GrenadeConsumable");
-		foreach (GameObject c in new[] { spawner.consumablesPrefabs[0], spawner.grenadesConsumable }) {
-			c.AddComponent<Consumable>();
-			Prefab("Sprite", c.transform).AddComponent<SpriteRenderer>();
-		}
-		refs.prefabs.AddRange(new[] { bar, consumables, Prefab("Enemy_Fire_Start"), Prefab("Enemy_Fire_End"),
-			Prefab("Enemy_Frozen_Start"), Prefab("Enemy_Frozen_End"), Prefab("Package_Small") });
-
 		GameObject p = GameObject.FindWithTag("Player");
 		PlatformerCharacter2D c2d = p.GetComponent<PlatformerCharacter2D>();
 		foreach (FieldInfo f in typeof(PlatformerCharacter2D).GetFields())
@@ -219,12 +200,6 @@ public class CombatTests : StandInTest
 	{
 		StandIn.RegisterScene("PersistentElements", BuildPersistentElements);
 		StandIn.RegisterScene("UIElements", BuildUIElements);
-		StandIn.RegisterScene("AdditionalW01", () => {
-			WorldPrefabReference w = Add<WorldPrefabReference>(Obj("WorldPrefabReference"));
-			w.prefabs = new List<GameObject>();
-			w.playerHitGroundParticleSystem = Fx("HitGround");
-			w.playerHitWallParticleSystem = Fx("HitWall");
-		});
 		Scenes.ResetGameStatics();
 		Scenes.RegisterAll();
 		StandIn.LoadFirstScene("CommonElements");

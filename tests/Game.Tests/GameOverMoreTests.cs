@@ -71,8 +71,7 @@ public class GameOverMoreTests : StandInTest
 	static void FillPersistent(bool expo)
 	{
 		GameData data = GameData.FindInstance();
-		(data.heroLevelCostList, data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (new List<int> { 100, 200, 300 }, true, expo);
-		PrefabReference.GetInstance().audioSourcePrefab = P<AudioSource>("AudioSource").gameObject;
+		(data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (true, expo);
 		PlatformerCharacter2D player = data.sessionData.player;
 		player.soundDie = Add<SoundTrigger>("Sound", player.transform);
 		player.soundDie.effects.Add(AudioClip.Create("die", 100, 1, 1000, false));

@@ -77,9 +77,6 @@ public class MenuRig
 		menu.skillPoints = Label(Go("Score", menu.gameObject), "SkillPoints");
 		Label(menu.comicAddons, "Text");
 
-		PrefabReference reference = UnityEngine.Object.FindObjectsOfType<PrefabReference>().First();
-		reference.audioSourcePrefab = StandIn.NewPrefab("AudioSource");
-		reference.audioSourcePrefab.AddComponent<AudioSource>();
 		PlatformerCharacter2D player = UnityEngine.Object.FindObjectsOfType<PlatformerCharacter2D>().First();
 		player.soundHit = Sound("PlayerHit");
 		CreateDebrisOnDestroy debris = player.gameObject.AddComponent<CreateDebrisOnDestroy>();

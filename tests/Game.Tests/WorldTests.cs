@@ -85,7 +85,6 @@ public class WorldTests : StandInTest
 			variant.variants = new List<GameObject> { Inactive(spot, "Empty"), Inactive(spot, "WithPackage") };
 			Child(variant.variants[1], "Package").AddComponent<Package>();
 		}
-		if (room.name.StartsWith("W01_Room_21_MainBoss")) new GameObject("W01_Background_FERR_01");
 		for (int id = 1; id <= 2; id++)
 		{
 			new GameObject("Crate_" + id).AddComponent<PersistentObject>().SceneUniqueObjectID = id;
@@ -94,27 +93,6 @@ public class WorldTests : StandInTest
 
 	void AddSceneObjects()
 	{
-		world.gameObject.name = "WorldManager";
-		List<GameObject> prefabs = PrefabReference.GetInstance().prefabs;
-		foreach (string name in new[] { "LevelEntrance_Light_NextPage_01", "LevelEntrance_Light_NextPage_02" })
-		{
-			prefabs.Add(StandIn.NewPrefab(name));
-		}
-		GameObject travel = StandIn.NewPrefab("FastTravel_Btn");
-		FastTravelButton travelButton = travel.AddComponent<FastTravelButton>();
-		travelButton.button = StandIn.NewPrefab("Button", travel.transform).AddComponent<Button>();
-		prefabs.Add(travel);
-		player.teleportParticleSystem = StandIn.NewPrefab("TeleportFx").AddComponent<ParticleSystem>();
-
-		WorldMap map = world.worldMap;
-		GameObject tutorial = Child(map.transform.parent.gameObject, "Tutorial_FastTravel");
-		tutorial.AddComponent<Text>();
-		tutorial.AddComponent<SmartLocalization.Editor.LocalizedText>();
-		GameObject usages = Child(map.transform.parent.gameObject, "TeleportUsages");
-		map.teleportUsages = Child(usages, "Count").AddComponent<Text>();
-		map.teleportTitleText = Child(usages, "Title").AddComponent<Text>();
-		map.teleportUsagesFieldText = Child(usages, "Field").AddComponent<Text>();
-
 		GameObject ui = GameObject.Find("UI");
 		GameMaster.gm.inGameUi = ui.GetComponentInChildren<InGameUI>();
 		// The page cutscene plays while the game is paused.
@@ -358,7 +336,6 @@ public class WorldTests : StandInTest
 	{
 		Start(true);
 		new OnlineRequestsModule();
-		GameData.FindInstance().heroLevelCostList = new List<int> { 100, 200, 300 };
 	}
 
 	// The player stands in the page's bottom-right room and walks out through its right exit.
