@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -138,6 +139,10 @@ public class CheatsMoreTests : StandInTest
 		Assert.Equal(worldIndex, world.worldIndex);
 		Assert.Equal(subIndex, world.worldSubIndex);
 		foreach (Level level in world.levelsGrid) Assert.StartsWith("W0" + (worldIndex + 1), level.description.name);
+		// The boss room is in the grid, and the map runs on it.
+		Assert.Contains(world.currentLevel, world.levelsGrid.Cast<Level>());
+		Assert.DoesNotContain("Destroying the world", log.ToString());
+		AssertNoErrors();
 		Assert.Contains("AdditionalW0" + (worldIndex + 1) + "S03", loaded);
 		Assert.DoesNotContain("AdditionalW0" + (2 - worldIndex) + "S03", loaded);
 		Assert.Equal(room, GameMaster.gm.currentSceneName);

@@ -419,6 +419,23 @@ public class WorldTests : StandInTest
 		Assert.True(GameObject.Find("UI").transform.Find("Cutscene_BossFight").gameObject.activeSelf);
 	}
 
+	// The first room of world 2 (its loader asks for "AdditionalW02", there a frame later): the
+	// player's effects change over to world 2's.
+	[Fact]
+	public void FirstRoomOfSecondWorldSwapsThePlayersEffects()
+	{
+		StartRoom(60);
+		world = World.FindInstance();
+		(world.worldIndex, world.worldSubIndex) = (1, 1);
+		Inactive(GameObject.Find("UI"), "ShopUI").AddComponent<ShopUI>();
+		world.GoToNextWorld();
+		StandIn.RunFrames(3);
+		player = GameData.FindInstance().sessionData.player;
+		Assert.StartsWith("W02_Room_11_00", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.StartsWith("W02_FxPlayerMove", player.fxPlayerMove.name);
+		Assert.StartsWith("W02_FxGroundDash", player.fxGroundDash.name);
+	}
+
 	[Fact]
 	public void LastPageOfSecondWorldEndsRunInMainMenu()
 	{
