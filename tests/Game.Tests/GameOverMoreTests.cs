@@ -40,8 +40,7 @@ public class GameOverMoreTests : StandInTest
 	static void FillPersistent(bool expo)
 	{
 		GameData data = GameData.FindInstance();
-		(data.heroLevelCostList, data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (new List<int> { 100, 200, 300 }, true, expo);
-		PrefabReference.GetInstance().audioSourcePrefab = P<AudioSource>("AudioSource").gameObject;
+		(data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (true, expo);
 	}
 
 	// The main menu, then a new game from the comic pick.

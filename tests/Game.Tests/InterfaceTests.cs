@@ -47,9 +47,6 @@ public class MenuRig
 		buttons = menu.buttons;
 		mainPanel = menu.GetComponentInChildren<MainPanel>(true);
 
-		PrefabReference reference = UnityEngine.Object.FindObjectsOfType<PrefabReference>().First();
-		reference.audioSourcePrefab = StandIn.NewPrefab("AudioSource");
-		reference.audioSourcePrefab.AddComponent<AudioSource>();
 		extra?.Invoke(this);
 	}
 }
@@ -109,10 +106,8 @@ public class InterfaceTests : StandInTest
 	{
 		SoundTrigger trigger = null;
 		Start(r => {
-			trigger = Scenes.Sound("TriggerUIClick");
-			trigger.volume = 0.8f;
-			trigger.pitch = 1.2f;
-			UnityEngine.Object.FindObjectsOfType<PrefabReference>().First().prefabs.Add(trigger.gameObject);
+			trigger = PrefabReference.GetInstance().GetPrefab("TriggerUIClick").GetComponent<SoundTrigger>();
+			(trigger.volume, trigger.pitch) = (0.8f, 1.2f);
 		});
 		AudioClip click = trigger.effects[0];
 		GameOptions.FindInstance().userSoundModifier = 0.5f;

@@ -85,7 +85,6 @@ public class WorldTests : StandInTest
 			variant.variants = new List<GameObject> { Inactive(spot, "Empty"), Inactive(spot, "WithPackage") };
 			Child(variant.variants[1], "Package").AddComponent<Package>();
 		}
-		if (room.name.StartsWith("W01_Room_21_MainBoss")) new GameObject("W01_Background_FERR_01");
 		for (int id = 1; id <= 2; id++)
 		{
 			new GameObject("Crate_" + id).AddComponent<PersistentObject>().SceneUniqueObjectID = id;
@@ -94,29 +93,6 @@ public class WorldTests : StandInTest
 
 	void AddSceneObjects()
 	{
-		world.gameObject.name = "WorldManager";
-		List<GameObject> prefabs = PrefabReference.GetInstance().prefabs;
-		foreach (string name in new[] { "LevelEntrance_Light_NextPage_01", "LevelEntrance_Light_NextPage_02" })
-		{
-			prefabs.Add(StandIn.NewPrefab(name));
-		}
-		GameObject travel = StandIn.NewPrefab("FastTravel_Btn");
-		FastTravelButton travelButton = travel.AddComponent<FastTravelButton>();
-		travelButton.button = StandIn.NewPrefab("Button", travel.transform).AddComponent<Button>();
-		prefabs.Add(travel);
-		player.teleportParticleSystem = StandIn.NewPrefab("TeleportFx").AddComponent<ParticleSystem>();
-		// The player on the ground walks with footsteps.
-		PrefabReference.GetInstance().audioSourcePrefab = StandIn.NewPrefab("AudioSource").AddComponent<AudioSource>().gameObject;
-
-		WorldMap map = world.worldMap;
-		GameObject tutorial = Child(map.transform.parent.gameObject, "Tutorial_FastTravel");
-		tutorial.AddComponent<Text>();
-		tutorial.AddComponent<SmartLocalization.Editor.LocalizedText>();
-		GameObject usages = Child(map.transform.parent.gameObject, "TeleportUsages");
-		map.teleportUsages = Child(usages, "Count").AddComponent<Text>();
-		map.teleportTitleText = Child(usages, "Title").AddComponent<Text>();
-		map.teleportUsagesFieldText = Child(usages, "Field").AddComponent<Text>();
-
 		GameObject ui = GameObject.Find("UI");
 		GameMaster.gm.inGameUi = ui.GetComponentInChildren<InGameUI>();
 		// The page cutscene plays while the game is paused.
@@ -358,7 +334,6 @@ public class WorldTests : StandInTest
 	void StartForPageEnd()
 	{
 		Start(true);
-		GameData.FindInstance().heroLevelCostList = new List<int> { 100, 200, 300 };
 	}
 
 	// The player stands in the page's bottom-right room and walks out through its right exit.
@@ -439,6 +414,23 @@ public class WorldTests : StandInTest
 		Assert.True(world.currentLevel.isMainBossLevel);
 		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.True(GameObject.Find("UI").transform.Find("Cutscene_BossFight").gameObject.activeSelf);
+	}
+
+	// The first room of world 2 (its loader asks for "AdditionalW02", there a frame later): the
+	// player's effects change over to world 2's.
+	[Fact]
+	public void FirstRoomOfSecondWorldSwapsThePlayersEffects()
+	{
+		StartRoom(60);
+		world = World.FindInstance();
+		(world.worldIndex, world.worldSubIndex) = (1, 1);
+		Inactive(GameObject.Find("UI"), "ShopUI").AddComponent<ShopUI>();
+		world.GoToNextWorld();
+		StandIn.RunFrames(3);
+		player = GameData.FindInstance().sessionData.player;
+		Assert.StartsWith("W02_Room_11_00", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.StartsWith("W02_FxPlayerMove", player.fxPlayerMove.name);
+		Assert.StartsWith("W02_FxGroundDash", player.fxGroundDash.name);
 	}
 
 	[Fact]
