@@ -752,21 +752,29 @@ public static class Scenes
 		upgrade.mainMenu = menu;
 		GameObject skillPage = Child(upgrade.gameObject, "Basic");
 		upgrade.skillPages = new List<GameObject> { skillPage };
-		GameObject skillBox = Child(skillPage, "Skill_01");
-		skillBox.AddComponent<Button>();
-		skillBox.AddComponent<Animator>();
-		foreach (string part in new[] { "Icon", "Border", "ColorBgr" })
+		// One box a skill, named after its parameter; a challenge's lock beside them.
+		GameObject line = StandIn.NewPrefab("ProgressBarLine");
+		for (GameData.PlayerParameterType type = 0; type < GameData.PlayerParameterType.NumParameters; type++)
 		{
-			Add<Image>(skillBox, part);
+			GameObject skillBox = Child(skillPage, type.ToString());
+			skillBox.AddComponent<Button>();
+			skillBox.AddComponent<Animator>();
+			foreach (string part in new[] { "Icon", "Border", "ColorBgr" })
+			{
+				Add<Image>(skillBox, part);
+			}
+			SkillboxButton skill = skillBox.AddComponent<SkillboxButton>();
+			skill.buttonParameter = type;
+			skill.requirements = new List<SkillboxButton.UnlockRequirement>();
+			skill.progessText = Add<Text>(skillBox, "Progress");
+			skill.progressBar = Add<Image>(Child(skillBox, "Bar"), "Fill");
+			skill.maxedBgrGameObject = Child(skillBox, "Maxed");
+			skill.progresBarLinePrefab = line;
+			skill.bordersList = Sprites(4);
 		}
-		SkillboxButton skill = skillBox.AddComponent<SkillboxButton>();
-		skill.requirements = new List<SkillboxButton.UnlockRequirement>();
-		skill.progessText = Add<Text>(skillBox, "Progress");
-		skill.progressBar = Add<Image>(Child(skillBox, "Bar"), "Fill");
-		skill.maxedBgrGameObject = Child(skillBox, "Maxed");
-		skill.progresBarLinePrefab = StandIn.NewPrefab("ProgressBarLine");
-		skill.bordersList = Sprites(4);
-		handbook.firstSkillButton = skillBox;
+		handbook.firstSkillButton = skillPage.transform.GetChild(0).gameObject;
+		ChallengeLockButton challengeLock = Add<ChallengeLockButton>(skillPage, "ChallengeLock");
+		challengeLock.lockImage = Add<Image>(challengeLock.gameObject, "LockImage");
 
 		CustomizeHeroUI customize = Panel<CustomizeHeroUI>(menuObject, "CustomizeHero");
 		customize.mainMenu = menu;

@@ -10,12 +10,13 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Loot packages, shop, skill tree, game over and hero levels, stats and challenges: the player in a
-// room (PlayerRig) with the interface panels the UI prefab holds for each job.
+// Loot packages, shop, skill tree, game over and hero levels, stats and challenges: the room start
+// (StartRoom, StartMenu) with its panels; a room's package or shop and the items it holds are the test's.
 public class LootTests : StandInTest
 {
-	PlayerRig rig;
-	GameData Data => rig.gameData;
+	GameData Data => GameData.FindInstance();
+	PlatformerCharacter2D Player => Data.sessionData.player;
+	static T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 	Reports reports;
 
 	public override void Dispose()
@@ -65,7 +66,7 @@ public class LootTests : StandInTest
 	void Listen()
 	{
 		reports = new Reports();
-		rig.gm.analyticsAddress = reports.Address;
+		GameMaster.gm.analyticsAddress = reports.Address;
 	}
 
 	static GameObject Go(string name, Transform parent, bool active = true)
@@ -77,39 +78,6 @@ public class LootTests : StandInTest
 	}
 
 	static T Add<T>(string name, Transform parent) where T : Component => Go(name, parent).AddComponent<T>();
-
-	// The UI's side buttons (left ones, two right ones): Button, label, key icon with its key text.
-	UIButtons SideButtons(int left)
-	{
-		UIButtons buttons = Add<UIButtons>("SideButtons", rig.uiRoot.transform);
-		GameObject Side(string name)
-		{
-			GameObject button = Go(name, buttons.transform);
-			button.AddComponent<Button>();
-			Add<Text>("Label", button.transform);
-			Add<Text>("Key", Add<Image>("Icon", button.transform).transform);
-			return button;
-		}
-		buttons.LeftButtons = new List<GameObject>();
-		for (int i = 0; i < left; i++) buttons.LeftButtons.Add(Side("Left" + i));
-		buttons.RightButtons = new List<GameObject> { Side("Right0"), Side("Right1") };
-		buttons.possibleImages = buttons.keyboardPossibleImages = new List<Sprite> { null, null, null, null };
-		return buttons;
-	}
-
-	// The parts of the in-game UI that the package and shop screens fade, and the EventSystem
-	// (MyControllerManager) that takes their button focus.
-	void ScreenUi(PlayerRig r)
-	{
-		InGameUI ui = r.ui;
-		ui.potionInterfaceGameObjects.Add(Go("Potion", Go("Potions", ui.transform).transform));
-		ui.potionInterfaceGameObjects[0].AddComponent<Animator>();
-		foreach (GameObject g in new[] { ui.gameObject, ui.potionInterfaceGameObjects[0].transform.parent.gameObject, ui.comboGui, ui.comboBest, ui.comboBreak, ui.legendsGui, ui.bossVictoryGui, ui.bossHealthBar, ui.scoreText.transform.parent.parent.gameObject })
-			g.AddComponent<CanvasGroup>();
-		GameObject events = Go("EventSystem", null);
-		events.AddComponent<EventSystem>();
-		events.AddComponent<MyControllerManager>();
-	}
 
 	// An item prefab of a wearable type with armour, or of another type with a modifier.
 	static GameObject Item(string name, ItemInfo.ItemType type, int ink = 50, ItemInfo.ItemRarity rarity = ItemInfo.ItemRarity.Common, float armor = 3)
@@ -135,82 +103,19 @@ public class LootTests : StandInTest
 		spawn.spawnedCollectible = StandIn.NewPrefab("Ink");
 		spawn.spawnedCollectible.AddComponent<Rigidbody2D>(); spawn.spawnedCollectible.AddComponent<CircleCollider2D>(); spawn.spawnedCollectible.AddComponent<Collectible>();
 		Package package = go.AddComponent<Package>();
-		package.packageOpenSound = Add<SoundTrigger>("Sound", go.transform);
-		package.packageOpenSound.effects.Add(AudioClip.Create("open", 100, 1, 1000, false));
+		package.packageOpenSound = Scenes.Sound("PackageOpen");
 		package.storedItemsByType.Add(new ListGameObjectWrapper { list = new List<GameObject>(items) });
 		go.SetActive(true);
 		return package;
 	}
 
-	static ItemIcon Icon(string name, Transform parent)
-	{
-		GameObject go = Go(name, parent);
-		go.AddComponent<Button>();
-		ItemIcon icon = go.AddComponent<ItemIcon>();
-		icon.itemPicture = go.AddComponent<Image>();
-		icon.icons = new[] { Add<Image>("Mod1", go.transform), Add<Image>("Mod2", go.transform) };
-		icon.itemCount = Add<Text>("Count", go.transform);
-		// Each value and arrow sits in a box of its own, which the icon shows or hides.
-		Transform Box(string n) => Go(n, go.transform).transform;
-		icon.displayedDMGValue = Add<Text>("Dmg", Box("DmgBox")); icon.arrowDMGUp = Go("Up", Box("DmgUp")); icon.arrowDMGDown = Go("Down", Box("DmgDown"));
-		icon.displayedArmorValue = Add<Text>("Armor", Box("ArmorBox")); icon.arrowArmorUp = Go("Up", Box("ArmorUp")); icon.arrowArmorDown = Go("Down", Box("ArmorDown"));
-		return icon;
-	}
-
-	static ItemUI Panel(string name, Transform parent)
-	{
-		ItemUI panel = Add<ItemUI>(name, parent);
-		panel.gameObject.AddComponent<RectTransform>();
-		panel.name = Add<Text>("Name", panel.transform);
-		panel.pNamePrefab = StandIn.NewPrefab("PName"); panel.pNamePrefab.AddComponent<Text>();
-		panel.pValuePrefab = StandIn.NewPrefab("PValue"); panel.pValuePrefab.AddComponent<Text>();
-		return panel;
-	}
-
-	static GameObject TextButton(string name, Transform parent)
-	{
-		GameObject button = Go(name, parent);
-		button.AddComponent<Button>();
-		button.AddComponent<Animator>();
-		Add<Text>("Text", button.transform);
-		return button;
-	}
-
-	// The package screen of the UI prefab: one-item variant, comparison variant, buttons.
-	PackageUI PackageScreen()
-	{
-		Transform root = rig.uiRoot.transform;
-		Add<Text>("TitleText", root);
-		GameObject screen = Go("PackageUI", root, false);
-		Go("Tutorial", screen.transform);
-		PackageUI ui = screen.AddComponent<PackageUI>();
-		Transform t = screen.transform;
-		ui.var1MainBox = Go("Var1Main", t); ui.var1picOfContent = Icon("Pic", ui.var1MainBox.transform);
-		ui.var1TxtInfo = Go("Var1Txt", t); Panel("Panel_01", ui.var1TxtInfo.transform);
-		ui.originInfo = Go("Origin", t);
-		ui.issueNumberOriginText = Add<Text>("Number", ui.originInfo.transform); ui.issueTitleOriginText = Add<Text>("Title", ui.originInfo.transform);
-		ui.var2MainBox = Go("Var2Main", t);
-		ui.var2picOfContentNew = Icon("New", ui.var2MainBox.transform); ui.var2picOfContentCurrent = Icon("Current", ui.var2MainBox.transform);
-		ui.var2TxtInfo = Go("Var2Txt", t); Panel("Panel_01", ui.var2TxtInfo.transform); Panel("Panel_02", ui.var2TxtInfo.transform);
-		ui.acceptButton = TextButton("Accept", t); ui.absorbButton = TextButton("Absorb", t); ui.changeButton = TextButton("Change", t);
-		ui.foundText = Add<Text>("Found", t);
-		screen.SetActive(true);
-		return ui;
-	}
-
 	// The player walks into the package and presses Use.
 	void Open(Package package)
 	{
-		package.SendMessage("OnTriggerEnter2D", rig.player.GetComponent<Collider2D>());
+		package.SendMessage("OnTriggerEnter2D", Player.GetComponent<Collider2D>());
 		Input.SetButton("Use", true);
 		StandIn.RunFrames(1);
 		Input.SetButton("Use", false);
-	}
-
-	void LootRig(Action<PlayerRig> more = null)
-	{
-		rig = PlayerRig.Build(r => { ScreenUi(r); more?.Invoke(r); });
-		StandIn.RunFrames(1);
 	}
 
 	List<ItemInfo> Equipped()
@@ -223,20 +128,19 @@ public class LootTests : StandInTest
 	[Fact]
 	public void LootPackageOpensAndEquipsItsItem()
 	{
-		LootRig();
-		PackageUI ui = PackageScreen();
+		StartRoom();
+		PackageUI ui = Ui<PackageUI>();
 		Package package = NewPackage(Item("Helmet", ItemInfo.ItemType.Helmet));
 		StandIn.RunFrames(2);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 		Open(package);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 		Assert.True(ui.gameObject.activeSelf);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal("Absorb (20)", ui.absorbButton.GetComponentInChildren<Text>().text);
 		StandIn.RunFrames(1);
 		Assert.Equal("3", ui.var1picOfContent.displayedArmorValue.text);
 		Assert.Equal(1, Data.sessionData.heroStats.statsValues[7]);
-		ui.acceptButton.GetComponent<Button>().onClick.AddListener(ui.doAccept);
 		ui.acceptButton.GetComponent<Button>().onClick.Invoke();
 		Assert.False(ui.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
@@ -244,20 +148,38 @@ public class LootTests : StandInTest
 		Assert.Equal(3f, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.Armor]);
 		StandIn.RunFrames(60);
 		Assert.False(package);
-		rig.AssertNoErrors();
+		AssertNoErrors();
+	}
+
+	// Issue 21: the change button is hidden after the first opening; the next opening (a second
+	// helmet, compared with the one worn) still selects the first button of its screen.
+	[Fact]
+	public void LootPackageOpenedAgainSelectsItsFirstButton()
+	{
+		StartRoom();
+		PackageUI ui = Ui<PackageUI>();
+		for (int i = 0; i < 2; i++) {
+			Package package = NewPackage(Item("Helmet" + i, ItemInfo.ItemType.Helmet));
+			StandIn.RunFrames(2);
+			Open(package);
+			Assert.Same(ui.GetComponentInChildren<Button>().gameObject, EventSystem.current.currentSelectedGameObject);
+			StandIn.RunFrames(1);
+			ui.doAccept();
+		}
+		AssertNoErrors();
 	}
 
 	// A gun rolls its damage from its own up to 1.2 times (world 1) and replaces the player's gun.
 	[Fact]
 	public void LootPackageGunGetsRandomStatsAndReplacesTheGun()
 	{
-		LootRig(PuppetParts);
-		GameObject prefab = rig.player.defaultFirearm[1];
+		StartRoom();
+		GameObject prefab = Player.defaultFirearm[0];
 		prefab.GetComponent<ItemInfo>().worldAssignment = 0;
 		prefab.GetComponent<Firearm>().damage = 20;
 		prefab.GetComponent<Firearm>().reloadTime = 1f;
-		Firearm old = rig.player.GetComponent<PlayerWeaponController>().firearm;
-		PackageUI ui = PackageScreen();
+		Firearm old = Player.GetComponent<PlayerWeaponController>().firearm;
+		PackageUI ui = Ui<PackageUI>();
 		Package package = NewPackage(prefab);
 		StandIn.RunFrames(2);
 		for (int i = 0; i < 5; i++) {
@@ -270,10 +192,10 @@ public class LootTests : StandInTest
 		Firearm gun = package.instantiated.GetComponent<Firearm>();
 		ui.doAccept();
 		StandIn.RunFrames(1);
-		Assert.Same(gun, rig.player.GetComponent<PlayerWeaponController>().firearm);
+		Assert.Same(gun, Player.GetComponent<PlayerWeaponController>().firearm);
 		Assert.False(old);
 		Assert.True(gun.transform.Find("Gun_01").GetComponent<SpriteRenderer>().enabled);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// The item the rule forbids is never rolled; the allowed helmet always is.
@@ -286,7 +208,7 @@ public class LootTests : StandInTest
 	[InlineData("repairKitWithoutWear")]
 	public void LootPackageNeverRollsAnItemItMayNotGive(string rule)
 	{
-		LootRig();
+		StartRoom();
 		GameObject bad = Item("Bad", ItemInfo.ItemType.Helmet);
 		ItemInfo info = bad.GetComponent<ItemInfo>();
 		if (rule == "duplicate") Data.sessionData.inventory.inventoryItems.Add(UnityEngine.Object.Instantiate(bad).GetComponent<InventoryItem>());
@@ -301,14 +223,14 @@ public class LootTests : StandInTest
 		StandIn.RunFrames(1);
 		for (int i = 0; i < 12; i++)
 			Assert.Equal("Good", package.ChooseItem().GetComponent<ItemInfo>().nameOfItem);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void LootPackageAbsorbedGivesTwoFifthsOfItsInkValue()
 	{
-		LootRig();
-		PackageUI ui = PackageScreen();
+		StartRoom();
+		PackageUI ui = Ui<PackageUI>();
 		Package package = NewPackage(Item("Helmet", ItemInfo.ItemType.Helmet, ink: 52));
 		StandIn.RunFrames(2);
 		Open(package);
@@ -324,7 +246,7 @@ public class LootTests : StandInTest
 		Assert.False(item);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.DoesNotContain(Equipped(), i => i.nameOfItem == "Helmet");
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// A second helmet is compared with the one worn: arrows on the new item's armour.
@@ -333,8 +255,8 @@ public class LootTests : StandInTest
 	[InlineData(1f, false)]
 	public void LootPackageComparesTheItemWithTheOneWorn(float armor, bool better)
 	{
-		LootRig();
-		PackageUI ui = PackageScreen();
+		StartRoom();
+		PackageUI ui = Ui<PackageUI>();
 		GameObject worn = UnityEngine.Object.Instantiate(Item("Old", ItemInfo.ItemType.Helmet));
 		Data.sessionData.inventory.inventoryItems.Add(worn.GetComponent<InventoryItem>());
 		Package package = NewPackage(Item("New", ItemInfo.ItemType.Helmet, armor: armor));
@@ -349,7 +271,7 @@ public class LootTests : StandInTest
 		StandIn.RunFrames(1);
 		Assert.False(worn);
 		Assert.Equal(armor, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.Armor]);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// A boss room's package after a flawless victory: two legendary items to choose from; taking
@@ -357,18 +279,10 @@ public class LootTests : StandInTest
 	[Fact]
 	public void GoldenPackageOffersLegendariesAndOpensTheBlockades()
 	{
-		LootRig();
-		rig.world.currentLevel.description.bosses.Add(DamageSource.Saw);
-		PrefabReference.GetInstance().prefabs.Add(StandIn.NewPrefab("Package_Show"));
-		GameObject screen = Go("GoldenPackageUI", rig.uiRoot.transform, false);
-		GoldenPackageUI ui = screen.AddComponent<GoldenPackageUI>();
-		ui.itemsInterfacePictures = new[] { Icon("Item0", screen.transform), Icon("Item1", screen.transform) };
-		ui.var1Description = Panel("Var1", Go("Desc1", screen.transform).transform).gameObject;
-		Transform desc2 = Go("Desc2", screen.transform).transform;
-		ui.var2Description_1 = Panel("Var2a", desc2).gameObject; ui.var2Description_2 = Panel("Var2b", desc2).gameObject;
-		ui.titleText = Add<Text>("Title", screen.transform);
-		ui.acceptButton = TextButton("Accept", screen.transform); ui.absorbButton = TextButton("Absorb", screen.transform);
-		Ferr2D_Path blockade = Add<Ferr2D_Path>("F2d_Blockades", null);
+		StartRoom();
+		World.FindInstance().currentLevel.description.bosses.Add(DamageSource.Saw);
+		GoldenPackageUI ui = Ui<GoldenPackageUI>();
+		Ferr2D_Path blockade = GameObject.Find("F2d_Blockades").GetComponent<Ferr2D_Path>();
 		blockade.ignoredCollisionVerts.Add(new Vector2(1f, 1f));
 		BlockadeWall wall = Add<Animator>("Wall", null).gameObject.AddComponent<BlockadeWall>();
 		wall.hideParticles = StandIn.NewPrefab("Dust").AddComponent<ParticleSystem>();
@@ -389,30 +303,7 @@ public class LootTests : StandInTest
 		Assert.Empty(blockade.ignoredCollisionVerts);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Dust(Clone)");
 		Assert.Equal(1f, Time.timeScale);
-		rig.AssertNoErrors();
-	}
-
-	// The shop screen of the UI prefab: three item slots with price and sold marks, the
-	// descriptions and the side buttons.
-	ShopUI ShopScreen()
-	{
-		GameObject screen = Go("ShopUI", rig.uiRoot.transform, false);
-		Go("Tutorial", screen.transform);
-		ShopUI shop = screen.AddComponent<ShopUI>();
-		shop.buttons = SideButtons(2);
-		shop.itemsPrice = new List<int>();
-		shop.itemsInterfacePictures = new ItemIcon[3]; shop.sold = new GameObject[3]; shop.itemsPriceText = new Text[3];
-		for (int i = 0; i < 3; i++) {
-			Transform slot = Go("Slot" + i, screen.transform).transform;
-			shop.itemsInterfacePictures[i] = Icon("Icon", slot);
-			shop.sold[i] = Go("Sold", slot, false);
-			shop.itemsPriceText[i] = Add<Text>("Text", Add<CanvasGroup>("Price", slot).transform);
-		}
-		shop.var1Destription = Panel("Var1", Go("Desc1", screen.transform).transform).gameObject;
-		Transform desc2 = Go("Desc2", screen.transform).transform;
-		shop.var2Destription_1 = Panel("Var2a", desc2).gameObject; shop.var2Destription_2 = Panel("Var2b", desc2).gameObject;
-		shop.inkMasterText = Add<Text>("InkMaster", screen.transform);
-		return shop;
+		AssertNoErrors();
 	}
 
 	Package NewShop()
@@ -433,7 +324,7 @@ public class LootTests : StandInTest
 
 	ShopUI OpenShop(Package package = null)
 	{
-		ShopUI shop = UnityEngine.Object.FindObjectOfType<ShopUI>() ?? ShopScreen();
+		ShopUI shop = Ui<ShopUI>();
 		package = package ?? NewShop();
 		StandIn.RunFrames(1);
 		Open(package);
@@ -441,20 +332,12 @@ public class LootTests : StandInTest
 		return shop;
 	}
 
-	void Press(string button)
-	{
-		Input.SetButton(button, true);
-		StandIn.RunFrames(1);
-		Input.SetButton(button, false);
-		StandIn.RunFrames(1);
-	}
-
 	int InkSpent(bool session) => (session ? Data.sessionData.heroStats : Data.heroStats).statsValues[(int)HeroStats.StatsNames.InkSpent];
 
 	[Fact]
 	public void ShopSellsAnItemForInk()
 	{
-		LootRig();
+		StartRoom();
 		Data.ink = 120;
 		ShopUI shop = OpenShop();
 		Assert.Equal(3, shop.itemsInShop.Count);
@@ -471,7 +354,7 @@ public class LootTests : StandInTest
 		Press("Cancel");
 		Assert.False(shop.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// The on-screen Buy button and Submit both sell only for enough ink.
@@ -482,7 +365,7 @@ public class LootTests : StandInTest
 	[InlineData(false, 49)]
 	public void ShopBuyingTakesTheInkOrRefuses(bool onScreenButton, int ink)
 	{
-		LootRig();
+		StartRoom();
 		Data.ink = ink;
 		ShopUI shop = OpenShop();
 		shop.ShowDesription(0);
@@ -491,13 +374,13 @@ public class LootTests : StandInTest
 		Assert.Equal(ink == 50 ? 0 : 49, Data.ink);
 		Assert.Equal(ink == 50, shop.sold[0].activeSelf);
 		Assert.Equal(ink == 50, shop.itemsInShop[0] == null);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void ShopDiscountReachesEveryShopAndItsPriceTexts()
 	{
-		LootRig(r => { });
+		StartRoom();
 		Hold(Inventory.Modifier.ShopPrice, 20);
 		ShopUI shop = OpenShop();
 		Assert.Equal(new List<int> { 40, 40, 40 }, shop.itemsPrice);
@@ -508,13 +391,13 @@ public class LootTests : StandInTest
 		OpenShop();
 		Assert.Equal(new List<int> { 40, 40, 40 }, shop.itemsPrice);
 		Assert.Equal("40", shop.itemsPriceText[1].text);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void ShopGoldCoinBuysOneItemFree()
 	{
-		LootRig();
+		StartRoom();
 		Data.ink = 0;
 		Hold(Inventory.Modifier.FreeItemInShop, 1);
 		ShopUI shop = OpenShop();
@@ -527,13 +410,13 @@ public class LootTests : StandInTest
 		shop.ShowDesription(2);
 		Press("SuperPower2");
 		Assert.False(shop.sold[2].activeSelf);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void ShopRerollReplacesUnsoldItemsOnce()
 	{
-		LootRig();
+		StartRoom();
 		Data.ink = 50;
 		Hold(Inventory.Modifier.RerollableShop, 1);
 		ShopUI shop = OpenShop();
@@ -546,13 +429,13 @@ public class LootTests : StandInTest
 		var after = new List<GameObject>(shop.itemsInShop);
 		Press("SuperPower1");
 		Assert.Equal(after, shop.itemsInShop);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void ShopSoldOutHidesItsPackage()
 	{
-		LootRig();
+		StartRoom();
 		Data.ink = 150;
 		Package package = NewShop();
 		ShopUI shop = OpenShop(package);
@@ -561,60 +444,14 @@ public class LootTests : StandInTest
 		Press("Cancel");
 		StandIn.RunFrames(60);
 		Assert.False(package);
-		Assert.False(rig.world.currentLevel.hasShop);
-		rig.AssertNoErrors();
-	}
-
-	// The player's graphics parts that the puppet hides or uses, and the item data of the weapons.
-	static void PuppetParts(PlayerRig r)
-	{
-		Transform graphics = r.player.transform.Find("Graphics");
-		graphics.Find("Head").gameObject.AddComponent<HeadRotation>();
-		foreach (string part in new[] { "LaserSight", "Body", "Arm_01_All", "Shoe_01", "Shoe_02", "Hat" }) Go(part, graphics);
-		Add<Camera>("PuppetCamera", graphics).gameObject.SetActive(false);
-		var weapons = new List<GameObject>(r.player.defaultFirearm);
-		weapons.AddRange(r.player.defaultGrenades);
-		foreach (GameObject g in weapons) {
-			ItemInfo info = g.AddComponent<ItemInfo>();
-			info.itemType = g.GetComponent<Firearm>() ? ItemInfo.ItemType.Firearm : ItemInfo.ItemType.Grenade;
-			info.properties = new List<ItemInfo.Property>();
-		}
-	}
-
-	// The game-over panel of the UI prefab.
-	GameOverPanel GameOverScreen()
-	{
-		GameObject go = Go("GameOverPanel", rig.uiRoot.transform, false);
-		Go("Tutorial", go.transform);
-		GameOverPanel p = go.AddComponent<GameOverPanel>();
-		Text T(string n, Transform parent = null) => Add<Text>(n, parent ?? go.transform);
-		p.statsTextList = new List<Text>();
-		p.personalBestList = new List<GameObject>();
-		for (int i = 0; i < 5; i++) { p.statsTextList.Add(T("Stat" + i)); p.personalBestList.Add(T("Best" + i).gameObject); }
-		p.enemiesKilledValue = T("Killed"); p.maxComboValue = T("Combo"); p.inkColletedValue = T("Ink"); p.inkVanishedValues = T("Lost"); p.dpsValue = T("Dps");
-		p.playButton = TextButton("Play", go.transform).GetComponent<Button>();
-		p.quitButton = TextButton("Quit", go.transform).GetComponent<Button>();
-		p.playButtonText = p.playButton.GetComponentInChildren<Text>(true);
-		p.quitButtonText = p.quitButton.GetComponentInChildren<Text>(true);
-		p.upgradeButtonText = TextButton("Upgrade", go.transform).GetComponentInChildren<Text>(true);
-		p.titleText = T("Title"); p.titleTextShadow = T("TitleShadow"); p.deathComment = T("Comment");
-		p.enemyPic = Add<Image>("Enemy", go.transform);
-		p.possibleEnemiesImages = new List<GameOverPanel.EnemyImageInfo>();
-		GameObject level = Go("Level", go.transform);
-		level.AddComponent<Animator>();
-		p.heroLevelText = T("Text", level.transform); p.heroLevelValue = T("Value", level.transform);
-		GameObject points = Go("Points", go.transform);
-		points.AddComponent<Animator>();
-		p.skillPointsText = T("Text", points.transform); p.skillPointsValue = T("Value", points.transform);
-		p.inkValueText = T("InkProgress");
-		p.heroLevelProgressBar = Add<Image>("Bar", go.transform);
-		return p;
+		Assert.False(World.FindInstance().currentLevel.hasShop);
+		AssertNoErrors();
 	}
 
 	GameOverPanel Die()
 	{
-		GameOverPanel panel = GameOverScreen();
-		GameMaster.gm.KillPlayer(rig.player);
+		GameOverPanel panel = Ui<GameOverPanel>();
+		GameMaster.gm.KillPlayer(Player);
 		for (int i = 0; i < 600 && !panel.gameObject.activeSelf; i++) StandIn.RunFrames(1);
 		StandIn.RunFrames(400);
 		return panel;
@@ -625,7 +462,7 @@ public class LootTests : StandInTest
 	[Fact]
 	public void GameOverTurnsBankedInkIntoHeroLevels()
 	{
-		LootRig(PuppetParts);
+		StartRoom();
 		Data.ink = 350;
 		Session.statsValues[(int)HeroStats.StatsNames.EnemiesKilled] = 12;
 		Data.heroStats.statsValues[(int)HeroStats.StatsNames.SkillPointsSpent] = 10;
@@ -645,7 +482,7 @@ public class LootTests : StandInTest
 		Assert.Equal(50, Data.ink);
 		Assert.Equal("2", panel.heroLevelValue.text);
 		Assert.Equal("50/300", panel.inkValueText.text);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Theory]
@@ -656,7 +493,7 @@ public class LootTests : StandInTest
 	[InlineData(300, 2, 300)]
 	public void GameOverLevelsGainedFollowTheLevelCosts(int ink, int levels, int spent)
 	{
-		LootRig(PuppetParts);
+		StartRoom();
 		Data.ink = ink;
 		Assert.Equal(levels, Data.CalculateLevelsGain());
 		Assert.Equal(ink >= 100, Data.CheckLevelUp());
@@ -666,7 +503,7 @@ public class LootTests : StandInTest
 		// With ink for a level and the handbook never read, only Upgrade hero is offered.
 		Assert.Equal(ink < 100, panel.playButton.interactable);
 		Assert.Equal(ink >= 100, panel.transform.Find("Tutorial").gameObject.activeSelf);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// Personal bests of ink collected (slot 3) and damage per second (slot 2): a session that beats
@@ -678,7 +515,7 @@ public class LootTests : StandInTest
 	[InlineData(2, 500, false)]
 	public void GameOverFlagsAPersonalBest(int slot, int bestBefore, bool flagged)
 	{
-		LootRig(PuppetParts);
+		StartRoom();
 		HeroStats.StatsNames best = slot == 3 ? HeroStats.StatsNames.MaxInkCollected : HeroStats.StatsNames.DPS_MAX;
 		Data.heroStats.statsValues[(int)best] = bestBefore;
 		HeroStats.IncrementStat(slot == 3 ? HeroStats.StatsNames.InkCollected : HeroStats.StatsNames.DamageDealt, 300);
@@ -687,67 +524,28 @@ public class LootTests : StandInTest
 		Assert.Equal("300", (slot == 3 ? panel.inkColletedValue : panel.dpsValue).text);
 		Assert.Equal(flagged, panel.personalBestList[slot].activeSelf);
 		Assert.Equal(flagged ? 300 : 500, Data.heroStats.statsValues[(int)best]);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
-	// The handbook's stats panel: hero stats, equipped items, backpack and challenge pages.
+	// The pause menu's Stats (the first Pause of a room start shows the main panel, the next hides it).
 	StatsPanel StatsScreen()
 	{
-		MainMenu menu = Menu();
-		// The open menu holds the language manager (MainMenu.OnEnable).
-		menu.languageManager = SmartLocalization.LanguageManager.Instance;
-		GameObject go = Go("StatsPanel", rig.uiRoot.transform, false);
-		StatsPanel p = go.AddComponent<StatsPanel>();
-		p.mainMenu = menu;
-		Text T(string n) => Add<Text>(n, go.transform);
-		p.healthPointsValue = T("Hp"); p.criticalChanceValue = T("Crit"); p.criticalDamageValue = T("CritDmg"); p.carriedGrenadesValue = T("Grenades");
-		p.reloadSpeed = T("Reload"); p.armorValue = T("Armor"); p.playerLevelValue = T("Level"); p.actualSkillPointsValue = T("Points");
-		p.statsText = new List<Text>();
-		for (int i = 0; i < 8; i++) p.statsText.Add(T("Name" + i));
-		ItemUI Slot(string n, bool icon = false)
-		{
-			ItemUI ui = Panel(n, go.transform);
-			ui.background = Add<Image>("Bgr", ui.transform);
-			ui.line = Add<Image>("Line", ui.transform);
-			if (icon) { ui.gameObject.AddComponent<ItemIcon>().icons = new Image[0]; }
-			return ui;
-		}
-		p.helmet = Slot("Helmet"); p.body = Slot("Body"); p.shoulder = Slot("Shoulder"); p.glove = Slot("Glove"); p.shoes = Slot("Shoes");
-		p.firearm = Slot("Firearm", true); p.grenades = Slot("Grenade", true);
-		p.toggleGroup = go.AddComponent<ToggleGroup>();
-		p.pages = new List<GameObject>();
-		p.toggleTabs = new List<Toggle>();
-		for (int i = 0; i < 4; i++) {
-			p.pages.Add(Go("Page" + i, go.transform));
-			Toggle tab = Add<Toggle>("Tab" + i, go.transform);
-			tab.group = p.toggleGroup;
-			// The inspector's call on every change of the tab: activePage(its index).
-			int page = i;
-			tab.onValueChanged.AddListener(on => p.activePage(page));
-			p.toggleTabs.Add(tab);
-		}
-		p.stats = Go("Stats", go.transform);
-		p.inventoryItemIcons = new List<ItemIcon> { Icon("Pack0", go.transform), Icon("Pack1", go.transform) };
-		p.backpackItemInfo = Panel("PackInfo", go.transform);
-		p.challengesListGrid = Go("Grid", go.transform);
-		p.challengesListButtonPrefab = StandIn.NewPrefab("ChallengeButton");
-		p.challengesListButtonPrefab.AddComponent<ChallengeListButton>();
-		p.challengeListButtonsList = new List<ChallengeListButton>();
-		p.arrowL = Go("L", go.transform); p.arrowR = Go("R", go.transform);
-		return p;
+		for (int i = 0; i < 3; i++) Press("Pause");
+		Ui<PauseMenuPanel>().StatsButton();
+		StandIn.RunFrames(1);
+		return Ui<StatsPanel>();
 	}
 
 	[Fact]
 	public void StatsPanelShowsHeroStatsEquippedItemsAndBackpack()
 	{
-		LootRig(PuppetParts);
+		StartRoom();
 		Data.playerHeroLevel = 4;
 		Data.actualSkillPointCounter = 3;
 		foreach (GameObject item in new[] { Item("Helmet", ItemInfo.ItemType.Helmet), Item("Coin", ItemInfo.ItemType.Other), Item("Coin", ItemInfo.ItemType.Other) })
 			Data.sessionData.inventory.inventoryItems.Add(UnityEngine.Object.Instantiate(item).GetComponent<InventoryItem>());
 		Data.sessionData.inventory.RecalculateModifiers();
 		StatsPanel panel = StatsScreen();
-		panel.gameObject.SetActive(true);
 		StandIn.RunFrames(1);
 		Assert.Equal("4", panel.playerLevelValue.text);
 		Assert.Equal("3", panel.actualSkillPointsValue.text);
@@ -764,27 +562,25 @@ public class LootTests : StandInTest
 		Assert.False(panel.toggleTabs[0].isOn);
 		panel.ShowBackpackItemInfo(0);
 		Assert.Equal("Coin", panel.backpackItemInfo.name.text);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// The challenge page lists the challenges open to complete and those completed in this run.
-	// (Its buttons fill their texts in Start from the live main menu, which this rig does not run.)
 	[Fact]
 	public void StatsPanelChallengePageListsOpenAndJustCompletedChallenges()
 	{
-		LootRig(PuppetParts);
+		StartRoom();
 		List<GameData.Challenge> all = Data.challenges;
 		all[1].isUnlocked = true;
 		all[2].isUnlocked = all[2].isCompleted = all[2].hadBeenCompletedThisSession = true;
 		all[3].isUnlocked = all[3].isCompleted = true;
 		StatsPanel panel = StatsScreen();
-		panel.gameObject.SetActive(true);
 		Assert.True(panel.stats.activeSelf);
 		panel.ChangePage(true);
 		Assert.True(panel.pages[3].activeSelf);
 		Assert.False(panel.stats.activeSelf);
 		Assert.Equal(new List<string> { "KillSundews", "KillBosses" }, panel.challengeListButtonsList.ConvertAll(b => b.relatedChallenge.name));
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	const GameData.ChallengeType Bosses = GameData.ChallengeType.KillBosses;
@@ -797,8 +593,6 @@ public class LootTests : StandInTest
 		c.relatedStat = HeroStats.StatsNames.BossesKilled;
 		c.requiredValue = 2;
 		c.isSessionBased = sessionBased;
-		Transform legends = rig.ui.legendsGui.transform;
-		Add<Text>("Title", legends); Add<Text>("Txt", legends); Add<Animator>("Anim", legends);
 	}
 
 	[Fact]
@@ -816,13 +610,13 @@ public class LootTests : StandInTest
 		Assert.True(Data.challenges[(int)Bosses].isCompleted);
 		Assert.True(Data.challenges[(int)Bosses].hadBeenCompletedThisSession);
 		StandIn.RunFrames(1);
-		Assert.True(rig.ui.legendsGui.GetComponentInChildren<Animator>().GetBool("Visible"));
-		Assert.Equal("Boss hunter", rig.ui.legendsGui.transform.Find("Title").GetComponent<Text>().text);
+		Assert.True(GameMaster.gm.inGameUi.legendsGui.GetComponentInChildren<Animator>().GetBool("Visible"));
+		Assert.Equal("Boss hunter", GameMaster.gm.inGameUi.legendsGui.transform.Find("Title").GetComponent<Text>().text);
 		Press(ui, ComboCrit, 0);
 		Assert.Equal(1, Param(ComboCrit).value);
 		Data.Store();
 		Assert.Equal(1, PlayerPrefs.GetInt("CH.CP.KillBosses"));
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// A session challenge counts only this run; a lifetime one counts earlier runs too. A locked
@@ -833,13 +627,13 @@ public class LootTests : StandInTest
 	[InlineData(false, false, false)]
 	public void ChallengeCountsItsOwnCopyOfTheStat(bool sessionBased, bool unlocked, bool completes)
 	{
-		LootRig();
+		StartRoom();
 		Challenge(sessionBased);
 		Data.challenges[(int)Bosses].isUnlocked = unlocked;
 		Data.heroStats.statsValues[(int)HeroStats.StatsNames.BossesKilled] = 5;
 		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled);
 		Assert.Equal(completes, Data.challenges[(int)Bosses].isCompleted);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// The skill tree's challenge lock: grey while locked, red once its skill is bought, green when done.
@@ -850,11 +644,10 @@ public class LootTests : StandInTest
 		Challenge(false);
 		Data.challenges[(int)Bosses].isUnlocked = false;
 		Data.actualSkillPointCounter = 5;
-		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]));
-		ChallengeLockButton lockButton = Add<ChallengeLockButton>("Lock", ui.transform);
+		ChallengeLockButton lockButton = Ui<ChallengeLockButton>();
 		lockButton.relatedChallengeType = Bosses;
-		lockButton.lockImage = Add<Image>("LockImage", lockButton.transform);
-		lockButton.unlockButton = Box(ui, Crit).gameObject;
+		lockButton.unlockButton = Box(Ui<UpgradeHeroUI>(), Crit).gameObject;
+		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]));
 		StandIn.RunFrames(1);
 		ui.SetSkillTreeEffects();
 		Assert.Equal(new Color(0.3f, 0.3f, 0.3f, 1f), lockButton.lockImage.color);
@@ -866,53 +659,19 @@ public class LootTests : StandInTest
 		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled, 2);
 		ui.SetSkillTreeEffects();
 		Assert.Equal(new Color(0f, 1f, 0f, 1f), lockButton.lockImage.color);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
-	// The main menu (inactive: the handbook runs beside it) with its skill point counter and side buttons.
-	MainMenu Menu()
-	{
-		Add<EventSystem>("EventSystem", null);
-		GameObject menuObject = Go("MainMenu", rig.uiRoot.transform, false);
-		MainMenu menu = menuObject.AddComponent<MainMenu>();
-		menu.skillPoints = Add<Text>("Points", Go("Score", menuObject.transform).transform);
-		menu.buttons = SideButtons(0);
-		return menu;
-	}
-
-	// The handbook's skill page: one skill box a parameter, each with its requirements.
+	// The handbook of the main menu's desk, its skill boxes given these requirements and hero levels.
 	UpgradeHeroUI SkillTree(params (GameData.PlayerParameterType type, SkillboxButton.UnlockRequirement[] reqs, int[] levels)[] skills)
 	{
-		MainMenu menu = Menu();
-		GameObject handbook = Go("Handbook", rig.uiRoot.transform, false);
-		handbook.AddComponent<HandbookPanel>();
-		GameObject hero = Go("UpgradeHero", handbook.transform);
-		UpgradeHeroUI ui = hero.AddComponent<UpgradeHeroUI>();
-		ui.mainMenu = menu;
-		ui.description = Add<Text>("Description", hero.transform); ui.skillName = Add<Text>("SkillName", hero.transform);
-		ui.currentInfoText = Add<Text>("Current", Go("Info", hero.transform).transform);
-		ui.costInfoText = Add<Text>("Cost", hero.transform); ui.pageName = Add<Text>("PageName", hero.transform);
-		GameObject page = Go("Basic", hero.transform);
-		ui.skillPages = new List<GameObject> { page };
-		GameObject line = StandIn.NewPrefab("Line");
+		UpgradeHeroUI ui = Ui<UpgradeHeroUI>();
 		foreach (var skill in skills) {
-			GameObject box = Go(skill.type.ToString(), page.transform, false);
-			box.AddComponent<Button>(); box.AddComponent<Animator>();
-			foreach (string part in new[] { "Icon", "Border", "ColorBgr" }) Add<Image>(part, box.transform);
-			SkillboxButton button = box.AddComponent<SkillboxButton>();
-			button.buttonParameter = skill.type;
-			button.requirements = new List<SkillboxButton.UnlockRequirement>(skill.reqs);
-			button.requiredHeroLevelForUpgrade = new List<int>(skill.levels);
-			button.progessText = Add<Text>("Progress", box.transform);
-			button.progressBar = Add<Image>("Fill", Go("Bar", box.transform).transform);
-			button.maxedBgrGameObject = Go("Maxed", box.transform);
-			button.progresBarLinePrefab = line;
-			button.bordersList = new List<Sprite>();
-			for (int i = 0; i < 4; i++) button.bordersList.Add(Sprite.Create(null, new Rect(), Vector2.zero));
-			box.SetActive(true);
+			Box(ui, skill.type).requirements = new List<SkillboxButton.UnlockRequirement>(skill.reqs);
+			Box(ui, skill.type).requiredHeroLevelForUpgrade = new List<int>(skill.levels);
 		}
-		handbook.GetComponent<HandbookPanel>().firstSkillButton = page.transform.GetChild(0).gameObject;
-		handbook.SetActive(true);
+		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
+		Ui<DeskPanel>().GoToHandbook();
 		StandIn.RunFrames(1);
 		return ui;
 	}
@@ -940,14 +699,12 @@ public class LootTests : StandInTest
 
 	void SkillRig()
 	{
-		rig = PlayerRig.Build(r => {
-			foreach (GameData.PlayerParameterType t in new[] { Crit, ComboCrit }) {
-				r.gameData.GetPlayerParameter(t).maxValue = 3;
-				r.gameData.GetPlayerParameter(t).typeOfSkillUpgrade = GameData.TypeOfSkillUpgrade.Percent;
-				r.gameData.GetPlayerParameter(t).percentIncreasePerUpgrade = 5;
-			}
-			r.gameData.GetPlayerParameter(Crit).costUpgradeValue = 2;
-		});
+		StartMenu();
+		foreach (GameData.PlayerParameterType t in new[] { Crit, ComboCrit }) {
+			Param(t).typeOfSkillUpgrade = GameData.TypeOfSkillUpgrade.Percent;
+			Param(t).percentIncreasePerUpgrade = 5;
+		}
+		Param(Crit).costUpgradeValue = 2;
 	}
 
 	[Fact]
@@ -972,7 +729,7 @@ public class LootTests : StandInTest
 		Assert.Equal(1, Spent(true));
 		ui.transform.parent.gameObject.SetActive(false);
 		Assert.Equal(1, Data.heroStats.statsValues[(int)HeroStats.StatsNames.HandbookVersion]);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// Each refusal: nothing is spent and the level stays.
@@ -998,7 +755,7 @@ public class LootTests : StandInTest
 		Assert.Equal(rule == "points" ? 0 : 9, Data.actualSkillPointCounter);
 		if (rule == "heroLevel") Assert.Equal("Hero level needed:  3", ui.costInfoText.text);
 		if (rule == "max") Assert.Equal("<color=orange>Already at maximum</color>", ui.costInfoText.text);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
@@ -1016,6 +773,6 @@ public class LootTests : StandInTest
 		// ComboCrit levels 2 and 1 cost 2 and 1, Crit level 2 cost 1 + 1 * 2.
 		Assert.Equal(6, Data.actualSkillPointCounter);
 		Assert.Equal(-6, Spent(true));
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 }
