@@ -97,7 +97,16 @@ public static class Scenes
 		gameData.colorsLists = new List<ColorListWrapper>();
 		for (int i = 0; i < (int)GameData.PlayerColorType.NumColors; i++)
 		{
-			gameData.colorsLists.Add(new ColorListWrapper { list = new List<Color> { Color.white } });
+			gameData.colorsLists.Add(new ColorListWrapper { list = new List<Color> { Color.white, Color.red } });
+		}
+		// Two looks of each part that the customisation shows (hair, beard, warpaint, head add, gender) and two colours each.
+		for (int i = 0; i < 5; i++)
+		{
+			gameData.playerCustomizables[i].numElements = 2;
+		}
+		foreach (GameData.PlayerCustomColors color in gameData.playerCustomColors)
+		{
+			color.numElements = 2;
 		}
 
 		Inventory inventory = gmObject.AddComponent<Inventory>();
@@ -323,7 +332,7 @@ public static class Scenes
 		{
 			GameObject partObject = Child(head, part);
 			partObject.AddComponent<SpriteRenderer>();
-			partObject.AddComponent<ChooseAppearance>().sprites = Sprites(1);
+			partObject.AddComponent<ChooseAppearance>().sprites = Sprites(2);
 		}
 		foreach (string part in new[] { "Hair", "Beard", "Paint" })
 		{
@@ -373,8 +382,9 @@ public static class Scenes
 		character.fxPlayerLand = StandIn.NewPrefab("FxPlayerLand").AddComponent<ParticleSystem>();
 		character.bloodOnFace = bloodOnFace;
 		character.headAnimator = headAnimator;
-		character.defaultFirearm = new[] { firearm.gameObject };
-		character.defaultGrenades = new[] { BuildGrenade() };
+		// The guns and grenade that skills unlock, in the loadout's order: shotgun, sniper rifle, bazooka; incendiary.
+		character.defaultFirearm = new[] { firearm.gameObject, BuildFirearm("Shotgun").gameObject, BuildFirearm("SniperRifle").gameObject, BuildFirearm("Bazooka").gameObject };
+		character.defaultGrenades = new[] { BuildGrenade(), BuildGrenade() };
 		character.superPowers = new List<SuperPower>();
 		character.superPowerIcons = Sprites(Enum.GetValues(typeof(PlatformerCharacter2D.Powers)).Length);
 		character.basicSuperPowersPrefabs = new List<GameObject>();

@@ -8,17 +8,17 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Saved progress: GameData.Store writes PlayerPrefs and the StorageModule file; a fresh GameData
-// (the persistent objects built again, PlayerRig) reads them back in its Start.
+// Saved progress: GameData.Store writes PlayerPrefs and the StorageModule file; the game started
+// again (StartRoom with the same data folder) reads them back in GameData.Start.
 public class ProgressTests : StandInTest
 {
 	readonly string resourcesPath = StandIn.ResourcesPath;
-	PlayerRig rig;
-	GameData Data => rig.gameData;
+	GameData Data => GameData.FindInstance();
+	PlatformerCharacter2D Player => Data.sessionData.player;
+	static T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 
 	public override void Dispose()
 	{
-		Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 		StandIn.ResourcesPath = resourcesPath;
 		base.Dispose();
 	}
@@ -26,26 +26,12 @@ public class ProgressTests : StandInTest
 	string PrefsFile => Path.Combine(dataPath, "PlayerPrefs.txt");
 	string StoreFile => Path.Combine(dataPath, "SaveData.txt");
 
-	// The persistent objects built and started (GameData.Start loads), with the crosshair's base
-	// parts that a loaded crosshair setting recolours and the item info of the weapon prefabs.
-	internal void Build()
-	{
-		rig = PlayerRig.Build(r => {
-			foreach (GameObject item in r.player.defaultFirearm) item.AddComponent<ItemInfo>().nameOfItem = item.name;
-			foreach (GameObject item in r.player.defaultGrenades) item.AddComponent<ItemInfo>().nameOfItem = item.name;
-			Transform crosshair = r.player.crosshair.transform;
-			foreach (string part in new[] { "Crosshair_Base_01", "Crosshair_Base_02", "Crosshair_Base_03", "Croshair_Recoil_01a", "Croshair_Recoil_02a",
-					"Croshair_Recoil_03a", "Croshair_Recoil_04a", "Croshair_Recoil_01b", "Croshair_Recoil_02b", "Croshair_Recoil_03b", "Croshair_Recoil_04b" })
-				if (!crosshair.Find(part)) Child(part, crosshair).AddComponent<SpriteRenderer>();
-		});
-	}
-
-	// The game restarted: every object gone, then built and started again.
+	// The game restarted: every object gone, then the room start again.
 	void Restart(bool keepPlayerPrefs)
 	{
 		StandIn.Reset();
 		if (!keepPlayerPrefs) File.Delete(PrefsFile);
-		Build();
+		StartRoom();
 	}
 
 	int Param(GameData.PlayerParameterType type) => Data.GetPlayerParameter(type).value;
@@ -54,7 +40,7 @@ public class ProgressTests : StandInTest
 	public void StoredProgressComesBackThroughTheStorageFile()
 	{
 		LanguageData.Add(dataPath, "pl");
-		Build();
+		StartRoom();
 		Data.GetPlayerParameter(GameData.PlayerParameterType.CriticalChance).value = 3;
 		Data.GetPlayerParameter(GameData.PlayerParameterType.ComboTime).value = 2;
 		Data.heroStats.statsValues[(int)HeroStats.StatsNames.EnemiesKilled] = 42;
@@ -92,7 +78,7 @@ public class ProgressTests : StandInTest
 		Assert.Equal(7, Data.playerHeroLevel);
 		Assert.Equal(2, Data.actualSkillPointCounter);
 		Assert.Equal("pl", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Theory]
@@ -100,7 +86,7 @@ public class ProgressTests : StandInTest
 	[InlineData(false, 55)]
 	public void TheStoreWinsOverPlayerPrefsWhenItHoldsInk(bool keepStore, int ink)
 	{
-		Build();
+		StartRoom();
 		Data.ink = 100;
 		Data.Store();
 		PlayerPrefs.SetInt("Ink", 55);
@@ -109,19 +95,19 @@ public class ProgressTests : StandInTest
 
 		Restart(true);
 		Assert.Equal(ink, Data.ink);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void AnExpoBuildStoresNothing()
 	{
-		Build();
+		StartRoom();
 		Data.GetComponent<BuildVersion>().isExpoBuild = true;
 		Data.ink = 100;
 		Data.Store();
 		Assert.False(File.Exists(StoreFile));
 		Assert.False(PlayerPrefs.HasKey("Ink"));
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// A stored hero level of 0 is rebuilt from the bought skill levels (level i costs 1 + i here).
@@ -130,124 +116,38 @@ public class ProgressTests : StandInTest
 	[InlineData(4, 4)]
 	public void AZeroHeroLevelIsRebuiltFromTheSkills(int storedLevel, int level)
 	{
-		Build();
+		StartRoom();
 		Data.GetPlayerParameter(GameData.PlayerParameterType.ReloadSpeed).value = 3;
 		Data.playerHeroLevel = storedLevel;
 		Data.Store();
 
 		Restart(false);
 		Assert.Equal(level, Data.playerHeroLevel);
-		rig.AssertNoErrors();
-	}
-
-	// ---- Menu panels ----
-
-	static GameObject Child(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
-	}
-
-	static GameObject ButtonObject(string name, Transform parent)
-	{
-		GameObject go = Child(name, parent);
-		go.AddComponent<Button>();
-		go.AddComponent<Animator>();
-		return go;
-	}
-
-	// A side button: its label, and its icon with the key label.
-	static GameObject SideButton(string name, Transform parent)
-	{
-		GameObject go = ButtonObject(name, parent);
-		Child("Label", go.transform).AddComponent<Text>();
-		Child("KeyText", Child("Icon", go.transform).AddComponent<Image>().transform).AddComponent<Text>();
-		return go;
-	}
-
-	// Every Text field of the panel gets its label; one named ...ButtonText sits on its button.
-	static void Labels(MonoBehaviour panel)
-	{
-		foreach (FieldInfo f in panel.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-			if (f.FieldType == typeof(Text))
-				f.SetValue(panel, Child(f.Name, f.Name.EndsWith("ButtonText") ? ButtonObject(f.Name + "Button", panel.transform).transform : panel.transform).AddComponent<Text>());
-	}
-
-	// The side buttons, the event system and the main menu under the UI root (UIElements). The menu
-	// object stays inactive (its Awake and Start need every panel of the menu); its language manager
-	// is set as MainMenu.OnEnable sets it when the menu shows.
-	MainMenu BuildMenu()
-	{
-		Transform ui = rig.uiRoot.transform;
-		GameObject events = Child("EventSystem", ui);
-		events.AddComponent<EventSystem>();
-		events.AddComponent<MyControllerManager>();
-		UIButtons buttons = Child("SideButtons", ui).AddComponent<UIButtons>();
-		buttons.LeftButtons = new List<GameObject> { SideButton("Left0", buttons.transform), SideButton("Left1", buttons.transform) };
-		buttons.RightButtons = new List<GameObject> { SideButton("Right0", buttons.transform), SideButton("Right1", buttons.transform) };
-		buttons.possibleImages = new List<Sprite> { null, null, null, null, null };
-		buttons.keyboardPossibleImages = new List<Sprite>(buttons.possibleImages);
-		GameObject menuObject = Child("MainMenu", ui);
-		menuObject.SetActive(false);
-		MainMenu menu = menuObject.AddComponent<MainMenu>();
-		menu.buttons = buttons;
-		menu.skillPoints = Child("Text", Child("Score", menuObject.transform).transform).AddComponent<Text>();
-		menu.languageManager = LanguageManager.Instance;
-		return menu;
-	}
-
-	static Slider VolumeSlider(string name, Transform parent)
-	{
-		Slider slider = Child(name, parent).AddComponent<Slider>();
-		slider.maxValue = 10f;
-		return slider;
+		AssertNoErrors();
 	}
 
 	// ---- Options ----
 
+	// The room start (CheatsMoreTests opens the same panel through these two).
+	internal void Build() => StartRoom();
+
+	// The pause menu's Options (the room start's first Pause shows the main panel, the next hides it).
 	internal OptionsPanel BuildOptions(bool musicRow = false)
 	{
-		MainMenu menu = BuildMenu();
-		GameObject go = Child("OptionsPanel", rig.uiRoot.transform);
-		go.SetActive(false);
-		go.AddComponent<AudioSource>();
-		OptionsPanel panel = go.AddComponent<OptionsPanel>();
-		panel.mainMenu = menu;
-		panel.disableMusicButton = !musicRow;
-		Labels(panel);
-		Child("TempText", panel.musicVolumeButtonText.transform.parent).SetActive(false);
-		panel.contentFragments = new GameObject[0];
-		panel.voulmeSliders = new List<Slider> { VolumeSlider("Sound", go.transform), VolumeSlider("Music", go.transform) };
-		panel.voulmeSliders[0].onValueChanged.AddListener(v => panel.ChangeVolume(panel.voulmeSliders[0]));
-		panel.hitNumberToggle = Child("HitNumbers", go.transform).AddComponent<Toggle>();
-		panel.chosenColor = Child("Color", go.transform).AddComponent<Image>();
-		panel.crosshairImage = Child("Crosshair", go.transform).AddComponent<Image>();
-		panel.possibleCrosshairs = new List<Sprite> { null, null, null };
-		panel.possibleCrosshairColors = new List<Color> { Color.white, Color.red, Color.blue };
-		panel.supportedLanguages = new List<SmartCultureInfo>();
-		GameObject confirmObject = Child("ConfirmPanel", go.transform);
-		confirmObject.SetActive(false);
-		ConfirmPanel confirm = confirmObject.AddComponent<ConfirmPanel>();
-		confirm.optionsPanel = panel;
-		confirm.questionText = Child("Question", confirmObject.transform).AddComponent<Text>();
-		confirm.yesButton = ButtonObject("Yes", confirmObject.transform).GetComponent<Button>();
-		confirm.noButton = ButtonObject("No", confirmObject.transform).GetComponent<Button>();
-		Child("Text", confirm.yesButton.transform).AddComponent<Text>();
-		Child("Text", confirm.noButton.transform).AddComponent<Text>();
-		panel.confirmPanel = confirm;
-		go.SetActive(true);
+		Ui<OptionsPanel>().disableMusicButton = !musicRow;
+		for (int i = 0; i < 3; i++) Press("Pause");
+		Ui<PauseMenuPanel>().OptionsButton();
 		StandIn.RunFrames(1);
-		return panel;
+		return Ui<OptionsPanel>();
 	}
 
-	Crosshair PlayerCrosshair => rig.player.crosshair;
+	Crosshair PlayerCrosshair => Player.crosshair;
 
 	[Fact]
 	public void OptionsChosenInThePanelComeBackAfterARestart()
 	{
 		LanguageData.Add(dataPath, "pl");
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions();
 		Assert.Equal(5f, options.voulmeSliders[0].value);
 		// The slider has the focus (pad navigation) and is moved one step.
@@ -272,13 +172,13 @@ public class ProgressTests : StandInTest
 		Assert.Equal(Color.red, PlayerCrosshair.crosshairColor);
 		Assert.Equal(GameData.StatsSharingFlag.SharingWithName, Data.statsSharingFlag);
 		Assert.Equal("pl", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void OptionCyclesWrapAtBothEnds()
 	{
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions();
 		options.PreviousCrosshair();
 		Assert.Equal(Crosshair.CrosshairType.Crosshair_03, PlayerCrosshair.crosshairType);
@@ -292,13 +192,13 @@ public class ProgressTests : StandInTest
 		Assert.Equal(0.7f, PlayerCrosshair.transform.localScale.x, 3);
 		options.ToogleDamageNumbers();
 		Assert.False(GameOptions.FindInstance().GetHitNumberToogle());
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void ResetProgressClearsItOnceConfirmed()
 	{
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions();
 		Data.ink = 100;
 		Data.GetPlayerParameter(GameData.PlayerParameterType.ComboTime).value = 3;
@@ -314,36 +214,36 @@ public class ProgressTests : StandInTest
 		Assert.Equal(0, Param(GameData.PlayerParameterType.ComboTime));
 		Assert.Equal(0, Data.heroStats.statsValues[(int)HeroStats.StatsNames.EnemiesKilled]);
 		Assert.False(Data.challenges[1].isUnlocked);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void ResetTutorialGoesBackToItsFirstStepOnceConfirmed()
 	{
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions();
 		Data.currentTutorialStep = TutorialUI.LinearTutorialStep.NumSteps;
 		options.OnbuttonClickResetTutorial();
 		options.confirmPanel.yesButton.onClick.Invoke();
 		Assert.Equal(TutorialUI.LinearTutorialStep.Initial, Data.currentTutorialStep);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void TheMusicRowIsOffUnlessThePanelEnablesIt()
 	{
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions();
 		Assert.False(options.voulmeSliders[1].gameObject.activeSelf);
 		Assert.False(options.musicVolumeButtonText.GetComponentInParent<Button>().enabled);
 		Assert.True(options.musicVolumeButtonText.transform.parent.Find("TempText").gameObject.activeSelf);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void AClickedMusicSliderSetsTheMusicVolumeWhichComesBack()
 	{
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions(true);
 		Assert.Equal(5f, options.voulmeSliders[1].value);
 		options.voulmeSliders[1].value = 3f;
@@ -354,7 +254,7 @@ public class ProgressTests : StandInTest
 
 		Restart(true);
 		Assert.Equal(0.3f, GameMaster.gm.GetComponent<MusicManager>().userMusicVolume, 3);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Theory]
@@ -362,69 +262,34 @@ public class ProgressTests : StandInTest
 	[InlineData(true, 1920)]
 	public void ResolutionStepsThroughTheScreenModesAndWraps(bool previous, int width)
 	{
-		Build();
+		StartRoom();
 		OptionsPanel options = BuildOptions();
 		if (previous) options.MinusResolutionButton(); else options.PlusResolutionButton();
 		Assert.Equal(width, Screen.width);
 		Assert.Equal(width + "x" + Screen.height, options.actualResolution.text);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	// ---- Hero customisation and loadout ----
 
-	// The desk of the main menu (the customisation and loadout panels hand the focus back to it).
-	void BuildDesk(MainMenu menu)
+	// A panel over the main menu's desk, as the desk's buttons open it.
+	T Desk<T>() where T : Component
 	{
-		GameObject go = Child("DeskPanel", rig.uiRoot.transform);
-		go.SetActive(false);
-		DeskPanel desk = go.AddComponent<DeskPanel>();
-		desk.mainMenu = menu;
-		Labels(desk);
-		desk.anim = go.AddComponent<Animator>();
-		desk.arrows = new[] { Child("Arrow0", go.transform), Child("Arrow1", go.transform) };
-		foreach (GameObject arrow in desk.arrows) Child("Text", arrow.transform).AddComponent<Text>();
-		ButtonObject("Comics", go.transform);
-		ButtonObject("HandBook", go.transform);
-		desk.comicsList = new List<DeskPanel.Comic> { new DeskPanel.Comic { comicGraphicGameObject = Child("Comic", go.transform) } };
-		GameObject playGame = Child("PlayGamePanel", rig.uiRoot.transform);
-		playGame.SetActive(false);
-		playGame.AddComponent<PlayGamePanel>();
-		go.SetActive(true);
-	}
-
-	CustomizeHeroUI BuildCustomizeHero()
-	{
-		foreach (GameData.PlayerCustomizable part in Data.playerCustomizables) part.numElements = 2;
-		foreach (GameData.PlayerCustomColors color in Data.playerCustomColors) color.numElements = 2;
-		MainMenu menu = BuildMenu();
-		BuildDesk(menu);
-		GameObject go = Child("CustomizeHero", rig.uiRoot.transform);
-		go.SetActive(false);
-		CustomizeHeroUI ui = go.AddComponent<CustomizeHeroUI>();
-		ui.mainMenu = menu;
-		Labels(ui);
-		for (int i = 0; i < 5; i++) {
-			ui.Customizeables.Add(Child("Part" + i, go.transform).AddComponent<Text>());
-			ui.Numbers.Add(Child("Number" + i, go.transform).AddComponent<Text>());
-		}
-		for (int i = 0; i < 3; i++) {
-			ui.Colors.Add(Child("Color" + i, go.transform).AddComponent<Text>());
-			ui.ColorBoxes.Add(Child("Box" + i, go.transform).AddComponent<Image>());
-		}
-		go.SetActive(true);
+		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
+		Ui<T>().gameObject.SetActive(true);
 		StandIn.RunFrames(1);
-		return ui;
+		return Ui<T>();
 	}
 
-	Transform PlayerPart(string name) => CommonTools.FindInHierarchy(rig.player.transform, name);
+	Transform PlayerPart(string name) => CommonTools.FindInHierarchy(Player.transform, name);
 	int Appearance(string part) => PlayerPart(part).GetComponent<ChooseAppearance>().chosenAppearance;
 	int Custom(GameData.PlayerCustomizableType type) => Data.GetPlayerCustomizable(type).value;
 
 	[Fact]
 	public void CustomisingTheHeroDressesThePlayerAndIsSaved()
 	{
-		Build();
-		CustomizeHeroUI ui = BuildCustomizeHero();
+		StartMenu();
+		CustomizeHeroUI ui = Desk<CustomizeHeroUI>();
 		ui.ChangeCustomizable(1);
 		ui.ChangeColor(1);
 		Assert.Equal(1, Custom(GameData.PlayerCustomizableType.Beard));
@@ -438,14 +303,14 @@ public class ProgressTests : StandInTest
 		Assert.Equal(1, Custom(GameData.PlayerCustomizableType.Beard));
 		Assert.Equal(1, Appearance("Beard"));
 		Assert.Equal(Color.red, PlayerPart("Beard").GetComponent<SpriteRenderer>().color);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void CustomisationStepsWrapBothWays()
 	{
-		Build();
-		CustomizeHeroUI ui = BuildCustomizeHero();
+		StartMenu();
+		CustomizeHeroUI ui = Desk<CustomizeHeroUI>();
 		ui.ChangeCustomizableBack(0);
 		Assert.Equal(1, Custom(GameData.PlayerCustomizableType.Hair));
 		ui.ChangeCustomizable(0);
@@ -453,14 +318,14 @@ public class ProgressTests : StandInTest
 		ui.ChangeColor(0);
 		ui.ChangeColor(0);
 		Assert.Equal(0, Data.GetPlayerCustomColor(GameData.PlayerColorType.Skin).value);
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void TheRandomizeKeyDressesThePlayerInAllowedParts()
 	{
-		Build();
-		CustomizeHeroUI ui = BuildCustomizeHero();
+		StartMenu();
+		CustomizeHeroUI ui = Desk<CustomizeHeroUI>();
 		bool changed = false;
 		for (int i = 0; i < 8 && !changed; i++) {
 			Input.SetButton("MenuAdditionalAction", true);
@@ -472,62 +337,48 @@ public class ProgressTests : StandInTest
 		Assert.True(changed);
 		Assert.Equal(1, Appearance("Hair"));
 		Assert.Equal(Custom(GameData.PlayerCustomizableType.HeadAdd), Appearance("HeadAdd"));
-		rig.AssertNoErrors();
+		AssertNoErrors();
 	}
 
-	LoadoutPanel BuildLoadout()
-	{
-		MainMenu menu = BuildMenu();
-		BuildDesk(menu);
-		GameObject go = Child("Loadout", rig.uiRoot.transform);
-		go.SetActive(false);
-		LoadoutPanel loadout = go.AddComponent<LoadoutPanel>();
-		loadout.mainMenu = menu;
-		Labels(loadout);
-		go.SetActive(true);
-		StandIn.RunFrames(1);
-		return loadout;
-	}
-
-	WeaponType Weapon => rig.player.GetComponent<PlayerWeaponController>().firearm.weaponType;
+	string Weapon => Player.GetComponent<PlayerWeaponController>().firearm.name;
 
 	[Fact]
 	public void TheLoadoutArmsThePlayerNowAndAfterARestart()
 	{
-		Build();
+		StartMenu();
 		Data.GetPlayerParameter(GameData.PlayerParameterType.UnlockShotgun).value = 1;
 		Data.GetPlayerParameter(GameData.PlayerParameterType.UnlockIncendiaryGranade).value = 1;
-		LoadoutPanel loadout = BuildLoadout();
+		LoadoutPanel loadout = Desk<LoadoutPanel>();
 		loadout.ChangeWeapon(false);
 		loadout.ChangeGrenade(false);
 		loadout.ChangeSuperPower(false);
 		StandIn.RunFrames(1);
-		Assert.Equal(WeaponType.Shotgun, Weapon);
-		Assert.Same(rig.player.defaultGrenades[1], rig.player.GetComponent<Granades>().usedGranade);
-		Assert.Equal(PlatformerCharacter2D.Powers.OverCharge, rig.player.power);
+		Assert.StartsWith("Shotgun", Weapon);
+		Assert.Same(Player.defaultGrenades[1], Player.GetComponent<Granades>().usedGranade);
+		Assert.Equal(PlatformerCharacter2D.Powers.OverCharge, Player.power);
 		Assert.Equal((int)PlatformerCharacter2D.Powers.OverCharge, Custom(GameData.PlayerCustomizableType.SuperPower));
 		Data.Store();
 
 		Restart(false);
-		Assert.Equal(WeaponType.Shotgun, Weapon);
-		Assert.Equal("Grenade1", rig.player.GetComponent<Granades>().usedGranade.name);
-		Assert.Equal(PlatformerCharacter2D.Powers.OverCharge, rig.player.power);
-		rig.AssertNoErrors();
+		Assert.StartsWith("Shotgun", Weapon);
+		Assert.Same(Player.defaultGrenades[1], Player.GetComponent<Granades>().usedGranade);
+		Assert.Equal(PlatformerCharacter2D.Powers.OverCharge, Player.power);
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void WeaponStepsStopAtTheFirstAndWrapAfterTheLast()
 	{
-		Build();
+		StartMenu();
 		Data.GetPlayerParameter(GameData.PlayerParameterType.UnlockShotgun).value = 1;
-		LoadoutPanel loadout = BuildLoadout();
+		LoadoutPanel loadout = Desk<LoadoutPanel>();
 		loadout.ChangeWeapon(true);
 		Assert.Equal(0, Custom(GameData.PlayerCustomizableType.Weapon));
 		loadout.ChangeWeapon(false);
 		loadout.ChangeWeapon(false);
 		StandIn.RunFrames(1);
 		Assert.Equal(0, Custom(GameData.PlayerCustomizableType.Weapon));
-		Assert.Equal(WeaponType.SMG, Weapon);
-		rig.AssertNoErrors();
+		Assert.StartsWith("Firearm", Weapon);
+		AssertNoErrors();
 	}
 }
