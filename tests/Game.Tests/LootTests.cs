@@ -174,7 +174,7 @@ public class LootTests : StandInTest
 	public void LootPackageGunGetsRandomStatsAndReplacesTheGun()
 	{
 		StartRoom();
-		GameObject prefab = Player.defaultFirearm[0];
+		GameObject prefab = Player.defaultFirearm[1];
 		prefab.GetComponent<ItemInfo>().worldAssignment = 0;
 		prefab.GetComponent<Firearm>().damage = 20;
 		prefab.GetComponent<Firearm>().reloadTime = 1f;

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using SmartLocalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
