@@ -97,7 +97,16 @@ public static class Scenes
 		gameData.colorsLists = new List<ColorListWrapper>();
 		for (int i = 0; i < (int)GameData.PlayerColorType.NumColors; i++)
 		{
-			gameData.colorsLists.Add(new ColorListWrapper { list = new List<Color> { Color.white } });
+			gameData.colorsLists.Add(new ColorListWrapper { list = new List<Color> { Color.white, Color.red } });
+		}
+		// Two looks of each part that the customisation shows (hair, beard, warpaint, head add, gender) and two colours each.
+		for (int i = 0; i < 5; i++)
+		{
+			gameData.playerCustomizables[i].numElements = 2;
+		}
+		foreach (GameData.PlayerCustomColors color in gameData.playerCustomColors)
+		{
+			color.numElements = 2;
 		}
 
 		Inventory inventory = gmObject.AddComponent<Inventory>();
@@ -323,7 +332,7 @@ public static class Scenes
 		{
 			GameObject partObject = Child(head, part);
 			partObject.AddComponent<SpriteRenderer>();
-			partObject.AddComponent<ChooseAppearance>().sprites = Sprites(1);
+			partObject.AddComponent<ChooseAppearance>().sprites = Sprites(2);
 		}
 		foreach (string part in new[] { "Hair", "Beard", "Paint" })
 		{
@@ -373,8 +382,9 @@ public static class Scenes
 		character.fxPlayerLand = StandIn.NewPrefab("FxPlayerLand").AddComponent<ParticleSystem>();
 		character.bloodOnFace = bloodOnFace;
 		character.headAnimator = headAnimator;
-		character.defaultFirearm = new[] { firearm.gameObject };
-		character.defaultGrenades = new[] { BuildGrenade() };
+		// The guns and grenade that skills unlock, in the loadout's order: shotgun, sniper rifle, bazooka; incendiary.
+		character.defaultFirearm = new[] { firearm.gameObject, BuildFirearm("Shotgun").gameObject, BuildFirearm("SniperRifle").gameObject, BuildFirearm("Bazooka").gameObject };
+		character.defaultGrenades = new[] { BuildGrenade(), BuildGrenade() };
 		character.superPowers = new List<SuperPower>();
 		character.superPowerIcons = Sprites(Enum.GetValues(typeof(PlatformerCharacter2D.Powers)).Length);
 		character.basicSuperPowersPrefabs = new List<GameObject>();
@@ -752,21 +762,29 @@ public static class Scenes
 		upgrade.mainMenu = menu;
 		GameObject skillPage = Child(upgrade.gameObject, "Basic");
 		upgrade.skillPages = new List<GameObject> { skillPage };
-		GameObject skillBox = Child(skillPage, "Skill_01");
-		skillBox.AddComponent<Button>();
-		skillBox.AddComponent<Animator>();
-		foreach (string part in new[] { "Icon", "Border", "ColorBgr" })
+		// One box a skill, named after its parameter; a challenge's lock beside them.
+		GameObject line = StandIn.NewPrefab("ProgressBarLine");
+		for (GameData.PlayerParameterType type = 0; type < GameData.PlayerParameterType.NumParameters; type++)
 		{
-			Add<Image>(skillBox, part);
+			GameObject skillBox = Child(skillPage, type.ToString());
+			skillBox.AddComponent<Button>();
+			skillBox.AddComponent<Animator>();
+			foreach (string part in new[] { "Icon", "Border", "ColorBgr" })
+			{
+				Add<Image>(skillBox, part);
+			}
+			SkillboxButton skill = skillBox.AddComponent<SkillboxButton>();
+			skill.buttonParameter = type;
+			skill.requirements = new List<SkillboxButton.UnlockRequirement>();
+			skill.progessText = Add<Text>(skillBox, "Progress");
+			skill.progressBar = Add<Image>(Child(skillBox, "Bar"), "Fill");
+			skill.maxedBgrGameObject = Child(skillBox, "Maxed");
+			skill.progresBarLinePrefab = line;
+			skill.bordersList = Sprites(4);
 		}
-		SkillboxButton skill = skillBox.AddComponent<SkillboxButton>();
-		skill.requirements = new List<SkillboxButton.UnlockRequirement>();
-		skill.progessText = Add<Text>(skillBox, "Progress");
-		skill.progressBar = Add<Image>(Child(skillBox, "Bar"), "Fill");
-		skill.maxedBgrGameObject = Child(skillBox, "Maxed");
-		skill.progresBarLinePrefab = StandIn.NewPrefab("ProgressBarLine");
-		skill.bordersList = Sprites(4);
-		handbook.firstSkillButton = skillBox;
+		handbook.firstSkillButton = skillPage.transform.GetChild(0).gameObject;
+		ChallengeLockButton challengeLock = Add<ChallengeLockButton>(skillPage, "ChallengeLock");
+		challengeLock.lockImage = Add<Image>(challengeLock.gameObject, "LockImage");
 
 		CustomizeHeroUI customize = Panel<CustomizeHeroUI>(menuObject, "CustomizeHero");
 		customize.mainMenu = menu;
