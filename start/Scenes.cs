@@ -366,6 +366,8 @@ public static class Scenes
 		}
 		character.hitNumber = character.armorHitNumber = BuildHitNumber();
 		character.hitNumberPoint = go.transform.Find("HitNumberPoint");
+		character.grenadePickupText = StandIn.NewPrefab("GrenadePickupText").transform;
+		character.grenadeFullText = StandIn.NewPrefab("GrenadeFullText").transform;
 		character.fxPlayerDead = Child(go, "FxPlayerDead").AddComponent<ParticleSystem>();
 		character.fxPlayerMove = Child(go, "FxPlayerMove").AddComponent<ParticleSystem>();
 		character.fxGroundDash = Child(go, "FxGroundDash").AddComponent<ParticleSystem>();
@@ -623,6 +625,12 @@ public static class Scenes
 		inGameUi.grenadesCount = Child(grenades, "Count").AddComponent<Text>();
 		inGameUi.grenadeIcon = Child(grenades, "Icon").AddComponent<Image>();
 		inGameUi.grenadeHintText = Child(grenades, "Hint").AddComponent<Text>();
+		inGameUi.grenadeAdd = Child(grenades, "Add");
+		inGameUi.grenadeAdd.AddComponent<Animator>();
+		for (int i = 0; i < 3; i++)
+		{
+			inGameUi.comboShieldsList.Add(Child(go, "ComboShield_" + i).AddComponent<Animator>().gameObject);
+		}
 
 		GameObject superPower = Child(go, "SuperPower");
 		superPower.AddComponent<Animator>();

@@ -1,30 +1,26 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 // Combat: the player's gun, projectiles, enemy damage and death, explosions and grenades, combo,
-// pickups and drops, in a room reached the way the start reaches it (Scenes, "CommonElements").
-// What the start's scenes leave out of the prefabs these jobs use is added where the prefab holds it.
+// pickups and drops, in the start's room (StartRoom) with the start's player, gun, grenade and HUD;
+// the tests add the room's enemies and their drops.
 public class CombatTests : StandInTest
 {
 	const float X = 60f; // enemies and shots stand this far right, away from the player
-	GameData gameData;
-	SessionData session;
-	Inventory inventory;
-	internal PlatformerCharacter2D player;
-	PlayerWeaponController weapon;
-	Firearm gun;
-	Granades grenades;
-	internal ComboSystem combo;
-	TimeManager timeManager;
-	InGameUI ui;
-	GameObject ammoPrefab, grenadePrefab, enemyPrefab, inkPrefab, healthPrefab;
-	internal readonly StringWriter log = new StringWriter();
-	readonly TextWriter console = Console.Out;
+	GameObject enemyPrefab, inkPrefab, healthPrefab;
+	GameData gameData => GameData.FindInstance();
+	SessionData session => gameData.sessionData;
+	Inventory inventory => session.inventory;
+	PlatformerCharacter2D player => session.player;
+	PlayerWeaponController weapon => player.GetComponent<PlayerWeaponController>();
+	Firearm gun => weapon.firearm;
+	Granades grenades => player.GetComponent<Granades>();
+	ComboSystem combo => GameMaster.gm.comboSystem;
+	GameObject ammoPrefab => gun.ammo;
+	GameObject grenadePrefab => player.defaultGrenades[0];
 
 	static GameObject Obj(string name, Transform parent = null, string tag = null)
 	{
@@ -36,20 +32,6 @@ public class CombatTests : StandInTest
 
 	static T Add<T>(GameObject go) where T : Component { return go.AddComponent<T>(); }
 
-	static T Need<T>(GameObject go) where T : Component
-	{
-		T c = go.GetComponent<T>();
-		return c ? c : go.AddComponent<T>();
-	}
-
-	static GameObject Need(Transform parent, string name)
-	{
-		Transform t = CommonTools.FindInHierarchy(parent, name);
-		return t ? t.gameObject : Obj(name, parent);
-	}
-
-	static GameObject Prefab(string name, Transform parent = null) { return StandIn.NewPrefab(name, parent); }
-
 	static GameObject Body(string name)
 	{
 		GameObject p = StandIn.NewPrefab(name);
@@ -58,53 +40,15 @@ public class CombatTests : StandInTest
 		return p;
 	}
 
-	static ParticleSystem Fx(string name) { return Prefab(name).AddComponent<ParticleSystem>(); }
+	static ParticleSystem Fx(string name) { return StandIn.NewPrefab(name).AddComponent<ParticleSystem>(); }
 
-	static SoundTrigger Sound(GameObject go)
+	// The room's enemy and the ink and health it drops, made once the start has run.
+	void BuildPrefabs()
 	{
-		SoundTrigger s = go.AddComponent<SoundTrigger>();
-		s.effects.Add(AudioClip.Create(go.name, 100, 1, 100, false));
-		return s;
-	}
-
-	static Transform HitNumberPrefab(string name)
-	{
-		GameObject p = Prefab(name);
-		Transform canvas = Prefab("Canvas", p.transform).transform;
-		foreach (string t in new[] { "Text", "Text2", "Text3" }) Prefab(t, canvas).AddComponent<Text>();
-		Prefab("Player_HitNumber_Bgr", p.transform);
-		p.AddComponent<HitNumber>();
-		return p.transform;
-	}
-
-	public CombatTests()
-	{
-		Console.SetOut(log);
-		ammoPrefab = Body("Ammo");
-		ammoPrefab.layer = LayerMask.NameToLayer("Ammo");
-		Ammo ammo = ammoPrefab.AddComponent<Ammo>();
-		ammo.fxAmmoHit = Fx("AmmoHit");
-		ammo.fxAmmoHitEnemy = Fx("AmmoHitEnemy");
-		ammo.damageInfo.type = DamageType.Bullet;
-
-		grenadePrefab = Body("Grenade");
-		Ammo g = grenadePrefab.AddComponent<Ammo>();
-		g.fxAmmoHit = Fx("GrenadeHit");
-		g.LifeTime = 0.5f;
-		g.damageInfo = new DamageInfo { source = DamageSource.Player, weaponType = WeaponType.Grenade, type = DamageType.Explosion };
-		Explosion e = grenadePrefab.AddComponent<Explosion>();
-		e.radius = 4f;
-		e.damage = 50;
-		e.collisionLayerMask = ~0;
-		e.damageInfo = g.damageInfo;
-		e.createdParticle = Prefab("GrenadeBlast");
-		e.burningParticles = Prefab("FireBlast");
-		e.freezingParticles = Prefab("IceBlast");
-
 		inkPrefab = Body("Ink");
 		healthPrefab = Body("Health");
 		foreach (GameObject c in new[] { inkPrefab, healthPrefab }) {
-			Prefab("Graphics", c.transform).AddComponent<Animator>();
+			StandIn.NewPrefab("Graphics", c.transform).AddComponent<Animator>();
 			Collectible col = c.AddComponent<Collectible>();
 			col.particleConsumed = Fx("Consumed");
 			col.particleDestroyed = Fx("Destroyed");
@@ -113,7 +57,7 @@ public class CombatTests : StandInTest
 		}
 		healthPrefab.GetComponent<Collectible>().isHealer = true;
 
-		enemyPrefab = Prefab("Enemy");
+		enemyPrefab = StandIn.NewPrefab("Enemy");
 		enemyPrefab.tag = "Enemy";
 		enemyPrefab.layer = LayerMask.NameToLayer("Enemy");
 		enemyPrefab.AddComponent<Rigidbody2D>().isKinematic = true;
@@ -122,11 +66,10 @@ public class CombatTests : StandInTest
 		en.fxOnHit = Fx("EnemyHit");
 		en.fxOnDeath = Fx("EnemyDeath");
 		en.burningParticles = Fx("Burning");
-		en.hitNumber = HitNumberPrefab("HitNumber");
-		en.hitNumberPoint = Prefab("HitNumberPoint", enemyPrefab.transform).transform;
-		en.animator = Prefab("Graphics", enemyPrefab.transform).AddComponent<Animator>();
-		en.soundImpact = Sound(Prefab("SoundImpact", enemyPrefab.transform));
-		en.soundDeath = Sound(Prefab("SoundDeath", enemyPrefab.transform));
+		en.hitNumberPoint = StandIn.NewPrefab("HitNumberPoint", enemyPrefab.transform).transform;
+		en.animator = StandIn.NewPrefab("Graphics", enemyPrefab.transform).AddComponent<Animator>();
+		en.soundImpact = Scenes.Sound("SoundImpact");
+		en.soundDeath = Scenes.Sound("SoundDeath");
 		en.damageInfo.source = DamageSource.Spider;
 		en.randomizeInitialAnimationTime = false;
 		en.isImmovable = true;
@@ -135,91 +78,12 @@ public class CombatTests : StandInTest
 		drops.healthCollectible = healthPrefab;
 	}
 
-	public override void Dispose()
-	{
-		Console.SetOut(console);
-		base.Dispose();
-	}
-
-	// The start's persistent elements, with what the player prefab holds for these jobs.
-	internal void BuildPersistentElements()
-	{
-		Scenes.BuildPersistentElements();
-		PlatformerCharacter2D c2d = GameObject.FindWithTag("Player").GetComponent<PlatformerCharacter2D>();
-		c2d.grenadeFullText = Prefab("GrenadeFull").transform;
-		c2d.grenadePickupText = Prefab("GrenadePickup").transform;
-		c2d.defaultGrenades = new[] { grenadePrefab };
-		foreach (Firearm f in new[] { c2d.GetComponent<PlayerWeaponController>().firearm, c2d.defaultFirearm[0].GetComponent<Firearm>() }) {
-			f.ammo = ammoPrefab;
-			f.weaponType = WeaponType.Revolver;
-			f.fireRate = 5;
-			f.gunClipSize = 3;
-			f.transform.Find("FirePoint_02").localPosition = f.firePoint.localPosition + new Vector3(3, 4, 0);
-		}
-	}
-
-	// The start's UI with the combo record, break and shield icons of the in-game interface.
-	void BuildUIElements()
-	{
-		Scenes.BuildUIElements();
-		InGameUI u = UnityEngine.Object.FindObjectOfType<InGameUI>();
-		if (!u.comboBest) u.comboBest = Obj("ComboBest", u.transform);
-		if (!u.grenadeAdd) u.grenadeAdd = Obj("GrenadeAdd", u.transform);
-		if (!u.multiKillUi) u.multiKillUi = Obj("MultiKill", u.transform);
-		if (!u.grenadesCooldown) u.grenadesCooldown = Add<Image>(Obj("Cooldown", Obj("Grenades", u.transform).transform));
-		Need<Animator>(u.grenadesCooldown.transform.parent.gameObject);
-		if (!u.grenadesCount) u.grenadesCount = Add<Text>(Obj("Count", u.transform));
-		if (!u.grenadeIcon) u.grenadeIcon = Add<Image>(Obj("Icon", u.transform));
-		Need<Animator>(u.comboBest);
-		Need<Text>(Need(u.comboBest.transform, "Text"));
-		Need<Animator>(u.comboBreak);
-		Need<Animator>(u.grenadeAdd);
-		Need<Text>(Need(u.multiKillUi.transform, "MultiKillCount"));
-		Need<Animator>(Need(u.multiKillUi.transform, "Popup"));
-		// The ink counter the player copies for each pickup run: its amount text is its first child.
-		GameObject currentInk = Need(u.scoreText.transform.parent.parent, "CurrentInk");
-		Need<Animator>(currentInk);
-		if (currentInk.transform.childCount == 0) Add<Text>(Obj("Amount", currentInk.transform));
-		foreach (GameObject shaken in new[] { u.gameObject, u.healthBar.gameObject, u.scoreText.transform.parent.parent.gameObject })
-			Need<CameraShake>(shaken);
-		for (int i = 0; i < 3; i++) u.comboShieldsList.Add(Add<Animator>(Obj("Shield" + i, u.transform)).gameObject);
-	}
-
-	// Into a room as the start goes: "CommonElements", then the room it picks.
-	internal void StartRoom()
-	{
-		StandIn.RegisterScene("PersistentElements", BuildPersistentElements);
-		StandIn.RegisterScene("UIElements", BuildUIElements);
-		Scenes.ResetGameStatics();
-		Scenes.RegisterAll();
-		StandIn.LoadFirstScene("CommonElements");
-		StandIn.RunFrames(2);
-		gameData = GameData.FindInstance();
-		session = gameData.sessionData;
-		inventory = session.inventory;
-		player = session.player;
-		weapon = player.GetComponent<PlayerWeaponController>();
-		gun = weapon.firearm;
-		grenades = player.GetComponent<Granades>();
-		combo = GameMaster.gm.comboSystem;
-		timeManager = combo.GetComponent<TimeManager>();
-		ui = GameMaster.gm.inGameUi;
-		session.playerData.Health = 100;
-		session.playerData.MaxHealth = 150;
-	}
-
-	// No error logged by the engine from a message.
-	internal void NoErrors()
-	{
-		string s = log.ToString();
-		int i = s.IndexOf("Error:");
-		Assert.True(i < 0, i < 0 ? "" : s.Substring(i, Math.Min(3000, s.Length - i)));
-	}
-
 	internal DamageableObjectEnemy Enemy(float x, int health = 100)
 	{
+		if (!enemyPrefab) BuildPrefabs();
 		DamageableObjectEnemy e = UnityEngine.Object.Instantiate(enemyPrefab, new Vector3(X + x, 0, 0), Quaternion.identity).GetComponent<DamageableObjectEnemy>();
 		e.Health = health;
+		e.hitNumber = player.hitNumber;
 		return e;
 	}
 
@@ -247,17 +111,18 @@ public class CombatTests : StandInTest
 	public void HoldingFireShootsAmmoWithTheGunsDamageAlongTheAim()
 	{
 		StartRoom();
+		weapon.firePoint_02.localPosition = weapon.firePoint.localPosition + new Vector3(3, 4, 0);
 		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(2);
 		Ammo[] shots = UnityEngine.Object.FindObjectsOfType<Ammo>();
-		NoErrors();
+		AssertNoErrors();
 		Assert.Single(shots);
 		Assert.Equal(10, shots[0].hitDamage);
 		Assert.Equal(DamageSource.Player, shots[0].damageInfo.source);
 		// From FirePoint toward FirePoint_02 (3, 4 away) at the gun's speed of 20.
 		Assert.Equal(12f, shots[0].GetComponent<Rigidbody2D>().velocity.x, 3);
 		Assert.Equal(16f, shots[0].GetComponent<Rigidbody2D>().velocity.y, 3);
-		Assert.Equal(2, gun.actualClipSize);
+		Assert.Equal(9, gun.actualClipSize);
 		Assert.True(GameObject.FindWithTag("MainCamera").GetComponent<CameraShake>().Shaking);
 	}
 
@@ -269,7 +134,7 @@ public class CombatTests : StandInTest
 	{
 		StartRoom();
 		gun.rapidfire = rapidfire;
-		gun.ChangeClipSize(10);
+		gun.fireRate = 5;
 		gun.accelerationTime = gun.actualAccelerationTime = spinUp;
 		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(30);
@@ -291,7 +156,7 @@ public class CombatTests : StandInTest
 		Assert.Equal(0, gun.actualClipSize);
 		StandIn.RunFrames(35);
 		Assert.False(gun.isReloading);
-		Assert.Equal(3, gun.actualClipSize);
+		Assert.Equal(10, gun.actualClipSize);
 	}
 
 	[Fact]
@@ -299,6 +164,7 @@ public class CombatTests : StandInTest
 	{
 		StartRoom();
 		gun.rapidfire = true;
+		gun.fireRate = 5;
 		gun.ChangeClipSize(100);
 		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(150);
@@ -308,6 +174,22 @@ public class CombatTests : StandInTest
 		Assert.InRange(gun.actualSpread, 0.4f, 0.6f);
 		StandIn.RunFrames(60);
 		Assert.Equal(0f, gun.actualSpread);
+	}
+
+	// The weapon's first LevelStart scales the gun it holds by 1.6 in world index 1 only (the room
+	// start is in world 0). The player's own Start (ResetPlayer) runs after the loader's Start and
+	// swaps that gun for a fresh default one.
+	[Fact]
+	public void TheFirstLevelStartKeepsTheHeldGunInWorldZeroAndTheResetThenSwapsIt()
+	{
+		StartRoom(1);
+		Firearm held = gun;
+		StandIn.RunFrames(4);
+		Assert.Equal(0, World.FindInstance().worldIndex);
+		Assert.Equal(10, held.GetDamage());
+		Assert.NotSame(held, gun);
+		Assert.Equal(10, gun.GetDamage());
+		AssertNoErrors();
 	}
 
 	// ---- 2. projectile hits ----
@@ -322,7 +204,7 @@ public class CombatTests : StandInTest
 		StandIn.RunFrames(1);
 		Assert.Equal(80, enemy.Health);
 		Assert.False(shot);
-		NoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
@@ -383,6 +265,7 @@ public class CombatTests : StandInTest
 	public void APiercingShotKillingTwoCountsAMultikillExtendsTheComboAndHealsPerKill()
 	{
 		StartRoom();
+		session.playerData.MaxHealth = 150;
 		inventory.modifiers[27] = 100;
 		inventory.modifiers[73] = 5;
 		gameData.playerParameters[35].value = 1;
@@ -513,6 +396,7 @@ public class CombatTests : StandInTest
 	public void AKillCountsForTheComboStatsAndRoomAndDropsInk()
 	{
 		StartRoom();
+		session.playerData.MaxHealth = 150;
 		inventory.modifiers[(int)Inventory.Modifier.FirearmKillHP] = 3;
 		DamageableObjectEnemy enemy = Enemy(1, 10);
 		PersistentObject persistent = Add<PersistentObject>(enemy.gameObject);
@@ -556,6 +440,25 @@ public class CombatTests : StandInTest
 		Assert.Equal(X + 1 + push, enemy.transform.position.x, 3);
 	}
 
+	[Theory]
+	[InlineData(79, false)]
+	[InlineData(80, true)]
+	public void TheBossBarWarnsFromAFifthOfTheBossHealthDown(int damage, bool warning)
+	{
+		StartRoom();
+		GameObject barObject = GameMaster.gm.inGameUi.bossHealthBar;
+		Animator barAnimator = barObject.GetComponentInChildren<Animator>(true);
+		DamageableObjectEnemy boss = Enemy(1f, 100);
+		// A boss is what has a boss machine; its fight (BossTests) is kept off here.
+		boss.gameObject.AddComponent<BossStateMachine>().enabled = false;
+		StandIn.RunFrames(1);
+		Assert.True(barObject.activeSelf && barAnimator.GetBool("Visible"));
+		boss.Hit(damage, Vector3.zero, new DamageInfo { source = DamageSource.Player }, boss.transform.position);
+		Assert.Equal(100 - damage, boss.Health);
+		Assert.Equal(warning, barAnimator.GetBool("Warning"));
+		AssertNoErrors();
+	}
+
 	// ---- 4. explosions and grenades ----
 
 	[Fact]
@@ -568,11 +471,11 @@ public class CombatTests : StandInTest
 		Input.SetButton("SuperPower2", true);
 		StandIn.RunFrames(1);
 		Assert.Equal(2, grenades.AvailableUsages);
-		StandIn.RunFrames(40);
+		StandIn.RunFrames(70);
 		Assert.True(near.Health < 100);
 		Assert.Equal(100, far.Health);
 		Assert.Equal(1, Stat(HeroStats.StatsNames.GrenadesUsed));
-		NoErrors();
+		AssertNoErrors();
 	}
 
 	[Fact]
@@ -586,8 +489,8 @@ public class CombatTests : StandInTest
 		DamageableObjectEnemy near = Enemy(0);
 		near.transform.position = weapon.firePoint.position + new Vector3(1.5f, 0, 0);
 		Input.SetButton("SuperPower2", true);
-		StandIn.RunFrames(40);
-		NoErrors();
+		StandIn.RunFrames(70);
+		AssertNoErrors();
 		Assert.True(near.Health < 100);
 		Assert.True(near.isBurning);
 	}
@@ -641,6 +544,7 @@ public class CombatTests : StandInTest
 	public void AGrenadeKillingTwoCountsAMultikillAndHealsWithTheModifier()
 	{
 		StartRoom();
+		session.playerData.MaxHealth = 150;
 		inventory.modifiers[76] = 4;
 		DamageableObjectEnemy a = Enemy(20, 10), b = Enemy(21, 10);
 		StandIn.RunFrames(1);
@@ -658,7 +562,7 @@ public class CombatTests : StandInTest
 		GameObject piece = Body("Piece");
 		piece.AddComponent<SpriteRenderer>();
 		piece.AddComponent<Ammo>().fxAmmoHit = Fx("PieceHit");
-		Blast(20, e => { e.cluster = true; e.fragment = piece; e.maxAmountOFFramgents = 4; e.clusterParticle = Prefab("Small"); });
+		Blast(20, e => { e.cluster = true; e.fragment = piece; e.maxAmountOFFramgents = 4; e.clusterParticle = StandIn.NewPrefab("Small"); });
 		Blast(40, e => { e.shrapnel = true; e.shrapnelGameObject = piece; e.amountOfProjectiles = 5; e.incendiary = true; });
 		StandIn.RunFrames(1);
 		Ammo[] pieces = UnityEngine.Object.FindObjectsOfType<Ammo>();
@@ -666,23 +570,57 @@ public class CombatTests : StandInTest
 		Assert.Equal(5, Array.FindAll(pieces, p => p.damageInfo.elementalType == ElementalType.Fire).Length);
 	}
 
-	[Fact]
-	public void ABarrelBelowHalfHealthBlowsAfterItsFuse()
+	ExplosiveBarrel Barrel(DamageableObjectEnemy barrel, float fuseTime)
 	{
-		StartRoom();
-		DamageableObjectEnemy barrel = Enemy(20);
 		ExplosiveBarrel fuse = Add<ExplosiveBarrel>(barrel.gameObject);
-		fuse.timeToBlow = 0.5f;
+		fuse.timeToBlow = fuseTime;
 		fuse.directionArrow = Obj("Arrow", barrel.transform);
 		fuse.barrelContour = Obj("Contour", barrel.transform);
 		fuse.particles = Add<ParticleSystem>(Obj("Fire", barrel.transform));
 		fuse.checkPlayerTriggerInKickRegion = Add<CheckPlayerTrigger>(Obj("Kick", barrel.transform));
 		StandIn.RunFrames(1);
+		return fuse;
+	}
+
+	[Fact]
+	public void ABarrelBelowHalfHealthBlowsAfterItsFuse()
+	{
+		StartRoom();
+		DamageableObjectEnemy barrel = Enemy(20);
+		Barrel(barrel, 0.5f);
 		barrel.Hit(60, Vector3.zero, new DamageInfo { source = DamageSource.Player }, barrel.transform.position);
 		StandIn.RunFrames(20);
 		Assert.False(barrel.isDead);
 		StandIn.RunFrames(20);
 		Assert.True(barrel.isDead);
+	}
+
+	[Fact]
+	public void AKickedBarrelFliesAlongTheAimLitAndBlowsOnTouchingAnEnemy()
+	{
+		StartRoom();
+		weapon.spreadPoint.localPosition = weapon.firePoint.localPosition + new Vector3(1, 0, 0);
+		DamageableObjectEnemy barrel = Enemy(20f, 100);
+		DamageableObjectEnemy enemy = Enemy(30f, 100);
+		ExplosiveBarrel fuse = Barrel(barrel, 5f);
+		fuse.checkPlayerTriggerInKickRegion.SendMessage("OnTriggerEnter2D", player.GetComponent<Collider2D>());
+		combo.AddHit(new DamageInfo());
+		Input.SetButton("Use", true);
+		StandIn.RunFrames(1);
+		Assert.True(player.isKickingBarrel && fuse.directionArrow.activeSelf);
+		combo.actualTime = 0.1f;
+		Input.SetButton("Use", false);
+		StandIn.RunFrames(1);
+		Vector2 aim = (weapon.spreadPoint.position - weapon.firePoint.position).normalized;
+		Assert.True(fuse.isPushed);
+		Assert.False(player.isKickingBarrel || fuse.directionArrow.activeSelf);
+		Assert.Equal(56f, barrel.GetComponent<Rigidbody2D>().velocity.magnitude, 3);
+		Assert.Equal(aim * 56f, barrel.GetComponent<Rigidbody2D>().velocity);
+		Assert.Equal(combo.comboTime, combo.actualTime);
+		Assert.False(barrel.isDead);
+		barrel.SendMessage("OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
+		Assert.True(barrel.isDead);
+		AssertNoErrors();
 	}
 
 	// ---- 5. combo ----
@@ -699,7 +637,7 @@ public class CombatTests : StandInTest
 		StandIn.RunFrames(40);
 		Assert.Equal(0, combo.actualCombo);
 		Assert.Equal(1, Stat(HeroStats.StatsNames.ComboBreakTimeout));
-		Text rating = ui.comboBreak.transform.Find("comboGrade_01").GetComponent<Text>();
+		Text rating = GameMaster.gm.inGameUi.comboBreak.transform.Find("comboGrade_01").GetComponent<Text>();
 		Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("Combo.Good") + "!", rating.text);
 	}
 
@@ -720,6 +658,7 @@ public class CombatTests : StandInTest
 	public void EveryTenthHitGivesAGrenadeAndFromTwentyHitsHeal()
 	{
 		StartRoom();
+		session.playerData.MaxHealth = 150;
 		gameData.playerParameters[24].value = 1;
 		gameData.playerParameters[28].value = 1;
 		StandIn.RunFrames(1);
@@ -742,11 +681,46 @@ public class CombatTests : StandInTest
 		Assert.Equal(2f, combo.actualTime, 2);
 	}
 
+	[Fact]
+	public void BeatingTheRecordShowsTheNoticeAndPassingTheAchievementValueUnlocksIt()
+	{
+		StartRoom();
+		// A fresh process has unlocked nothing yet.
+		UnlockAchievementRequest.achievements.Clear();
+		Text notice = GameMaster.gm.inGameUi.comboBest.GetComponentInChildren<Text>();
+		string newRecord = SmartLocalization.LanguageManager.Instance.GetTextValue("Combo.NewRecord");
+		gameData.heroStats.statsValues[(int)HeroStats.StatsNames.MaxCombo] = 3;
+		GameData.Achievement awesome = gameData.achievements[(int)GameData.AchievementName.AwesomeCombo];
+		awesome.requiredValue = 4;
+		for (int i = 0; i < 3; i++) combo.AddHit(new DamageInfo());
+		Assert.NotEqual(newRecord, notice.text);
+		combo.AddHit(new DamageInfo());
+		Assert.Equal(newRecord, notice.text);
+		Assert.Equal(4, Stat(HeroStats.StatsNames.MaxCombo));
+		StandIn.RunFrames(1);
+		Assert.False(awesome.awarded);
+		combo.AddHit(new DamageInfo());
+		StandIn.RunFrames(1);
+		Assert.True(awesome.awarded);
+		string sent = "SteamUserStats.SetAchievement(\"AwesomeCombo\")";
+		System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
+		while (!Logged(sent) && wait.ElapsedMilliseconds < 3000) System.Threading.Thread.Sleep(10);
+		Assert.True(Logged(sent));
+		AssertNoErrors();
+	}
+
+	// The log is written from the requests' thread through Console's synchronized writer.
+	bool Logged(string text)
+	{
+		lock (Console.Out) return log.ToString().Contains(text);
+	}
+
 	// ---- 6. pickups and drops ----
 
-	Collectible Drop(GameObject prefab, float x)
+	Collectible Drop(float x, bool heal = false)
 	{
-		Collectible c = UnityEngine.Object.Instantiate(prefab, player.GetCollectionPoint() + new Vector3(x, 0, 0), Quaternion.identity).GetComponent<Collectible>();
+		if (!enemyPrefab) BuildPrefabs();
+		Collectible c = UnityEngine.Object.Instantiate(heal ? healthPrefab : inkPrefab, player.GetCollectionPoint() + new Vector3(x, 0, 0), Quaternion.identity).GetComponent<Collectible>();
 		c.SetInkAmmount(7, 1f);
 		return c;
 	}
@@ -757,7 +731,7 @@ public class CombatTests : StandInTest
 		StartRoom();
 		combo.AddHit(new DamageInfo());
 		combo.actualTime = 0.5f;
-		Collectible ink = Drop(inkPrefab, 1);
+		Collectible ink = Drop(1);
 		StandIn.RunFrames(4);
 		Assert.InRange(combo.actualTime, 0.75f, 0.8f);
 		combo.ResetCombo();
@@ -774,7 +748,7 @@ public class CombatTests : StandInTest
 		StartRoom();
 		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).value = 1;
 		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).percentIncreasePerUpgrade = percent;
-		Drop(inkPrefab, 6);
+		Drop(6);
 		StandIn.RunFrames(4);
 		player.ResetRecentlyConsumedInk();
 		Assert.Equal(ink, gameData.ink);
@@ -784,9 +758,10 @@ public class CombatTests : StandInTest
 	public void AHealthOrbHealsAndUntakenInkExpires()
 	{
 		StartRoom();
-		Collectible orb = Drop(healthPrefab, 1);
+		session.playerData.MaxHealth = 150;
+		Collectible orb = Drop(1, true);
 		orb.SetHealthAmmount(5, 1f);
-		Collectible ink = Drop(inkPrefab, 50);
+		Collectible ink = Drop(50);
 		StandIn.RunFrames(2);
 		Assert.Equal(105, session.playerData.Health);
 		StandIn.RunFrames(200);
@@ -848,7 +823,7 @@ public class CombatTests : StandInTest
 	public void DamageTimeSlowsTimeForItsDurationThenRestoresIt()
 	{
 		StartRoom();
-		timeManager.SetDamageTime(0.5f, 0.5f);
+		combo.GetComponent<TimeManager>().SetDamageTime(0.5f, 0.5f);
 		StandIn.RunFrames(1);
 		Assert.Equal(0.5f, Time.timeScale);
 		StandIn.RunFrames(31);
