@@ -255,6 +255,16 @@ public static class Scenes
 			reference.prefabs.Add(StandIn.NewPrefab(name));
 		}
 
+		// The walls that close a boss room's entrances (RoomClosing), one per direction.
+		foreach (string direction in new[] { "Up", "Right", "Down", "Left" })
+		{
+			GameObject blocker = StandIn.NewPrefab("DoorBlocker_" + direction);
+			blocker.AddComponent<Animator>();
+			blocker.AddComponent<BlockadeWall>().hideParticles = StandIn.NewPrefab("BlockadeHide").AddComponent<ParticleSystem>();
+			StandIn.NewPrefab("Wall", blocker.transform).AddComponent<BoxCollider2D>().enabled = false;
+			reference.prefabs.Add(blocker);
+		}
+
 		referenceObject.AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance>();
 	}
 

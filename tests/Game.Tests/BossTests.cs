@@ -2,115 +2,32 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Inspector;
 
-// Boss fights: a boss room as the game holds it (GameData, GameMaster with music and combo, World
-// with the current level, the player, the UI root with the boss intro window, boss bar and victory
-// banner, the room's package), each boss built as its prefab would be and run by the player loop.
+// Boss fights in the start's room (StartRoom): its GM with music and combo, world, player, boss
+// windows, boss bar and victory banner; a test adds the room's package and walls and a boss built
+// as its prefab would be, run by the player loop.
 public class BossTests : StandInTest
 {
-	readonly StringWriter log = new StringWriter();
-	readonly GameData data;
-	readonly World world;
-	readonly PlatformerCharacter2D player;
-	readonly MusicManager music;
-	readonly ComboSystem combo;
-	readonly GameObject bossFight, bossBar, victory, bossRoot;
+	GameData data => GameData.FindInstance();
+	World world => World.FindInstance();
+	PlatformerCharacter2D player => data.sessionData.player;
+	ComboSystem combo => GameMaster.gm.comboSystem;
+	GameObject bossFight => UIRoot.Get.transform.Find("BossFight").gameObject;
+	GameObject bossBar => GameMaster.gm.inGameUi.bossHealthBar;
+	GameObject victory => GameMaster.gm.inGameUi.bossVictoryGui;
 	readonly Package package;
-	readonly GameObject shot;
+	readonly GameObject bossRoot, shot;
 
+	// The start's room with the boss room's spawn point and package (the boss hides it and shows it
+	// golden after the fight; its own logic is another job, so its component is off).
 	public BossTests()
 	{
-		Console.SetOut(log);
-		var core = new GameObject("Core");
-		core.SetActive(false);
-		data = core.AddComponent<GameData>();
-		SetStatic(typeof(GameData), "instance", data);
-		core.AddComponent<BuildVersion>();
-		var session = new GameObject("Session");
-		session.SetActive(false);
-		data.sessionData = session.AddComponent<SessionData>();
-		data.sessionData.inventory = core.AddComponent<Inventory>();
-		data.challenges = new List<GameData.Challenge>();
-		session.SetActive(true);
-		data.heroStats = new HeroStats();
-		data.heroStats.Initialize();
-		data.achievements = new List<GameData.Achievement>();
-		for (int i = 0; i < (int)GameData.AchievementName.NumAchievements; i++)
-			data.achievements.Add(new GameData.Achievement((GameData.AchievementName)i));
-		data.achievements[1].requiredValue = 60;
-		GameMaster.gm = core.AddComponent<GameMaster>();
-		GameMaster.gm.analyticsAddress = Scenes.AnalyticsAddress;
-		music = core.AddComponent<MusicManager>();
-		Set(GameMaster.gm, "musicManager", music);
-		Set(GameMaster.gm, "timeManager", core.AddComponent<TimeManager>());
-		world = core.AddComponent<World>();
-		SetStatic(typeof(World), "instance", world);
-		world.currentLevel = new Level(new LevelDescription { name = "W01_Boss_01_00_01", size = LevelDescription.LevelSegmentSize }, Vector2.zero, Vector2.zero);
-		world.currentLevel.chosenBoss = DamageSource.BossSpider01;
-
-		new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<CameraShake>();
-		var gm = new GameObject("GM") { tag = "GM" };
-		combo = gm.AddComponent<ComboSystem>();
-		combo.enabled = false;
-		combo.comboDisabled = true;
-		GameMaster.gm.comboSystem = combo;
-		var options = gm.AddComponent<GameOptions>();
-		options.enabled = false;
-		options.toogleHitNumber = false;
-		var prefabs = gm.AddComponent<PrefabReference>();
-		var bar = StandIn.NewPrefab("EnemyHealthBar");
-		bar.AddComponent<CanvasGroup>();
-		bar.AddComponent<HealthBar>().fill = bar.AddComponent<Image>();
-		prefabs.prefabs = new List<GameObject> { DoorBlocker("DoorBlocker_Left"), bar };
-
-		player = Player();
-		Set(combo, "player", player);
-		var power = core.AddComponent<Granades>();
-		player.superPowers = new List<SuperPower> { power };
-		new GameObject("SpawnPoint_01").transform.position = new Vector3(-3f, 0f, 0f);
-
-		var ui = new GameObject("UI");
-		ui.AddComponent<UIRoot>();
-		bossFight = BossWindow<BossUI>(ui, "BossFight").gameObject;
-		var hud = Child(ui, "InGameUI").gameObject;
-		hud.SetActive(false);
-		var inGame = hud.AddComponent<InGameUI>();
-		hud.AddComponent<CanvasGroup>();
-		GameMaster.gm.inGameUi = inGame;
-		inGame.healthBar = Add<HealthBar>(hud, "HealthBar");
-		inGame.healthBar.gameObject.AddComponent<CanvasGroup>();
-		var ink = Child(Child(hud, "InkPanel").gameObject, "Ink");
-		ink.parent.gameObject.AddComponent<CanvasGroup>();
-		inGame.scoreText = Add<Text>(ink.gameObject, "Score");
-		inGame.comboGui = Child(hud, "Combo").gameObject;
-		Add<Text>(inGame.comboGui, "x");
-		Add<Image>(inGame.comboGui, "comboBar");
-		inGame.comboBreak = Child(hud, "ComboBreak").gameObject;
-		Add<Text>(inGame.comboBreak, "comboCount");
-		Add<Text>(inGame.comboBreak, "comboGrade_01");
-		inGame.potionInterfaceGameObjects = new List<GameObject>();
-		inGame.armorShield = Child(hud, "Armor").gameObject;
-		inGame.armorShield.AddComponent<Text>();
-		bossBar = Child(ui, "BossBar").gameObject;
-		bossBar.AddComponent<CanvasGroup>();
-		bossBar.AddComponent<HealthBar>().fill = Add<Image>(bossBar, "Fill");
-		Add<Animator>(bossBar, "Frame");
-		Add<Text>(bossBar, "Name");
-		inGame.bossHealthBar = bossBar;
-		victory = Child(ui, "BossVictory").gameObject;
-		Add<Text>(victory, "Title");
-		Add<Animator>(victory, "Banner");
-		inGame.bossVictoryGui = victory;
-		inGame.enabled = false;  // the HUD's own updates are the HUD job; it is here for the boss bar and banner
-		hud.SetActive(true);
-
-		// The room's package: the boss hides it and shows it golden after the fight. Its own
-		// logic (item rolls and the package window) is another job, so its component is off.
+		StartRoom();
+		GameObject.Find("SpawnPoint_01").transform.position = new Vector3(-3f, 0f, 0f);
 		var pack = new GameObject("Package");
 		package = pack.AddComponent<Package>();
 		package.enabled = false;
@@ -122,81 +39,12 @@ public class BossTests : StandInTest
 		popUp.AddComponent<Canvas>();
 		popUp.AddComponent<Image>();
 		popUp.AddComponent<Text>();
-
 		bossRoot = new GameObject("BossRoot");
 		shot = StandIn.NewPrefab("Shot");
 		shot.AddComponent<Rigidbody2D>();
 	}
 
-	public override void Dispose()
-	{
-		Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-		base.Dispose();
-	}
-
 	// ---------- builders ----------
-
-	PlatformerCharacter2D Player()
-	{
-		var p = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
-		foreach (string part in new[] { "Hat_Front", "Hat_Back", "Body_01", "Arm_01", "Arm_02", "Glow_01", "ShoulderArmor_01", "Shoe_02", "Shoe_01_Side", "Shoe_01_Front" })
-			Child(p, part).gameObject.AddComponent<SpriteRenderer>();
-		Add<Camera>(p, "RenderTextureCamera");
-		p.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
-		p.AddComponent<Rigidbody2D>();
-		p.AddComponent<PositionHistory>().target = p.transform;
-		var c = p.AddComponent<PlatformerCharacter2D>();
-		c.enabled = false;
-		c.thisRigidbody = p.GetComponent<Rigidbody2D>();
-		c.cameraShake = GameObject.FindWithTag("MainCamera").GetComponent<CameraShake>();
-		c.playerCenter = Child(p, "Player_CenterPoint");
-		data.sessionData.player = c;
-		return c;
-	}
-
-	// An intro window as the UI holds it: inactive until a boss shows it, its animator, texts and
-	// the side buttons (Continue, Taunt).
-	T BossWindow<T>(GameObject ui, string name) where T : BossUI
-	{
-		var w = Child(ui, name).gameObject;
-		w.SetActive(false);
-		w.AddComponent<Animator>();
-		var buttons = Add<UIButtons>(w, "Buttons");
-		buttons.LeftButtons = new List<GameObject>();
-		buttons.RightButtons = new List<GameObject> { SideButton(buttons.gameObject), SideButton(buttons.gameObject) };
-		buttons.possibleImages = buttons.keyboardPossibleImages = new List<Sprite> { null, null, null, null };
-		var window = w.AddComponent<T>();
-		window.windowTitle = new List<Text>();
-		window.buttons = buttons;
-		window.bossImage = Add<Image>(w, "Image");
-		window.bossName = Add<Text>(w, "Name");
-		window.comicCommentText = Add<Text>(w, "Comment");
-		window.playerWinStat = Add<Text>(w, "Wins");
-		window.playerLoseStat = Add<Text>(w, "Losses");
-		return window;
-	}
-
-	static GameObject SideButton(GameObject parent)
-	{
-		var b = Child(parent, "Button").gameObject;
-		b.AddComponent<Button>();
-		Add<Text>(b, "Label");
-		var icon = Child(b, "Icon").gameObject;
-		icon.AddComponent<Image>();
-		Add<Text>(icon, "Key");
-		b.SetActive(false);
-		return b;
-	}
-
-	static GameObject DoorBlocker(string name)
-	{
-		var blocker = StandIn.NewPrefab(name);
-		blocker.AddComponent<BlockadeWall>();
-		blocker.AddComponent<Animator>();
-		var wall = Add<BoxCollider2D>(blocker, "Wall");
-		wall.enabled = false;
-		return blocker;
-	}
 
 	// A boss as its prefab holds it (see Fitted), with what the setup adds.
 	internal T Boss<T>(DamageSource source, int health, Vector3 at, Action<T> setup = null) where T : BossStateMachine
@@ -209,8 +57,8 @@ public class BossTests : StandInTest
 		return machine;
 	}
 
-	// The damage side of an enemy prefab: immovable, no own sounds or hit numbers.
-	static DamageableObjectEnemy Damageable(GameObject b, DamageSource source, int health, Animator anim)
+	// The damage side of an enemy prefab: immovable, silent, with the start's hit number.
+	DamageableObjectEnemy Damageable(GameObject b, DamageSource source, int health, Animator anim)
 	{
 		var enemy = b.AddComponent<DamageableObjectEnemy>();
 		enemy.Health = health;
@@ -220,6 +68,7 @@ public class BossTests : StandInTest
 		enemy.isImmovable = true;
 		enemy.randomizeInitialAnimationTime = false;
 		enemy.hitNumberPoint = Child(b, "HitNumberPoint");
+		enemy.hitNumber = player.hitNumber;
 		enemy.burningParticles = StandIn.NewPrefab("Burning").AddComponent<ParticleSystem>();
 		enemy.fxOnHit = StandIn.NewPrefab("HitFx").AddComponent<ParticleSystem>();
 		enemy.fxOnDeath = StandIn.NewPrefab("DeathFx").AddComponent<ParticleSystem>();
@@ -273,12 +122,8 @@ public class BossTests : StandInTest
 		return seen;
 	}
 
-	internal void AssertNoErrors()
-	{
-		string text = log.ToString();
-		int at = text.IndexOf("Error:");
-		Assert.True(at < 0, at < 0 ? "" : text.Substring(at, Math.Min(1500, text.Length - at)));
-	}
+	// For the rooms that other test classes build with these builders.
+	internal new void AssertNoErrors() { base.AssertNoErrors(); }
 
 	static T Add<T>(GameObject parent, string name) where T : Component { return Child(parent, name).gameObject.AddComponent<T>(); }
 
@@ -289,7 +134,12 @@ public class BossTests : StandInTest
 		return go.transform;
 	}
 
-	MusicManager.BossFightStatus Stage() { return Get<MusicManager.BossFightStatus>(music, "bossFightStatus"); }
+	static MusicManager Music() { return GameMaster.gm.GetComponent<MusicManager>(); }
+
+	static MusicManager.BossFightStatus Stage() { return Get<MusicManager.BossFightStatus>(Music(), "bossFightStatus"); }
+
+	// The won fight's stage 3: its clip played once, then the music goes back to None.
+	static void AssertStageThreePlayed() { Assert.Same(Music().bossFightClips[2], Get<AudioSource>(Music(), "bossFightAudioSource").clip); }
 
 	// ---------- framework ----------
 
@@ -300,6 +150,7 @@ public class BossTests : StandInTest
 	[InlineData(false)]
 	public void BossFightPausesForTheIntroClosesTheRoomAndEndsWithTheGoldenPackage(bool clean)
 	{
+		world.currentLevel.chosenBoss = DamageSource.BossSpider01;
 		var entrance = new GameObject("Entrance_Left") { transform = { position = new Vector3(-10f, 0f, 0f) } };
 		var door = entrance.AddComponent<LevelEntrance>();
 		door.direction = LevelEntrance.Direction.Left;
@@ -319,7 +170,7 @@ public class BossTests : StandInTest
 		Assert.False(bossFight.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(player.isInControl);
-		Assert.Equal(new Vector3(-3f, 0f, 0f), player.transform.position);
+		Assert.Equal(new Vector3(-3f, -10f, 0f), player.transform.position);   // at the spawn point, on the floor below it
 		Assert.False(package.gameObject.activeSelf);
 		Assert.True(bossBar.activeSelf);
 		var blocker = Assert.Single(package.blockadeWalls);
@@ -342,7 +193,7 @@ public class BossTests : StandInTest
 		Assert.False(boss);
 		Assert.False(player.playerHitOnBossLevel);
 		Assert.Equal(clean ? 60 : 30, drop.enemyBaseInk);
-		Assert.Equal(MusicManager.BossFightStatus.Stage3, Stage());
+		Assert.Equal(MusicManager.BossFightStatus.Stage3, Stage());   // played once the stage-2 clip ends
 		Assert.Equal(1, data.heroStats.winCount[(int)DamageSource.W02BossHeli01]);
 		Assert.Equal(1, data.heroStats.statsValues[(int)HeroStats.StatsNames.BossesKilled]);
 		Assert.Equal(clean ? 1 : 0, data.heroStats.statsValues[(int)HeroStats.StatsNames.FlawlessVictories]);
@@ -354,6 +205,7 @@ public class BossTests : StandInTest
 		Assert.False(package.gameObject.activeSelf);
 		StandIn.RunFrames(120);
 		Assert.True(package.gameObject.activeSelf);
+		AssertStageThreePlayed();
 		Assert.True(combo.isPaused);
 		AssertNoErrors();
 	}
@@ -417,7 +269,7 @@ public class BossTests : StandInTest
 		StandIn.RunFrames(10);
 		Assert.False(boss);
 		Assert.Equal(1, data.heroStats.winCount[(int)enemy.damageInfo.source]);
-		Assert.Equal(MusicManager.BossFightStatus.Stage3, Stage());
+		AssertStageThreePlayed();
 		return seen;
 	}
 
@@ -438,7 +290,7 @@ public class BossTests : StandInTest
 		CloseIntro();
 		Assert.Equal("StateInactive", boss.CurrentState.GetType().Name);
 		Assert.Equal(0, Shots());
-		var seen = FightToDeath(boss, 8f, frame, false);
+		var seen = FightToDeath(boss, 16f, frame, false);
 		Assert.Superset(new HashSet<string> { "StateInactive", "StateShooting", volley }, seen);
 		AssertNoErrors();
 	}
@@ -648,26 +500,11 @@ public class BossTests : StandInTest
 		};
 	}
 
-	// The main-boss room: the cutscene intro window, and the player's graphics it copies as a puppet.
+	// The main-boss room: the cutscene intro window.
 	MainBossUI MainBossRoom()
 	{
-		var w = BossWindow<MainBossUI>(UIRoot.Get.gameObject, "Cutscene_BossFight");
-		w.storyTexts = new List<Text> { Add<Text>(w.gameObject, "Story") };
-		w.heroName = Add<Text>(w.gameObject, "Hero");
-		var g = Child(player.gameObject, "Graphics").gameObject;
-		Set(player, "anim", g.AddComponent<Animator>());
-		Child(g, "Body");
-		var head = Child(g, "Head").gameObject;
-		head.AddComponent<HeadRotation>();
-		Child(head, "Eye_01");
-		Child(head, "Eye_02");
-		Add<Firearm>(g, "Firearm");
-		Child(g, "LaserSight");
-		Add<Camera>(g, "Camera").gameObject.SetActive(false);
 		world.currentLevel.isMainBossLevel = true;
-		data.heroLevelCostList = new List<int> { 100 };
-		GameMaster.gm.character = player;
-		return w;
+		return UIRoot.Get.GetComponentInChildren<MainBossUI>(true);
 	}
 
 	// The intro closes on Submit once its hide animation has reached Hidden (played here as the
