@@ -57,7 +57,7 @@ public class BossTests : StandInTest
 		return machine;
 	}
 
-	// The damage side of an enemy prefab: immovable, silent, with the start's hit number.
+	// The damage side of an enemy prefab: immovable, with the start's hit number.
 	DamageableObjectEnemy Damageable(GameObject b, DamageSource source, int health, Animator anim)
 	{
 		var enemy = b.AddComponent<DamageableObjectEnemy>();
@@ -72,15 +72,8 @@ public class BossTests : StandInTest
 		enemy.burningParticles = StandIn.NewPrefab("Burning").AddComponent<ParticleSystem>();
 		enemy.fxOnHit = StandIn.NewPrefab("HitFx").AddComponent<ParticleSystem>();
 		enemy.fxOnDeath = StandIn.NewPrefab("DeathFx").AddComponent<ParticleSystem>();
-		enemy.soundImpact = enemy.soundDeath = Silent();
+		enemy.soundImpact = enemy.soundDeath = Scenes.Sound("BossSound");
 		return enemy;
-	}
-
-	static SoundTrigger Silent()
-	{
-		var s = StandIn.NewPrefab("Sound").AddComponent<SoundTrigger>();
-		s.chance = 0f;
-		return s;
 	}
 
 	internal Firearm Gun(GameObject owner, string name = "Gun")
