@@ -264,6 +264,16 @@ public static class Scenes
 			reference.prefabs.Add(StandIn.NewPrefab(name));
 		}
 
+		// The walls that close a boss room's entrances (RoomClosing), one per direction.
+		foreach (string direction in new[] { "Up", "Right", "Down", "Left" })
+		{
+			GameObject blocker = StandIn.NewPrefab("DoorBlocker_" + direction);
+			blocker.AddComponent<Animator>();
+			blocker.AddComponent<BlockadeWall>().hideParticles = StandIn.NewPrefab("BlockadeHide").AddComponent<ParticleSystem>();
+			StandIn.NewPrefab("Wall", blocker.transform).AddComponent<BoxCollider2D>().enabled = false;
+			reference.prefabs.Add(blocker);
+		}
+
 		referenceObject.AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance>();
 	}
 
@@ -375,6 +385,8 @@ public static class Scenes
 		}
 		character.hitNumber = character.armorHitNumber = BuildHitNumber();
 		character.hitNumberPoint = go.transform.Find("HitNumberPoint");
+		character.grenadePickupText = StandIn.NewPrefab("GrenadePickupText").transform;
+		character.grenadeFullText = StandIn.NewPrefab("GrenadeFullText").transform;
 		character.fxPlayerDead = Child(go, "FxPlayerDead").AddComponent<ParticleSystem>();
 		character.fxPlayerMove = Child(go, "FxPlayerMove").AddComponent<ParticleSystem>();
 		character.fxGroundDash = Child(go, "FxGroundDash").AddComponent<ParticleSystem>();
@@ -633,6 +645,12 @@ public static class Scenes
 		inGameUi.grenadesCount = Child(grenades, "Count").AddComponent<Text>();
 		inGameUi.grenadeIcon = Child(grenades, "Icon").AddComponent<Image>();
 		inGameUi.grenadeHintText = Child(grenades, "Hint").AddComponent<Text>();
+		inGameUi.grenadeAdd = Child(grenades, "Add");
+		inGameUi.grenadeAdd.AddComponent<Animator>();
+		for (int i = 0; i < 3; i++)
+		{
+			inGameUi.comboShieldsList.Add(Child(go, "ComboShield_" + i).AddComponent<Animator>().gameObject);
+		}
 
 		GameObject superPower = Child(go, "SuperPower");
 		superPower.AddComponent<Animator>();
