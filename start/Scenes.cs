@@ -30,6 +30,7 @@ public static class Scenes
 		World.additiveElementsLoaded = false;
 		SetStatic(typeof(World).Assembly.GetType("WorldGenerator"), "initialLevel", null);
 		CameraController.cameraDistance = CameraController.baseCameraDistance;
+		SetStatic(typeof(OnlineRequestsModule), "instance", null);
 	}
 
 	/// <summary>

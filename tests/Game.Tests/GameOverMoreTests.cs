@@ -8,19 +8,13 @@ using UnityEngine.UI;
 using Xunit;
 using ItemType = ItemInfo.ItemType;
 
-// Game-over buttons and item spawner on the shipped path: start/Scenes.cs plus what the prefabs hold.
+// Game-over buttons and item spawner from the room start.
 public class GameOverMoreTests : StandInTest
 {
-	readonly TextWriter console = Console.Out;
-	readonly StringWriter log = new StringWriter();
 	GameOverPanel panel;
 	Button again, upgrade, quit;
 	GameData Data => GameData.FindInstance();
 	T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
-
-	public GameOverMoreTests() { Console.SetOut(log); }
-
-	public override void Dispose() { Console.SetOut(console); Scenes.ResetGameStatics(); base.Dispose(); }
 
 	static GameObject Go(string name, Transform parent, bool active = true) { GameObject go = new GameObject(name); go.transform.SetParent(parent, false); go.SetActive(active); return go; }
 
@@ -30,34 +24,14 @@ public class GameOverMoreTests : StandInTest
 
 	static T P<T>(string name, GameObject parent = null) where T : Component => G(name, parent).AddComponent<T>();
 
-	void FillUI(Transform root)
-	{
-		panel = root.GetComponentInChildren<GameOverPanel>(true);
-		(again, quit, upgrade) = (panel.playButton, panel.quitButton, panel.upgradeButtonText.transform.parent.GetComponent<Button>());
-	}
-
-	// A standalone build: a Steam build without Steam quits.
-	static void FillPersistent(bool expo)
-	{
-		GameData data = GameData.FindInstance();
-		(data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (true, expo);
-	}
-
-	// The main menu, then a new game from the comic pick.
+	// The room start, with the game-over panel's buttons.
 	void Play(bool expo = false, Action<Transform> more = null)
 	{
-		StandIn.RegisterScene("PersistentElements", () => { Scenes.BuildPersistentElements(); FillPersistent(expo); });
-		StandIn.RegisterScene("UIElements", () => { Scenes.BuildUIElements(); Transform ui = GameObject.Find("UI").transform; FillUI(ui); more?.Invoke(ui); });
-		Scenes.ResetGameStatics();
-		Scenes.RegisterAll();
-		StandIn.LoadFirstScene("MainMenu");
-		StandIn.RunFrames(3);
-		Ui<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
-		StandIn.RunFrames(1);
-		PlayGamePanel play = Ui<PlayGamePanel>();
-		play.gameObject.SetActive(true);
-		play.StartCoroutine(play.StartingGame());
-		StandIn.RunFrames(90);
+		StartRoom();
+		Data.BuildVersion.isExpoBuild = expo;
+		panel = Ui<GameOverPanel>();
+		(again, quit, upgrade) = (panel.playButton, panel.quitButton, panel.upgradeButtonText.transform.parent.GetComponent<Button>());
+		more?.Invoke(UIRoot.Get.transform);
 	}
 
 	// Death with 350 ink; the panel opens a second later. Leaving it first turns all the ink into
@@ -65,6 +39,9 @@ public class GameOverMoreTests : StandInTest
 	void DieAndPress(Func<Button> button)
 	{
 		Play();
+		// The menu opened and closed once: its Start (to the main panel) has run, as on the menu path.
+		Press("Pause");
+		Press("Pause");
 		(Data.ink, Data.heroStats.statsValues[(int)HeroStats.StatsNames.HandbookVersion]) = (350, 2);
 		GameMaster.gm.KillPlayer(Data.sessionData.player);
 		for (int i = 0; i < 600 && !panel.gameObject.activeSelf; i++) StandIn.RunFrames(1);
@@ -73,10 +50,8 @@ public class GameOverMoreTests : StandInTest
 		StandIn.RunFrames(60);
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
-		NoErrors();
+		AssertNoErrors();
 	}
-
-	void NoErrors() => Assert.True(!log.ToString().Contains("Error:"), log.ToString());
 
 	[Fact]
 	public void GameOverPlayAgainStartsANewRun()
@@ -149,6 +124,6 @@ public class GameOverMoreTests : StandInTest
 		StandIn.RunFrames(2);
 		Assert.False(cheat.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
-		NoErrors();
+		AssertNoErrors();
 	}
 }

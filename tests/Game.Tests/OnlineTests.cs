@@ -5,24 +5,18 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // Online jobs: Steam leaderboards and achievements through OnlineRequestsModule (on the Steam
 // stand-in every call fails as without Steam), and analytics reports from GameMaster.
 public class OnlineTests : StandInTest
 {
-	readonly StringWriter log = new StringWriter();
-	readonly TextWriter stdout = Console.Out;
-
 	public OnlineTests()
 	{
-		Console.SetOut(TextWriter.Synchronized(log));
 		UnlockAchievementRequest.achievements.Clear();
 	}
 
@@ -32,58 +26,15 @@ public class OnlineTests : StandInTest
 		base.Dispose();
 		// With the game gone the worker ends within one sleep.
 		SpinWait.SpinUntil(() => module == null || module.threadEnded, 2000);
-		Console.SetOut(stdout);
 	}
 
-	// The persistent objects of the menu of a standalone build: GM, GameData (+ BuildVersion,
-	// SessionData), GameOptions, the world manager, the player, the main and GUI cameras, the
-	// (hidden) in-game UI. The menu is loaded and its first frame run.
-	static GameData BuildGame(string analyticsAddress = null)
+	// The room start; the online worker writes to the log too. Analytics go to the given address.
+	GameData BuildGame(string analyticsAddress = null)
 	{
-		GameData data = null;
-		StandIn.RegisterScene("MainMenu", () => {
-			new GameObject("Main Camera").tag = "MainCamera";
-			new GameObject("GuiCamera");
-			GameObject dataObject = new GameObject("GameData");
-			data = dataObject.AddComponent<GameData>();
-			dataObject.AddComponent<BuildVersion>().isStandaloneBuild = true;
-			dataObject.GetComponent<BuildVersion>().buildName = "1.0";
-			data.challenges = new List<GameData.Challenge>();
-			data.achievements = new List<GameData.Achievement>();
-			// The inspector lists as the editor pads them.
-			typeof(GameData).GetMethod("OnValidate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(data, null);
-			GameObject session = new GameObject("SessionData");
-			data.sessionData = session.AddComponent<SessionData>();
-			data.sessionData.inventory = session.AddComponent<Inventory>();
-			// Options, music and combo are held but switched off: they need the player and the
-			// level UI, which this menu has not built.
-			new GameObject("GameOptions").AddComponent<GameOptions>().enabled = false;
-			new GameObject("WorldManager").AddComponent<World>();
-			data.heroLevelCostList = new List<int> { 100 };
-			// The player, still for the menu: its Awake finds these children by name.
-			GameObject player = new GameObject("Player");
-			foreach (string part in new[] { "RenderTextureCamera", "Hat_Front", "Hat_Back", "Body_01", "Arm_01", "Arm_02", "Glow_01",
-				"ShoulderArmor_01", "Shoe_02", "Shoe_01_Side", "Shoe_01_Front" })
-			{
-				GameObject child = new GameObject(part);
-				child.transform.SetParent(player.transform);
-				if (part == "RenderTextureCamera") child.AddComponent<Camera>(); else child.AddComponent<SpriteRenderer>();
-			}
-			player.AddComponent<PlatformerCharacter2D>().enabled = false;
-			GameObject gm = new GameObject("GM");
-			gm.AddComponent<AudioSource>();
-			gm.AddComponent<AudioSource>();
-			gm.AddComponent<MusicManager>().enabled = false;
-			gm.AddComponent<ComboSystem>().enabled = false;
-			GameObject ui = new GameObject("UI");
-			ui.SetActive(false);
-			GameMaster master = gm.AddComponent<GameMaster>();
-			master.inGameUi = ui.AddComponent<InGameUI>();
-			master.analyticsAddress = analyticsAddress ?? Scenes.AnalyticsAddress;
-		});
-		SceneManager.LoadScene("MainMenu");
-		StandIn.RunFrames(1);
-		return data;
+		StartRoom();
+		Console.SetOut(TextWriter.Synchronized(log));
+		GameMaster.gm.analyticsAddress = analyticsAddress ?? Scenes.AnalyticsAddress;
+		return GameData.FindInstance();
 	}
 
 	// Log lines the Steam stand-in wrote for the asked call, in order.
@@ -254,7 +205,7 @@ public class OnlineTests : StandInTest
 
 		NameValueCollection form = server.Next();
 		Assert.Equal(user == "hash" ? GameMaster.gm.playerHash : user, form["username"]);
-		Assert.Equal("1.0#P", form["version"]);
+		Assert.Equal("Steam#P", form["version"]);
 		Assert.Equal("PlayerStats", form["eventname"]);
 		string[] parameters = form["parameters"].Split(';');
 		Assert.Equal(2 * data.playerParameters.Count + 2 * Enum.GetNames(typeof(DamageSource)).Count(n => n.Contains("Boss")), parameters.Length);
@@ -277,7 +228,7 @@ public class OnlineTests : StandInTest
 		Assert.Equal("PlayerQuit", form["eventname"]);
 		Assert.Equal(GameMaster.gm.playerHash, form["username"]);
 		string parameters = form["parameters"];
-		Assert.StartsWith("Level;MainMenu;Total time;120;Session time;60;Total deaths;0;", parameters);
+		Assert.StartsWith("Level;" + GameMaster.gm.currentSceneName + ";Total time;120;Session time;60;Total deaths;0;", parameters);
 		Assert.Contains(";Stomp kills per m;6;", parameters);
 		Assert.EndsWith(";Is using pad;False;FPS;" + (data.UpdateCounter / (Time.realtimeSinceStartup + 1f)), parameters);
 		Assert.Equal(66, parameters.Split(';').Length);

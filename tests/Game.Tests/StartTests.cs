@@ -9,11 +9,6 @@ using Xunit;
 // The program's start, through the same host code (start/Program.cs with start/Scenes.cs).
 public class StartTests : StandInTest
 {
-	public StartTests()
-	{
-		Console.SetOut(log);
-	}
-
 	[Fact]
 	public void RoomOptionGeneratesWorldEntersFirstRoomAndPlacesPlayer()
 	{
@@ -38,6 +33,16 @@ public class StartTests : StandInTest
 		Assert.False(StandIn.QuitRequested);
 	}
 
+	// issue 20: the session's stats are taken on the way out of the room.
+	[Fact]
+	public void PauseQuitYesFromRoomReachesMainMenu()
+	{
+		StartMenu();
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(1f, Time.timeScale);
+		AssertNoErrors();
+	}
+
 	[Fact]
 	public void WithoutArgumentsSteamBuildQuitsAtSteamCheck()
 	{
@@ -50,6 +55,7 @@ public class StartTests : StandInTest
 		analytics.Start();
 		Task<HttpListenerContext> report = analytics.GetContextAsync();
 
+		Console.SetOut(log);
 		Program.Begin(false, dataPath, port);
 		int frames = Program.Run(60);
 
