@@ -4,55 +4,43 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The generated world: pages, rooms and their entrances, page changes, the map and fast travel.
-// The start's own path (start/Program.cs, start/Scenes.cs) builds the persistent objects and enters
-// the first room; rooms here also hold their entrances and two persistent crates.
+// The generated world: pages, rooms and their entrances, page changes, the map and fast travel, from
+// the room start; rooms here also hold their entrances and two persistent crates.
 public class WorldTests : StandInTest
 {
-	readonly TextWriter console = Console.Out;
-	readonly StringWriter log = new StringWriter();
 	World world;
 	PlatformerCharacter2D player;
 
-	public WorldTests()
-	{
-		Console.SetOut(log);
-	}
-
 	public override void Dispose()
 	{
-		Console.SetOut(console);
 		GameMaster.loadingAllLevels = true;
-		Scenes.ResetGameStatics();
 		base.Dispose();
 	}
 
 	// ---- Builders ----------------------------------------------------------------------------------
 
-	// The start's room path ("--room"); with entrances, the rooms are registered before the start's
-	// empty ones and the persistent scenes get what the entrances, page change and map use.
+	// The room start; with entrances, each room scene gets what the room holds as it loads.
 	void Start(bool entrances = false)
 	{
-		StandIn.Reset();
-		StandIn.PersistentDataPath = dataPath;
-		Scenes.ResetGameStatics();
+		Console.SetOut(log);
+		Program.Begin(true, dataPath);
 		if (entrances)
 		{
-			foreach (LevelDescription room in World.ReadLevelDescriptions(out byte[] _))
-			{
-				StandIn.RegisterScene(room.name, () => BuildRoom(room));
-			}
+			SceneManager.sceneLoaded += (scene, mode) => {
+				LevelDescription room = World.FindInstance().levelDescriptions.Find(d => d.name == scene.name);
+				Scene active = SceneManager.GetActiveScene();
+				SceneManager.SetActiveScene(scene);
+				if (room != null) BuildRoom(room);
+				SceneManager.SetActiveScene(active);
+			};
 		}
-		Scenes.RegisterAll();
-		StandIn.LoadFirstScene("CommonElements");
-		StandIn.RunFrames(1);
+		Program.Run(31);
 		world = World.FindInstance();
 		player = GameData.FindInstance().sessionData.player;
-		if (entrances) AddSceneObjects();
-		StandIn.RunFrames(30);
 	}
 
 	// Rooms also hold a spot with two variants, the second holding a package.
@@ -60,7 +48,6 @@ public class WorldTests : StandInTest
 
 	void BuildRoom(LevelDescription room)
 	{
-		Scenes.BuildRoom(room.name);
 		List<GameObject> lights = Enumerable.Range(0, 12).Select(i => StandIn.NewPrefab("EntranceLight_" + i)).ToList();
 		for (int i = 0; i < room.entrancesPositions.Count; i++)
 		{
@@ -71,9 +58,7 @@ public class WorldTests : StandInTest
 			entrance.EntranceVerts = new List<int>();
 			entrance.EntranceBackgroundVerts = new List<int>();
 			// The wall that closes the passage.
-			GameObject wall = new GameObject("Wall");
-			wall.transform.SetParent(go.transform, false);
-			entrance.DisableIfActive = new List<GameObject> { wall };
+			entrance.DisableIfActive = new List<GameObject> { Child(go, "Wall") };
 			entrance.DisableIfInactive = new List<GameObject>();
 			entrance.entranceLights = lights;
 		}
@@ -89,20 +74,6 @@ public class WorldTests : StandInTest
 		{
 			new GameObject("Crate_" + id).AddComponent<PersistentObject>().SceneUniqueObjectID = id;
 		}
-	}
-
-	void AddSceneObjects()
-	{
-		GameObject ui = GameObject.Find("UI");
-		GameMaster.gm.inGameUi = ui.GetComponentInChildren<InGameUI>();
-		// The page cutscene plays while the game is paused.
-		GameMaster.gm.inGameUi.openNextPageCutscene.AddComponent<DisableAfterAnimation>();
-		GameMaster.gm.inGameUi.openNextPageCutscene.GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
-		Inactive(ui, "ShopUI").AddComponent<ShopUI>();
-		GameObject bossCutscene = Child(ui, "Cutscene_BossFight");
-		Child(bossCutscene, "Animation").AddComponent<Animator>();
-		bossCutscene.SetActive(false);
-		Inactive(ui, "ThankYou").AddComponent<ThankYouForPlayingPanel>();
 	}
 
 	static GameObject Child(GameObject parent, string name)
@@ -260,7 +231,7 @@ public class WorldTests : StandInTest
 
 		Assert.Same(next, world.currentLevel);
 		Assert.Equal(next.description.name, GameMaster.gm.currentSceneName);
-		Assert.Equal(next.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(next.description.name, SceneManager.GetActiveScene().name);
 		Assert.Equal(facing - next.position, (Vector2)player.transform.position);
 		Assert.True(next.wasVisited && first.canFastTravel);
 		Assert.Equal(1, first.numTimesWasLeft);
@@ -308,7 +279,7 @@ public class WorldTests : StandInTest
 		Walk(LevelEntrance.Direction.Left);
 
 		Assert.Same(world.levelsGrid[0, 3], world.currentLevel);
-		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(world.currentLevel.description.name, SceneManager.GetActiveScene().name);
 		List<string> crates = CommonTools.FindObjectsOfTypeInScene<PersistentObject>(false).Select(c => c.name).ToList();
 		Assert.Equal(new[] { "Crate_2" }, crates);
 	}
@@ -330,12 +301,6 @@ public class WorldTests : StandInTest
 
 	// ---- Page end and next page or world ----------------------------------------------------------
 
-	// GameData's level costs are inspector data.
-	void StartForPageEnd()
-	{
-		Start(true);
-	}
-
 	// The player stands in the page's bottom-right room and walks out through its right exit.
 	void LeavePage(int page, int worldIndex = 0)
 	{
@@ -354,7 +319,7 @@ public class WorldTests : StandInTest
 	[Fact]
 	public void LeavingPageThroughExitOpensNextPage()
 	{
-		StartForPageEnd();
+		Start(true);
 		SessionData session = GameData.FindInstance().sessionData;
 		Level[,] oldGrid = world.levelsGrid;
 		player.teleportUsagesCounter = 0;
@@ -370,7 +335,7 @@ public class WorldTests : StandInTest
 
 		Assert.NotSame(oldGrid, world.levelsGrid);
 		Assert.StartsWith("W01_Room_11_00_0", world.currentLevel.description.name);
-		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(world.currentLevel.description.name, SceneManager.GetActiveScene().name);
 		Assert.Single(Rooms(), l => l.hasShop);
 		Assert.Single(Rooms(), l => l.HasBoss);
 		Assert.Equal(GameData.FindInstance().playerParameters[(int)GameData.PlayerParameterType.Teleport].value, player.teleportUsagesCounter);
@@ -387,7 +352,7 @@ public class WorldTests : StandInTest
 	[InlineData(5, 1, 10f, false, false, false)]
 	public void PageAchievementsFollowDamageAndTime(int damageTaken, int timesDamaged, float seconds, bool perfectionist, bool survivor, bool speedrunner)
 	{
-		StartForPageEnd();
+		Start(true);
 		GameData data = GameData.FindInstance();
 		data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.DamageTaken] = damageTaken;
 		data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.GotDamagedCounter] = timesDamaged;
@@ -406,13 +371,13 @@ public class WorldTests : StandInTest
 	[Fact]
 	public void LastPageOfFirstWorldLeadsToMainBossPage()
 	{
-		StartForPageEnd();
+		Start(true);
 		LeavePage(2);
 		StandIn.RunFrames(2);
 
 		Assert.Equal(3, world.worldSubIndex);
 		Assert.True(world.currentLevel.isMainBossLevel);
-		Assert.Equal(world.currentLevel.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(world.currentLevel.description.name, SceneManager.GetActiveScene().name);
 		Assert.True(GameObject.Find("UI").transform.Find("Cutscene_BossFight").gameObject.activeSelf);
 	}
 
@@ -424,11 +389,10 @@ public class WorldTests : StandInTest
 		StartRoom(60);
 		world = World.FindInstance();
 		(world.worldIndex, world.worldSubIndex) = (1, 1);
-		Inactive(GameObject.Find("UI"), "ShopUI").AddComponent<ShopUI>();
 		world.GoToNextWorld();
 		StandIn.RunFrames(3);
 		player = GameData.FindInstance().sessionData.player;
-		Assert.StartsWith("W02_Room_11_00", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.StartsWith("W02_Room_11_00", SceneManager.GetActiveScene().name);
 		Assert.StartsWith("W02_FxPlayerMove", player.fxPlayerMove.name);
 		Assert.StartsWith("W02_FxGroundDash", player.fxGroundDash.name);
 	}
@@ -436,11 +400,11 @@ public class WorldTests : StandInTest
 	[Fact]
 	public void LastPageOfSecondWorldEndsRunInMainMenu()
 	{
-		StartForPageEnd();
+		Start(true);
 		LeavePage(2, 1);
 		StandIn.RunFrames(2);
 
-		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		Assert.Null(world.levelsGrid);
 		Assert.True(UIRoot.Get.GetComponentInChildren<ThankYouForPlayingPanel>(true).gameObject.activeSelf);
 		Assert.True(UIRoot.Get.GetComponentInChildren<MainMenu>(true).gameObject.activeSelf);
@@ -526,7 +490,7 @@ public class WorldTests : StandInTest
 		StandIn.RunFrames(2);
 
 		Assert.Same(first, world.currentLevel);
-		Assert.Equal(first.description.name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(first.description.name, SceneManager.GetActiveScene().name);
 		Assert.Equal(1, player.teleportUsagesCounter);
 		// At the entrance of that passage, set down on the ground.
 		Assert.Equal(Entrance(LevelEntrance.Direction.Right).transform.position.x, player.transform.position.x);
