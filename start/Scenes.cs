@@ -561,6 +561,7 @@ public static class Scenes
 		InGameUI inGameUi = BuildInGameUI(ui);
 		BuildScreens(ui, sideButtons, inGameUi);
 		BuildGameOverPanel(ui);
+		BuildCheatItemsPanel(ui);
 	}
 
 	static InGameUI BuildInGameUI(GameObject ui)
@@ -933,6 +934,27 @@ public static class Scenes
 		gameOver.enemyPic = Add<Image>(gameOver.gameObject, "EnemyPic");
 		gameOver.possibleEnemiesImages = new List<GameOverPanel.EnemyImageInfo>();
 		gameOver.heroLevelProgressBar = Add<Image>(gameOver.gameObject, "HeroLevelProgressBar");
+	}
+
+	// The developers' item spawner (an expo build's Scroll Lock): a list of its package's items per type.
+	static void BuildCheatItemsPanel(GameObject ui)
+	{
+		CheatItemsPanel cheat = Panel<CheatItemsPanel>(ui, "CheatItemsPanel");
+		cheat.scrolledListsGrid = Child(cheat.gameObject, "Lists").transform;
+		cheat.scrolledItemsListPrefab = StandIn.NewPrefab("ScrolledItemsList");
+		StandIn.NewPrefab("Grid", cheat.scrolledItemsListPrefab.transform);
+		cheat.itemOnListPrefab = StandIn.NewPrefab("ItemOnList");
+		cheat.itemOnListPrefab.AddComponent<Button>();
+		cheat.itemOnListPrefab.AddComponent<EventTrigger>();
+		cheat.itemOnListPrefab.AddComponent<Image>();
+		cheat.packagePrefab = StandIn.NewPrefab("Package");
+		cheat.packagePrefab.AddComponent<BoxCollider2D>();
+		StandIn.NewPrefab("Graphics", cheat.packagePrefab.transform).AddComponent<Animator>();
+		GameObject canvas = StandIn.NewPrefab("Canvas", cheat.packagePrefab.transform);
+		canvas.AddComponent<Canvas>();
+		canvas.AddComponent<Image>();
+		canvas.AddComponent<Text>();
+		cheat.packagePrefab.AddComponent<Package>();
 	}
 
 	// A hidden panel of the UI.

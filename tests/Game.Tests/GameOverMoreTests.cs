@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -16,22 +14,12 @@ public class GameOverMoreTests : StandInTest
 	GameData Data => GameData.FindInstance();
 	T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 
-	static GameObject Go(string name, Transform parent, bool active = true) { GameObject go = new GameObject(name); go.transform.SetParent(parent, false); go.SetActive(active); return go; }
-
-	static T Add<T>(string name, Transform parent, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
-
-	static GameObject G(string name, GameObject parent = null) => StandIn.NewPrefab(name, parent?.transform);
-
-	static T P<T>(string name, GameObject parent = null) where T : Component => G(name, parent).AddComponent<T>();
-
 	// The room start, with the game-over panel's buttons.
-	void Play(bool expo = false, Action<Transform> more = null)
+	void Play()
 	{
 		StartRoom();
-		Data.BuildVersion.isExpoBuild = expo;
 		panel = Ui<GameOverPanel>();
 		(again, quit, upgrade) = (panel.playButton, panel.quitButton, panel.upgradeButtonText.transform.parent.GetComponent<Button>());
-		more?.Invoke(UIRoot.Get.transform);
 	}
 
 	// Death with 350 ink; the panel opens a second later. Leaving it first turns all the ink into
@@ -78,35 +66,21 @@ public class GameOverMoreTests : StandInTest
 
 	static GameObject Item(ItemType type)
 	{
-		ItemInfo info = P<ItemInfo>(type.ToString());
+		ItemInfo info = StandIn.NewPrefab(type.ToString()).AddComponent<ItemInfo>();
 		info.itemType = type; info.properties = new();
 		return info.gameObject.AddComponent<InventoryItem>().gameObject;
 	}
 
-	// The spawner, its list prefabs and a package prefab with a list per item type.
-	static void Spawner(Transform root)
-	{
-		Add<PlayerSaveInfoPopUP>("SaveInfo", root, false);
-		CheatItemsPanel c = Add<CheatItemsPanel>("CheatItems", root, false);
-		c.scrolledListsGrid = Go("Lists", c.transform).transform;
-		G("Grid", c.scrolledItemsListPrefab = G("List"));
-		c.itemOnListPrefab = P<Button>("Entry").gameObject;
-		c.itemOnListPrefab.AddComponent<EventTrigger>(); c.itemOnListPrefab.AddComponent<Image>();
-		GameObject pack = c.packagePrefab = P<BoxCollider2D>("Package").gameObject;
-		P<Animator>("Graphics", pack);
-		GameObject canvas = P<Canvas>("Canvas", pack).gameObject;
-		canvas.AddComponent<Image>(); canvas.AddComponent<Text>();
-		Package package = pack.AddComponent<Package>();
-		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Helmet), Item(ItemType.Helmet) } });
-		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Shoes) } });
-	}
-
-	// An expo build's developer keys: Right Ctrl held, Scroll Lock.
+	// An expo build's developer keys: Right Ctrl held, Scroll Lock; the spawner's package holds helmets and shoes.
 	[Fact]
 	public void ItemSpawnerListsEveryStoredItemAndEquipsTheClickedOne()
 	{
-		Play(true, Spawner);
+		Play();
+		Data.BuildVersion.isExpoBuild = true;
 		CheatItemsPanel cheat = Ui<CheatItemsPanel>();
+		Package package = cheat.packagePrefab.GetComponent<Package>();
+		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Helmet), Item(ItemType.Helmet) } });
+		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Shoes) } });
 		Input.SetKey(KeyCode.RightControl, true);
 		Input.SetKey(KeyCode.ScrollLock, true);
 		StandIn.RunFrames(2);
