@@ -33,7 +33,7 @@ public class StartTests : StandInTest
 		Assert.False(StandIn.QuitRequested);
 	}
 
-	// issue 20: the session's stats are taken on the way out of the room.
+	// Leaving a room start through the pause menu sends the session's stats (online module) and loads the menu unpaused.
 	[Fact]
 	public void PauseQuitYesFromRoomReachesMainMenu()
 	{
