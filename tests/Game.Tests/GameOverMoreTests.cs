@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -8,56 +6,20 @@ using UnityEngine.UI;
 using Xunit;
 using ItemType = ItemInfo.ItemType;
 
-// Game-over buttons and item spawner on the shipped path: start/Scenes.cs plus what the prefabs hold.
+// Game-over buttons and item spawner from the room start.
 public class GameOverMoreTests : StandInTest
 {
-	readonly TextWriter console = Console.Out;
-	readonly StringWriter log = new StringWriter();
 	GameOverPanel panel;
 	Button again, upgrade, quit;
 	GameData Data => GameData.FindInstance();
 	T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 
-	public GameOverMoreTests() { Console.SetOut(log); }
-
-	public override void Dispose() { Console.SetOut(console); Scenes.ResetGameStatics(); base.Dispose(); }
-
-	static GameObject Go(string name, Transform parent, bool active = true) { GameObject go = new GameObject(name); go.transform.SetParent(parent, false); go.SetActive(active); return go; }
-
-	static T Add<T>(string name, Transform parent, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
-
-	static GameObject G(string name, GameObject parent = null) => StandIn.NewPrefab(name, parent?.transform);
-
-	static T P<T>(string name, GameObject parent = null) where T : Component => G(name, parent).AddComponent<T>();
-
-	void FillUI(Transform root)
+	// The room start, with the game-over panel's buttons.
+	void Play()
 	{
-		panel = root.GetComponentInChildren<GameOverPanel>(true);
+		StartRoom();
+		panel = Ui<GameOverPanel>();
 		(again, quit, upgrade) = (panel.playButton, panel.quitButton, panel.upgradeButtonText.transform.parent.GetComponent<Button>());
-	}
-
-	// A standalone build: a Steam build without Steam quits.
-	static void FillPersistent(bool expo)
-	{
-		GameData data = GameData.FindInstance();
-		(data.BuildVersion.isStandaloneBuild, data.BuildVersion.isExpoBuild) = (true, expo);
-	}
-
-	// The main menu, then a new game from the comic pick.
-	void Play(bool expo = false, Action<Transform> more = null)
-	{
-		StandIn.RegisterScene("PersistentElements", () => { Scenes.BuildPersistentElements(); FillPersistent(expo); });
-		StandIn.RegisterScene("UIElements", () => { Scenes.BuildUIElements(); Transform ui = GameObject.Find("UI").transform; FillUI(ui); more?.Invoke(ui); });
-		Scenes.ResetGameStatics();
-		Scenes.RegisterAll();
-		StandIn.LoadFirstScene("MainMenu");
-		StandIn.RunFrames(3);
-		Ui<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
-		StandIn.RunFrames(1);
-		PlayGamePanel play = Ui<PlayGamePanel>();
-		play.gameObject.SetActive(true);
-		play.StartCoroutine(play.StartingGame());
-		StandIn.RunFrames(90);
 	}
 
 	// Death with 350 ink; the panel opens a second later. Leaving it first turns all the ink into
@@ -65,6 +27,9 @@ public class GameOverMoreTests : StandInTest
 	void DieAndPress(Func<Button> button)
 	{
 		Play();
+		// The menu opened and closed once: its Start (to the main panel) has run, as on the menu path.
+		Press("Pause");
+		Press("Pause");
 		(Data.ink, Data.heroStats.statsValues[(int)HeroStats.StatsNames.HandbookVersion]) = (350, 2);
 		GameMaster.gm.KillPlayer(Data.sessionData.player);
 		for (int i = 0; i < 600 && !panel.gameObject.activeSelf; i++) StandIn.RunFrames(1);
@@ -73,10 +38,8 @@ public class GameOverMoreTests : StandInTest
 		StandIn.RunFrames(60);
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
-		NoErrors();
+		AssertNoErrors();
 	}
-
-	void NoErrors() => Assert.True(!log.ToString().Contains("Error:"), log.ToString());
 
 	[Fact]
 	public void GameOverPlayAgainStartsANewRun()
@@ -103,35 +66,21 @@ public class GameOverMoreTests : StandInTest
 
 	static GameObject Item(ItemType type)
 	{
-		ItemInfo info = P<ItemInfo>(type.ToString());
+		ItemInfo info = StandIn.NewPrefab(type.ToString()).AddComponent<ItemInfo>();
 		info.itemType = type; info.properties = new();
 		return info.gameObject.AddComponent<InventoryItem>().gameObject;
 	}
 
-	// The spawner, its list prefabs and a package prefab with a list per item type.
-	static void Spawner(Transform root)
-	{
-		Add<PlayerSaveInfoPopUP>("SaveInfo", root, false);
-		CheatItemsPanel c = Add<CheatItemsPanel>("CheatItems", root, false);
-		c.scrolledListsGrid = Go("Lists", c.transform).transform;
-		G("Grid", c.scrolledItemsListPrefab = G("List"));
-		c.itemOnListPrefab = P<Button>("Entry").gameObject;
-		c.itemOnListPrefab.AddComponent<EventTrigger>(); c.itemOnListPrefab.AddComponent<Image>();
-		GameObject pack = c.packagePrefab = P<BoxCollider2D>("Package").gameObject;
-		P<Animator>("Graphics", pack);
-		GameObject canvas = P<Canvas>("Canvas", pack).gameObject;
-		canvas.AddComponent<Image>(); canvas.AddComponent<Text>();
-		Package package = pack.AddComponent<Package>();
-		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Helmet), Item(ItemType.Helmet) } });
-		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Shoes) } });
-	}
-
-	// An expo build's developer keys: Right Ctrl held, Scroll Lock.
+	// An expo build's developer keys: Right Ctrl held, Scroll Lock; the spawner's package holds helmets and shoes.
 	[Fact]
 	public void ItemSpawnerListsEveryStoredItemAndEquipsTheClickedOne()
 	{
-		Play(true, Spawner);
+		Play();
+		Data.BuildVersion.isExpoBuild = true;
 		CheatItemsPanel cheat = Ui<CheatItemsPanel>();
+		Package package = cheat.packagePrefab.GetComponent<Package>();
+		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Helmet), Item(ItemType.Helmet) } });
+		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Shoes) } });
 		Input.SetKey(KeyCode.RightControl, true);
 		Input.SetKey(KeyCode.ScrollLock, true);
 		StandIn.RunFrames(2);
@@ -149,6 +98,6 @@ public class GameOverMoreTests : StandInTest
 		StandIn.RunFrames(2);
 		Assert.False(cheat.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
-		NoErrors();
+		AssertNoErrors();
 	}
 }
