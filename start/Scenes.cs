@@ -150,7 +150,7 @@ public static class Scenes
 		superPowerUi.colorables = new ChooseColor[0];
 		foreach (PlatformerCharacter2D.Powers power in Enum.GetValues(typeof(PlatformerCharacter2D.Powers)))
 		{
-			superPowerUi.superPowerApperances.Add(new SuperPowerUI.SuperPowerApperance { powerType = power });
+			superPowerUi.superPowerApperances.Add(new SuperPowerUI.SuperPowerApperance { powerType = power, superPowerSoundTrigger = Sound(power + "Sound") });
 		}
 		guiCamera.superPowerUi = superPowerUi;
 
@@ -249,6 +249,12 @@ public static class Scenes
 
 		reference.prefabs.Add(Sound("TriggerUIClick").gameObject);
 		reference.prefabs.Add(Sound("TriggerUISelect").gameObject);
+		GameObject drone = StandIn.NewPrefab("Drone");
+		drone.AddComponent<Rigidbody2D>();
+		drone.AddComponent<FlyingDrone>();
+		reference.prefabs.Add(drone);
+		reference.prefabs.Add(StandIn.NewPrefab("TurretPack"));
+		reference.prefabs[reference.prefabs.Count - 1].AddComponent<Rigidbody2D>();
 		foreach (string name in new[] { "F2D_DeckBorder", "SuperPower_Active", "Package_Small", "Package_Show", "Enemy_Fire_Start",
 			"Enemy_Fire_End", "Enemy_Frozen_Start", "Enemy_Frozen_End", "LevelEntrance_Light_NextPage_01", "LevelEntrance_Light_NextPage_02" })
 		{
@@ -281,6 +287,7 @@ public static class Scenes
 		reference.playerGroundDashEffectPrefab.AddComponent<ParticleSystem>();
 		reference.playerStompDebrisEffectPrefab = StandIn.NewPrefab(world + "_StompDebris");
 		reference.playerStompDebrisEffectPrefab.AddComponent<Rigidbody2D>();
+		reference.playerStompDebrisEffectPrefab.AddComponent<ObjectTimeDestroy>();
 		reference.playerHitGroundParticleSystem = StandIn.NewPrefab(world + "_HitGround").AddComponent<ParticleSystem>();
 		reference.playerHitWallParticleSystem = StandIn.NewPrefab(world + "_HitWall").AddComponent<ParticleSystem>();
 	}
@@ -371,6 +378,14 @@ public static class Scenes
 		character.fxGroundDash = Child(go, "FxGroundDash").AddComponent<ParticleSystem>();
 		character.fxStompLand = Child(go, "FxStompLand").AddComponent<ParticleSystem>();
 		character.fxPlayerLand = StandIn.NewPrefab("FxPlayerLand").AddComponent<ParticleSystem>();
+		character.multipleJumpParticleSystem = character.resurrectionParticleSystem = character.nextShieldChargeParticles = character.fxPlayerLand;
+		character.cloudTextTransform = character.hitNumberPoint;
+		character.stompDebris = StandIn.NewPrefab("StompDebris").AddComponent<Rigidbody2D>();
+		character.stompDebris.gameObject.AddComponent<ObjectTimeDestroy>();
+		GameObject shield = Child(go, "SuperPowerShield");
+		shield.SetActive(false);
+		character.superPowerShield = shield.AddComponent<SuperPowerShield>();
+		character.superPowerShield.circleCollider = shield.AddComponent<CircleCollider2D>();
 		character.bloodOnFace = bloodOnFace;
 		character.headAnimator = headAnimator;
 		character.defaultFirearm = new[] { firearm.gameObject };
@@ -589,6 +604,13 @@ public static class Scenes
 		GameObject potion = Child(potions, "Potion_01");
 		potion.AddComponent<Animator>();
 		inGameUi.potionInterfaceGameObjects = new List<GameObject> { potion };
+		for (int i = 0; i < 3; i++)
+		{
+			inGameUi.comboShieldsList.Add(Child(go, "ComboShield_0" + i));
+			inGameUi.comboShieldsList[i].AddComponent<Animator>();
+		}
+		inGameUi.itemUseCutscene = Child(go, "ItemUseCutscene");
+		inGameUi.itemUseCutscene.SetActive(false);
 		inGameUi.armorShield = Child(go, "ArmorShield");
 		inGameUi.armorShield.AddComponent<Animator>();
 		Child(inGameUi.armorShield, "ArmorCount").AddComponent<Text>();
@@ -632,6 +654,9 @@ public static class Scenes
 		inGameUi.superPowerHintText = Child(superPower, "Hint").AddComponent<Text>();
 		inGameUi.superPowerAdd = Child(superPower, "Add");
 		inGameUi.superPowerAdd.AddComponent<Animator>();
+		inGameUi.superPowerGuiPopUp = Child(superPower, "PopUp");
+		Add<Text>(inGameUi.superPowerGuiPopUp, "Text");
+		Add<Animator>(inGameUi.superPowerGuiPopUp, "Anim");
 
 		inGameUi.multiKillUi = Child(go, "MultiKill");
 		Child(inGameUi.multiKillUi, "Popup").AddComponent<Animator>();

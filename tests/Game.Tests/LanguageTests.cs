@@ -61,7 +61,7 @@ public class LanguageTests : StandInTest
 	{
 		LanguageData.Add(dataPath, "pl", "zh-CHS", "fr", "de", "es", "ru");
 		StandIn.SystemLanguage = system;
-		PlayerRig rig = PlayerRig.Build();
+		RoomRig rig = RoomRig.Build();
 		Assert.Equal(code, Current);
 		rig.AssertNoErrors();
 	}
@@ -72,7 +72,7 @@ public class LanguageTests : StandInTest
 		LanguageData.Add(dataPath, "pl", "de");
 		StandIn.SystemLanguage = SystemLanguage.Polish;
 		PlayerPrefs.SetString("Language", "de");
-		PlayerRig rig = PlayerRig.Build();
+		RoomRig rig = RoomRig.Build();
 		Assert.Equal("de", Current);
 		rig.AssertNoErrors();
 	}

@@ -8,24 +8,16 @@ using Powers = PlatformerCharacter2D.Powers;
 // Super powers and pause, on the player rig of PlayerTests.
 public class PowerTests : StandInTest
 {
-    PlayerRig rig;
+    RoomRig rig;
     PlatformerCharacter2D Player => rig.player;
     List<float> Modifiers => rig.session.inventory.modifiers;
     int Stat(HeroStats.StatsNames stat) => rig.session.heroStats.statsValues[(int)stat];
-
-    readonly TextWriter console = Console.Out;
-
-    public override void Dispose()
-    {
-        Console.SetOut(console);
-        base.Dispose();
-    }
 
     // The loadout's power (saved customisation), given to the player when it is reset at start.
     SuperPower Equip(Powers power)
     {
         PlayerPrefs.SetInt("HC.SuperPower", (int)power);
-        rig = PlayerRig.Build();
+        rig = RoomRig.Build();
         return Player.superPowers[0];
     }
 
@@ -52,8 +44,8 @@ public class PowerTests : StandInTest
     public void TheIceBlastFreezesTheEnemiesInItsRadius()
     {
         Equip(Powers.IceBlast);
-        DamageableObjectEnemy near = rig.Enemy(new Vector3(5f, 0f, 0f));
-        DamageableObjectEnemy far = rig.Enemy(new Vector3(30f, 0f, 0f));
+        DamageableObjectEnemy near = rig.Enemy(rig.spawn + new Vector3(5f, 0f, 0f));
+        DamageableObjectEnemy far = rig.Enemy(rig.spawn + new Vector3(30f, 0f, 0f));
         StandIn.RunFrames(1);
         Press("SuperPower1", 30);
         Assert.True(near.isFrozen);
@@ -91,7 +83,7 @@ public class PowerTests : StandInTest
         Input.SetAxis("Horizontal", 1f);
         StandIn.RunFrames(2);
         Assert.Equal(10f / 0.6f, rig.body.velocity.x, 2);
-        Assert.Equal(3f / 0.36f, rig.body.gravityScale, 2);
+        Assert.Equal(1f / 0.36f, rig.body.gravityScale, 2);
         StandIn.RunFrames((int)((seconds - 0.2f) / 0.6f * 60f));
         Assert.True(power.isActive);
         StandIn.RunFrames(30);
@@ -175,7 +167,8 @@ public class PowerTests : StandInTest
         Equip(Powers.IceBlast);
         Granades grenades = Player.GetComponent<Granades>();
         Assert.Equal(3, grenades.AvailableUsages);
-        rig.world.worldMap.canvas.enabled = mapOpen;
+        Input.SetButton("ShowMap", mapOpen);
+        StandIn.RunFrames(1);
         Press("SuperPower2");
         Assert.Equal(mapOpen ? 3 : 2, grenades.AvailableUsages);
         Assert.Equal(mapOpen ? 0 : 1, Stat(HeroStats.StatsNames.GrenadesUsed));
@@ -183,81 +176,14 @@ public class PowerTests : StandInTest
 
     // --- Pause ---
 
-    static GameObject Button(string name, Transform parent)
-    {
-        GameObject button = new GameObject(name);
-        button.transform.SetParent(parent, false);
-        button.AddComponent<UnityEngine.UI.Button>();
-        button.AddComponent<Animator>();
-        GameObject label = new GameObject("Label");
-        label.transform.SetParent(button.transform, false);
-        label.AddComponent<UnityEngine.UI.Text>();
-        GameObject icon = new GameObject("Icon");
-        icon.transform.SetParent(button.transform, false);
-        icon.AddComponent<UnityEngine.UI.Image>();
-        new GameObject("Key").transform.SetParent(icon.transform, false);
-        icon.transform.GetChild(0).gameObject.AddComponent<UnityEngine.UI.Text>();
-        return button;
-    }
-
-    static T Child<T>(string name, Transform parent) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
-    // The menu of the UI scene as it is after the main menu was shown and a game was started
-    // (PlayGamePanel.StartGame): menu hidden, no panel.
+    // The start's pause panel. In a room start the first Pause shows the menu's main panel
+    // (MainMenu.Start outside the editor) and the next closes it.
     PauseMenuPanel BuildMenu()
     {
-        rig = PlayerRig.Build();
-        Transform ui = rig.uiRoot.transform;
-        GameObject events = new GameObject("EventSystem");
-        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
-        events.AddComponent<MyControllerManager>();
-        UIButtons buttons = Child<UIButtons>("Buttons", ui);
-        buttons.LeftButtons = new List<GameObject>();
-        buttons.RightButtons = new List<GameObject> { Button("Side", buttons.transform) };
-        buttons.possibleImages = new List<Sprite> { null };
-        buttons.keyboardPossibleImages = new List<Sprite> { null };
-        GameObject menuObject = new GameObject("MainMenu");
-        menuObject.SetActive(false);
-        menuObject.transform.SetParent(ui, false);
-        MainMenu menu = menuObject.AddComponent<MainMenu>();
-        menu.buttons = buttons;
-        menu.backgroundImage01 = Child<UnityEngine.UI.Image>("Bg1", ui);
-        menu.backgroundImage02 = Child<UnityEngine.UI.Image>("Bg2", ui);
-        menu.comicAddons = Child<UnityEngine.UI.Text>("Addons", ui).gameObject;
-        menu.skillPoints = Child<UnityEngine.UI.Text>("Points", Child<RectTransform>("Score", ui));
-        menu.attractMode = new GameObject("Attract");
-        GameObject mainObject = new GameObject("MainPanel");
-        mainObject.SetActive(false);
-        mainObject.transform.SetParent(ui, false);
-        MainPanel main = mainObject.AddComponent<MainPanel>();
-        mainObject.AddComponent<CanvasGroup>();
-        main.mainMenu = menu;
-        main.buttons = new List<GameObject> { Button("Play", main.transform) };
-        main.buttonsName = new List<string>();
-        main.versionName = Child<UnityEngine.UI.Text>("Version", mainObject.transform);
-        mainObject.SetActive(true);
-        GameObject pauseObject = new GameObject("PausePanel");
-        pauseObject.SetActive(false);
-        pauseObject.transform.SetParent(ui, false);
-        PauseMenuPanel pause = pauseObject.AddComponent<PauseMenuPanel>();
-        pause.mainMenu = menu;
-        pause.buttons = new List<GameObject>();
-        pause.buttonsName = new List<string>();
-        for (int i = 0; i < 5; i++) pause.buttons.Add(Button("B" + i, pauseObject.transform));
-        menuObject.SetActive(true); // Awake outside the menu scene hides it again
-        menuObject.SetActive(true);
-        StandIn.RunFrames(2);
-        menu.GoToMainMenu();
-        menu.SetActualPanel(MainMenu.Panel.None);
-        main.gameObject.SetActive(false);
-        menuObject.SetActive(false);
-        StandIn.RunFrames(2);
-        return pause;
+        rig = RoomRig.Build();
+        Press("Pause");
+        Press("Pause");
+        return rig.uiRoot.GetComponentInChildren<PauseMenuPanel>(true);
     }
 
     [Fact]
@@ -281,7 +207,7 @@ public class PowerTests : StandInTest
         Assert.True(rig.timeManager.enabled);
         Assert.True(Player.isInControl);
         Assert.False(pause.mainMenu.gameObject.activeSelf);
-        // The panel, opened again, does not take the opening press as a second one.
+        // Opened again, the panel does not take the opening press as a second one (issue 19.1).
         Press("Pause");
         Assert.True(pause.gameObject.activeInHierarchy);
         rig.AssertNoErrors();
@@ -305,7 +231,7 @@ public class PowerTests : StandInTest
     [Fact]
     public void APauseOverAPauseResumesAtNormalSpeed()
     {
-        rig = PlayerRig.Build();
+        rig = RoomRig.Build();
         rig.gm.Pause(rig.uiRoot);
         rig.gm.Pause(rig.uiRoot);
         rig.gm.UnPause();
