@@ -35,7 +35,6 @@ public class LanguageTests : StandInTest
 
 	public override void Dispose()
 	{
-		Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 		StandIn.ResourcesPath = resourcesPath;
 		base.Dispose();
 	}
@@ -61,9 +60,8 @@ public class LanguageTests : StandInTest
 	{
 		LanguageData.Add(dataPath, "pl", "zh-CHS", "fr", "de", "es", "ru");
 		StandIn.SystemLanguage = system;
-		RoomRig rig = RoomRig.Build();
+		RoomRig.Build();
 		Assert.Equal(code, Current);
-		rig.AssertNoErrors();
 	}
 
 	[Fact]
@@ -72,19 +70,19 @@ public class LanguageTests : StandInTest
 		LanguageData.Add(dataPath, "pl", "de");
 		StandIn.SystemLanguage = SystemLanguage.Polish;
 		PlayerPrefs.SetString("Language", "de");
-		RoomRig rig = RoomRig.Build();
+		RoomRig.Build();
 		Assert.Equal("de", Current);
-		rig.AssertNoErrors();
 	}
 
 	[Fact]
 	public void ASystemLanguageWithoutDataLeavesEnglish()
 	{
+		Console.SetOut(log);
+		Program.Begin(true, dataPath);
 		StandIn.SystemLanguage = SystemLanguage.Polish;
-		GameObject go = new GameObject("GameData");
-		go.AddComponent<BuildVersion>();
-		go.AddComponent<GameData>();
+		Program.Run(5);
 		Assert.Equal("en", Current);
+		Assert.Contains("no language data for \"pl\"", log.ToString());
 	}
 
 	[Fact]

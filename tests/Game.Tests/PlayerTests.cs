@@ -242,9 +242,7 @@ public class PlayerTests : StandInTest
     {
         Build();
         SceneManager.LoadScene("MainMenu");
-        StandIn.RunFrames(1);
-        Player.LevelStart();
-        rig.control.LevelStart();
+        StandIn.RunFrames(2);
         Assert.False(Player.enabled);
         Assert.False(rig.control.enabled);
         Assert.Equal(0f, rig.body.gravityScale);

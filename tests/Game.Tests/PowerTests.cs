@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 using Powers = PlatformerCharacter2D.Powers;
