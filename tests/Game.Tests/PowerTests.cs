@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using Powers = PlatformerCharacter2D.Powers;
 
-// Super powers and pause, on the player rig of PlayerTests.
+// Super powers and pause, in the start's first room (RoomRig of PlayerTests).
 public class PowerTests : StandInTest
 {
     RoomRig rig;
@@ -176,7 +176,7 @@ public class PowerTests : StandInTest
 
     // The start's pause panel. In a room start the first Pause shows the menu's main panel
     // (MainMenu.Start outside the editor) and the next closes it.
-    PauseMenuPanel BuildMenu()
+    PauseMenuPanel PausePanel()
     {
         rig = RoomRig.Build();
         Press("Pause");
@@ -187,7 +187,7 @@ public class PowerTests : StandInTest
     [Fact]
     public void PauseStopsTimeAndControlUntilPressedAgain()
     {
-        PauseMenuPanel pause = BuildMenu();
+        PauseMenuPanel pause = PausePanel();
         Modifiers[1] = 0;
         rig.timeManager.SetDamageTime(0.5f, 10f);
         StandIn.RunFrames(1);
@@ -217,7 +217,7 @@ public class PowerTests : StandInTest
     [InlineData("cutscene")]
     public void ThePauseMenuStaysShutWhileSomethingElseHoldsTheScreen(string what)
     {
-        PauseMenuPanel pause = BuildMenu();
+        PauseMenuPanel pause = PausePanel();
         if (what == "dead") Player.isDead = true;
         if (what == "map") rig.world.worldMap.canvas.enabled = true;
         if (what == "cutscene") rig.ui.openNextPageCutscene.SetActive(true);
