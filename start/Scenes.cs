@@ -604,11 +604,6 @@ public static class Scenes
 		GameObject potion = Child(potions, "Potion_01");
 		potion.AddComponent<Animator>();
 		inGameUi.potionInterfaceGameObjects = new List<GameObject> { potion };
-		for (int i = 0; i < 3; i++)
-		{
-			inGameUi.comboShieldsList.Add(Child(go, "ComboShield_0" + i));
-			inGameUi.comboShieldsList[i].AddComponent<Animator>();
-		}
 		inGameUi.itemUseCutscene = Child(go, "ItemUseCutscene");
 		inGameUi.itemUseCutscene.SetActive(false);
 		inGameUi.armorShield = Child(go, "ArmorShield");
@@ -645,6 +640,12 @@ public static class Scenes
 		inGameUi.grenadesCount = Child(grenades, "Count").AddComponent<Text>();
 		inGameUi.grenadeIcon = Child(grenades, "Icon").AddComponent<Image>();
 		inGameUi.grenadeHintText = Child(grenades, "Hint").AddComponent<Text>();
+		inGameUi.grenadeAdd = Child(grenades, "Add");
+		inGameUi.grenadeAdd.AddComponent<Animator>();
+		for (int i = 0; i < 3; i++)
+		{
+			inGameUi.comboShieldsList.Add(Child(go, "ComboShield_" + i).AddComponent<Animator>().gameObject);
+		}
 
 		GameObject superPower = Child(go, "SuperPower");
 		superPower.AddComponent<Animator>();
