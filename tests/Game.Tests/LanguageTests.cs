@@ -60,7 +60,7 @@ public class LanguageTests : StandInTest
 	{
 		LanguageData.Add(dataPath, "pl", "zh-CHS", "fr", "de", "es", "ru");
 		StandIn.SystemLanguage = system;
-		RoomRig.Build();
+		PlayerRig.Build();
 		Assert.Equal(code, Current);
 	}
 
@@ -70,7 +70,7 @@ public class LanguageTests : StandInTest
 		LanguageData.Add(dataPath, "pl", "de");
 		StandIn.SystemLanguage = SystemLanguage.Polish;
 		PlayerPrefs.SetString("Language", "de");
-		RoomRig.Build();
+		PlayerRig.Build();
 		Assert.Equal("de", Current);
 	}
 

@@ -10,7 +10,7 @@ using Powers = PlatformerCharacter2D.Powers;
 // The player in the start's first room (the room start, as StartRoom): the rig finds the start's
 // objects. beforeStart runs once they are made, before their Start. Saved prefs and the system
 // language set before Build hold for the start. Errors the stand-in logs are collected in log.
-public class RoomRig
+public class PlayerRig
 {
     public GameData gameData;
     public SessionData session;
@@ -28,9 +28,9 @@ public class RoomRig
     public Vector3 spawn;
     public readonly StringWriter log = new StringWriter();
 
-    public static RoomRig Build(Action<RoomRig> beforeStart = null)
+    public static PlayerRig Build(Action<PlayerRig> beforeStart = null)
     {
-        RoomRig rig = new RoomRig();
+        PlayerRig rig = new PlayerRig();
         Console.SetOut(rig.log);
         SystemLanguage language = StandIn.SystemLanguage;
         PlayerPrefs.Save();
@@ -95,13 +95,13 @@ public class RoomRig
 
 public class PlayerTests : StandInTest
 {
-    RoomRig rig;
+    PlayerRig rig;
     PlatformerCharacter2D Player => rig.player;
     Vector2 Velocity => rig.body.velocity;
     int Stat(HeroStats.StatsNames stat) => rig.session.heroStats.statsValues[(int)stat];
     List<float> Modifiers => rig.session.inventory.modifiers;
 
-    void Build(Action<RoomRig> beforeStart = null) { rig = RoomRig.Build(beforeStart); }
+    void Build(Action<PlayerRig> beforeStart = null) { rig = PlayerRig.Build(beforeStart); }
 
     // Physics is not simulated: the test moves the body where a jump or fall would have taken it.
     void Airborne(float vy = 0f)

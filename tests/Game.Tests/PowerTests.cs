@@ -3,10 +3,10 @@ using UnityEngine;
 using Xunit;
 using Powers = PlatformerCharacter2D.Powers;
 
-// Super powers and pause, in the start's first room (RoomRig of PlayerTests).
+// Super powers and pause, in the start's first room (PlayerRig of PlayerTests).
 public class PowerTests : StandInTest
 {
-    RoomRig rig;
+    PlayerRig rig;
     PlatformerCharacter2D Player => rig.player;
     List<float> Modifiers => rig.session.inventory.modifiers;
     int Stat(HeroStats.StatsNames stat) => rig.session.heroStats.statsValues[(int)stat];
@@ -15,7 +15,7 @@ public class PowerTests : StandInTest
     SuperPower Equip(Powers power)
     {
         PlayerPrefs.SetInt("HC.SuperPower", (int)power);
-        rig = RoomRig.Build();
+        rig = PlayerRig.Build();
         return Player.superPowers[0];
     }
 
@@ -178,7 +178,7 @@ public class PowerTests : StandInTest
     // (MainMenu.Start outside the editor) and the next closes it.
     PauseMenuPanel PausePanel()
     {
-        rig = RoomRig.Build();
+        rig = PlayerRig.Build();
         Press("Pause");
         Press("Pause");
         return rig.uiRoot.GetComponentInChildren<PauseMenuPanel>(true);
@@ -229,7 +229,7 @@ public class PowerTests : StandInTest
     [Fact]
     public void APauseOverAPauseResumesAtNormalSpeed()
     {
-        rig = RoomRig.Build();
+        rig = PlayerRig.Build();
         rig.gm.Pause(rig.uiRoot);
         rig.gm.Pause(rig.uiRoot);
         rig.gm.UnPause();
