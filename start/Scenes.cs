@@ -530,6 +530,8 @@ public static class Scenes
 		Child(menu.comicAddons, "Text").AddComponent<Text>();
 		menu.skillPoints = Child(Child(menuObject, "Score"), "SkillPoints").AddComponent<Text>();
 		menu.attractMode = Child(menuObject, "AttractMode");
+		menu.attractMode.SetActive(false);
+		menu.attractMode.AddComponent<AttractMode>().pressKeyText = Add<Text>(menu.attractMode, "PressKey");
 
 		GameObject mainPanelObject = Child(menuObject, "MainPanel");
 		mainPanelObject.AddComponent<CanvasGroup>();
@@ -556,7 +558,12 @@ public static class Scenes
 		share.yesAnonymousText = Child(shareObject, "YesAnonymous").AddComponent<Text>();
 		share.noDontShareText = Child(shareObject, "NoDontShare").AddComponent<Text>();
 
+		PlayerSaveInfoPopUP saveInfo = Texts(Panel<PlayerSaveInfoPopUP>(ui, "PlayerSaveInfoPopUP"));
+		saveInfo.mainMenu = menu;
+		saveInfo.buttons = sideButtons;
+
 		BuildMenuPanels(menu);
+		BuildCheatPanels(ui, menu);
 		InGameUI inGameUi = BuildInGameUI(ui);
 		BuildScreens(ui, sideButtons, inGameUi);
 		BuildGameOverPanel(ui);
@@ -819,6 +826,34 @@ public static class Scenes
 		stats.challengeListButtonsList = new List<ChallengeListButton>();
 		stats.arrowL = Child(stats.gameObject, "ArrowL");
 		stats.arrowR = Child(stats.gameObject, "ArrowR");
+	}
+
+	// The developer's cheat panels under UI and its keys beside them.
+	static void BuildCheatPanels(GameObject ui, MainMenu menu)
+	{
+		CheatsPanel cheats = Panel<CheatsPanel>(ui, "CheatsPanel");
+		cheats.mainMenu = menu;
+		cheats.buttons = new List<GameObject>();
+		foreach (Action click in new Action[] { cheats.AddSkillPoint, cheats.MakePlayerImmortal, cheats.SkipTutorial })
+		{
+			cheats.buttons.Add(TextButton(cheats.gameObject, click.Method.Name, click));
+		}
+
+		CheatsBossPanel bosses = Panel<CheatsBossPanel>(ui, "CheatsBossPanel");
+		bosses.bossLayoutElementPrefab = StandIn.NewPrefab("BossLayoutElement");
+		StandIn.NewPrefab("Image", bosses.bossLayoutElementPrefab.transform).AddComponent<Image>();
+		StandIn.NewPrefab("Button", bosses.bossLayoutElementPrefab.transform).AddComponent<Button>();
+		bosses.listsGrid = Child(bosses.gameObject, "Grid").transform;
+		bosses.bossElements = new List<CheatsBossPanel.BossElement>();
+		Validate(bosses);
+		foreach (CheatsBossPanel.BossElement boss in bosses.bossElements)
+		{
+			boss.bossSprite = Sprites(1)[0];
+			boss.scenesNames = RoomNames.FindAll(room => descriptions[room].bosses.Contains(boss.bossSource)).ToArray();
+		}
+
+		typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(typeof(GameMaster).Assembly.GetType("DeveloperTools"))
+			.Invoke(new GameObject("DeveloperTools"), null);
 	}
 
 	// The screens under UI: package, golden package, shop, end of world, thanks, tutorial, boss windows.

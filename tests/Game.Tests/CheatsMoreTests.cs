@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -8,32 +6,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // Jobs the menus and cheats tests leave out: the options panel's confirm dialog closed without
-// confirming (its options panel is ProgressTests' own, built by its builders), and the developer
-// panel that jumps to a boss, clicked in a room of the start's generated world.
+// confirming, and the developer panel that jumps to a boss, clicked in a room of the start's generated world.
 public class CheatsMoreTests : StandInTest
 {
-	ProgressTests progress;
-	readonly TextWriter console = Console.Out;
-	readonly StringWriter log = new StringWriter();
-
-	public CheatsMoreTests() { Console.SetOut(log); }
-
-	public override void Dispose()
-	{
-		if (progress != null) progress.Dispose();
-		Console.SetOut(console);
-		base.Dispose();
-	}
-
-	// ProgressTests' persistent objects and its options panel (with the confirm dialog) shown.
-	OptionsPanel Options()
-	{
-		progress = new ProgressTests();
-		Console.SetOut(log);
-		progress.Build();
-		return progress.BuildOptions();
-	}
-
 	// ---- 1. the confirm dialog ----
 
 	// The side Back button closes only the open dialog, with nothing reset; the focus goes back to
@@ -41,7 +16,10 @@ public class CheatsMoreTests : StandInTest
 	[Fact]
 	public void BackClosesOnlyTheConfirmDialogAndThenLeavesTheOptions()
 	{
-		OptionsPanel options = Options();
+		StartMenu();
+		OptionsPanel options = UIRoot.Get.GetComponentInChildren<OptionsPanel>(true);
+		options.mainMenu.GoToPanel(MainMenu.Panel.Options);
+		StandIn.RunFrames(1);
 		GameData data = GameData.FindInstance();
 		data.ink = 100;
 		Button back = options.mainMenu.buttons.LeftButtons[0].GetComponent<Button>();
@@ -58,48 +36,22 @@ public class CheatsMoreTests : StandInTest
 		Assert.Equal(100, data.ink);
 		Assert.Same(options.resolutionButtonText.transform.parent.gameObject, EventSystem.current.currentSelectedGameObject);
 
-		options.mainMenu.SetFormerPanel(MainMenu.Panel.None);
 		back.onClick.Invoke();
 		Assert.False(options.gameObject.activeSelf);
 	}
 
 	// ---- 2. the jump to a boss ----
 
-	static GameObject Child(string name, GameObject parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
-	// The developer panel beside the game master (kept across rooms), with its layout element prefab
-	// and one configured boss; shown, it lists a button per boss source.
-	static CheatsBossPanel BossPanel(DamageSource boss, string room, Sprite sprite)
-	{
-		GameObject go = Child("CheatsBossPanel", GameMaster.gm.gameObject);
-		go.SetActive(false);
-		CheatsBossPanel panel = go.AddComponent<CheatsBossPanel>();
-		GameObject element = StandIn.NewPrefab("BossLayoutElement");
-		Child("Image", element).AddComponent<Image>();
-		Child("Button", element).AddComponent<Button>();
-		panel.bossLayoutElementPrefab = element;
-		panel.listsGrid = Child("Grid", go).transform;
-		panel.bossElements = new List<CheatsBossPanel.BossElement> {
-			new CheatsBossPanel.BossElement { bossSource = boss, bossSprite = sprite, scenesNames = new[] { room } } };
-		go.SetActive(true);
-		return panel;
-	}
-
 	// The room's boss spot as its scene holds it: a variant per boss of the room's description, each
 	// inactive until the level places the chosen one (its fight is the bosses' job: it stays off).
 	static void BossSpot()
 	{
-		GameObject spot = new GameObject("Bosses");
-		ChooseVariant variants = spot.AddComponent<ChooseVariant>();
+		ChooseVariant variants = new GameObject("Bosses").AddComponent<ChooseVariant>();
 		variants.variants = new List<GameObject>();
 		foreach (DamageSource source in World.FindInstance().currentLevel.description.bosses)
 		{
-			GameObject boss = Child(source.ToString(), spot);
+			GameObject boss = new GameObject(source.ToString());
+			boss.transform.SetParent(variants.transform, false);
 			boss.SetActive(false);
 			DamageableObjectEnemy enemy = boss.AddComponent<DamageableObjectEnemy>();
 			enemy.damageInfo.source = source;
@@ -118,15 +70,13 @@ public class CheatsMoreTests : StandInTest
 	[InlineData(DamageSource.W02BossHeli01, "W02_Room_04_01_01", 1, 2)]
 	public void TheBossButtonGeneratesAWorldAroundTheChosenBossAndLoadsItsRoom(DamageSource boss, string room, int worldIndex, int subIndex)
 	{
-		Program.Begin(true, dataPath);
-		Program.Run(60);
+		StartRoom(60);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == room) BossSpot(); };
-		Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-		CheatsBossPanel panel = BossPanel(boss, room, sprite);
+		CheatsBossPanel panel = UIRoot.Get.GetComponentInChildren<CheatsBossPanel>(true);
+		panel.gameObject.SetActive(true);
 		Assert.Equal(0f, Time.timeScale);
-		Button button = null;
-		foreach (Transform element in panel.listsGrid)
-			if (element.GetComponentInChildren<Image>().sprite == sprite) button = element.GetComponentInChildren<Button>();
+		Sprite sprite = panel.bossElements.Single(b => b.bossSource == boss).bossSprite;
+		Button button = panel.listsGrid.Cast<Transform>().Single(e => e.GetComponentInChildren<Image>().sprite == sprite).GetComponentInChildren<Button>();
 		List<string> loaded = new List<string>();
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
 		button.onClick.Invoke();

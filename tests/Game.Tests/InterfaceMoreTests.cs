@@ -9,33 +9,27 @@ using Xunit;
 // Menu panels, HUD pieces and level looks beyond InterfaceTests and LooksTests.
 public class InterfaceMoreTests : StandInTest
 {
-	MenuRig rig;
 	GameData Data => GameData.FindInstance();
-	T Panel<T>() where T : Component => rig.ui.GetComponentInChildren<T>(true);
-	static GameObject Go(string name, GameObject parent = null, bool active = true) => MenuRig.Go(name, parent, active);
-	static T Add<T>(string name, GameObject parent, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
-	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
-	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
-
-	void Start(System.Action<MenuRig> extra = null, string first = "MainMenu")
+	static T Panel<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
+	static MainMenu Menu => Panel<MainMenu>();
+	static GameObject Go(string name, GameObject parent = null, bool active = true)
 	{
-		const string room = "W00_Room_01_02_01";
-		StandIn.RegisterScene(room, () => Scenes.BuildRoom(room));
-		rig = MenuRig.Start(extra, first);
-		if (first != "MainMenu") { StandIn.RunFrames(10); return; }
-		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
-		StandIn.RunFrames(1);
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		go.SetActive(active);
+		return go;
 	}
-
+	static T Add<T>(string name, GameObject parent = null, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
+	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
+	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
 	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
-	static void Press(string button) { Input.SetButton(button, true); StandIn.RunFrames(1); Input.SetButton(button, false); }
 
 	// Play → intro (Submit skips it) → desk → Submit on a comic → Continue starts the game.
 	[Fact]
 	public void ComicPickedOnTheDeskStartsANewGame()
 	{
-		Start();
-		rig.mainPanel.PlayButton();
+		StartMenu();
+		Panel<MainPanel>().PlayButton();
 		Panel<IntroPanel>().animator.Play("Start");
 		Press("Submit");
 		StandIn.RunFrames(70);
@@ -44,16 +38,16 @@ public class InterfaceMoreTests : StandInTest
 		StandIn.RunFrames(1);
 		var play = Panel<PlayGamePanel>();
 		play.anim.Play("Start");
-		Click(rig.buttons.RightButtons[0]);
+		Click(Menu.buttons.RightButtons[0]);
 		StandIn.RunFrames(80);
-		Assert.Equal((true, false, false, 1f), (World.FindInstance().isTutorial, rig.menu.gameObject.activeSelf, play.gameObject.activeSelf, Time.timeScale));
+		Assert.Equal((true, false, false, 1f), (World.FindInstance().isTutorial, Menu.gameObject.activeSelf, play.gameObject.activeSelf, Time.timeScale));
 	}
 
 	[Fact]
 	public void CancelInTheConfirmDialogClosesOnlyTheDialog()
 	{
-		Start();
-		Click(rig.mainPanel.buttons[1]);
+		StartMenu();
+		Click(Panel<MainPanel>().buttons[1]);
 		StandIn.RunFrames(1);
 		var options = Panel<OptionsPanel>();
 		options.OnButtonClickResetPlayer();
@@ -65,23 +59,23 @@ public class InterfaceMoreTests : StandInTest
 	[Fact]
 	public void DeskOpensAgain()
 	{
-		Start();
+		StartMenu();
 		var desk = Panel<DeskPanel>();
-		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Press("Cancel");
 		desk.anim.Play("Desk_Hidden");
 		StandIn.RunFrames(1);
 		Assert.False(desk.gameObject.activeSelf);
-		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Assert.Equal("Upgrade hero", desk.arrows[0].GetComponentInChildren<Text>(true).text);
 	}
 
 	[Fact]
 	public void HandbookIsLeftWithCancelBackToTheDesk()
 	{
-		Start();
+		StartMenu();
 		var desk = Panel<DeskPanel>();
-		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Menu.GoToPanel(MainMenu.Panel.Desk);
 		desk.SetActivePage(DeskPanel.ActivePage.Handbook);
 		Press("Submit");
 		Assert.True(Panel<HandbookPanel>().gameObject.activeSelf);
@@ -93,35 +87,30 @@ public class InterfaceMoreTests : StandInTest
 	[Fact]
 	public void SmallMenuPanelsWork()
 	{
-		AttractMode attract = null;
-		PlayerSaveInfoPopUP popup = null;
-		Start(r => {
-			(attract = r.menu.attractMode.AddComponent<AttractMode>()).pressKeyText = Add<Text>("Press", r.menu.attractMode);
-			popup = Add<PlayerSaveInfoPopUP>("SaveInfo", r.ui, false);
-			foreach (var field in typeof(PlayerSaveInfoPopUP).GetFields().Where(f => f.FieldType == typeof(Text))) field.SetValue(popup, Add<Text>(field.Name, popup.gameObject));
-			popup.mainMenu = r.menu;
-		});
+		StartMenu();
+		AttractMode attract = Menu.attractMode.GetComponent<AttractMode>();
+		PlayerSaveInfoPopUP popup = Panel<PlayerSaveInfoPopUP>();
 		CreditsPanel credits = Panel<CreditsPanel>();
-		rig.mainPanel.CreditsButton();
+		Panel<MainPanel>().CreditsButton();
 		Assert.Equal("Made by the team", credits.text1.text);
-		Click(rig.buttons.LeftButtons[0]);
-		Assert.True(rig.mainPanel.gameObject.activeSelf && !credits.gameObject.activeSelf);
+		Click(Menu.buttons.LeftButtons[0]);
+		Assert.True(Panel<MainPanel>().gameObject.activeSelf && !credits.gameObject.activeSelf);
 
-		rig.menu.GoToPanel(MainMenu.Panel.AttractMode);
+		Menu.GoToPanel(MainMenu.Panel.AttractMode);
 		StandIn.RunFrames(2);
 		Assert.Equal("Press any key", attract.pressKeyText.text);
 		Input.SetKey(KeyCode.Space, true);
 		StandIn.RunFrames(1);
-		Assert.Equal((false, MainMenu.Panel.Main), (attract.gameObject.activeSelf, rig.menu.actualPanel));
+		Assert.Equal((false, MainMenu.Panel.Main), (attract.gameObject.activeSelf, Menu.actualPanel));
 
 		Data.BuildVersion.isExpoBuild = true;
 		popup.gameObject.SetActive(true);
 		popup.OnSelectChosenButton(1);
-		Click(rig.buttons.RightButtons[0]);
+		Click(Menu.buttons.RightButtons[0]);
 		Assert.False(popup.gameObject.activeSelf);
 		Assert.Equal(new[] { 4, 5, 4, 3, 2, 3, 2, 2, 1, 1, 2 }, new[] { 0, 1, 2, 4, 5, 7, 11, 12, 13, 27, 33 }.Select(i => (int)Data.playerParameters[i].value));
 
-		var row = Add<LeftRightButtonInput>("Row", rig.ui);
+		var row = Add<LeftRightButtonInput>("Row");
 		string pushes = "";
 		(row.onPressLeft, row.onPressRight) = (new UnityEvent(), new UnityEvent());
 		row.onPressLeft.AddListener(() => pushes += "L");
@@ -134,7 +123,7 @@ public class InterfaceMoreTests : StandInTest
 		}
 		Assert.Equal("LR", pushes);
 
-		rig.menu.GoToPanel(MainMenu.Panel.Desk);
+		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Panel<DeskPanel>().GoToHandbook();
 		Assert.Equal((DeskPanel.ActivePage.Handbook, false), (Panel<DeskPanel>().activePage, Panel<DeskPanel>().isOnTop));
 		Assert.Same(Panel<HandbookPanel>().firstSkillButton, Events.currentSelectedGameObject);
@@ -144,7 +133,7 @@ public class InterfaceMoreTests : StandInTest
 	[Fact]
 	public void EndOfWorldComicReturnsToTheMainMenu()
 	{
-		Start();
+		StartMenu();
 		EndWorldPanel end = Panel<EndWorldPanel>();
 		World.FindInstance().worldIndex = 1;
 		end.gameObject.SetActive(true);
@@ -160,14 +149,14 @@ public class InterfaceMoreTests : StandInTest
 		}
 		end.animator.Play("Hidden");
 		StandIn.RunFrames(2);
-		Assert.Equal((false, 1f, MainMenu.Panel.Main), (end.gameObject.activeSelf, Time.timeScale, rig.menu.actualPanel));
+		Assert.Equal((false, 1f, MainMenu.Panel.Main), (end.gameObject.activeSelf, Time.timeScale, Menu.actualPanel));
 	}
 
 	// In a room: a static camera area, an explosion's shake, the arm on pad aim, the laser sight.
 	[Fact]
 	public void CameraAreaShakingArmAndLaserSight()
 	{
-		Start(null, "CommonElements");
+		StartRoom(15);
 		GameOptions.FindInstance().isUsingPad = true;
 		var player = Data.sessionData.player;
 		player.transform.position = new Vector3(17.5f, 2f, 0f);
@@ -205,10 +194,8 @@ public class InterfaceMoreTests : StandInTest
 
 	World Looks()
 	{
-		rig = MenuRig.Start();
-		var world = World.FindInstance();
-		world.currentLevel = new Level(new LevelDescription { name = "W01_Room_01_01_aa", size = new Vector2(35, 27) }, Vector2.zero, Vector2.zero);
-		return world;
+		StartRoom();
+		return World.FindInstance();
 	}
 
 	// Room pieces take the page's colours and skins when they start.

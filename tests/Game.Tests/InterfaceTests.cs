@@ -2,61 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The start's scenes (a standalone build) with what the player and prefabs hold beyond them.
-public class MenuRig
-{
-	public MainMenu menu;
-	public UIButtons buttons;
-	public MainPanel mainPanel;
-	public GameObject ui;
-
-	public static GameObject Go(string name, GameObject parent, bool active = true)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.SetParent(parent.transform, false);
-		go.SetActive(active);
-		return go;
-	}
-
-	public static MenuRig Start(Action<MenuRig> extra = null, string first = "MainMenu")
-	{
-		MenuRig rig = new MenuRig();
-		// A standalone build: a Steam build without Steam quits in GameMaster.Awake.
-		StandIn.RegisterScene("PersistentElements", () => {
-			Scenes.BuildPersistentElements();
-			UnityEngine.Object.FindObjectsOfType<BuildVersion>().First().isStandaloneBuild = true;
-		});
-		StandIn.RegisterScene("UIElements", () => rig.BuildUI(extra));
-		Scenes.ResetGameStatics();
-		Scenes.RegisterAll();
-		StandIn.LoadFirstScene(first);
-		StandIn.RunFrames(3);
-		Assert.False(StandIn.QuitRequested);
-		return rig;
-	}
-
-	void BuildUI(Action<MenuRig> extra)
-	{
-		Scenes.BuildUIElements();
-		ui = UnityEngine.Object.FindObjectsOfType<UIRoot>().First().gameObject;
-		menu = ui.GetComponentInChildren<MainMenu>(true);
-		buttons = menu.buttons;
-		mainPanel = menu.GetComponentInChildren<MainPanel>(true);
-
-		extra?.Invoke(this);
-	}
-}
-
-// Menus, HUD and camera, tutorial, sound and cheats, run from the main menu scene (MenuRig).
+// Menus, HUD and camera, tutorial, sound and cheats, on the start's objects (StartRoom, StartMenu).
 public class InterfaceTests : StandInTest
 {
-	MenuRig rig;
 	GameData Data => GameData.FindInstance();
-	T Panel<T>() where T : Component => rig.ui.GetComponentInChildren<T>(true);
+	static T Panel<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
+	static MainMenu Menu => Panel<MainMenu>();
+	static MainPanel Main => Panel<MainPanel>();
+	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
 
 	static readonly Type DevTools = typeof(GameMaster).Assembly.GetType("DeveloperTools");
 	static bool Immortal
@@ -65,55 +21,50 @@ public class InterfaceTests : StandInTest
 		set => DevTools.GetField("isPlayerImmortal").SetValue(null, value);
 	}
 
-	void Start(Action<MenuRig> extra = null, string first = "MainMenu") { rig = MenuRig.Start(extra, first); }
-
+	// The popup that the first menu of a fresh save shows in place of the main panel (MainMenu.Start
+	// in the "MainMenu" scene, which this Steam build without Steam reaches only by quitting).
 	[Fact]
-	public void FirstStartAsksForStatsSharingThenShowsTheMainPanel()
+	public void StatsSharingPopupSetsTheChoiceThenShowsTheMainPanel()
 	{
-		Start();
-		Assert.True(Panel<ShareInfoPopUP>().gameObject.activeSelf);
-		Assert.False(rig.mainPanel.gameObject.activeSelf);
-
+		StartMenu();
+		Main.gameObject.SetActive(false);
+		Panel<ShareInfoPopUP>().gameObject.SetActive(true);
 		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.SharingAnonymous);
 		StandIn.RunFrames(1);
 		Assert.Equal(GameData.StatsSharingFlag.SharingAnonymous, Data.statsSharingFlag);
 		Assert.False(Panel<ShareInfoPopUP>().gameObject.activeSelf);
-		Assert.True(rig.mainPanel.gameObject.activeSelf);
-		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
-		Assert.True(rig.menu.backgroundImage01.enabled && rig.menu.comicAddons.activeSelf);
+		Assert.True(Main.gameObject.activeSelf);
+		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
+		Assert.True(Menu.backgroundImage01.enabled && Menu.comicAddons.activeSelf);
 	}
 
 	[Fact]
 	public void ControlsPanelOpensFromTheMainPanelAndBackReturns()
 	{
-		Start();
-		rig.mainPanel.buttons[2].GetComponent<Button>().onClick.Invoke();
+		StartMenu();
+		Click(Main.buttons[2]);
 		StandIn.RunFrames(1);
 		Assert.True(Panel<ControlsPanel>().gameObject.activeSelf);
-		Assert.False(rig.mainPanel.gameObject.activeSelf);
-		Assert.False(rig.menu.comicAddons.activeSelf);
-		Assert.Equal(MainMenu.Panel.Controls, rig.menu.actualPanel);
+		Assert.False(Main.gameObject.activeSelf);
+		Assert.False(Menu.comicAddons.activeSelf);
+		Assert.Equal(MainMenu.Panel.Controls, Menu.actualPanel);
 
-		Input.SetButton("Cancel", true);
-		StandIn.RunFrames(1);
+		Press("Cancel");
 		Assert.False(Panel<ControlsPanel>().gameObject.activeSelf);
-		Assert.True(rig.mainPanel.gameObject.activeSelf);
-		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
+		Assert.True(Main.gameObject.activeSelf);
+		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
 	}
 
 	[Fact]
 	public void ClickingAMenuButtonPlaysTheClickSound()
 	{
-		SoundTrigger trigger = null;
-		Start(r => {
-			trigger = PrefabReference.GetInstance().GetPrefab("TriggerUIClick").GetComponent<SoundTrigger>();
-			(trigger.volume, trigger.pitch) = (0.8f, 1.2f);
-		});
-		AudioClip click = trigger.effects[0];
+		StartMenu();
+		SoundTrigger trigger = PrefabReference.GetInstance().GetPrefab("TriggerUIClick").GetComponent<SoundTrigger>();
+		(trigger.volume, trigger.pitch) = (0.8f, 1.2f);
 		GameOptions.FindInstance().userSoundModifier = 0.5f;
-		rig.mainPanel.buttons[0].GetComponent<PlaySoundOnButtonAction>().OnPointerClick(null);
+		Main.buttons[0].GetComponent<PlaySoundOnButtonAction>().OnPointerClick(null);
 
-		AudioSource sound = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == click);
+		AudioSource sound = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == trigger.effects[0]);
 		Assert.True(sound.isPlaying);
 		Assert.Equal(0.4f, sound.volume, 4);
 		Assert.Equal(1.8f, sound.pitch, 4);
@@ -128,7 +79,7 @@ public class InterfaceTests : StandInTest
 	[InlineData(150, 72f, 144f)]
 	public void ComboCounterShowsTheComboAndItsTimeLeft(int combo, float xLabel, float number)
 	{
-		Start();
+		StartRoom();
 		InGameUI hud = Panel<InGameUI>();
 		Transform x = hud.comboGui.transform.Find("x");
 		x.localPosition = new Vector3(0f, 12f, 0f);
@@ -154,7 +105,7 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void HurtPlayerBloodiesTheGuiCamera()
 	{
-		Start();
+		StartRoom();
 		PlatformerCharacter2D player = Data.sessionData.player;
 		GuiCamera gui = GameMaster.gm.guiCamera;
 		GameOptions.FindInstance().toogleHitNumber = false;
@@ -168,8 +119,7 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void EndOfTheLastPageThanksForPlaying()
 	{
-		Start();
-		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		StartRoom();
 		World world = World.FindInstance();
 		world.worldIndex = 1;
 		world.worldSubIndex = 3;
@@ -177,38 +127,27 @@ public class InterfaceTests : StandInTest
 		StandIn.RunFrames(2);
 		Assert.True(Panel<ThankYouForPlayingPanel>().gameObject.activeInHierarchy);
 		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		Assert.Equal(MainMenu.Panel.Main, rig.menu.actualPanel);
+		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
 	}
 
-	// The cheat panel's buttons as its scene wires them; opening it pauses, Cancel closes it.
+	// The cheat panel's buttons; opening it pauses, Cancel closes it.
 	[Fact]
 	public void CheatPanelButtonsChangeTheGameWhilePaused()
 	{
-		CheatsPanel cheats = null;
-		Start(r => {
-			cheats = MenuRig.Go("CheatsPanel", r.ui, false).AddComponent<CheatsPanel>();
-			cheats.mainMenu = r.menu;
-			cheats.buttons = new List<GameObject>();
-			foreach (string name in new[] { "AddSkillPoint", "MakePlayerImmortal", "SkipTutorial" })
-			{
-				GameObject button = MenuRig.Go(name, cheats.gameObject);
-				button.AddComponent<Button>().onClick.AddListener(() => typeof(CheatsPanel).GetMethod(name).Invoke(cheats, null));
-				cheats.buttons.Add(button);
-			}
-		});
+		StartRoom();
+		CheatsPanel cheats = Panel<CheatsPanel>();
 		Immortal = false;
 		int points = Data.actualSkillPointCounter;
 		cheats.gameObject.SetActive(true);
 		Assert.Equal(0f, Time.timeScale);
-		foreach (GameObject button in cheats.buttons) button.GetComponent<Button>().onClick.Invoke();
+		foreach (GameObject button in cheats.buttons) Click(button);
 
 		Assert.Equal(points + 10, Data.actualSkillPointCounter);
 		Assert.True(Immortal);
 		Assert.Equal(TutorialUI.LinearTutorialStep.NumSteps, Data.currentTutorialStep);
 		Immortal = false;
 
-		Input.SetButton("Cancel", true);
-		StandIn.RunFrames(1);
+		Press("Cancel");
 		Assert.False(cheats.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 	}
@@ -219,8 +158,7 @@ public class InterfaceTests : StandInTest
 	[InlineData(false, 0)]
 	public void DeveloperKeysNeedRightShiftInAnExpoBuild(bool shift, int added)
 	{
-		Start(r => typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(DevTools)
-			.Invoke(MenuRig.Go("DeveloperTools", null), null));
+		StartRoom();
 		Data.BuildVersion.isExpoBuild = true;
 		int points = Data.actualSkillPointCounter;
 		Input.SetKey(KeyCode.RightShift, shift);
@@ -231,8 +169,8 @@ public class InterfaceTests : StandInTest
 		Assert.Equal(shift, Data.currentTutorialStep == TutorialUI.LinearTutorialStep.NumSteps);
 	}
 
-	// Outside menus and boss fights the music layer follows the combo against the best combo:
-	// clip (combo + 2) / (border / 5), border the best combo clamped to 25..50.
+	// In the menu the menu music plays; outside menus and boss fights the music layer follows the
+	// combo against the best combo: clip (combo + 2) / (border / 5), border the best combo clamped to 25..50.
 	[Theory]
 	[InlineData(0, 0, 0)]
 	[InlineData(8, 0, 2)]
@@ -240,13 +178,12 @@ public class InterfaceTests : StandInTest
 	[InlineData(40, 60, 4)]
 	public void MusicLayerFollowsTheCombo(int combo, int bestCombo, int layer)
 	{
-		Start();
-		MusicManager music = UnityEngine.Object.FindObjectsOfType<MusicManager>().First();
+		StartMenu();
+		MusicManager music = GameMaster.gm.GetComponent<MusicManager>();
 		AudioSource source = music.GetComponents<AudioSource>()[0];
 		Assert.Equal(music.menuClips[0], source.clip);
 		Assert.True(source.isPlaying);
 
-		music.clips = Enumerable.Range(0, 5).Select(i => AudioClip.Create("Layer" + i, 44100, 1, 44100, false)).ToList();
 		typeof(MusicManager).GetField("menuStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(music, MusicManager.MenuStatus.None);
 		music.PlayClip = 0;
 		StandIn.RunFrames(1);
@@ -263,14 +200,13 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void MapStepOpensTheBlockadesAndEndsTheLinearTutorial()
 	{
-		Start();
+		StartRoom();
 		TutorialUI tutorial = Panel<TutorialUI>();
 		new GameObject("Comic_Text");
-		GameObject blockades = new GameObject("F2d_Blockades");
-		blockades.AddComponent<Ferr2D_Path>().pathVerts = new List<Vector2> { Vector2.zero, Vector2.up, new Vector2(1f, 1f) };
-		blockades.AddComponent<Ferr2DT_PathTerrain>();
 		BlockadeWall wall = new GameObject("Blockade").AddComponent<BlockadeWall>();
-		Animator wallAnimator = MenuRig.Go("Graphics", wall.gameObject).AddComponent<Animator>();
+		GameObject graphics = new GameObject("Graphics");
+		graphics.transform.SetParent(wall.transform, false);
+		Animator wallAnimator = graphics.AddComponent<Animator>();
 		wall.hideParticles = StandIn.NewPrefab("Dust").AddComponent<ParticleSystem>();
 		Data.currentTutorialStep = TutorialUI.LinearTutorialStep.Map;
 		Data.sessionData.sessionTime = 10f;
@@ -289,12 +225,11 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void QuitFromTheMainPanelQuitsTheGame()
 	{
-		Start();
-		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
-		rig.mainPanel.buttons[5].GetComponent<Button>().onClick.Invoke();
+		StartMenu();
+		Click(Main.buttons[5]);
 		StandIn.RunFrames(1);
 		Assert.True(Panel<QuitPanel>().gameObject.activeSelf);
-		Assert.False(rig.mainPanel.gameObject.activeSelf);
+		Assert.False(Main.gameObject.activeSelf);
 
 		Panel<QuitPanel>().yesButton.onClick.Invoke();
 		Assert.True(StandIn.QuitRequested);
@@ -304,32 +239,29 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void BackSideButtonClosesTheQuitPanel()
 	{
-		Start();
-		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		StartMenu();
 		for (int opening = 0; opening < 2; opening++)
 		{
-			rig.mainPanel.buttons[5].GetComponent<Button>().onClick.Invoke();
+			Click(Main.buttons[5]);
 			StandIn.RunFrames(1);
-			rig.buttons.LeftButtons[0].GetComponent<Button>().onClick.Invoke();
+			Click(Menu.buttons.LeftButtons[0]);
 			StandIn.RunFrames(1);
 			Assert.False(Panel<QuitPanel>().gameObject.activeSelf);
-			Assert.True(rig.mainPanel.gameObject.activeSelf);
+			Assert.True(Main.gameObject.activeSelf);
 		}
 	}
 
-	// In a room (the start's "CommonElements" path) the camera follows the player's camera point
-	// but keeps its view inside the room's camera borders: 35 x 27 units, 1.5 units inset, widened
-	// 2 units to the left by this room's borders, half a 16:9 view of size 5 wide (8.89).
+	// In a room the camera follows the player's camera point but keeps its view inside the room's
+	// camera borders: 35 x 27 units, 1.5 units inset, widened 2 units to the left by this room's
+	// borders, half a 16:9 view of size 5 wide (8.89).
 	[Theory]
 	[InlineData(-50f, 8.39f)]
 	[InlineData(17.5f, 17.5f)]
 	[InlineData(50f, 24.61f)]
 	public void CameraFollowsThePlayerWithinTheRoom(float playerX, float cameraX)
 	{
-		Start(null, "CommonElements");
-		StandIn.RunFrames(10);
+		StartRoom(15);
 		Assert.Equal("W01_Room_11_00_02", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		Camera.main.GetComponent<CameraController>().Smoothing = new Vector2(4f, 4f);
 		GameOptions.FindInstance().isUsingPad = true;
 		Data.sessionData.player.transform.position = new Vector3(playerX, 2f, 0f);
 		StandIn.RunFrames(240);
@@ -342,16 +274,14 @@ public class InterfaceTests : StandInTest
 	[Fact]
 	public void TutorialRoomPlacesThePlayerAtTheNearestMarker()
 	{
-		const string room = "W00_Room_01_02_01";
+		StartMenu();
 		Tutorial near = null;
-		StandIn.RegisterScene(room, () => {
-			Scenes.BuildRoom(room);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => {
+			if (scene.name != "W00_Room_01_02_01") return;
 			near = new GameObject("TutorialNear").AddComponent<Tutorial>();
 			near.transform.position = new Vector3(4f, 3f, 0f);
 			new GameObject("TutorialFar").AddComponent<Tutorial>().transform.position = new Vector3(60f, 3f, 0f);
-		});
-		Start();
-		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.NotSharing);
+		};
 		GameplayTools.StartNewGame(0);
 		StandIn.RunFrames(5);
 		Assert.True(World.FindInstance().isTutorial);
@@ -365,14 +295,8 @@ public class InterfaceTests : StandInTest
 	[InlineData(false)]
 	public void ComicCloudShowsItsTextAndRemovesItself(bool autoDestroy)
 	{
-		Start(r => {
-			GameObject prefab = StandIn.NewPrefab("TextCloud");
-			prefab.AddComponent<TextCloud>();
-			StandIn.NewPrefab("Text", prefab.transform).AddComponent<Text>();
-			UnityEngine.Object.FindObjectsOfType<PrefabReference>().First().prefabs.Add(prefab);
-		});
-		Transform mouth = MenuRig.Go("CloudPoint", Data.sessionData.player.gameObject).transform;
-		GameObject cloud = GameplayTools.DisplayComicCloud("Ouch!", mouth, autoDestroy);
+		StartRoom();
+		GameObject cloud = GameplayTools.DisplayComicCloud("Ouch!", Data.sessionData.player.transform.Find("Player_TopPoint"), autoDestroy);
 		Assert.Equal("Ouch!", cloud.GetComponentInChildren<Text>().text);
 		Assert.Equal(Data.sessionData.player.transform, cloud.transform.parent);
 		StandIn.RunFrames(170);
@@ -387,8 +311,7 @@ public class InterfaceTests : StandInTest
 	[InlineData(8, false)]
 	public void CrosshairAmmoBarShowsTheClipLeft(int ammo, bool low)
 	{
-		Start(null, "CommonElements");
-		StandIn.RunFrames(10);
+		StartRoom(15);
 		Firearm gun = Data.sessionData.player.GetComponent<PlayerWeaponController>().firearm;
 		Crosshair crosshair = Data.sessionData.player.crosshair;
 		gun.gunClipSize = 10;

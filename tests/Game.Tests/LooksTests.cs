@@ -12,9 +12,18 @@ public class LooksTests : StandInTest
 
 	void Start()
 	{
-		MenuRig.Start();
+		StartRoom();
 		world = World.FindInstance();
-		world.currentLevel = new Level(new LevelDescription { name = "W02_Room_01_01_aa", size = new Vector2(35, 27) }, Vector2.zero, Vector2.zero);
+		// A room with enemies (the start's first room has none).
+		world.currentLevel.forceNoEnemies = false;
+	}
+
+	static GameObject Go(string name, GameObject parent, bool active = true)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.SetActive(active);
+		return go;
 	}
 
 	// A spawner whose children are the variants; each variant holds an inactive enemy of the given
@@ -25,11 +34,11 @@ public class LooksTests : StandInTest
 		spawner.variants = new List<GameObject>();
 		foreach (var (enemyTier, tierInfo) in variants)
 		{
-			GameObject variant = MenuRig.Go("Variant" + spawner.variants.Count, spawner.gameObject, false);
+			GameObject variant = Go("Variant" + spawner.variants.Count, spawner.gameObject, false);
 			if (enemyTier >= 0)
-				MenuRig.Go("Enemy", variant).AddComponent<DamageableObjectEnemy>().tier = (DamageableObjectEnemy.Tier)enemyTier;
+				Go("Enemy", variant).AddComponent<DamageableObjectEnemy>().tier = (DamageableObjectEnemy.Tier)enemyTier;
 			if (tierInfo >= 0)
-				MenuRig.Go("Part", variant).AddComponent<TierInfo>().tier = tierInfo;
+				Go("Part", variant).AddComponent<TierInfo>().tier = tierInfo;
 			spawner.variants.Add(variant);
 		}
 		return spawner;
@@ -130,7 +139,7 @@ public class LooksTests : StandInTest
 		Start();
 		GameObject body = new GameObject("Barrel");
 		body.transform.localScale = new Vector3(facing, 1f, 1f);
-		GameObject part = MenuRig.Go("Lid", body);
+		GameObject part = Go("Lid", body);
 		part.AddComponent<SpriteRenderer>();
 		ChooseAppearance appearance = part.AddComponent<ChooseAppearance>();
 		appearance.chosenAppearance = 1;
@@ -162,7 +171,7 @@ public class LooksTests : StandInTest
 		world.worldIndex = worldIndex;
 		GameObject panel = new GameObject("Panel");
 		panel.SetActive(false);
-		Image image = MenuRig.Go("Comic", panel).AddComponent<Image>();
+		Image image = Go("Comic", panel).AddComponent<Image>();
 		ChooseUIImageByWorld chooser = image.gameObject.AddComponent<ChooseUIImageByWorld>();
 		chooser.comicOrigin = origin;
 		List<Sprite> sprites = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
