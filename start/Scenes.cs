@@ -289,7 +289,7 @@ public static class Scenes
 
 	static PlatformerCharacter2D BuildPlayer()
 	{
-		GameObject go = new GameObject("Player");
+		GameObject go = new GameObject("Player_02");
 		go.tag = "Player";
 		go.layer = LayerMask.NameToLayer("Player");
 		go.AddComponent<Rigidbody2D>();

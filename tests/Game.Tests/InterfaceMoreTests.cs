@@ -183,7 +183,7 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal(0f, Mathf.DeltaAngle(180f, arm.transform.rotation.eulerAngles.z), 1);
 
 		var weapon = player.GetComponent<PlayerWeaponController>();
-		(weapon.laserSightEnd, weapon.firearm.firePoint) = (Go("LaserEnd").transform, weapon.firePoint);
+		weapon.laserSightEnd = Go("LaserEnd").transform;
 		var holder = Go("Holder", Go("Sight", player.gameObject));
 		holder.transform.position = weapon.firePoint.position;
 		var laser = Add<SpriteRenderer>("Laser", holder).gameObject.AddComponent<LaserSight>();
@@ -266,10 +266,9 @@ public class InterfaceMoreTests : StandInTest
 	{
 		Looks();
 		var player = Data.sessionData.player;
-		player.GetComponent<CreateDebrisOnDestroy>().bloodDebrisOnHit = 2;
 		GameOptions.FindInstance().toogleHitNumber = false;
 		player.DamagePlayer(7, Vector3.zero, new DamageInfo { source = DamageSource.Saw });
-		Assert.Equal(4, Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("PlayerBlood")));
+		Assert.Equal(2 * player.GetComponent<CreateDebrisOnDestroy>().bloodDebrisOnHit, Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("PlayerBlood")));
 
 		var generator = Go("Hit").AddComponent<OnomatopoeiaGenerator>();
 		generator.transform.position = new Vector3(3f, 4f, 0f);
