@@ -9,10 +9,11 @@ using Xunit;
 // confirming, and the developer panel that jumps to a boss, clicked in a room of the start's generated world.
 public class CheatsMoreTests : StandInTest
 {
+	public override void Dispose() { try { AssertNoErrors(); } finally { base.Dispose(); } }
 	// ---- 1. the confirm dialog ----
 
-	// The side Back button closes only the open dialog, with nothing reset; the focus goes back to
-	// the options' first row, and the side button then leaves the options panel.
+	// The side Back button (as Cancel) closes only the open dialog, with nothing reset; the focus goes
+	// back to the options' first row, and the side button then leaves the options panel.
 	[Fact]
 	public void BackClosesOnlyTheConfirmDialogAndThenLeavesTheOptions()
 	{
@@ -35,6 +36,9 @@ public class CheatsMoreTests : StandInTest
 		Assert.False(data.resetValues);
 		Assert.Equal(100, data.ink);
 		Assert.Same(options.resolutionButtonText.transform.parent.gameObject, EventSystem.current.currentSelectedGameObject);
+		options.OnButtonClickResetPlayer();
+		Press("Cancel");
+		Assert.Equal((false, true), (options.confirmPanel.gameObject.activeSelf, options.gameObject.activeSelf));
 
 		back.onClick.Invoke();
 		Assert.False(options.gameObject.activeSelf);

@@ -9,6 +9,7 @@ using Xunit;
 // Menu panels, HUD pieces and level looks beyond InterfaceTests and LooksTests.
 public class InterfaceMoreTests : StandInTest
 {
+	public override void Dispose() { try { AssertNoErrors(); } finally { base.Dispose(); } }
 	GameData Data => GameData.FindInstance();
 	static T Panel<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 	static MainMenu Menu => Panel<MainMenu>();
@@ -41,18 +42,6 @@ public class InterfaceMoreTests : StandInTest
 		Click(Menu.buttons.RightButtons[0]);
 		StandIn.RunFrames(80);
 		Assert.Equal((true, false, false, 1f), (World.FindInstance().isTutorial, Menu.gameObject.activeSelf, play.gameObject.activeSelf, Time.timeScale));
-	}
-
-	[Fact]
-	public void CancelInTheConfirmDialogClosesOnlyTheDialog()
-	{
-		StartMenu();
-		Click(Panel<MainPanel>().buttons[1]);
-		StandIn.RunFrames(1);
-		var options = Panel<OptionsPanel>();
-		options.OnButtonClickResetPlayer();
-		Press("Cancel");
-		Assert.Equal((false, true), (options.confirmPanel.gameObject.activeSelf, options.gameObject.activeSelf));
 	}
 
 	// The desk left (its arrows hidden) and opened again shows its arrow labels.

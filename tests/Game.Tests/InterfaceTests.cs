@@ -8,6 +8,7 @@ using Xunit;
 // Menus, HUD and camera, tutorial, sound and cheats, on the start's objects (StartRoom, StartMenu).
 public class InterfaceTests : StandInTest
 {
+	public override void Dispose() { try { AssertNoErrors(); } finally { base.Dispose(); } }
 	GameData Data => GameData.FindInstance();
 	static T Panel<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 	static MainMenu Menu => Panel<MainMenu>();

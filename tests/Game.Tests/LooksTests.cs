@@ -8,6 +8,7 @@ using Xunit;
 // around hits and deaths, checked through the values their renderers and bodies keep.
 public class LooksTests : StandInTest
 {
+	public override void Dispose() { try { AssertNoErrors(); } finally { base.Dispose(); } }
 	World world;
 
 	void Start()
