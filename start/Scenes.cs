@@ -347,6 +347,8 @@ public static class Scenes
 		{
 			Child(graphics, part);
 		}
+		// The arm turns to the aim.
+		graphics.transform.Find("Arm_01_All").gameObject.AddComponent<ArmRotation>();
 		Child(graphics, "RenderTextureCamera").AddComponent<Camera>().gameObject.SetActive(false);
 		Firearm firearm = BuildFirearm("Firearm");
 		GameObject weapon = UnityEngine.Object.Instantiate(firearm.gameObject);
@@ -400,6 +402,7 @@ public static class Scenes
 		PlayerWeaponController weaponController = go.AddComponent<PlayerWeaponController>();
 		weaponController.firearm = weapon.GetComponent<Firearm>();
 		weaponController.headAnimator = headAnimator;
+		weaponController.laserSightEnd = Child(go, "LaserSightEnd").transform;
 		weaponController.soundReload = Sound("SoundReload");
 		weaponController.soundEmptyClip = Sound("SoundEmptyClip");
 		return character;

@@ -166,17 +166,17 @@ public class InterfaceMoreTests : StandInTest
 		StandIn.RunFrames(8);
 		Assert.True(shake.Shaking && GameMaster.gm.inGameUi.GetComponent<CameraShake>().Shaking);
 
-		var arm = Add<ArmRotation>("Arm", Go("Shoulder", player.gameObject));
+		var arm = player.GetComponentInChildren<ArmRotation>();
 		Input.SetAxis("AimX", 1f);
+		Input.SetAxis("AimY", -1f);
 		StandIn.RunFrames(60);
-		Assert.Equal(0f, Mathf.DeltaAngle(180f, arm.transform.rotation.eulerAngles.z), 1);
+		Assert.Equal(0f, Mathf.DeltaAngle(45f, arm.transform.rotation.eulerAngles.z), 1);
 
-		var weapon = player.GetComponent<PlayerWeaponController>();
-		weapon.laserSightEnd = Go("LaserEnd").transform;
+		Input.SetAxis("AimY", 0f);
 		var holder = Go("Holder", Go("Sight", player.gameObject));
-		holder.transform.position = weapon.firePoint.position;
+		holder.transform.position = player.GetComponent<PlayerWeaponController>().firePoint.position;
 		var laser = Add<SpriteRenderer>("Laser", holder).gameObject.AddComponent<LaserSight>();
-		Go("Wall").AddComponent<BoxCollider2D>().transform.position = weapon.firePoint.position + new Vector3(10f, 0f, 0f);
+		Go("Wall").AddComponent<BoxCollider2D>().transform.position = player.GetComponent<PlayerWeaponController>().firePoint.position + new Vector3(10f, 0f, 0f);
 		StandIn.RunFrames(2);
 		Assert.Equal(9.5f, laser.transform.localScale.x, 2);
 	}
