@@ -913,8 +913,7 @@ public static class Scenes
 			boss.scenesNames = RoomNames.FindAll(room => descriptions[room].bosses.Contains(boss.bossSource)).ToArray();
 		}
 
-		typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(typeof(GameMaster).Assembly.GetType("DeveloperTools"))
-			.Invoke(new GameObject("DeveloperTools"), null);
+		new GameObject("DeveloperTools").AddComponent(typeof(GameMaster).Assembly.GetType("DeveloperTools"));
 	}
 
 	// The screens under UI: package, golden package, shop, end of world, thanks, tutorial, boss windows.

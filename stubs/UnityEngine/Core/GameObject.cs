@@ -65,6 +65,7 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return m_tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponentWithRequirements(typeof(T)); }
+        public Component AddComponent(Type componentType) { return AddComponentWithRequirements(componentType); }
 
         internal Component AddComponentWithRequirements(Type type)
         {
