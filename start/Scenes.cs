@@ -281,8 +281,32 @@ public static class Scenes
 		reference.playerGroundDashEffectPrefab.AddComponent<ParticleSystem>();
 		reference.playerStompDebrisEffectPrefab = StandIn.NewPrefab(world + "_StompDebris");
 		reference.playerStompDebrisEffectPrefab.AddComponent<Rigidbody2D>();
+		reference.playerStompDebrisEffectPrefab.AddComponent<ObjectTimeDestroy>();
 		reference.playerHitGroundParticleSystem = StandIn.NewPrefab(world + "_HitGround").AddComponent<ParticleSystem>();
 		reference.playerHitWallParticleSystem = StandIn.NewPrefab(world + "_HitWall").AddComponent<ParticleSystem>();
+		if (world == "W02")
+		{
+			reference.prefabs.Add(SpiderBot());
+		}
+	}
+
+	// The spider bot a W02SpiderDoor drops: a shooting spider that walks the ground it lands on.
+	static GameObject SpiderBot()
+	{
+		GameObject bot = StandIn.NewPrefab("W02_SpiderBot_01");
+		bot.layer = LayerMask.NameToLayer("Enemy");
+		bot.AddComponent<Rigidbody2D>();
+		bot.AddComponent<BoxCollider2D>();
+		bot.AddComponent<FlippableObject>();
+		Firearm gun = StandIn.NewPrefab("Firearm", bot.transform).AddComponent<Firearm>();
+		gun.firePoint = StandIn.NewPrefab("FirePoint", gun.transform).transform;
+		gun.fxShoot = StandIn.NewPrefab("ShootFx", gun.transform).AddComponent<ParticleSystem>();
+		ShootingObject shooter = bot.AddComponent<ShootingObject>();
+		shooter.enemyHead = StandIn.NewPrefab("Head", bot.transform).transform;
+		shooter.anim = bot.AddComponent<Animator>();
+		bot.AddComponent<SpiderStateMachine>().animator = shooter.anim;
+		bot.AddComponent<SpiderActionControl>().bodyAnimator = StandIn.NewPrefab("Body", bot.transform).AddComponent<Animator>();
+		return bot;
 	}
 
 	// ---- The player and the children it finds by name ------------------------------------------------
@@ -371,7 +395,11 @@ public static class Scenes
 		character.fxGroundDash = Child(go, "FxGroundDash").AddComponent<ParticleSystem>();
 		character.fxStompLand = Child(go, "FxStompLand").AddComponent<ParticleSystem>();
 		character.fxPlayerLand = StandIn.NewPrefab("FxPlayerLand").AddComponent<ParticleSystem>();
+		character.stompDebris = StandIn.NewPrefab("StompDebris").AddComponent<Rigidbody2D>();
+		character.stompDebris.gameObject.AddComponent<ObjectTimeDestroy>();
 		character.bloodOnFace = bloodOnFace;
+		character.cloudTextTransform = go.transform.Find("Player_TopPoint");
+		character.nextShieldChargeParticles = StandIn.NewPrefab("ShieldCharge").AddComponent<ParticleSystem>();
 		character.headAnimator = headAnimator;
 		character.defaultFirearm = new[] { firearm.gameObject };
 		character.defaultGrenades = new[] { BuildGrenade() };
@@ -589,6 +617,11 @@ public static class Scenes
 		GameObject potion = Child(potions, "Potion_01");
 		potion.AddComponent<Animator>();
 		inGameUi.potionInterfaceGameObjects = new List<GameObject> { potion };
+		// One combo shield icon per charge the ComboShield skill gives at most.
+		for (int i = 0; i < 3; i++)
+		{
+			inGameUi.comboShieldsList.Add(Add<Animator>(go, "ComboShield").gameObject);
+		}
 		inGameUi.armorShield = Child(go, "ArmorShield");
 		inGameUi.armorShield.AddComponent<Animator>();
 		Child(inGameUi.armorShield, "ArmorCount").AddComponent<Text>();

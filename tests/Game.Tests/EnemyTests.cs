@@ -5,10 +5,9 @@ using Xunit;
 using static EnemyArena;
 using static Inspector;
 
-// A room as the enemies and hazards see it: the persistent objects (GameData with its session and
-// inventory, GameMaster, World with the level timer past its first second, combo system) on an
-// inactive holder, and the player: collider on the "Player" layer, centre/top/bottom points, a combo
-// shield whose charges count the hits it takes.
+// A room of the program's start (start --room, as StartRoom begins it) entered over a second ago
+// (enemies hold off until then), the start's player placed where the test wants with combo shield
+// charges that count the hits it takes. The test adds the room's enemies, walls and hazards.
 public sealed class EnemyArena
 {
 	public readonly GameData data;
@@ -21,59 +20,23 @@ public sealed class EnemyArena
 	public string Log { get { return log.ToString(); } }
 	public void AssertNoErrors() { Assert.True(!Log.Contains("Error:"), Log); }
 
-	public EnemyArena(Vector3 playerAt, int shieldCharges = 5)
+	public EnemyArena(Vector3 playerAt, int shieldCharges = 3)
 	{
 		System.Console.SetOut(log);
-		var core = new GameObject("GM");
-		core.SetActive(false);
-		data = core.AddComponent<GameData>();
-		data.sessionData = core.AddComponent<SessionData>();
-		data.sessionData.inventory = core.AddComponent<Inventory>();
-		GameMaster.gm = core.AddComponent<GameMaster>();
-		GameMaster.gm.analyticsAddress = Scenes.AnalyticsAddress;
-		world = core.AddComponent<World>();
-		world.levelTimer = 5f;
-		SetStatic(typeof(GameData), "instance", data);
-		SetStatic(typeof(World), "instance", world);
-		world.currentLevel = new Level(new LevelDescription { name = "Room" }, Vector2.zero, Vector2.zero);
-
-		var p = new GameObject("Player");
-		p.tag = "Player";
-		p.layer = LayerMask.NameToLayer("Player");
-		p.transform.position = playerAt;
-		foreach (string part in new[] { "Hat_Front", "Hat_Back", "Body_01", "Arm_01", "Arm_02", "Glow_01", "ShoulderArmor_01", "Shoe_02", "Shoe_01_Side", "Shoe_01_Front" })
-			Child(p, part, Vector3.zero).gameObject.AddComponent<SpriteRenderer>();
-		Child(p, "RenderTextureCamera", Vector3.zero).gameObject.AddComponent<Camera>();
-		var box = p.AddComponent<BoxCollider2D>();
-		box.size = new Vector2(1f, 2f);
-		var rigidbody = p.AddComponent<Rigidbody2D>();
-		player = p.AddComponent<PlatformerCharacter2D>();
-		player.enabled = false;
-		player.thisRigidbody = rigidbody;
-		player.playerCenter = Child(p, "Player_CenterPoint", Vector3.zero);
-		player.playerTop = Child(p, "Player_TopPoint", Vector3.up * 0.9f);
-		player.playerBottom = Child(p, "Player_BottomPoint", Vector3.down * 0.9f);
-		data.sessionData.player = player;
-		data.sessionData.heroStats = new HeroStats();
-		data.sessionData.heroStats.Initialize();
-		player.superPowers = new System.Collections.Generic.List<SuperPower>();
-
+		Program.Begin(true, StandIn.PersistentDataPath);
+		Program.Run(65);
+		data = GameData.FindInstance();
+		world = World.FindInstance();
+		player = data.sessionData.player;
+		player.transform.position = playerAt;
 		player.comboShieldCounter = shieldCharges;
-		player.nextShieldChargeParticles = StandIn.NewPrefab("ShieldFx").AddComponent<ParticleSystem>();
-		player.cloudTextTransform = p.transform;
-		var combo = core.AddComponent<ComboSystem>();
-		GameMaster.gm.comboSystem = combo;
-		var ui = new GameObject("InGameUI");
-		ui.SetActive(false);
-		var inGameUi = ui.AddComponent<InGameUI>();
-		for (int i = 0; i < shieldCharges; i++)
-			inGameUi.comboShieldsList.Add(Child(ui, "Shield", Vector3.zero).gameObject.AddComponent<Animator>().gameObject);
-		Set(combo, "inGameUi", inGameUi);
-		Set(combo, "player", player);
+		// The charges last as long as the combo: one held, as a boss fight holds it.
+		GameMaster.gm.comboSystem.isPaused = shieldCharges > 0;
+		GameMaster.gm.comboSystem.actualTime = shieldCharges > 0 ? 1f : 0f;
 	}
 
 	// Hits the player took (each one spends a shield charge).
-	public int HitsTaken(int shieldCharges = 5) { return shieldCharges - player.comboShieldCounter; }
+	public int HitsTaken(int shieldCharges = 3) { return shieldCharges - player.comboShieldCounter; }
 
 	public static Transform Child(GameObject parent, string name, Vector3 localPosition)
 	{
@@ -716,8 +679,7 @@ public class EnemyTests : StandInTest
 	[InlineData("Untagged", false)]
 	public void ShieldStopsThePlayersBullets(string tag, bool stopped)
 	{
-		var arena = new EnemyArena(new Vector3(10f, 0f, 0f));
-		GameMaster.gm.comboSystem.comboTime = 3f;
+		var arena = new EnemyArena(new Vector3(10f, 0f, 0f), 0);
 		var holder = new GameObject("Guard");
 		var shield = Child(holder, "Shield", Vector3.zero).gameObject;
 		shield.AddComponent<BoxCollider2D>();
@@ -733,7 +695,7 @@ public class EnemyTests : StandInTest
 
 		Assert.Equal(stopped, !bullet);
 		Assert.Equal(stopped, anim.GetBool("Hit"));
-		Assert.Equal(stopped ? 3f : 0f, GameMaster.gm.comboSystem.actualTime, 1);
+		Assert.Equal(stopped ? GameMaster.gm.comboSystem.comboTime : 0f, GameMaster.gm.comboSystem.actualTime, 1);
 		Assert.Equal(stopped ? 1 : 0, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("Sparks")));
 		arena.AssertNoErrors();
 	}
@@ -746,9 +708,8 @@ public class EnemyTests : StandInTest
 	{
 		var arena = new EnemyArena(new Vector3(60f, 2f, 0f));
 		Wall(new Vector3(20f, -40f, 0f), new Vector2(2000f, 2f));   // every leap the spider plans ends somewhere
-		var ground = new GameObject("F2d_Blockades");
-		ground.AddComponent<Ferr2DT_PathTerrain>();
-		ground.AddComponent<Ferr2D_Path>().pathVerts = new System.Collections.Generic.List<Vector2> {
+		var ground = GameObject.Find("F2d_Blockades");   // the room's ground: a block
+		ground.GetComponent<Ferr2D_Path>().pathVerts = new System.Collections.Generic.List<Vector2> {
 			new Vector2(0f, 0f), new Vector2(40f, 0f), new Vector2(40f, -4f), new Vector2(0f, -4f) };
 		var spider = Shooter("Spider");
 		spider.canShoot = false;

@@ -228,8 +228,7 @@ public class HazardTests : StandInTest
 	[Fact]
 	public void MovingPlatformRunsItsPathAndCarriesThePlayer()
 	{
-		var arena = new EnemyArena(new Vector3(0f, 1f, 0f));
-		arena.player.isOnGround = true;
+		var arena = new EnemyArena(new Vector3(0f, 0.2f, 0f));   // its feet on the platform
 		var prefab = StandIn.NewPrefab("MovingPlatform");
 		prefab.layer = LayerMask.NameToLayer("CollisionOneWay");
 		prefab.AddComponent<BoxCollider2D>().size = new Vector2(3f, 0.5f);
@@ -249,7 +248,7 @@ public class HazardTests : StandInTest
 		path.platformSpeed = 5;
 		path.movingObjectPrefab = prefab;
 
-		StandIn.RunFrames(2);
+		StandIn.RunFrames(1);
 		var platform = Assert.Single(Object.FindObjectsOfType<MovingPlatform>());
 		platform.checkPlayerTrigger.SendMessage("OnTriggerEnter2D", arena.player.GetComponent<Collider2D>());
 		StandIn.RunFrames(60);
@@ -305,22 +304,7 @@ public class HazardTests : StandInTest
 	public void W02SpiderDoorDropsOneSpiderOnThePlayer()
 	{
 		var arena = new EnemyArena(new Vector3(30f, 0f, 0f));
-		var bot = StandIn.NewPrefab("W02_SpiderBot_01");
-		bot.AddComponent<Rigidbody2D>();
-		bot.AddComponent<BoxCollider2D>();
-		bot.AddComponent<FlippableObject>();
-		var gun = StandIn.NewPrefab("Firearm", bot.transform).AddComponent<Firearm>();
-		gun.firePoint = StandIn.NewPrefab("FirePoint", gun.transform).transform;
-		var shooter = bot.AddComponent<ShootingObject>();
-		shooter.enemyHead = StandIn.NewPrefab("Head", bot.transform).transform;
-		shooter.anim = bot.AddComponent<Animator>();
-		var walker = bot.AddComponent<SpiderStateMachine>();
-		walker.animator = shooter.anim;
-		var action = bot.AddComponent<SpiderActionControl>();
-		action.bodyAnimator = StandIn.NewPrefab("Body", bot.transform).AddComponent<Animator>();
-		var references = new GameObject("WorldPrefabReference").AddComponent<WorldPrefabReference>();
-		references.prefabs = new List<GameObject> { bot };
-
+		CommonElementsLoader.LoadWorldAdditive(1, 0);   // world 2's prefabs, as its first room loads them
 		var door = new GameObject("SpiderDoor");
 		door.transform.position = new Vector3(0f, 10f, 0f);
 		door.AddComponent<InvisibleObject>();
