@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -5,17 +6,10 @@ using static EnemyArena;
 using static Inspector;
 
 // The rest of the enemy jobs: bank shots, wall turrets, random-direction shooters, laser sights and
-// the wasp nest. Enemies and bosses are built with EnemyTests' and BossTests' builders.
+// the wasp nest, in the start's room (EnemyArena), with EnemyTests' builders.
 public class EnemyMoreTests : StandInTest
 {
-	BossTests bossRoom;
-
-	public override void Dispose()
-	{
-		if (bossRoom != null) bossRoom.Dispose();
-		System.Console.SetOut(EnemyArena.Console0);
-		base.Dispose();
-	}
+	public override void Dispose() { System.Console.SetOut(EnemyArena.Console0); base.Dispose(); }
 
 	// Far from the world origin, with the player hidden behind a low wall after being seen, the
 	// shooter fires its rolled bank shots (one here) up at the ceiling, on a line from which the
@@ -216,20 +210,34 @@ public class EnemyMoreTests : StandInTest
 	[Fact]
 	public void WaspNestReleasesWaspsAtHealthThresholdsAndBurstsWhenHitUntilShotDown()
 	{
-		bossRoom = new BossTests();
+		var arena = new EnemyArena(new Vector3(-3f, 0f, 0f));
+		GameOptions.FindInstance().toogleHitNumber = false;   // the option: no hit numbers
 		var wasp = StandIn.NewPrefab("Wasp");
 		wasp.AddComponent<Wasp>();
 		wasp.AddComponent<Rigidbody2D>().gravityScale = 0f;
-		System.Action<WaspNest> setup = b => {
-			b.bulletsFirearm = bossRoom.Gun(b.gameObject, "Bullets");
-			b.waspFirearms = new System.Collections.Generic.List<Firearm> { bossRoom.Gun(b.gameObject, "Wasps"), bossRoom.Gun(b.gameObject, "Wasps") };
-			b.waspsAmmoList = new System.Collections.Generic.List<GameObject> { wasp };
-			b.firePointsList = Enumerable.Range(0, 3).Select(g => new WaspNest.FirepointsListWrapper {
-				list = new System.Collections.Generic.List<Transform> { Child(b.gameObject, "Hole", new Vector3(-1f - g, 0f, 0f)), Child(b.gameObject, "Hole", new Vector3(1f + g, 0f, 0f)) } }).ToList();
-		};
-		var nest = bossRoom.Boss<WaspNest>(DamageSource.WaspElite, 100, new Vector3(0f, 5f, 0f), setup);
-		System.Func<int> shots = () => BossTests.Shots();
-		bossRoom.CloseIntro();
+		var b = new GameObject("WaspNest");
+		b.transform.position = new Vector3(0f, 5f, 0f);
+		b.AddComponent<BoxCollider2D>();
+		var body = b.AddComponent<DamageableObjectEnemy>();
+		body.Health = 100;
+		body.damageInfo.source = DamageSource.WaspElite;
+		body.animator = b.AddComponent<Animator>();
+		body.isImmovable = true;
+		body.hitNumberPoint = Child(b, "HitNumberPoint", Vector3.up);
+		body.burningParticles = body.fxOnHit = body.fxOnDeath = StandIn.NewPrefab("NestFx").AddComponent<ParticleSystem>();
+		body.soundImpact = body.soundDeath = Scenes.Sound("NestHit");
+		b.AddComponent<SpawnCollectiblesOnDestroy>().minNumSpawned = 0;
+		var nest = b.AddComponent<WaspNest>();
+		nest.head = Child(b, "Neck", Vector3.zero).gameObject;
+		var shot = BulletPrefab("Shot");
+		nest.bulletsFirearm = Gun(b, shot);
+		nest.waspFirearms = new List<Firearm> { Gun(b, shot), Gun(b, shot) };
+		nest.waspsAmmoList = new List<GameObject> { wasp };
+		nest.firePointsList = Enumerable.Range(0, 3).Select(g => new WaspNest.FirepointsListWrapper {
+			list = new List<Transform> { Child(b, "Hole", new Vector3(-1f - g, 0f, 0f)), Child(b, "Hole", new Vector3(1f + g, 0f, 0f)) } }).ToList();
+		System.Func<int> shots = () => Shots("Shot").Length;
+		StandIn.RunFrames(2);
+		Press("Submit");   // the boss window's intro closed
 
 		var seen = BossTests.StatesSeen(nest, 2f, null);
 		Assert.Contains("StateShooting", seen);
@@ -252,7 +260,12 @@ public class EnemyMoreTests : StandInTest
 		BossTests.Shoot(nest, 40);   // 49 %: the second group
 		StandIn.RunFrames(90);
 		Assert.Equal(4, Object.FindObjectsOfType<Wasp>().Length);
-		bossRoom.FightToDeath(nest, 1f, null, false);
-		bossRoom.AssertNoErrors();
+		BossTests.StatesSeen(nest, 1f, null);
+		BossTests.Shoot(nest, body.Health);
+		Assert.Equal(MusicManager.BossFightStatus.Stage3, Get<MusicManager.BossFightStatus>(Get<MusicManager>(GameMaster.gm, "musicManager"), "bossFightStatus"));
+		StandIn.RunFrames(10);
+		Assert.False(nest);
+		Assert.Equal(1, arena.data.heroStats.winCount[(int)DamageSource.WaspElite]);
+		arena.AssertNoErrors();
 	}
 }
