@@ -149,8 +149,10 @@ public class EnemyTests : StandInTest
 	static DamageableObjectEnemy Body(GameObject enemy)
 	{
 		var body = enemy.AddComponent<DamageableObjectEnemy>();
-		body.enabled = false;
-		body.initialHealth = body.Health;
+		body.hitNumberPoint = enemy.transform;
+		body.burningParticles = StandIn.NewPrefab("Burning").AddComponent<ParticleSystem>();
+		body.animator = enemy.GetComponentInChildren<Animator>();
+		body.randomizeInitialAnimationTime = false;
 		return body;
 	}
 

@@ -343,19 +343,15 @@ public class HazardTests : StandInTest
 		var bomb = new GameObject("Bomb");
 		bomb.AddComponent<Rigidbody2D>();
 		var body = bomb.AddComponent<DamageableObjectBase>();
-		// Its Start (health bar, effects), the combo and the death sound belong to other jobs: off here.
-		body.enabled = false;
-		Set(body, "comboSystem", GameMaster.gm.comboSystem);
-		GameMaster.gm.comboSystem.comboDisabled = true;
-		body.fxOnDeath = StandIn.NewPrefab("Boom").AddComponent<ParticleSystem>();
-		body.soundDeath = bomb.AddComponent<SoundTrigger>();
-		body.soundDeath.chance = 0f;
+		body.hitNumberPoint = bomb.transform;
+		body.burningParticles = body.fxOnDeath = StandIn.NewPrefab("Boom").AddComponent<ParticleSystem>();
+		body.soundDeath = Scenes.Sound("Death");
 		body.destructionDelay = 0.5f;
 		var explode = bomb.AddComponent<ExplodeOnPlayerContact>();
 		explode.damage = 20;
 		explode.explosionDistance = 3f;
 		explode.timeToExplode = 0.5f;
-		explode.anim = bomb.AddComponent<Animator>();
+		explode.anim = body.animator = bomb.AddComponent<Animator>();
 
 		StandIn.RunFrames(20);
 		Assert.False(explode.GoingToBlow);
