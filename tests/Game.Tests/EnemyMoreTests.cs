@@ -9,8 +9,6 @@ using static Inspector;
 // the wasp nest, in the start's room (EnemyArena), with EnemyTests' builders.
 public class EnemyMoreTests : StandInTest
 {
-	public override void Dispose() { System.Console.SetOut(EnemyArena.Console0); base.Dispose(); }
-
 	// Far from the world origin, with the player hidden behind a low wall after being seen, the
 	// shooter fires its rolled bank shots (one here) up at the ceiling, on a line from which the
 	// player is in view, then turns its gun back toward rest and waits.

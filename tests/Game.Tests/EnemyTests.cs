@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
@@ -15,7 +14,6 @@ public sealed class EnemyArena
 	public readonly PlatformerCharacter2D player;
 
 	// What the engine logged (exceptions thrown by messages are logged and the loop goes on).
-	public static readonly System.IO.TextWriter Console0 = System.Console.Out;
 	readonly System.IO.StringWriter log = new System.IO.StringWriter();
 	public string Log { get { return log.ToString(); } }
 	public void AssertNoErrors() { Assert.True(!Log.Contains("Error:"), Log); }
@@ -111,8 +109,6 @@ public class EnemyClips : MonoBehaviour
 
 public class EnemyTests : StandInTest
 {
-	public override void Dispose() { System.Console.SetOut(EnemyArena.Console0); base.Dispose(); }
-
 	// A shooting machine at the origin: head above, barrel from secondFirePoint to firePoint, view
 	// 20 x 10, reaction 0.5 s, a shot a second.
 	internal static T Machine<T>(string name) where T : ShootingStateMachine

@@ -3,14 +3,11 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
-using static Inspector;
 
-// Level hazards under the player loop, in the room EnemyArena (EnemyTests.cs) builds. Contacts are raised
+// Level hazards under the player loop, in the start's room (EnemyArena, EnemyTests.cs). Contacts are raised
 // as the engine would: the hazard gets OnTriggerEnter2D with the player's collider.
 public class HazardTests : StandInTest
 {
-	public override void Dispose() { System.Console.SetOut(EnemyArena.Console0); base.Dispose(); }
-
 	static Collider2D PlayerCollider(EnemyArena arena) { return arena.player.GetComponent<Collider2D>(); }
 
 	// An object with a Graphics child holding its animator.
