@@ -683,18 +683,17 @@ public class EnemyTests : StandInTest
 		shield.AddComponent<BoxCollider2D>();
 		shield.AddComponent<Shield>();
 		var anim = Child(shield, "Graphics", Vector3.zero).gameObject.AddComponent<Animator>();
-		var bullet = Object.Instantiate(BulletPrefab("PlayerShot", true), new Vector3(-1f, 0f, 0f), Quaternion.identity);
+		var bullet = Object.Instantiate(arena.player.GetComponent<PlayerWeaponController>().firearm.ammo, new Vector3(-1f, 0f, 0f), Quaternion.identity);
 		bullet.tag = tag;
-		bullet.GetComponent<Ammo>().fxAmmoHit = StandIn.NewPrefab("Sparks").AddComponent<ParticleSystem>();
 		StandIn.RunFrames(1);
 
-		shield.SendMessage("OnTriggerEnter2D", bullet.AddComponent<CircleCollider2D>());
+		shield.SendMessage("OnTriggerEnter2D", bullet.GetComponent<Collider2D>());
 		StandIn.RunFrames(1);
 
 		Assert.Equal(stopped, !bullet);
 		Assert.Equal(stopped, anim.GetBool("Hit"));
 		Assert.Equal(stopped ? GameMaster.gm.comboSystem.comboTime : 0f, GameMaster.gm.comboSystem.actualTime, 1);
-		Assert.Equal(stopped ? 1 : 0, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("Sparks")));
+		Assert.Equal(stopped ? 1 : 0, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("AmmoHit(")));
 		arena.AssertNoErrors();
 	}
 
