@@ -395,11 +395,11 @@ public static class Scenes
 		character.fxGroundDash = Child(go, "FxGroundDash").AddComponent<ParticleSystem>();
 		character.fxStompLand = Child(go, "FxStompLand").AddComponent<ParticleSystem>();
 		character.fxPlayerLand = StandIn.NewPrefab("FxPlayerLand").AddComponent<ParticleSystem>();
+		character.nextShieldChargeParticles = character.fxPlayerLand;
+		character.cloudTextTransform = character.hitNumberPoint;
 		character.stompDebris = StandIn.NewPrefab("StompDebris").AddComponent<Rigidbody2D>();
 		character.stompDebris.gameObject.AddComponent<ObjectTimeDestroy>();
 		character.bloodOnFace = bloodOnFace;
-		character.cloudTextTransform = go.transform.Find("Player_TopPoint");
-		character.nextShieldChargeParticles = StandIn.NewPrefab("ShieldCharge").AddComponent<ParticleSystem>();
 		character.headAnimator = headAnimator;
 		character.defaultFirearm = new[] { firearm.gameObject };
 		character.defaultGrenades = new[] { BuildGrenade() };
@@ -617,11 +617,6 @@ public static class Scenes
 		GameObject potion = Child(potions, "Potion_01");
 		potion.AddComponent<Animator>();
 		inGameUi.potionInterfaceGameObjects = new List<GameObject> { potion };
-		// One combo shield icon per charge the ComboShield skill gives at most.
-		for (int i = 0; i < 3; i++)
-		{
-			inGameUi.comboShieldsList.Add(Add<Animator>(go, "ComboShield").gameObject);
-		}
 		inGameUi.armorShield = Child(go, "ArmorShield");
 		inGameUi.armorShield.AddComponent<Animator>();
 		Child(inGameUi.armorShield, "ArmorCount").AddComponent<Text>();
@@ -656,6 +651,10 @@ public static class Scenes
 		inGameUi.grenadesCount = Child(grenades, "Count").AddComponent<Text>();
 		inGameUi.grenadeIcon = Child(grenades, "Icon").AddComponent<Image>();
 		inGameUi.grenadeHintText = Child(grenades, "Hint").AddComponent<Text>();
+		for (int i = 0; i < 3; i++)
+		{
+			inGameUi.comboShieldsList.Add(Child(go, "ComboShield_" + i).AddComponent<Animator>().gameObject);
+		}
 
 		GameObject superPower = Child(go, "SuperPower");
 		superPower.AddComponent<Animator>();
