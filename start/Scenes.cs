@@ -310,6 +310,29 @@ public static class Scenes
 		reference.playerStompDebrisEffectPrefab.AddComponent<ObjectTimeDestroy>();
 		reference.playerHitGroundParticleSystem = StandIn.NewPrefab(world + "_HitGround").AddComponent<ParticleSystem>();
 		reference.playerHitWallParticleSystem = StandIn.NewPrefab(world + "_HitWall").AddComponent<ParticleSystem>();
+		if (world == "W02")
+		{
+			reference.prefabs.Add(SpiderBot());
+		}
+	}
+
+	// The spider bot a W02SpiderDoor drops: a shooting spider that walks the ground it lands on.
+	static GameObject SpiderBot()
+	{
+		GameObject bot = StandIn.NewPrefab("W02_SpiderBot_01");
+		bot.layer = LayerMask.NameToLayer("Enemy");
+		bot.AddComponent<Rigidbody2D>();
+		bot.AddComponent<BoxCollider2D>();
+		bot.AddComponent<FlippableObject>();
+		Firearm gun = StandIn.NewPrefab("Firearm", bot.transform).AddComponent<Firearm>();
+		gun.firePoint = StandIn.NewPrefab("FirePoint", gun.transform).transform;
+		gun.fxShoot = StandIn.NewPrefab("ShootFx", gun.transform).AddComponent<ParticleSystem>();
+		ShootingObject shooter = bot.AddComponent<ShootingObject>();
+		shooter.enemyHead = StandIn.NewPrefab("Head", bot.transform).transform;
+		shooter.anim = bot.AddComponent<Animator>();
+		bot.AddComponent<SpiderStateMachine>().animator = shooter.anim;
+		bot.AddComponent<SpiderActionControl>().bodyAnimator = StandIn.NewPrefab("Body", bot.transform).AddComponent<Animator>();
+		return bot;
 	}
 
 	// ---- The player and the children it finds by name ------------------------------------------------

@@ -3,14 +3,11 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using static EnemyArena;
-using static Inspector;
 
-// Level hazards under the player loop, in the room EnemyArena (EnemyTests.cs) builds. Contacts are raised
+// Level hazards under the player loop, in the start's room (EnemyArena, EnemyTests.cs). Contacts are raised
 // as the engine would: the hazard gets OnTriggerEnter2D with the player's collider.
 public class HazardTests : StandInTest
 {
-	public override void Dispose() { System.Console.SetOut(EnemyArena.Console0); base.Dispose(); }
-
 	static Collider2D PlayerCollider(EnemyArena arena) { return arena.player.GetComponent<Collider2D>(); }
 
 	// An object with a Graphics child holding its animator.
@@ -228,8 +225,7 @@ public class HazardTests : StandInTest
 	[Fact]
 	public void MovingPlatformRunsItsPathAndCarriesThePlayer()
 	{
-		var arena = new EnemyArena(new Vector3(0f, 1f, 0f));
-		arena.player.isOnGround = true;
+		var arena = new EnemyArena(new Vector3(0f, 0.2f, 0f));   // its feet on the platform
 		var prefab = StandIn.NewPrefab("MovingPlatform");
 		prefab.layer = LayerMask.NameToLayer("CollisionOneWay");
 		prefab.AddComponent<BoxCollider2D>().size = new Vector2(3f, 0.5f);
@@ -249,7 +245,7 @@ public class HazardTests : StandInTest
 		path.platformSpeed = 5;
 		path.movingObjectPrefab = prefab;
 
-		StandIn.RunFrames(2);
+		StandIn.RunFrames(1);
 		var platform = Assert.Single(Object.FindObjectsOfType<MovingPlatform>());
 		platform.checkPlayerTrigger.SendMessage("OnTriggerEnter2D", arena.player.GetComponent<Collider2D>());
 		StandIn.RunFrames(60);
@@ -305,22 +301,7 @@ public class HazardTests : StandInTest
 	public void W02SpiderDoorDropsOneSpiderOnThePlayer()
 	{
 		var arena = new EnemyArena(new Vector3(30f, 0f, 0f));
-		var bot = StandIn.NewPrefab("W02_SpiderBot_01");
-		bot.AddComponent<Rigidbody2D>();
-		bot.AddComponent<BoxCollider2D>();
-		bot.AddComponent<FlippableObject>();
-		var gun = StandIn.NewPrefab("Firearm", bot.transform).AddComponent<Firearm>();
-		gun.firePoint = StandIn.NewPrefab("FirePoint", gun.transform).transform;
-		var shooter = bot.AddComponent<ShootingObject>();
-		shooter.enemyHead = StandIn.NewPrefab("Head", bot.transform).transform;
-		shooter.anim = bot.AddComponent<Animator>();
-		var walker = bot.AddComponent<SpiderStateMachine>();
-		walker.animator = shooter.anim;
-		var action = bot.AddComponent<SpiderActionControl>();
-		action.bodyAnimator = StandIn.NewPrefab("Body", bot.transform).AddComponent<Animator>();
-		var references = new GameObject("WorldPrefabReference").AddComponent<WorldPrefabReference>();
-		references.prefabs = new List<GameObject> { bot };
-
+		CommonElementsLoader.LoadWorldAdditive(1, 0);   // world 2's prefabs, as its first room loads them
 		var door = new GameObject("SpiderDoor");
 		door.transform.position = new Vector3(0f, 10f, 0f);
 		door.AddComponent<InvisibleObject>();
@@ -359,19 +340,15 @@ public class HazardTests : StandInTest
 		var bomb = new GameObject("Bomb");
 		bomb.AddComponent<Rigidbody2D>();
 		var body = bomb.AddComponent<DamageableObjectBase>();
-		// Its Start (health bar, effects), the combo and the death sound belong to other jobs: off here.
-		body.enabled = false;
-		Set(body, "comboSystem", GameMaster.gm.comboSystem);
-		GameMaster.gm.comboSystem.comboDisabled = true;
-		body.fxOnDeath = StandIn.NewPrefab("Boom").AddComponent<ParticleSystem>();
-		body.soundDeath = bomb.AddComponent<SoundTrigger>();
-		body.soundDeath.chance = 0f;
+		body.hitNumberPoint = bomb.transform;
+		body.burningParticles = body.fxOnDeath = StandIn.NewPrefab("Boom").AddComponent<ParticleSystem>();
+		body.soundDeath = Scenes.Sound("Death");
 		body.destructionDelay = 0.5f;
 		var explode = bomb.AddComponent<ExplodeOnPlayerContact>();
 		explode.damage = 20;
 		explode.explosionDistance = 3f;
 		explode.timeToExplode = 0.5f;
-		explode.anim = bomb.AddComponent<Animator>();
+		explode.anim = body.animator = bomb.AddComponent<Animator>();
 
 		StandIn.RunFrames(20);
 		Assert.False(explode.GoingToBlow);
