@@ -12,7 +12,6 @@ public class GameOverMoreTests : StandInTest
 	GameOverPanel panel;
 	Button again, upgrade, quit;
 	GameData Data => GameData.FindInstance();
-	T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 
 	// The room start, with the game-over panel's buttons.
 	void Play()

@@ -11,8 +11,7 @@ public class InterfaceMoreTests : StandInTest
 {
 	public override void Dispose() { try { AssertNoErrors(); } finally { base.Dispose(); } }
 	GameData Data => GameData.FindInstance();
-	static T Panel<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
-	static MainMenu Menu => Panel<MainMenu>();
+	static MainMenu Menu => Ui<MainMenu>();
 	static GameObject Go(string name, GameObject parent = null, bool active = true)
 	{
 		GameObject go = new GameObject(name);
@@ -30,14 +29,14 @@ public class InterfaceMoreTests : StandInTest
 	public void ComicPickedOnTheDeskStartsANewGame()
 	{
 		StartMenu();
-		Panel<MainPanel>().PlayButton();
-		Panel<IntroPanel>().animator.Play("Start");
+		Ui<MainPanel>().PlayButton();
+		Ui<IntroPanel>().animator.Play("Start");
 		Press("Submit");
 		StandIn.RunFrames(70);
-		Assert.True(Panel<DeskPanel>().gameObject.activeSelf && !Panel<IntroPanel>().gameObject.activeSelf);
+		Assert.True(Ui<DeskPanel>().gameObject.activeSelf && !Ui<IntroPanel>().gameObject.activeSelf);
 		Press("Submit");
 		StandIn.RunFrames(1);
-		var play = Panel<PlayGamePanel>();
+		var play = Ui<PlayGamePanel>();
 		play.anim.Play("Start");
 		Click(Menu.buttons.RightButtons[0]);
 		StandIn.RunFrames(80);
@@ -49,7 +48,7 @@ public class InterfaceMoreTests : StandInTest
 	public void DeskOpensAgain()
 	{
 		StartMenu();
-		var desk = Panel<DeskPanel>();
+		var desk = Ui<DeskPanel>();
 		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Press("Cancel");
 		desk.anim.Play("Desk_Hidden");
@@ -63,13 +62,13 @@ public class InterfaceMoreTests : StandInTest
 	public void HandbookIsLeftWithCancelBackToTheDesk()
 	{
 		StartMenu();
-		var desk = Panel<DeskPanel>();
+		var desk = Ui<DeskPanel>();
 		Menu.GoToPanel(MainMenu.Panel.Desk);
 		desk.SetActivePage(DeskPanel.ActivePage.Handbook);
 		Press("Submit");
-		Assert.True(Panel<HandbookPanel>().gameObject.activeSelf);
+		Assert.True(Ui<HandbookPanel>().gameObject.activeSelf);
 		Press("Cancel");
-		Assert.Equal((false, true, true), (Panel<HandbookPanel>().gameObject.activeSelf, desk.gameObject.activeSelf, desk.isOnTop));
+		Assert.Equal((false, true, true), (Ui<HandbookPanel>().gameObject.activeSelf, desk.gameObject.activeSelf, desk.isOnTop));
 	}
 
 	// Credits, attract screen, developed-hero save choice, a left/right row, the desk's handbook button.
@@ -78,12 +77,12 @@ public class InterfaceMoreTests : StandInTest
 	{
 		StartMenu();
 		AttractMode attract = Menu.attractMode.GetComponent<AttractMode>();
-		PlayerSaveInfoPopUP popup = Panel<PlayerSaveInfoPopUP>();
-		CreditsPanel credits = Panel<CreditsPanel>();
-		Panel<MainPanel>().CreditsButton();
+		PlayerSaveInfoPopUP popup = Ui<PlayerSaveInfoPopUP>();
+		CreditsPanel credits = Ui<CreditsPanel>();
+		Ui<MainPanel>().CreditsButton();
 		Assert.Equal("Made by the team", credits.text1.text);
 		Click(Menu.buttons.LeftButtons[0]);
-		Assert.True(Panel<MainPanel>().gameObject.activeSelf && !credits.gameObject.activeSelf);
+		Assert.True(Ui<MainPanel>().gameObject.activeSelf && !credits.gameObject.activeSelf);
 
 		Menu.GoToPanel(MainMenu.Panel.AttractMode);
 		StandIn.RunFrames(2);
@@ -113,9 +112,9 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal("LR", pushes);
 
 		Menu.GoToPanel(MainMenu.Panel.Desk);
-		Panel<DeskPanel>().GoToHandbook();
-		Assert.Equal((DeskPanel.ActivePage.Handbook, false), (Panel<DeskPanel>().activePage, Panel<DeskPanel>().isOnTop));
-		Assert.Same(Panel<HandbookPanel>().firstSkillButton, Events.currentSelectedGameObject);
+		Ui<DeskPanel>().GoToHandbook();
+		Assert.Equal((DeskPanel.ActivePage.Handbook, false), (Ui<DeskPanel>().activePage, Ui<DeskPanel>().isOnTop));
+		Assert.Same(Ui<HandbookPanel>().firstSkillButton, Events.currentSelectedGameObject);
 	}
 
 	// End of world 2: Submit turns each comic page once its animation is nearly over, then main menu.
@@ -123,7 +122,7 @@ public class InterfaceMoreTests : StandInTest
 	public void EndOfWorldComicReturnsToTheMainMenu()
 	{
 		StartMenu();
-		EndWorldPanel end = Panel<EndWorldPanel>();
+		EndWorldPanel end = Ui<EndWorldPanel>();
 		World.FindInstance().worldIndex = 1;
 		end.gameObject.SetActive(true);
 		Assert.InRange(end.enemyPanelAppearance.chosenAppearance, 6, 8);

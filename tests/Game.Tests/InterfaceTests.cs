@@ -10,9 +10,8 @@ public class InterfaceTests : StandInTest
 {
 	public override void Dispose() { try { AssertNoErrors(); } finally { base.Dispose(); } }
 	GameData Data => GameData.FindInstance();
-	static T Panel<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
-	static MainMenu Menu => Panel<MainMenu>();
-	static MainPanel Main => Panel<MainPanel>();
+	static MainMenu Menu => Ui<MainMenu>();
+	static MainPanel Main => Ui<MainPanel>();
 	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
 
 	static readonly Type DevTools = typeof(GameMaster).Assembly.GetType("DeveloperTools");
@@ -29,11 +28,11 @@ public class InterfaceTests : StandInTest
 	{
 		StartMenu();
 		Main.gameObject.SetActive(false);
-		Panel<ShareInfoPopUP>().gameObject.SetActive(true);
-		Panel<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.SharingAnonymous);
+		Ui<ShareInfoPopUP>().gameObject.SetActive(true);
+		Ui<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.SharingAnonymous);
 		StandIn.RunFrames(1);
 		Assert.Equal(GameData.StatsSharingFlag.SharingAnonymous, Data.statsSharingFlag);
-		Assert.False(Panel<ShareInfoPopUP>().gameObject.activeSelf);
+		Assert.False(Ui<ShareInfoPopUP>().gameObject.activeSelf);
 		Assert.True(Main.gameObject.activeSelf);
 		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
 		Assert.True(Menu.backgroundImage01.enabled && Menu.comicAddons.activeSelf);
@@ -45,13 +44,13 @@ public class InterfaceTests : StandInTest
 		StartMenu();
 		Click(Main.buttons[2]);
 		StandIn.RunFrames(1);
-		Assert.True(Panel<ControlsPanel>().gameObject.activeSelf);
+		Assert.True(Ui<ControlsPanel>().gameObject.activeSelf);
 		Assert.False(Main.gameObject.activeSelf);
 		Assert.False(Menu.comicAddons.activeSelf);
 		Assert.Equal(MainMenu.Panel.Controls, Menu.actualPanel);
 
 		Press("Cancel");
-		Assert.False(Panel<ControlsPanel>().gameObject.activeSelf);
+		Assert.False(Ui<ControlsPanel>().gameObject.activeSelf);
 		Assert.True(Main.gameObject.activeSelf);
 		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
 	}
@@ -81,7 +80,7 @@ public class InterfaceTests : StandInTest
 	public void ComboCounterShowsTheComboAndItsTimeLeft(int combo, float xLabel, float number)
 	{
 		StartRoom();
-		InGameUI hud = Panel<InGameUI>();
+		InGameUI hud = Ui<InGameUI>();
 		Transform x = hud.comboGui.transform.Find("x");
 		x.localPosition = new Vector3(0f, 12f, 0f);
 		ComboSystem system = GameMaster.gm.comboSystem;
@@ -126,7 +125,7 @@ public class InterfaceTests : StandInTest
 		world.worldSubIndex = 3;
 		world.InitGoToNextWorld();
 		StandIn.RunFrames(2);
-		Assert.True(Panel<ThankYouForPlayingPanel>().gameObject.activeInHierarchy);
+		Assert.True(Ui<ThankYouForPlayingPanel>().gameObject.activeInHierarchy);
 		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
 	}
@@ -136,7 +135,7 @@ public class InterfaceTests : StandInTest
 	public void CheatPanelButtonsChangeTheGameWhilePaused()
 	{
 		StartRoom();
-		CheatsPanel cheats = Panel<CheatsPanel>();
+		CheatsPanel cheats = Ui<CheatsPanel>();
 		Immortal = false;
 		int points = Data.actualSkillPointCounter;
 		cheats.gameObject.SetActive(true);
@@ -202,7 +201,7 @@ public class InterfaceTests : StandInTest
 	public void MapStepOpensTheBlockadesAndEndsTheLinearTutorial()
 	{
 		StartRoom();
-		TutorialUI tutorial = Panel<TutorialUI>();
+		TutorialUI tutorial = Ui<TutorialUI>();
 		new GameObject("Comic_Text");
 		BlockadeWall wall = new GameObject("Blockade").AddComponent<BlockadeWall>();
 		GameObject graphics = new GameObject("Graphics");
@@ -229,10 +228,10 @@ public class InterfaceTests : StandInTest
 		StartMenu();
 		Click(Main.buttons[5]);
 		StandIn.RunFrames(1);
-		Assert.True(Panel<QuitPanel>().gameObject.activeSelf);
+		Assert.True(Ui<QuitPanel>().gameObject.activeSelf);
 		Assert.False(Main.gameObject.activeSelf);
 
-		Panel<QuitPanel>().yesButton.onClick.Invoke();
+		Ui<QuitPanel>().yesButton.onClick.Invoke();
 		Assert.True(StandIn.QuitRequested);
 	}
 
@@ -247,7 +246,7 @@ public class InterfaceTests : StandInTest
 			StandIn.RunFrames(1);
 			Click(Menu.buttons.LeftButtons[0]);
 			StandIn.RunFrames(1);
-			Assert.False(Panel<QuitPanel>().gameObject.activeSelf);
+			Assert.False(Ui<QuitPanel>().gameObject.activeSelf);
 			Assert.True(Main.gameObject.activeSelf);
 		}
 	}

@@ -16,7 +16,6 @@ public class LootTests : StandInTest
 {
 	GameData Data => GameData.FindInstance();
 	PlatformerCharacter2D Player => Data.sessionData.player;
-	static T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 	Reports reports;
 
 	public override void Dispose()
@@ -530,7 +529,7 @@ public class LootTests : StandInTest
 	// The pause menu's Stats (the first Pause of a room start shows the main panel, the next hides it).
 	StatsPanel StatsScreen()
 	{
-		for (int i = 0; i < 3; i++) Press("Pause");
+		OpenPauseMenu();
 		Ui<PauseMenuPanel>().StatsButton();
 		StandIn.RunFrames(1);
 		return Ui<StatsPanel>();

@@ -13,7 +13,6 @@ public class ProgressTests : StandInTest
 	readonly string resourcesPath = StandIn.ResourcesPath;
 	GameData Data => GameData.FindInstance();
 	PlatformerCharacter2D Player => Data.sessionData.player;
-	static T Ui<T>() where T : Component => UIRoot.Get.GetComponentInChildren<T>(true);
 
 	public override void Dispose()
 	{
@@ -133,7 +132,7 @@ public class ProgressTests : StandInTest
 	internal OptionsPanel BuildOptions(bool musicRow = false)
 	{
 		Ui<OptionsPanel>().disableMusicButton = !musicRow;
-		for (int i = 0; i < 3; i++) Press("Pause");
+		OpenPauseMenu();
 		Ui<PauseMenuPanel>().OptionsButton();
 		StandIn.RunFrames(1);
 		return Ui<OptionsPanel>();
