@@ -497,7 +497,7 @@ public class BossTests : StandInTest
 	MainBossUI MainBossRoom()
 	{
 		world.currentLevel.isMainBossLevel = true;
-		return UIRoot.Get.GetComponentInChildren<MainBossUI>(true);
+		return Ui<MainBossUI>();
 	}
 
 	// The intro closes on Submit once its hide animation has reached Hidden (played here as the

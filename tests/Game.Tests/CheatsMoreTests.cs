@@ -18,7 +18,7 @@ public class CheatsMoreTests : StandInTest
 	public void BackClosesOnlyTheConfirmDialogAndThenLeavesTheOptions()
 	{
 		StartMenu();
-		OptionsPanel options = UIRoot.Get.GetComponentInChildren<OptionsPanel>(true);
+		OptionsPanel options = Ui<OptionsPanel>();
 		options.mainMenu.GoToPanel(MainMenu.Panel.Options);
 		StandIn.RunFrames(1);
 		GameData data = GameData.FindInstance();
@@ -76,7 +76,7 @@ public class CheatsMoreTests : StandInTest
 	{
 		StartRoom(60);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == room) BossSpot(); };
-		CheatsBossPanel panel = UIRoot.Get.GetComponentInChildren<CheatsBossPanel>(true);
+		CheatsBossPanel panel = Ui<CheatsBossPanel>();
 		panel.gameObject.SetActive(true);
 		Assert.Equal(0f, Time.timeScale);
 		Sprite sprite = panel.bossElements.Single(b => b.bossSource == boss).bossSprite;

@@ -406,8 +406,8 @@ public class WorldTests : StandInTest
 
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		Assert.Null(world.levelsGrid);
-		Assert.True(UIRoot.Get.GetComponentInChildren<ThankYouForPlayingPanel>(true).gameObject.activeSelf);
-		Assert.True(UIRoot.Get.GetComponentInChildren<MainMenu>(true).gameObject.activeSelf);
+		Assert.True(Ui<ThankYouForPlayingPanel>().gameObject.activeSelf);
+		Assert.True(Ui<MainMenu>().gameObject.activeSelf);
 	}
 
 	// ---- Map and fast travel ------------------------------------------------------------------------
