@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using SmartLocalization;
 using UnityEngine;
@@ -322,7 +321,7 @@ public class ProgressTests : StandInTest
 	public void TheRandomizeKeyDressesThePlayerInAllowedParts()
 	{
 		StartMenu();
-		CustomizeHeroUI ui = Desk<CustomizeHeroUI>();
+		Desk<CustomizeHeroUI>();
 		bool changed = false;
 		for (int i = 0; i < 8 && !changed; i++) {
 			Input.SetButton("MenuAdditionalAction", true);
