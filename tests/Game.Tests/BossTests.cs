@@ -91,10 +91,7 @@ public class BossTests : StandInTest
 	internal void CloseIntro()
 	{
 		StandIn.RunFrames(2);
-		Input.SetButton("Submit", true);
-		StandIn.RunFrames(1);
-		Input.SetButton("Submit", false);
-		StandIn.RunFrames(1);
+		Press("Submit");
 	}
 
 	// One player shot on the boss.

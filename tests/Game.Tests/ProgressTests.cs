@@ -324,10 +324,7 @@ public class ProgressTests : StandInTest
 		Desk<CustomizeHeroUI>();
 		bool changed = false;
 		for (int i = 0; i < 8 && !changed; i++) {
-			Input.SetButton("MenuAdditionalAction", true);
-			StandIn.RunFrames(1);
-			Input.SetButton("MenuAdditionalAction", false);
-			StandIn.RunFrames(1);
+			Press("MenuAdditionalAction");
 			changed = Custom(GameData.PlayerCustomizableType.Hair) == 1;
 		}
 		Assert.True(changed);

@@ -476,10 +476,7 @@ public class WorldTests : StandInTest
 
 		Input.SetButton("ShowMap", true);
 		StandIn.RunFrames(1);
-		Input.SetButton("SuperPower2", true);
-		StandIn.RunFrames(1);
-		Input.SetButton("SuperPower2", false);
-		StandIn.RunFrames(1);
+		Press("SuperPower2");
 		// The passage walked through takes the player back to the room it came from.
 		FastTravelButton back = UnityEngine.Object.FindObjectsOfType<FastTravelButton>()
 			.First(b => b.transform.parent.localPosition == new Vector3(64, 64 * 3.5f));
