@@ -48,8 +48,7 @@ namespace UnityEngine
             set {
                 if (m_enabled == value) return;
                 m_enabled = value;
-                if (this is MonoBehaviour mb) PlayerLoop.RefreshBehaviour(mb);
-                else if (this is Animator animator) animator.Refresh();
+                PlayerLoop.Refresh(this);
             }
         }
 

@@ -80,8 +80,7 @@ namespace UnityEngine
                 }
             }
             Component added = AttachComponent(type);
-            if (added is MonoBehaviour mb) PlayerLoop.RefreshBehaviour(mb);
-            else if (added is Animator animator) animator.Refresh();
+            PlayerLoop.Refresh(added);
             return added;
         }
 

@@ -72,10 +72,14 @@ namespace UnityEngine
                 if (s_deferredSet.Add(go)) s_deferred.Add(go);
                 return;
             }
-            foreach (Component c in go.m_components.ToArray()) {
-                if (c is MonoBehaviour mb) RefreshBehaviour(mb);
-                else if (c is Animator animator) animator.Refresh();
-            }
+            foreach (Component c in go.m_components.ToArray()) Refresh(c);
+        }
+
+        // The components that follow their object's activity: behaviours get their messages, animators restart.
+        internal static void Refresh(Component c)
+        {
+            if (c is MonoBehaviour mb) RefreshBehaviour(mb);
+            else if (c is Animator animator) animator.Refresh();
         }
 
         internal static void RefreshBehaviour(MonoBehaviour mb)
