@@ -448,9 +448,7 @@ public static class Scenes
 			if (power == PlatformerCharacter2D.Powers.Granades) continue;
 			GameObject item = StandIn.NewPrefab(power.ToString() + "Item");
 			item.AddComponent<InventoryItem>();
-			ItemInfo info = item.AddComponent<ItemInfo>();
-			info.itemType = ItemInfo.ItemType.SuperPower;
-			info.properties = new List<ItemInfo.Property>();
+			Item(item, null, ItemInfo.ItemType.SuperPower);
 			SuperPowerParameters parameters = item.AddComponent<SuperPowerParameters>();
 			parameters.power = power;
 			parameters.duration = durations[(int)power];
