@@ -112,9 +112,6 @@ public class BossTests : StandInTest
 		return seen;
 	}
 
-	// For the rooms that other test classes build with these builders.
-	internal new void AssertNoErrors() { base.AssertNoErrors(); }
-
 	static T Add<T>(GameObject parent, string name) where T : Component { return Child(parent, name).gameObject.AddComponent<T>(); }
 
 	static Transform Child(GameObject parent, string name)
