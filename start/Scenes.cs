@@ -263,8 +263,7 @@ public static class Scenes
 		drone.AddComponent<Rigidbody2D>();
 		drone.AddComponent<FlyingDrone>();
 		reference.prefabs.Add(drone);
-		reference.prefabs.Add(StandIn.NewPrefab("TurretPack"));
-		reference.prefabs[reference.prefabs.Count - 1].AddComponent<Rigidbody2D>();
+		reference.prefabs.Add(StandIn.NewPrefab("TurretPack").AddComponent<Rigidbody2D>().gameObject);
 		foreach (string name in new[] { "F2D_DeckBorder", "SuperPower_Active", "Package_Small", "Package_Show", "Enemy_Fire_Start",
 			"Enemy_Fire_End", "Enemy_Frozen_Start", "Enemy_Frozen_End", "LevelEntrance_Light_NextPage_01", "LevelEntrance_Light_NextPage_02" })
 		{
