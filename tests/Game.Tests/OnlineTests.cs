@@ -28,11 +28,10 @@ public class OnlineTests : StandInTest
 		SpinWait.SpinUntil(() => module == null || module.threadEnded, 2000);
 	}
 
-	// The room start; the online worker writes to the log too. Analytics go to the given address.
+	// The room start; analytics go to the given address.
 	GameData BuildGame(string analyticsAddress = null)
 	{
 		StartRoom();
-		Console.SetOut(TextWriter.Synchronized(log));
 		GameMaster.gm.analyticsAddress = analyticsAddress ?? Scenes.AnalyticsAddress;
 		return GameData.FindInstance();
 	}
