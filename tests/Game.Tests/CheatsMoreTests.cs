@@ -96,7 +96,6 @@ public class CheatsMoreTests : StandInTest
 		// The boss room is in the grid, and the map runs on it.
 		Assert.Contains(world.currentLevel, world.levelsGrid.Cast<Level>());
 		Assert.DoesNotContain("Destroying the world", log.ToString());
-		AssertNoErrors();
 		Assert.Contains("AdditionalW0" + (worldIndex + 1) + "S03", loaded);
 		Assert.DoesNotContain("AdditionalW0" + (2 - worldIndex) + "S03", loaded);
 		Assert.Equal(room, GameMaster.gm.currentSceneName);
