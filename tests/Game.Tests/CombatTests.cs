@@ -708,10 +708,9 @@ public class CombatTests : StandInTest
 		AssertNoErrors();
 	}
 
-	// The log is written from the requests' thread through Console's synchronized writer.
 	bool Logged(string text)
 	{
-		lock (Console.Out) return log.ToString().Contains(text);
+		return log.ToString().Contains(text);
 	}
 
 	// ---- 6. pickups and drops ----

@@ -14,7 +14,7 @@ public sealed class EnemyArena
 	public readonly PlatformerCharacter2D player;
 
 	// What the engine logged (exceptions thrown by messages are logged and the loop goes on).
-	readonly System.IO.StringWriter log = new System.IO.StringWriter();
+	readonly System.IO.StringWriter log = new GameLog();
 	public string Log { get { return log.ToString(); } }
 	public void AssertNoErrors() { Assert.True(!Log.Contains("Error:"), Log); }
 

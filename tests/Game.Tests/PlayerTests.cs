@@ -26,7 +26,7 @@ public class PlayerRig
     public GameObject uiRoot;
     // Where the start placed the player: on the room's floor.
     public Vector3 spawn;
-    public readonly StringWriter log = new StringWriter();
+    public readonly StringWriter log = new GameLog();
 
     public static PlayerRig Build(Action<PlayerRig> beforeStart = null)
     {
