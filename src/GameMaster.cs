@@ -72,8 +72,8 @@ public class GameMaster : MonoBehaviour
         guiCamera = GameObject.Find("GuiCamera").GetComponent<GuiCamera>();
         character = UnityEngine.Object.FindObjectOfType<PlatformerCharacter2D>();
 
-        // When the game starts from CommonElements, this only picks and loads a starting room. The
-        // identity setup in the else branch does not run on that path.
+        // When the game starts from CommonElements, this picks and loads a starting room. The
+        // identity setup in the else branch does not run on that path; the online requests start on both.
         if (Application.loadedLevelName.Equals("CommonElements"))
         {
             LoadInitialLevel();
