@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop. It keeps the live objects, sends the
 // MonoBehaviour messages the way Unity does (Awake then OnEnable when a component becomes active, Start
 // once before its first Update, FixedUpdate on fixed steps, Update, coroutines, LateUpdate, OnDisable,
-// OnDestroy) and destroys objects at the end of the frame. A behaviour enabled or created during a
-// FixedUpdate, Update or LateUpdate pass gets that message from the next such pass on.
+// OnDestroy), lets the animators follow their controllers after Update and coroutines, and destroys objects
+// at the end of the frame. A behaviour enabled or created during a FixedUpdate, Update or LateUpdate pass
+// gets that message from the next such pass on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> liveGameObjects = new List<GameObject>();
         internal static readonly List<GameObject> assetGameObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<Animator> s_animators = new List<Animator>();
 
         static readonly List<MonoBehaviour> s_startQueue = new List<MonoBehaviour>();
         static readonly List<Object> s_pendingDestroys = new List<Object>();
@@ -42,6 +44,7 @@ namespace UnityEngine
         internal static void Register(Component c)
         {
             if (c is MonoBehaviour mb && !c.m_gameObject.m_isAsset) behaviours.Add(mb);
+            else if (c is Animator animator && !c.m_gameObject.m_isAsset) s_animators.Add(animator);
         }
 
         internal static void BeginDefer() { s_deferDepth++; }
@@ -171,6 +174,10 @@ namespace UnityEngine
             SendToRunning("Update");
             Invokes.Run();
             Coroutines.ResumeAfterUpdate();
+            int animators = s_animators.Count;
+            for (int i = 0; i < animators; i++) {
+                if (!s_animators[i].m_destroyed) s_animators[i].UpdateController();
+            }
             SendToRunning("LateUpdate");
             Coroutines.ResumeAtEndOfFrame();
             ProcessDestroys();
@@ -274,6 +281,7 @@ namespace UnityEngine
         {
             liveGameObjects.RemoveAll(g => g.m_destroyed);
             behaviours.RemoveAll(b => b.m_destroyed);
+            s_animators.RemoveAll(a => a.m_destroyed);
             Coroutines.Compact();
         }
 
@@ -285,6 +293,7 @@ namespace UnityEngine
             liveGameObjects.Clear();
             assetGameObjects.Clear();
             behaviours.Clear();
+            s_animators.Clear();
             s_startQueue.Clear();
             s_pendingDestroys.Clear();
             s_timedDestroys.Clear();

@@ -1,8 +1,14 @@
-// Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter and
-// AnimatorUpdateMode. There is no controller and no transition: the Animator keeps the parameters set on it
-// (in the order they were first set) and the state that Play/CrossFade name; with no state named it plays a
-// default state (no name) from when it was last enabled. A state's normalizedTime grows by one each second
-// (one second a clip) times speed, on scaled time or, in UnscaledTime mode, unscaled time.
+// Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter,
+// AnimatorUpdateMode and RuntimeAnimatorController. The Animator keeps the parameters set on it (in the order
+// they were first set) and the state that Play/CrossFade name. With no controller it has no transition: with no
+// state named it plays a default state (no name) from when it was last enabled. A controller (what a scene's
+// animator controller holds, built by the host) names a default state and transitions between named states;
+// each frame after Update the player loop takes the first transition out of the current state whose condition
+// holds: a parameter equal to a value (a trigger or bool set, an int), the state's normalizedTime past an exit
+// time, or both. Transitions are instant, and a trigger is used up when a transition takes it. As in Unity, an
+// Animator with a controller goes back to its default state and parameter defaults when it is disabled.
+// A state's normalizedTime grows by one each second (one second a clip) times speed, on scaled time or, in
+// UnscaledTime mode, unscaled time.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,6 +23,7 @@ namespace UnityEngine
     {
         internal string m_Name;
         internal float m_Value;
+        internal bool m_Trigger;
 
         public string name { get { return m_Name; } }
     }
@@ -34,10 +41,32 @@ namespace UnityEngine
         public bool IsTag(string tag) { return m_Name != null && tag == ""; }
     }
 
+    public class RuntimeAnimatorController : Object
+    {
+        internal struct Transition
+        {
+            internal string m_From, m_To, m_Parameter;
+            internal float m_Value, m_ExitTime;
+        }
+
+        internal readonly string m_DefaultState;
+        internal readonly List<Transition> m_Transitions = new List<Transition>();
+
+        public RuntimeAnimatorController(string defaultState) { m_DefaultState = defaultState; }
+
+        // From one state to another when the parameter (none if null) equals the value and, if exitTime is not
+        // negative, the state's normalizedTime has reached it.
+        public void AddTransition(string from, string to, string parameter, float value, float exitTime)
+        {
+            m_Transitions.Add(new Transition { m_From = from, m_To = to, m_Parameter = parameter, m_Value = value, m_ExitTime = exitTime });
+        }
+    }
+
     public class Animator : Behaviour
     {
         readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
         string m_State;
+        RuntimeAnimatorController m_Controller;
         // normalizedTime = m_TimeBase + (clock - m_ClockStart) * speed
         float m_TimeBase;
         float m_ClockStart;
@@ -53,7 +82,31 @@ namespace UnityEngine
         {
             if (m_Active == isActiveAndEnabled) return;
             m_Active = !m_Active;
-            if (m_Active && m_State == null) ForceStateNormalizedTime(0f);
+            if (m_Controller != null && !m_Active) Rebind();
+            else if (m_Active && (m_State == null || m_Controller != null)) ForceStateNormalizedTime(0f);
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set { m_Controller = value; Rebind(); }
+        }
+
+        // Called by the player loop each frame after Update: the first transition out of the state that holds.
+        internal void UpdateController()
+        {
+            if (m_Controller == null || !isActiveAndEnabled) return;
+            foreach (RuntimeAnimatorController.Transition t in m_Controller.m_Transitions) {
+                if (t.m_From != m_State || (t.m_ExitTime >= 0f && StateTime < t.m_ExitTime)) continue;
+                if (t.m_Parameter != null) {
+                    if (Value(t.m_Parameter) != t.m_Value) continue;
+                    foreach (AnimatorControllerParameter p in m_Parameters) {
+                        if (p.m_Name == t.m_Parameter && p.m_Trigger) p.m_Value = 0f;
+                    }
+                }
+                Play(t.m_To);
+                return;
+            }
         }
 
         public AnimatorControllerParameter[] parameters { get { return m_Parameters.ToArray(); } }
@@ -109,9 +162,16 @@ namespace UnityEngine
         public bool GetBool(string name) { return Value(name) != 0f; }
         public void SetInteger(string name, int value) { Parameter(name).m_Value = value; }
 
-        // A trigger stays set until ResetTrigger (no controller consumes it).
-        public void SetTrigger(string name) { Parameter(name).m_Value = 1f; }
-        public void ResetTrigger(string name) { Parameter(name).m_Value = 0f; }
+        // A trigger stays set until ResetTrigger or a controller's transition takes it.
+        public void SetTrigger(string name) { SetTrigger(name, 1f); }
+        public void ResetTrigger(string name) { SetTrigger(name, 0f); }
+
+        void SetTrigger(string name, float value)
+        {
+            AnimatorControllerParameter p = Parameter(name);
+            p.m_Value = value;
+            p.m_Trigger = true;
+        }
 
         public void Play(string stateName)
         {
@@ -120,7 +180,7 @@ namespace UnityEngine
             m_ClockStart = Clock;
         }
 
-        // No transitions: the state changes at once.
+        // Transitions are instant: the state changes at once.
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName); }
 
@@ -140,11 +200,11 @@ namespace UnityEngine
         // Never in a transition, so there is no next state.
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 
-        // Back to no state and every parameter at its default.
+        // Back to the controller's default state (no state without one) and every parameter at its default.
         public void Rebind()
         {
             foreach (AnimatorControllerParameter p in m_Parameters) p.m_Value = 0f;
-            m_State = null;
+            m_State = m_Controller != null ? m_Controller.m_DefaultState : null;
             m_TimeBase = 0f;
             m_ClockStart = Clock;
         }
