@@ -800,11 +800,15 @@ public static class Scenes
 		IntroPanel intro = Panel<IntroPanel>(menuObject, "IntroPanel");
 		intro.mainMenu = menu;
 		intro.animator = intro.gameObject.AddComponent<Animator>();
+		// The intro plays to its "Start" page (Skip cuts it short); Continue there plays "End" itself.
+		intro.animator.runtimeAnimatorController = Controller("Intro > Start: exit", "Intro > Start: Skip");
 		intro.gameObject.AddComponent<CanvasGroup>();
 
 		DeskPanel desk = Texts(Panel<DeskPanel>(menuObject, "DeskPanel"));
 		desk.mainMenu = menu;
 		desk.anim = desk.gameObject.AddComponent<Animator>();
+		desk.anim.runtimeAnimatorController = Controller("Desk_Comics > Desk_Handbook: Handbook", "Desk_Handbook > Desk_Comics: Comics",
+			"Desk_Comics > Desk_Hidden: Hide", "Desk_Handbook > Desk_Hidden: Hide");
 		desk.handbookVisibility = desk.gameObject.AddComponent<CanvasGroup>();
 		desk.comicsList = new List<DeskPanel.Comic>
 		{
@@ -823,6 +827,7 @@ public static class Scenes
 		playGame.mainMenu = menu;
 		playGame.deskPanel = desk;
 		playGame.anim = playGame.gameObject.AddComponent<Animator>();
+		playGame.anim.runtimeAnimatorController = Controller("Hidden > Start: Start", "Start > Next: Next", "Start > Back: Back", "Back > Hidden: exit");
 		playGame.storyTexts = new List<Text> { Add<Text>(playGame.gameObject, "StoryText_0") };
 		playGame.comicBookAppearances = new List<ChooseAppearance>();
 
@@ -994,6 +999,8 @@ public static class Scenes
 		EndWorldPanel endWorld = Texts(Panel<EndWorldPanel>(ui, "EndWorldPanel"));
 		endWorld.animator = endWorld.gameObject.AddComponent<Animator>();
 		endWorld.animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+		endWorld.animator.runtimeAnimatorController = Controller("Hidden > Ending: Show", "Ending > NextComic: Next_01",
+			"NextComic > NextComic02: Next_02", "NextComic02 > Hide: Hide", "Hide > Hidden: exit");
 		endWorld.buttons = sideButtons;
 		endWorld.endingStoryTexts = new List<Text>();
 		endWorld.newComicStoryTexts = new List<Text>();
@@ -1022,6 +1029,10 @@ public static class Scenes
 		MainBossUI mainBoss = BossWindow<MainBossUI>(ui, "Cutscene_BossFight", sideButtons);
 		mainBoss.storyTexts = new List<Text> { Add<Text>(mainBoss.gameObject, "StoryText_1") };
 		mainBoss.heroName = Add<Text>(mainBoss.gameObject, "HeroName");
+		// It shows and hides while the game is paused.
+		Animator mainBossAnimator = mainBoss.GetComponent<Animator>();
+		mainBossAnimator.updateMode = AnimatorUpdateMode.UnscaledTime;
+		mainBossAnimator.runtimeAnimatorController = Controller("Hidden > Show: Show", "Show > Hide: Hide", "Hide > Hidden: exit");
 
 		// The package window caches its title in Start and then hides itself.
 		package.gameObject.SetActive(true);
@@ -1235,6 +1246,21 @@ public static class Scenes
 			sprites.Add(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
 		}
 		return sprites;
+	}
+
+	// A UI animator's controller from its transitions, "From > To: Condition" each: the condition is a trigger
+	// or bool that must be set, or "exit" for the end of From's clip. The first From is the default state.
+	static RuntimeAnimatorController Controller(params string[] transitions)
+	{
+		RuntimeAnimatorController controller = null;
+		foreach (string transition in transitions)
+		{
+			string[] parts = transition.Split('>', ':');
+			string from = parts[0].Trim(), condition = parts[2].Trim();
+			controller = controller ?? new RuntimeAnimatorController(from);
+			controller.AddTransition(from, parts[1].Trim(), condition == "exit" ? null : condition, 1f, condition == "exit" ? 1f : -1f);
+		}
+		return controller;
 	}
 
 	// The inspector's serialized lists are the ones OnValidate keeps in line with the enums.

@@ -494,8 +494,7 @@ public class BossTests : StandInTest
 		return Ui<MainBossUI>();
 	}
 
-	// The intro closes on Submit once its hide animation has reached Hidden (played here as the
-	// window's controller would).
+	// The intro closes on Submit once its hide animation has reached Hidden.
 	static void CloseCutscene(MainBossUI w)
 	{
 		StandIn.RunFrames(2);
@@ -504,8 +503,7 @@ public class BossTests : StandInTest
 		StandIn.RunFrames(1);
 		Input.SetButton("Submit", false);
 		Assert.Equal(0f, Time.timeScale);
-		w.GetComponent<Animator>().Play("Hidden");
-		StandIn.RunFrames(2);
+		StandIn.RunFrames(70);
 		Assert.Null(GameObject.Find("PlayerPuppet"));
 	}
 

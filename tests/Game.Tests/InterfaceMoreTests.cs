@@ -24,21 +24,24 @@ public class InterfaceMoreTests : StandInTest
 	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
 	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
 
-	// Play → intro (Submit skips it) → desk → Submit on a comic → Continue starts the game.
+	// Play → intro (Submit skips it, Submit again ends it) → desk → Submit on a comic → Cancel back to the
+	// desk → Submit on it again → Submit starts the game.
 	[Fact]
 	public void ComicPickedOnTheDeskStartsANewGame()
 	{
 		StartMenu();
-		Ui<MainPanel>().PlayButton();
-		Ui<IntroPanel>().animator.Play("Start");
+		Ui<MainPanel>().buttons[0].GetComponent<Button>().OnSubmit(null);
+		Press("Submit");
 		Press("Submit");
 		StandIn.RunFrames(70);
-		Assert.True(Ui<DeskPanel>().gameObject.activeSelf && !Ui<IntroPanel>().gameObject.activeSelf);
+		var (desk, play) = (Ui<DeskPanel>(), Ui<PlayGamePanel>());
+		Assert.True(desk.gameObject.activeSelf && !Ui<IntroPanel>().gameObject.activeSelf);
 		Press("Submit");
-		StandIn.RunFrames(1);
-		var play = Ui<PlayGamePanel>();
-		play.anim.Play("Start");
-		Click(Menu.buttons.RightButtons[0]);
+		Press("Cancel");
+		StandIn.RunFrames(70);
+		Assert.Equal((false, true), (play.gameObject.activeSelf, desk.isOnTop));
+		Press("Submit");
+		Press("Submit");
 		StandIn.RunFrames(80);
 		Assert.Equal((true, false, false, 1f), (World.FindInstance().isTutorial, Menu.gameObject.activeSelf, play.gameObject.activeSelf, Time.timeScale));
 	}
@@ -51,8 +54,6 @@ public class InterfaceMoreTests : StandInTest
 		var desk = Ui<DeskPanel>();
 		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Press("Cancel");
-		desk.anim.Play("Desk_Hidden");
-		StandIn.RunFrames(1);
 		Assert.False(desk.gameObject.activeSelf);
 		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Assert.Equal("Upgrade hero", desk.arrows[0].GetComponentInChildren<Text>(true).text);
@@ -117,27 +118,28 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Same(Ui<HandbookPanel>().firstSkillButton, Events.currentSelectedGameObject);
 	}
 
-	// End of world 2: Submit turns each comic page once its animation is nearly over, then main menu.
-	[Fact]
-	public void EndOfWorldComicReturnsToTheMainMenu()
+	// End of a world: Submit turns each comic page once its animation is nearly over, then the next
+	// world begins after world 1 and the main menu opens after world 2.
+	[Theory]
+	[InlineData(0)]
+	[InlineData(1)]
+	public void EndOfWorldComicGoesOn(int worldIndex)
 	{
-		StartMenu();
+		StartRoom();
 		EndWorldPanel end = Ui<EndWorldPanel>();
-		World.FindInstance().worldIndex = 1;
+		World.FindInstance().worldIndex = worldIndex;
 		end.gameObject.SetActive(true);
-		Assert.InRange(end.enemyPanelAppearance.chosenAppearance, 6, 8);
+		Assert.InRange(end.enemyPanelAppearance.chosenAppearance, 3 * worldIndex + 3, 3 * worldIndex + 5);
 		Press("Submit");
-		foreach (string state in new[] { "NextComic", "NextComic02" })
+		for (int page = 0; page < 2; page++)
 		{
-			end.animator.Play(state);
 			Press("Submit");
 			Assert.NotEqual(EndWorldPanel.ActivePage.Hidden, end.activePage);
 			StandIn.RunFrames(60);
 			Press("Submit");
 		}
-		end.animator.Play("Hidden");
-		StandIn.RunFrames(2);
-		Assert.Equal((false, 1f, MainMenu.Panel.Main), (end.gameObject.activeSelf, Time.timeScale, Menu.actualPanel));
+		StandIn.RunFrames(70);
+		Assert.Equal((false, 1f, 1, worldIndex == 1), (end.gameObject.activeSelf, Time.timeScale, World.FindInstance().worldIndex, Menu.gameObject.activeSelf));
 	}
 
 	// In a room: a static camera area, an explosion's shake, the arm on pad aim, the laser sight.
