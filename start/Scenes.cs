@@ -193,7 +193,7 @@ public static class Scenes
 		Child(canvasObject, "Tutorial");
 		GameObject fastTravelTutorial = Child(canvasObject, "Tutorial_FastTravel");
 		fastTravelTutorial.AddComponent<Text>();
-		fastTravelTutorial.AddComponent<SmartLocalization.Editor.LocalizedText>();
+		fastTravelTutorial.AddComponent<SmartLocalization.Editor.LocalizedText>().localizedKey = "Tutorial.FastTravel";
 		GameObject usages = Child(canvasObject, "TeleportUsages");
 		map.teleportUsages = Add<Text>(usages, "Count");
 		map.teleportTitleText = Add<Text>(usages, "Title");
@@ -615,9 +615,9 @@ public static class Scenes
 		share.welcomeMsgTop = Child(shareObject, "WelcomeTop").AddComponent<Text>();
 		share.welcomeMsgBottom = Child(shareObject, "WelcomeBottom").AddComponent<Text>();
 		share.questionMsg = Child(shareObject, "Question").AddComponent<Text>();
-		share.yesWithNameText = Child(shareObject, "YesWithName").AddComponent<Text>();
-		share.yesAnonymousText = Child(shareObject, "YesAnonymous").AddComponent<Text>();
-		share.noDontShareText = Child(shareObject, "NoDontShare").AddComponent<Text>();
+		share.yesWithNameText = ShareAnswer(share, "YesWithName", GameData.StatsSharingFlag.SharingWithName);
+		share.yesAnonymousText = ShareAnswer(share, "YesAnonymous", GameData.StatsSharingFlag.SharingAnonymous);
+		share.noDontShareText = ShareAnswer(share, "NoDontShare", GameData.StatsSharingFlag.NotSharing);
 
 		PlayerSaveInfoPopUP saveInfo = Texts(Panel<PlayerSaveInfoPopUP>(ui, "PlayerSaveInfoPopUP"));
 		saveInfo.mainMenu = menu;
@@ -736,6 +736,16 @@ public static class Scenes
 		return inGameUi;
 	}
 
+	// An answer of the share question, its label on it: a click answers; selected, the side Select answers it.
+	static Text ShareAnswer(ShareInfoPopUP share, string name, GameData.StatsSharingFlag answer)
+	{
+		GameObject button = TextButton(share.gameObject, name, () => share.ClickShareStatsButton((int)answer));
+		EventTrigger.Entry select = new EventTrigger.Entry { eventID = EventTriggerType.Select };
+		select.callback.AddListener(data => share.OnSelectChosenButton((int)answer));
+		button.AddComponent<EventTrigger>().triggers.Add(select);
+		return button.GetComponentInChildren<Text>(true);
+	}
+
 	// A side button: its label, its key icon with the key's text, and its charges text (hidden).
 	static GameObject SideButton(GameObject parent, string name)
 	{
@@ -768,6 +778,8 @@ public static class Scenes
 		OptionsPanel options = Panel<OptionsPanel>(menuObject, "OptionsPanel");
 		options.gameObject.AddComponent<AudioSource>();
 		options.mainMenu = menu;
+		options.testAudioClip = Silent("TestSound");
+		options.graphicQualityText = Add<Text>(TextButton(options.gameObject, "graphicQualityButton", null), "graphicQualityText");
 		Texts(options);
 		Child(options.musicVolumeButtonText.transform.parent.gameObject, "TempText").SetActive(false);
 		options.contentFragments = new GameObject[0];
@@ -776,6 +788,7 @@ public static class Scenes
 		options.voulmeSliders[0].onValueChanged.AddListener(v => options.ChangeVolume(options.voulmeSliders[0]));
 		options.voulmeSliders[1].onValueChanged.AddListener(v => options.ChangeMusicVolume(options.voulmeSliders[1]));
 		options.hitNumberToggle = Add<Toggle>(options.gameObject, "HitNumberToggle");
+		OptionRows(options);
 		options.chosenColor = Add<Image>(options.gameObject, "ChosenColor");
 		options.crosshairImage = Add<Image>(options.gameObject, "CrosshairImage");
 		options.possibleCrosshairs = Sprites(3);
@@ -907,6 +920,48 @@ public static class Scenes
 		stats.challengeListButtonsList = new List<ChallengeListButton>();
 		stats.arrowL = Child(stats.gameObject, "ArrowL");
 		stats.arrowR = Child(stats.gameObject, "ArrowR");
+	}
+
+	// The options' rows: a click (Submit) and Left/Right on "HorizontalMenu" while the row is selected
+	// (LeftRightButtonInput); the volume rows apply their slider's step, the toggles' rows turn their toggle.
+	static void OptionRows(OptionsPanel options)
+	{
+		Slider sound = options.voulmeSliders[0], music = options.voulmeSliders[1];
+		Toggle hitNumbers = options.hitNumberToggle;
+		Toggle fullscreen = Add<Toggle>(options.fullscreenButtonText.transform.parent.gameObject, "FullscreenToggle");
+		fullscreen.isOn = true;
+		fullscreen.onValueChanged.AddListener(on => options.ToggleFullScreen());
+		Row(options.resolutionButtonText, options.PlusResolutionOnClick, options.MinusResolutionButton, options.PlusResolutionButton);
+		Action nextQuality = () => options.ChangeQualityLevel(false);
+		Row(options.graphicQualityText, nextQuality, () => options.ChangeQualityLevel(true), nextQuality);
+		Row(options.fullscreenButtonText, () => options.ChangeToggleStateWithButton(fullscreen),
+			() => options.FalseToggle(fullscreen), () => options.TrueToggle(fullscreen));
+		Row(options.soundVolumeButtonText, options.SliderClick,
+			() => { options.MinusSliderValue(sound); options.SliderClick(); }, () => { options.PlusSliderValue(sound); options.SliderClick(); });
+		Row(options.musicVolumeButtonText, options.SliderMusicClick,
+			() => { options.MinusSliderValue(music); options.SliderMusicClick(); }, () => { options.PlusSliderValue(music); options.SliderMusicClick(); });
+		Row(options.languageButtonText, options.NextLanguage, options.PreviousLanguage, options.NextLanguage);
+		Action damageNumbers = () => { options.ToogleDamageNumbers(); options.ChangeToggleStateWithButton(hitNumbers); };
+		Row(options.damageNumberButtonText, damageNumbers, damageNumbers, damageNumbers);
+		Row(options.crosshairTypeButtonText, options.NextCrosshair, options.PreviousCrosshair, options.NextCrosshair);
+		Row(options.crosshairSizeButtonText, options.NextCrosshairSize, options.PreviousCrosshairSize, options.NextCrosshairSize);
+		Row(options.crosshairColorButtonText, options.NextCrosshairColor, options.PreviousCrosshairColor, options.NextCrosshairColor);
+		Row(options.shareInformationButtonText, options.NextShareInfoFlag, options.PreviousShareInfoFlag, options.NextShareInfoFlag);
+		Row(options.resetProgressButtonText, options.OnButtonClickResetPlayer, null, null);
+		Row(options.resetTutorialButtonText, options.OnbuttonClickResetTutorial, null, null);
+	}
+
+	// A menu row (the button its label sits on): its click, and its Left/Right where it has them.
+	static void Row(Text label, Action click, Action left, Action right)
+	{
+		GameObject row = label.transform.parent.gameObject;
+		row.GetComponent<Button>().onClick.AddListener(click.Invoke);
+		if (left == null) return;
+		LeftRightButtonInput input = row.AddComponent<LeftRightButtonInput>();
+		input.onPressLeft = new UnityEngine.Events.UnityEvent();
+		input.onPressLeft.AddListener(left.Invoke);
+		input.onPressRight = new UnityEngine.Events.UnityEvent();
+		input.onPressRight.AddListener(right.Invoke);
 	}
 
 	// The developer's cheat panels under UI and its keys beside them.
