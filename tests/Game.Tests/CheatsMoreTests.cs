@@ -19,28 +19,29 @@ public class CheatsMoreTests : StandInTest
 	{
 		StartMenu();
 		OptionsPanel options = Ui<OptionsPanel>();
-		options.mainMenu.GoToPanel(MainMenu.Panel.Options);
+		Ui<MainPanel>().buttons[1].GetComponent<Button>().OnPointerClick(null);
 		StandIn.RunFrames(1);
 		GameData data = GameData.FindInstance();
 		data.ink = 100;
 		Button back = options.mainMenu.buttons.LeftButtons[0].GetComponent<Button>();
-		options.OnButtonClickResetPlayer();
+		Button reset = options.resetProgressButtonText.GetComponentInParent<Button>();
+		reset.OnPointerClick(null);
 		StandIn.RunFrames(1);
 		Assert.True(options.confirmPanel.gameObject.activeSelf);
 		Assert.Same(options.confirmPanel.yesButton.gameObject, EventSystem.current.currentSelectedGameObject);
 
-		back.onClick.Invoke();
+		back.OnPointerClick(null);
 		StandIn.RunFrames(1);
 		Assert.False(options.confirmPanel.gameObject.activeSelf);
 		Assert.True(options.gameObject.activeSelf);
 		Assert.False(data.resetValues);
 		Assert.Equal(100, data.ink);
 		Assert.Same(options.resolutionButtonText.transform.parent.gameObject, EventSystem.current.currentSelectedGameObject);
-		options.OnButtonClickResetPlayer();
+		reset.OnPointerClick(null);
 		Press("Cancel");
 		Assert.Equal((false, true), (options.confirmPanel.gameObject.activeSelf, options.gameObject.activeSelf));
 
-		back.onClick.Invoke();
+		back.OnPointerClick(null);
 		Assert.False(options.gameObject.activeSelf);
 	}
 

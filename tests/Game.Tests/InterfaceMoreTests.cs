@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
@@ -71,7 +70,7 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal((false, true, true), (Ui<HandbookPanel>().gameObject.activeSelf, desk.gameObject.activeSelf, desk.isOnTop));
 	}
 
-	// Credits, attract screen, developed-hero save choice, a left/right row, the desk's handbook button.
+	// Credits, attract screen, developed-hero save choice, the options' left/right rows, the desk's handbook button.
 	[Fact]
 	public void SmallMenuPanelsWork()
 	{
@@ -98,18 +97,17 @@ public class InterfaceMoreTests : StandInTest
 		Assert.False(popup.gameObject.activeSelf);
 		Assert.Equal(new[] { 4, 5, 4, 3, 2, 3, 2, 2, 1, 1, 2 }, new[] { 0, 1, 2, 4, 5, 7, 11, 12, 13, 27, 33 }.Select(i => (int)Data.playerParameters[i].value));
 
-		var row = Add<LeftRightButtonInput>("Row");
-		string pushes = "";
-		(row.onPressLeft, row.onPressRight) = (new UnityEvent(), new UnityEvent());
-		row.onPressLeft.AddListener(() => pushes += "L");
-		row.onPressRight.AddListener(() => pushes += "R");
-		foreach (float axis in new[] { -1f, 0f, 9f, -1f, -1f, 0f, 1f })
+		// The options open on the resolution row: left once though held, right; then only the selected row answers.
+		Ui<MainPanel>().buttons[1].GetComponent<Button>().OnPointerClick(null);
+		StandIn.RunFrames(1);
+		foreach (float axis in new[] { -1f, -1f, 0f, 1f, 0f, 9f, 1f, 0f })
 		{
-			if (axis == 9f) Events.SetSelectedGameObject(row.gameObject);
+			if (axis == 9f) Events.SetSelectedGameObject(Ui<OptionsPanel>().crosshairTypeButtonText.transform.parent.gameObject);
 			else Input.SetAxis("HorizontalMenu", axis);
 			StandIn.RunFrames(1);
 		}
-		Assert.Equal("LR", pushes);
+		Assert.Equal((1280, Crosshair.CrosshairType.Crosshair_02), (Screen.width, Data.sessionData.player.crosshair.crosshairType));
+		Press("Cancel");
 
 		Menu.GoToPanel(MainMenu.Panel.Desk);
 		Ui<DeskPanel>().GoToHandbook();

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -21,14 +22,18 @@ public class InterfaceTests : StandInTest
 	}
 
 	// The popup that the first menu of a fresh save shows in place of the main panel (MainMenu.Start
-	// in the "MainMenu" scene, which this Steam build without Steam reaches only by quitting).
+	// in the "MainMenu" scene, which this Steam build without Steam reaches only by quitting): shown
+	// as that Start shows it, then answered by selecting an answer and clicking the side Select.
 	[Fact]
 	public void StatsSharingPopupSetsTheChoiceThenShowsTheMainPanel()
 	{
 		StartMenu();
 		Main.gameObject.SetActive(false);
-		Ui<ShareInfoPopUP>().gameObject.SetActive(true);
-		Ui<ShareInfoPopUP>().ClickShareStatsButton((int)GameData.StatsSharingFlag.SharingAnonymous);
+		ShareInfoPopUP share = Ui<ShareInfoPopUP>();
+		share.gameObject.SetActive(true);
+		Assert.Same(share.yesWithNameText.transform.parent.gameObject, EventSystem.current.currentSelectedGameObject);
+		EventSystem.current.SetSelectedGameObject(share.yesAnonymousText.transform.parent.gameObject);
+		Menu.buttons.RightButtons[0].GetComponent<Button>().OnPointerClick(null);
 		StandIn.RunFrames(1);
 		Assert.Equal(GameData.StatsSharingFlag.SharingAnonymous, Data.statsSharingFlag);
 		Assert.False(Ui<ShareInfoPopUP>().gameObject.activeSelf);

@@ -124,17 +124,26 @@ public class ProgressTests : StandInTest
 
 	// ---- Options ----
 
-	// The room start (CheatsMoreTests opens the same panel through these two).
-	internal void Build() => StartRoom();
-
-	// The pause menu's Options (the room start's first Pause shows the main panel, the next hides it).
-	internal OptionsPanel BuildOptions(bool musicRow = false)
+	// The pause menu's Options, clicked (the room start's first Pause shows the main panel, the next hides it).
+	OptionsPanel BuildOptions(bool musicRow = false)
 	{
 		Ui<OptionsPanel>().disableMusicButton = !musicRow;
 		OpenPauseMenu();
-		Ui<PauseMenuPanel>().OptionsButton();
+		Click(Ui<PauseMenuPanel>().buttons[2].transform);
 		StandIn.RunFrames(1);
 		return Ui<OptionsPanel>();
+	}
+
+	static void Click(Component shown) => shown.GetComponentInParent<Button>().OnPointerClick(null);
+
+	// The row of a label selected as a pad does, then pushed left (-1) or right (1) on "HorizontalMenu".
+	static void Push(Text row, float axis)
+	{
+		EventSystem.current.SetSelectedGameObject(row.transform.parent.gameObject);
+		Input.SetAxis("HorizontalMenu", axis);
+		StandIn.RunFrames(1);
+		Input.SetAxis("HorizontalMenu", 0f);
+		StandIn.RunFrames(1);
 	}
 
 	Crosshair PlayerCrosshair => Player.crosshair;
@@ -146,16 +155,15 @@ public class ProgressTests : StandInTest
 		StartRoom();
 		OptionsPanel options = BuildOptions();
 		Assert.Equal(5f, options.voulmeSliders[0].value);
-		// The slider has the focus (pad navigation) and is moved one step.
-		EventSystem.current.SetSelectedGameObject(options.voulmeSliders[0].gameObject);
-		options.voulmeSliders[0].value = 6f;
-		options.ChangeQualityLevel(true);
-		options.NextCrosshair();
-		options.NextCrosshairSize();
-		options.NextCrosshairSize();
-		options.NextCrosshairColor();
-		options.NextShareInfoFlag();
-		options.NextLanguage();
+		Push(options.soundVolumeButtonText, 1f);
+		Assert.True(options.GetComponent<AudioSource>().isPlaying);
+		Push(options.graphicQualityText, -1f);
+		Push(options.crosshairTypeButtonText, 1f);
+		Push(options.crosshairSizeButtonText, 1f);
+		Click(options.crosshairSizeButtonText);
+		Push(options.crosshairColorButtonText, 1f);
+		Push(options.shareInformationButtonText, 1f);
+		Push(options.languageButtonText, 1f);
 		Assert.Equal("Options-pl", options.titleText.text);
 		Assert.Equal(0.6f, GameOptions.FindInstance().userSoundModifier, 3);
 		Data.Store();
@@ -171,23 +179,29 @@ public class ProgressTests : StandInTest
 		AssertNoErrors();
 	}
 
+	// Cycling rows wrap at both ends; the switch rows turn their setting and their toggle.
 	[Fact]
-	public void OptionCyclesWrapAtBothEnds()
+	public void OptionRowsWrapAtBothEndsAndTurnTheirSwitches()
 	{
 		StartRoom();
 		OptionsPanel options = BuildOptions();
-		options.PreviousCrosshair();
+		Push(options.crosshairTypeButtonText, -1f);
 		Assert.Equal(Crosshair.CrosshairType.Crosshair_03, PlayerCrosshair.crosshairType);
-		options.PreviousShareInfoFlag();
+		Push(options.shareInformationButtonText, -1f);
 		Assert.Equal(GameData.StatsSharingFlag.NotSharing, Data.statsSharingFlag);
-		options.NextShareInfoFlag();
+		Click(options.shareInformationButtonText);
 		Assert.Equal(GameData.StatsSharingFlag.SharingWithName, Data.statsSharingFlag);
-		options.ChangeQualityLevel(false);
+		Push(options.graphicQualityText, 1f);
 		Assert.Equal(0, GameOptions.FindInstance().visualQuality);
-		options.PreviousCrosshairSize();
+		Push(options.crosshairSizeButtonText, -1f);
 		Assert.Equal(0.7f, PlayerCrosshair.transform.localScale.x, 3);
-		options.ToogleDamageNumbers();
-		Assert.False(GameOptions.FindInstance().GetHitNumberToogle());
+		Click(options.damageNumberButtonText);
+		Assert.False(GameOptions.FindInstance().GetHitNumberToogle() || options.hitNumberToggle.isOn);
+		Push(options.fullscreenButtonText, -1f);
+		Push(options.fullscreenButtonText, -1f);
+		Assert.False(Screen.fullScreen);
+		Click(options.fullscreenButtonText);
+		Assert.True(Screen.fullScreen);
 		AssertNoErrors();
 	}
 
@@ -200,10 +214,11 @@ public class ProgressTests : StandInTest
 		Data.GetPlayerParameter(GameData.PlayerParameterType.ComboTime).value = 3;
 		Data.heroStats.statsValues[(int)HeroStats.StatsNames.EnemiesKilled] = 9;
 		Data.challenges[1].isUnlocked = true;
-		options.OnButtonClickResetPlayer();
+		Click(options.resetProgressButtonText);
+		StandIn.RunFrames(1);
 		Assert.True(options.confirmPanel.gameObject.activeSelf);
 		Assert.Equal(100, Data.ink);
-		options.confirmPanel.yesButton.onClick.Invoke();
+		Click(options.confirmPanel.yesButton);
 		StandIn.RunFrames(1);
 		Assert.False(options.confirmPanel.gameObject.activeSelf);
 		Assert.Equal(0, Data.ink);
@@ -219,8 +234,8 @@ public class ProgressTests : StandInTest
 		StartRoom();
 		OptionsPanel options = BuildOptions();
 		Data.currentTutorialStep = TutorialUI.LinearTutorialStep.NumSteps;
-		options.OnbuttonClickResetTutorial();
-		options.confirmPanel.yesButton.onClick.Invoke();
+		Click(options.resetTutorialButtonText);
+		Click(options.confirmPanel.yesButton);
 		Assert.Equal(TutorialUI.LinearTutorialStep.Initial, Data.currentTutorialStep);
 		AssertNoErrors();
 	}
@@ -237,30 +252,28 @@ public class ProgressTests : StandInTest
 	}
 
 	[Fact]
-	public void AClickedMusicSliderSetsTheMusicVolumeWhichComesBack()
+	public void TheMusicRowSetsTheMusicVolumeWhichComesBack()
 	{
 		StartRoom();
 		OptionsPanel options = BuildOptions(true);
 		Assert.Equal(5f, options.voulmeSliders[1].value);
-		options.voulmeSliders[1].value = 3f;
-		Assert.Equal(0.5f, GameMaster.gm.GetComponent<MusicManager>().userMusicVolume, 3);
-		options.SliderMusicClick();
-		Assert.Equal(0.3f, GameMaster.gm.GetComponent<MusicManager>().userMusicVolume, 3);
+		Push(options.musicVolumeButtonText, -1f);
+		Assert.Equal(0.4f, GameMaster.gm.GetComponent<MusicManager>().userMusicVolume, 3);
 		Data.Store();
 
 		Restart(true);
-		Assert.Equal(0.3f, GameMaster.gm.GetComponent<MusicManager>().userMusicVolume, 3);
+		Assert.Equal(0.4f, GameMaster.gm.GetComponent<MusicManager>().userMusicVolume, 3);
 		AssertNoErrors();
 	}
 
 	[Theory]
-	[InlineData(false, 1366)]
-	[InlineData(true, 1920)]
-	public void ResolutionStepsThroughTheScreenModesAndWraps(bool previous, int width)
+	[InlineData(1f, 1366)]
+	[InlineData(-1f, 1920)]
+	public void ResolutionStepsThroughTheScreenModesAndWraps(float axis, int width)
 	{
 		StartRoom();
 		OptionsPanel options = BuildOptions();
-		if (previous) options.MinusResolutionButton(); else options.PlusResolutionButton();
+		Push(options.resolutionButtonText, axis);
 		Assert.Equal(width, Screen.width);
 		Assert.Equal(width + "x" + Screen.height, options.actualResolution.text);
 		AssertNoErrors();

@@ -29,6 +29,7 @@ public class StartTests : StandInTest
 
 		Vector3 spawnPoint = GameObject.Find("SpawnPoint_01").transform.position;
 		Assert.Equal(spawnPoint, GameData.FindInstance().sessionData.player.transform.position);
+		Assert.Equal("Press Q to fast travel", GameObject.Find("Tutorial_FastTravel").GetComponent<UnityEngine.UI.Text>().text);
 		AssertNoErrors();
 		Assert.False(StandIn.QuitRequested);
 	}
