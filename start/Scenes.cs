@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -816,7 +817,7 @@ public static class Scenes
 			Child(arrow, "Text").AddComponent<Text>();
 		}
 		TextButton(desk.gameObject, "Comics", desk.StartGameButton);
-		TextButton(desk.gameObject, "HandBook", desk.OpenHandbook);
+		GameObject handbookButton = TextButton(desk.gameObject, "HandBook", null);
 
 		// Beside the menu: its start coroutine outlives the menu.
 		PlayGamePanel playGame = Panel<PlayGamePanel>(menuObject.transform.parent.gameObject, "PlayGamePanel");
@@ -856,21 +857,51 @@ public static class Scenes
 		ChallengeLockButton challengeLock = Add<ChallengeLockButton>(skillPage, "ChallengeLock");
 		challengeLock.lockImage = Add<Image>(challengeLock.gameObject, "LockImage");
 
-		CustomizeHeroUI customize = Panel<CustomizeHeroUI>(menuObject, "CustomizeHero");
+		CustomizeHeroUI customize = Panel<CustomizeHeroUI>(handbook.gameObject, "CustomizeHero");
 		customize.mainMenu = menu;
 		customize.randomizeButton = Add<Text>(TextButton(customize.gameObject, "Randomize", customize.Randomize), "RandomizeText");
 		Texts(customize);
+		// A row a part (Left steps back) and a row a colour.
 		for (int i = 0; i < 5; i++)
 		{
-			customize.Customizeables.Add(Add<Text>(customize.gameObject, "Customizeable_" + i));
-			customize.Numbers.Add(Add<Text>(customize.gameObject, "Number_" + i));
+			int part = i;
+			GameObject row = Row(customize.gameObject, "Part_" + i, () => customize.ChangeCustomizableBack(part), () => customize.ChangeCustomizable(part));
+			customize.Customizeables.Add(Add<Text>(row, "Customizeable_" + i));
+			customize.Numbers.Add(Add<Text>(row, "Number_" + i));
 		}
 		for (int i = 0; i < 3; i++)
 		{
-			customize.Colors.Add(Add<Text>(customize.gameObject, "Color_" + i));
-			customize.ColorBoxes.Add(Add<Image>(customize.gameObject, "ColorBox_" + i));
+			int color = i;
+			GameObject row = Row(customize.gameObject, "Colour_" + i, () => customize.ChangeColor(color), () => customize.ChangeColor(color));
+			customize.Colors.Add(Add<Text>(row, "Color_" + i));
+			customize.ColorBoxes.Add(Add<Image>(row, "ColorBox_" + i));
 		}
-		Texts(Panel<LoadoutPanel>(menuObject, "LoadoutPanel")).mainMenu = menu;
+		LoadoutPanel loadout = Texts(Panel<LoadoutPanel>(handbook.gameObject, "LoadoutPanel"));
+		loadout.mainMenu = menu;
+		Row(loadout.gameObject, "Weapon", () => loadout.ChangeWeapon(true), () => loadout.ChangeWeapon(false));
+		Row(loadout.gameObject, "Grenade", () => loadout.ChangeGrenade(true), () => loadout.ChangeGrenade(false));
+		Row(loadout.gameObject, "SuperPower", () => loadout.ChangeSuperPower(true), () => loadout.ChangeSuperPower(false));
+
+		// The desk's buttons open the handbook on its skills, loadout or customisation page (each page takes
+		// the focus from the desk; the handbook's Cancel closes it and hands the focus back).
+		GameObject[] handbookPages = { upgrade.gameObject, loadout.gameObject, customize.gameObject };
+		HandbookPage(handbookButton, upgrade.gameObject, desk, upgrade, handbookPages);
+		HandbookPage(TextButton(desk.gameObject, "Loadout", null), loadout.gameObject, desk, upgrade, handbookPages);
+		HandbookPage(TextButton(desk.gameObject, "CustomizeHero", null), customize.gameObject, desk, upgrade, handbookPages);
+		// The skill page's tab; a skill box clicked buys a level, a skill box or the challenge lock selected
+		// shows its description.
+		for (int i = 0; i < upgrade.skillPages.Count; i++)
+		{
+			int page = i;
+			TextButton(upgrade.gameObject, "Tab_" + upgrade.skillPages[i].name, () => upgrade.activeSkillPage(page));
+		}
+		foreach (SkillboxButton skill in skillPage.GetComponentsInChildren<SkillboxButton>(true))
+		{
+			skill.GetComponent<Button>().onClick.AddListener(skill.UpgradeParameter);
+			Selected(skill.gameObject, skill.ShowDesription);
+		}
+		challengeLock.gameObject.AddComponent<Button>();
+		Selected(challengeLock.gameObject, challengeLock.ChallengeDescription);
 
 		StatsPanel stats = Texts(Panel<StatsPanel>(menuObject, "StatsPanel"));
 		stats.mainMenu = menu;
@@ -900,6 +931,11 @@ public static class Scenes
 		}
 		stats.stats = Child(stats.gameObject, "Stats");
 		stats.inventoryItemIcons = new List<ItemIcon> { Icon(stats.gameObject, "Backpack_0"), Icon(stats.gameObject, "Backpack_1") };
+		for (int i = 0; i < stats.inventoryItemIcons.Count; i++)
+		{
+			int slot = i;
+			Selected(stats.inventoryItemIcons[i].gameObject, () => stats.ShowBackpackItemInfo(slot));
+		}
 		stats.backpackItemInfo = ItemPanel(stats.gameObject, "BackpackInfo");
 		stats.challengesListGrid = Child(stats.gameObject, "ChallengesGrid");
 		stats.challengesListButtonPrefab = StandIn.NewPrefab("ChallengeListButton");
@@ -1102,6 +1138,45 @@ public static class Scenes
 		}
 		Child(button, "Text").AddComponent<Text>();
 		return button;
+	}
+
+	// A row of a menu panel: "HorizontalMenu" steps it left or right while it is selected, a click steps it on.
+	static GameObject Row(GameObject parent, string name, Action left, Action right)
+	{
+		GameObject row = Child(parent, name);
+		row.AddComponent<Button>().onClick.AddListener(right.Invoke);
+		LeftRightButtonInput input = row.AddComponent<LeftRightButtonInput>();
+		input.onPressLeft = new UnityEvent();
+		input.onPressLeft.AddListener(left.Invoke);
+		input.onPressRight = new UnityEvent();
+		input.onPressRight.AddListener(right.Invoke);
+		return row;
+	}
+
+	// What the object's selection or the pointer entering it shows (its EventTrigger's entries).
+	static void Selected(GameObject target, Action show)
+	{
+		EventTrigger trigger = target.AddComponent<EventTrigger>();
+		foreach (EventTriggerType type in new[] { EventTriggerType.Select, EventTriggerType.PointerEnter })
+		{
+			EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+			entry.callback.AddListener(data => show());
+			trigger.triggers.Add(entry);
+		}
+	}
+
+	// A desk button that opens the handbook on one of its pages: the skill page's description and side
+	// buttons cleared, the other pages hidden, this one shown.
+	static void HandbookPage(GameObject button, GameObject shown, DeskPanel desk, UpgradeHeroUI upgrade, GameObject[] pages)
+	{
+		Button.ButtonClickedEvent click = button.GetComponent<Button>().onClick;
+		click.AddListener(upgrade.HideDescription);
+		foreach (GameObject page in pages)
+		{
+			if (page != shown) click.AddListener(() => page.SetActive(false));
+		}
+		click.AddListener(() => shown.SetActive(true));
+		click.AddListener(desk.OpenHandbook);
 	}
 
 	static ItemIcon Icon(GameObject parent, string name)

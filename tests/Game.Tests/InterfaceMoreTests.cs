@@ -23,6 +23,11 @@ public class InterfaceMoreTests : StandInTest
 	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
 	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
 	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
+	static void ClickOn(Component parent, string button)
+	{
+		parent.transform.Find(button).GetComponent<Button>().OnPointerClick(null);
+		StandIn.RunFrames(1);
+	}
 
 	// Play → intro (Submit skips it) → desk → Submit on a comic → Continue starts the game.
 	[Fact]
@@ -58,15 +63,26 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal("Upgrade hero", desk.arrows[0].GetComponentInChildren<Text>(true).text);
 	}
 
+	// Submit opens the desk's handbook; the desk's buttons turn it to its loadout, then its skills, whose tab
+	// turns to the skill page and selects its first skill, which shows its description. Cancel returns to the desk.
 	[Fact]
-	public void HandbookIsLeftWithCancelBackToTheDesk()
+	public void HandbookPagesTurnAndCancelReturnsToTheDesk()
 	{
 		StartMenu();
 		var desk = Ui<DeskPanel>();
+		var upgrade = Ui<UpgradeHeroUI>();
 		Menu.GoToPanel(MainMenu.Panel.Desk);
-		desk.SetActivePage(DeskPanel.ActivePage.Handbook);
+		Input.SetAxis("HorizontalMenu", -1f);
+		StandIn.RunFrames(1);
+		Input.SetAxis("HorizontalMenu", 0f);
 		Press("Submit");
-		Assert.True(Ui<HandbookPanel>().gameObject.activeSelf);
+		Assert.True(upgrade.gameObject.activeInHierarchy);
+		ClickOn(desk, "Loadout");
+		Assert.Equal((true, false), (Ui<LoadoutPanel>().gameObject.activeInHierarchy, upgrade.gameObject.activeInHierarchy));
+		ClickOn(desk, "HandBook");
+		ClickOn(upgrade, "Tab_Basic");
+		Assert.Equal(("Basic skills", "Reload speed", false), (upgrade.pageName.text, upgrade.skillName.text, Ui<LoadoutPanel>().gameObject.activeInHierarchy));
+		Assert.Same(upgrade.skillPages[0].transform.GetChild(0).gameObject, Events.currentSelectedGameObject);
 		Press("Cancel");
 		Assert.Equal((false, true, true), (Ui<HandbookPanel>().gameObject.activeSelf, desk.gameObject.activeSelf, desk.isOnTop));
 	}

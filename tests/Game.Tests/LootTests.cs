@@ -559,7 +559,7 @@ public class LootTests : StandInTest
 		panel.ChangePage(true);
 		Assert.True(panel.toggleTabs[3].isOn);
 		Assert.False(panel.toggleTabs[0].isOn);
-		panel.ShowBackpackItemInfo(0);
+		EventSystem.current.SetSelectedGameObject(panel.inventoryItemIcons[0].gameObject);
 		Assert.Equal("Coin", panel.backpackItemInfo.name.text);
 		AssertNoErrors();
 	}
@@ -653,7 +653,7 @@ public class LootTests : StandInTest
 		Press(ui, Crit, 0);
 		Assert.True(Data.challenges[(int)Bosses].isUnlocked);
 		Assert.Equal(new Color(1f, 0f, 0f, 1f), lockButton.lockImage.color);
-		lockButton.ChallengeDescription();
+		EventSystem.current.SetSelectedGameObject(lockButton.gameObject);
 		Assert.Equal("0 / 2", ui.currentInfoText.text);
 		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled, 2);
 		ui.SetSkillTreeEffects();
@@ -687,7 +687,7 @@ public class LootTests : StandInTest
 	// The player focuses the skill box and presses the Upgrade (0) or Downgrade (1) side button.
 	void Press(UpgradeHeroUI ui, GameData.PlayerParameterType type, int side)
 	{
-		Box(ui, type).ShowDesription();
+		EventSystem.current.SetSelectedGameObject(Box(ui, type).gameObject);
 		ui.mainMenu.buttons.RightButtons[side].GetComponent<Button>().onClick.Invoke();
 	}
 

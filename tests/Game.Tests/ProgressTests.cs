@@ -268,14 +268,28 @@ public class ProgressTests : StandInTest
 
 	// ---- Hero customisation and loadout ----
 
-	// A panel over the main menu's desk, as the desk's buttons open it.
-	T Desk<T>() where T : Component
+	// A page of the handbook, opened from the main menu's desk: its handbook side (HorizontalMenu left),
+	// then a click on the desk's button for that page.
+	T Desk<T>(string button) where T : Component
 	{
 		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
-		Ui<T>().gameObject.SetActive(true);
+		Step(null, -1f);
+		Ui<DeskPanel>().transform.Find(button).GetComponent<Button>().OnPointerClick(null);
 		StandIn.RunFrames(1);
 		return Ui<T>();
 	}
+
+	// The row selected (if one is named) and stepped with the "HorizontalMenu" axis.
+	static void Step(Component row, float axis)
+	{
+		if (row != null) EventSystem.current.SetSelectedGameObject(row.gameObject);
+		Input.SetAxis("HorizontalMenu", axis);
+		StandIn.RunFrames(1);
+		Input.SetAxis("HorizontalMenu", 0f);
+		StandIn.RunFrames(1);
+	}
+
+	static Component Row(Component panel, string name) => panel.transform.Find(name);
 
 	Transform PlayerPart(string name) => CommonTools.FindInHierarchy(Player.transform, name);
 	int Appearance(string part) => PlayerPart(part).GetComponent<ChooseAppearance>().chosenAppearance;
@@ -285,9 +299,9 @@ public class ProgressTests : StandInTest
 	public void CustomisingTheHeroDressesThePlayerAndIsSaved()
 	{
 		StartMenu();
-		CustomizeHeroUI ui = Desk<CustomizeHeroUI>();
-		ui.ChangeCustomizable(1);
-		ui.ChangeColor(1);
+		CustomizeHeroUI ui = Desk<CustomizeHeroUI>("CustomizeHero");
+		Step(Row(ui, "Part_1"), 1f);
+		Step(Row(ui, "Colour_1"), 1f);
 		Assert.Equal(1, Custom(GameData.PlayerCustomizableType.Beard));
 		Assert.Equal(1, Appearance("Beard"));
 		Assert.Equal("2", ui.Numbers[1].text);
@@ -306,13 +320,13 @@ public class ProgressTests : StandInTest
 	public void CustomisationStepsWrapBothWays()
 	{
 		StartMenu();
-		CustomizeHeroUI ui = Desk<CustomizeHeroUI>();
-		ui.ChangeCustomizableBack(0);
+		CustomizeHeroUI ui = Desk<CustomizeHeroUI>("CustomizeHero");
+		Step(Row(ui, "Part_0"), -1f);
 		Assert.Equal(1, Custom(GameData.PlayerCustomizableType.Hair));
-		ui.ChangeCustomizable(0);
+		Step(Row(ui, "Part_0"), 1f);
 		Assert.Equal(0, Custom(GameData.PlayerCustomizableType.Hair));
-		ui.ChangeColor(0);
-		ui.ChangeColor(0);
+		Step(Row(ui, "Colour_0"), -1f);
+		Step(Row(ui, "Colour_0"), 1f);
 		Assert.Equal(0, Data.GetPlayerCustomColor(GameData.PlayerColorType.Skin).value);
 		AssertNoErrors();
 	}
@@ -321,7 +335,7 @@ public class ProgressTests : StandInTest
 	public void TheRandomizeKeyDressesThePlayerInAllowedParts()
 	{
 		StartMenu();
-		Desk<CustomizeHeroUI>();
+		Desk<CustomizeHeroUI>("CustomizeHero");
 		bool changed = false;
 		for (int i = 0; i < 8 && !changed; i++) {
 			Press("MenuAdditionalAction");
@@ -341,11 +355,10 @@ public class ProgressTests : StandInTest
 		StartMenu();
 		Data.GetPlayerParameter(GameData.PlayerParameterType.UnlockShotgun).value = 1;
 		Data.GetPlayerParameter(GameData.PlayerParameterType.UnlockIncendiaryGranade).value = 1;
-		LoadoutPanel loadout = Desk<LoadoutPanel>();
-		loadout.ChangeWeapon(false);
-		loadout.ChangeGrenade(false);
-		loadout.ChangeSuperPower(false);
-		StandIn.RunFrames(1);
+		LoadoutPanel loadout = Desk<LoadoutPanel>("Loadout");
+		Step(Row(loadout, "Weapon"), 1f);
+		Step(Row(loadout, "Grenade"), 1f);
+		Step(Row(loadout, "SuperPower"), 1f);
 		Assert.StartsWith("Shotgun", Weapon);
 		Assert.Same(Player.defaultGrenades[1], Player.GetComponent<Granades>().usedGranade);
 		Assert.Equal(PlatformerCharacter2D.Powers.OverCharge, Player.power);
@@ -364,12 +377,11 @@ public class ProgressTests : StandInTest
 	{
 		StartMenu();
 		Data.GetPlayerParameter(GameData.PlayerParameterType.UnlockShotgun).value = 1;
-		LoadoutPanel loadout = Desk<LoadoutPanel>();
-		loadout.ChangeWeapon(true);
+		LoadoutPanel loadout = Desk<LoadoutPanel>("Loadout");
+		Step(Row(loadout, "Weapon"), -1f);
 		Assert.Equal(0, Custom(GameData.PlayerCustomizableType.Weapon));
-		loadout.ChangeWeapon(false);
-		loadout.ChangeWeapon(false);
-		StandIn.RunFrames(1);
+		Step(Row(loadout, "Weapon"), 1f);
+		Step(Row(loadout, "Weapon"), 1f);
 		Assert.Equal(0, Custom(GameData.PlayerCustomizableType.Weapon));
 		Assert.StartsWith("Firearm", Weapon);
 		AssertNoErrors();
