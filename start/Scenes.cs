@@ -737,13 +737,11 @@ public static class Scenes
 		return inGameUi;
 	}
 
-	// An answer of the share question, its label on it: a click answers; selected, the side Select answers it.
+	// An answer of the share question, its label on it: a click answers; selected (or pointed at), the side Select answers it.
 	static Text ShareAnswer(ShareInfoPopUP share, string name, GameData.StatsSharingFlag answer)
 	{
 		GameObject button = TextButton(share.gameObject, name, () => share.ClickShareStatsButton((int)answer));
-		EventTrigger.Entry select = new EventTrigger.Entry { eventID = EventTriggerType.Select };
-		select.callback.AddListener(data => share.OnSelectChosenButton((int)answer));
-		button.AddComponent<EventTrigger>().triggers.Add(select);
+		Selected(button, () => share.OnSelectChosenButton((int)answer));
 		return button.GetComponentInChildren<Text>(true);
 	}
 
@@ -995,13 +993,17 @@ public static class Scenes
 	// A menu row (the button its label sits on): its click, and its Left/Right where it has them.
 	static void Row(Text label, Action click, Action left, Action right)
 	{
-		GameObject row = label.transform.parent.gameObject;
+		Row(label.transform.parent.gameObject, click, left, right);
+	}
+
+	static void Row(GameObject row, Action click, Action left, Action right)
+	{
 		row.GetComponent<Button>().onClick.AddListener(click.Invoke);
 		if (left == null) return;
 		LeftRightButtonInput input = row.AddComponent<LeftRightButtonInput>();
-		input.onPressLeft = new UnityEngine.Events.UnityEvent();
+		input.onPressLeft = new UnityEvent();
 		input.onPressLeft.AddListener(left.Invoke);
-		input.onPressRight = new UnityEngine.Events.UnityEvent();
+		input.onPressRight = new UnityEvent();
 		input.onPressRight.AddListener(right.Invoke);
 	}
 
@@ -1210,12 +1212,8 @@ public static class Scenes
 	static GameObject Row(GameObject parent, string name, Action left, Action right)
 	{
 		GameObject row = Child(parent, name);
-		row.AddComponent<Button>().onClick.AddListener(right.Invoke);
-		LeftRightButtonInput input = row.AddComponent<LeftRightButtonInput>();
-		input.onPressLeft = new UnityEvent();
-		input.onPressLeft.AddListener(left.Invoke);
-		input.onPressRight = new UnityEvent();
-		input.onPressRight.AddListener(right.Invoke);
+		row.AddComponent<Button>();
+		Row(row, right, left, right);
 		return row;
 	}
 
