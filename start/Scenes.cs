@@ -76,14 +76,35 @@ public static class Scenes
 		gameData.challenges = new List<GameData.Challenge>();
 		gameData.achievements = new List<GameData.Achievement>();
 		Validate(gameData);
+		// Each challenge counts the stat its name says over the hero's lifetime (None counts nothing).
+		string[] challengeStats = { "SundewsKilled", "BossesKilled", "SniperRifleKills", "ShotgunKills", "BazookaKills" };
+		int[] challengeValues = { 10, 3, 10, 10, 10 };
+		for (int i = 0; i < challengeStats.Length; i++)
+		{
+			gameData.challenges[i + 1].relatedStat = Enum.Parse<HeroStats.StatsNames>(challengeStats[i]);
+			gameData.challenges[i + 1].requiredValue = challengeValues[i];
+		}
 		// Unlocks and switches (read as value > 0) have one level, the other skills three (ComboRegen
 		// divides by 4 - value). A hero level is a skill point spent: its ink cost rises by 100 a level.
 		string[] switches = { "SeeHidden", "DetectBosses", "GranadesOnNextWorld", "GranadesOnPackage", "ComboGrenades",
 			"SuperGrenade", "GranadesDropFromEnemies", "MultiKillComboTime" };
+		// What a level of each graded skill adds: the percent of the modifiers read through GetModifier and of the
+		// chances the code counts a level; one for the counts (shields, uses, grenades, potions, seconds, armor).
+		Dictionary<string, float> perLevel = new Dictionary<string, float>
+		{
+			{ "ReloadSpeed", 20 }, { "HealthPoints", 20 }, { "CriticalChance", 5 }, { "InkPickupRange", 25 }, { "CriticalDamage", 10 },
+			{ "ComboTime", 20 }, { "InkLifeTime", 25 }, { "HealthDropChance", 10 }, { "ComboCriticalChance", 3 }, { "ComboReloadSpeed", 10 },
+			{ "ComboShield", 1 }, { "Teleport", 1 }, { "ComboShieldTime", 25 }, { "StompComboTime", 50 }, { "GrenadesCapacity", 1 },
+			{ "GrenadesBonusInk", 10 }, { "GrenadesComboTime", 50 }, { "ArmorDurability", 50 }, { "PotionsDrinker", 1 }, { "ComboRegen", 1 },
+			{ "SuperPowerCooldown", 5 }, { "SuperPowerBonusInk", 25 }, { "SuperPowerAfterEffect", 10 }, { "SuperPowerBonusHealth", 4 },
+			{ "SuperPowerUsages", 1 }, { "ComboShieldInkRange", 5 }, { "ComboShieldGrenadePower", 10 }, { "ArmorRepairOnNewPage", 1 },
+			{ "SuperPowerShield", 1 }
+		};
 		gameData.heroLevelCostList = new List<int> { 100 };
 		foreach (GameData.PlayerParameter parameter in gameData.playerParameters)
 		{
 			parameter.maxValue = parameter.name.StartsWith("Unlock") || Array.IndexOf(switches, parameter.name) >= 0 ? 1 : 3;
+			perLevel.TryGetValue(parameter.name, out parameter.percentIncreasePerUpgrade);
 			for (int i = 0; i < parameter.maxValue; i++)
 			{
 				for (int point = 0; point <= i; point++) gameData.heroLevelCostList.Add(100 * (gameData.heroLevelCostList.Count + 1));
@@ -846,6 +867,10 @@ public static class Scenes
 			SkillboxButton skill = skillBox.AddComponent<SkillboxButton>();
 			skill.buttonParameter = type;
 			skill.requirements = new List<SkillboxButton.UnlockRequirement>();
+			if (skillNeeds.TryGetValue(type.ToString(), out string needed))
+			{
+				skill.requirements.Add(new SkillboxButton.UnlockRequirement { requiredParameter = Enum.Parse<GameData.PlayerParameterType>(needed), requiredValue = 1 });
+			}
 			skill.progessText = Add<Text>(skillBox, "Progress");
 			skill.progressBar = Add<Image>(Child(skillBox, "Bar"), "Fill");
 			skill.maxedBgrGameObject = Child(skillBox, "Maxed");
@@ -853,8 +878,16 @@ public static class Scenes
 			skill.bordersList = Sprites(4);
 		}
 		handbook.firstSkillButton = skillPage.transform.GetChild(0).gameObject;
-		ChallengeLockButton challengeLock = Add<ChallengeLockButton>(skillPage, "ChallengeLock");
-		challengeLock.lockImage = Add<Image>(challengeLock.gameObject, "LockImage");
+		// One lock a challenge, opened by buying its skill: a gun's kills by the gun, the bosses by Boss sense, the
+		// sundews (plants that start hidden) by See hidden.
+		string[] unlockedBy = { "SeeHidden", "DetectBosses", "UnlockSniperRifle", "UnlockShotgun", "UnlockBazooka" };
+		for (GameData.ChallengeType type = GameData.ChallengeType.KillSundews; type < GameData.ChallengeType.NumChallenges; type++)
+		{
+			ChallengeLockButton challengeLock = Add<ChallengeLockButton>(skillPage, "ChallengeLock_" + type);
+			challengeLock.lockImage = Add<Image>(challengeLock.gameObject, "LockImage");
+			challengeLock.relatedChallengeType = type;
+			challengeLock.unlockButton = skillPage.transform.Find(unlockedBy[(int)type - 1]).gameObject;
+		}
 
 		CustomizeHeroUI customize = Panel<CustomizeHeroUI>(menuObject, "CustomizeHero");
 		customize.mainMenu = menu;
@@ -903,11 +936,34 @@ public static class Scenes
 		stats.backpackItemInfo = ItemPanel(stats.gameObject, "BackpackInfo");
 		stats.challengesListGrid = Child(stats.gameObject, "ChallengesGrid");
 		stats.challengesListButtonPrefab = StandIn.NewPrefab("ChallengeListButton");
-		stats.challengesListButtonPrefab.AddComponent<ChallengeListButton>();
+		ChallengeListButton row = stats.challengesListButtonPrefab.AddComponent<ChallengeListButton>();
+		row.nameText = StandIn.NewPrefab("Name", row.transform).AddComponent<Text>();
+		row.descriptionText = StandIn.NewPrefab("Description", row.transform).AddComponent<Text>();
+		row.rewardText = StandIn.NewPrefab("Reward", row.transform).AddComponent<Text>();
+		row.progresText = StandIn.NewPrefab("Progress", row.transform).AddComponent<Text>();
+		row.progresBarImage = StandIn.NewPrefab("Fill", StandIn.NewPrefab("Bar", row.transform).transform).AddComponent<Image>();
+		row.completeMarkerImage = StandIn.NewPrefab("Completed", row.transform).AddComponent<Image>();
 		stats.challengeListButtonsList = new List<ChallengeListButton>();
 		stats.arrowL = Child(stats.gameObject, "ArrowL");
 		stats.arrowR = Child(stats.gameObject, "ArrowR");
 	}
+
+	// What each skill box needs bought first (a level): the earlier skill its name and effect build on. The
+	// first skill of each branch (reload, health, criticals, ink, fire grenade, grenades, armor, power) needs none.
+	static readonly Dictionary<string, string> skillNeeds = new Dictionary<string, string>
+	{
+		{ "CriticalDamage", "CriticalChance" }, { "ComboTime", "ReloadSpeed" }, { "InkLifeTime", "InkPickupRange" },
+		{ "HealthDropChance", "HealthPoints" }, { "SeeHidden", "InkPickupRange" }, { "ComboCriticalChance", "CriticalChance" },
+		{ "ComboReloadSpeed", "ComboTime" }, { "ComboShield", "ComboTime" }, { "Teleport", "SeeHidden" }, { "ComboShieldTime", "ComboShield" },
+		{ "StompComboTime", "ComboTime" }, { "DetectBosses", "SeeHidden" }, { "UnlockSniperRifle", "ReloadSpeed" },
+		{ "UnlockShotgun", "UnlockSniperRifle" }, { "GrenadesBonusInk", "GrenadesCapacity" }, { "GrenadesComboTime", "GrenadesCapacity" },
+		{ "GranadesOnNextWorld", "GrenadesCapacity" }, { "GranadesOnPackage", "GranadesOnNextWorld" }, { "ComboGrenades", "GrenadesComboTime" },
+		{ "SuperGrenade", "UnlockIncendiaryGranade" }, { "PotionsDrinker", "HealthDropChance" }, { "ComboRegen", "ComboTime" },
+		{ "SuperPowerBonusInk", "SuperPowerCooldown" }, { "SuperPowerAfterEffect", "SuperPowerCooldown" },
+		{ "SuperPowerBonusHealth", "SuperPowerCooldown" }, { "GranadesDropFromEnemies", "GrenadesCapacity" }, { "UnlockBazooka", "UnlockShotgun" },
+		{ "MultiKillComboTime", "ComboTime" }, { "SuperPowerUsages", "SuperPowerCooldown" }, { "ComboShieldInkRange", "ComboShield" },
+		{ "ComboShieldGrenadePower", "ComboShield" }, { "ArmorRepairOnNewPage", "ArmorDurability" }, { "SuperPowerShield", "SuperPowerUsages" }
+	};
 
 	// The developer's cheat panels under UI and its keys beside them.
 	static void BuildCheatPanels(GameObject ui, MainMenu menu)

@@ -421,6 +421,34 @@ public class CombatTests : StandInTest
 		Assert.Equal(1, Stat(HeroStats.StatsNames.SuperPowerKills));
 	}
 
+	// The sniper rifle bought in the handbook (after Reload speed) opens its challenge: a rifle kill counts,
+	// the tenth completes it and its banner shows.
+	[Fact]
+	public void SniperRifleKillsAfterItsUnlockCompleteTheSniperChallenge()
+	{
+		StartRoom();
+		gameData.actualSkillPointCounter = 2;
+		Press("Pause");
+		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
+		Ui<DeskPanel>().GoToHandbook();
+		StandIn.RunFrames(1);
+		foreach (string skill in new[] { "ReloadSpeed", "UnlockSniperRifle" }) {
+			Ui<UpgradeHeroUI>().transform.Find("Basic/" + skill).GetComponent<SkillboxButton>().ShowDesription();
+			Ui<MainMenu>().buttons.RightButtons[0].GetComponent<Button>().onClick.Invoke();
+		}
+		Press("Pause");
+		GameData.Challenge sniper = gameData.challenges[(int)GameData.ChallengeType.SniperRifleKills];
+		for (int kills = 1; kills <= 10; kills++) {
+			DamageableObjectEnemy enemy = Enemy(20, 10);
+			Hit(Shot(19, a => a.damageInfo.weaponType = WeaponType.SniperRifle), enemy);
+			Assert.Equal((kills, kills == 10), (Stat(HeroStats.StatsNames.SniperRifleKills), sniper.isCompleted));
+		}
+		StandIn.RunFrames(1);
+		Assert.True(GameMaster.gm.inGameUi.legendsGui.GetComponentInChildren<Animator>().GetBool("Visible"));
+		Assert.Equal("Marksman", GameMaster.gm.inGameUi.legendsGui.transform.Find("Title").GetComponent<Text>().text);
+		AssertNoErrors();
+	}
+
 	[Theory]
 	[InlineData(true, 0.5f)]
 	[InlineData(false, 0f)]
@@ -673,7 +701,6 @@ public class CombatTests : StandInTest
 	{
 		StartRoom();
 		gameData.playerParameters[14].value = 2;
-		gameData.playerParameters[14].percentIncreasePerUpgrade = 50;
 		StandIn.RunFrames(1);
 		combo.AddHit(new DamageInfo { type = DamageType.Stomp });
 		Assert.True(combo.isExtendedComboTime);
@@ -738,14 +765,14 @@ public class CombatTests : StandInTest
 		Assert.False(ink);
 	}
 
+	// Two levels of 25 percent reach ink 6 away.
 	[Theory]
 	[InlineData(0, 0)]
-	[InlineData(50, 7)]
-	public void ThePickupRadiusGrowsWithItsUpgrade(int percent, int ink)
+	[InlineData(2, 7)]
+	public void ThePickupRadiusGrowsWithItsUpgrade(int level, int ink)
 	{
 		StartRoom();
-		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).value = 1;
-		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).percentIncreasePerUpgrade = percent;
+		gameData.GetPlayerParameter(GameData.PlayerParameterType.InkPickupRange).value = level;
 		Drop(6);
 		StandIn.RunFrames(4);
 		player.ResetRecentlyConsumedInk();

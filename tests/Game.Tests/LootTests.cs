@@ -564,7 +564,8 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
-	// The challenge page lists the challenges open to complete and those completed in this run.
+	// The challenge page (the left bumper from the first page) lists the challenges open to complete, with
+	// their progress, and those completed in this run.
 	[Fact]
 	public void StatsPanelChallengePageListsOpenAndJustCompletedChallenges()
 	{
@@ -575,22 +576,26 @@ public class LootTests : StandInTest
 		all[3].isUnlocked = all[3].isCompleted = true;
 		StatsPanel panel = StatsScreen();
 		Assert.True(panel.stats.activeSelf);
-		panel.ChangePage(true);
+		Input.SetAxis("MenuLeftRightBumpers", -1f);
+		StandIn.RunFrames(1);
+		Input.SetAxis("MenuLeftRightBumpers", 0f);
+		StandIn.RunFrames(1);
 		Assert.True(panel.pages[3].activeSelf);
 		Assert.False(panel.stats.activeSelf);
 		Assert.Equal(new List<string> { "KillSundews", "KillBosses" }, panel.challengeListButtonsList.ConvertAll(b => b.relatedChallenge.name));
+		ChallengeListButton open = panel.challengeListButtonsList[0], done = panel.challengeListButtonsList[1];
+		Assert.Equal(("Weed killer", "Kill sundews", "0 / 10"), (open.nameText.text, open.descriptionText.text, open.progresText.text));
+		Assert.Equal(("Boss hunter", "Completed", false), (done.nameText.text, done.progresText.text, done.progresBarImage.transform.parent.gameObject.activeSelf));
 		AssertNoErrors();
 	}
 
 	const GameData.ChallengeType Bosses = GameData.ChallengeType.KillBosses;
 
-	// An unlocked challenge on a stat: lifetime or session count, 2 needed.
+	// The boss hunt unlocked (3 bosses), counted over the hero's lifetime or this run only.
 	void Challenge(bool sessionBased)
 	{
 		GameData.Challenge c = Data.challenges[(int)Bosses];
 		c.isUnlocked = true;
-		c.relatedStat = HeroStats.StatsNames.BossesKilled;
-		c.requiredValue = 2;
 		c.isSessionBased = sessionBased;
 	}
 
@@ -604,13 +609,9 @@ public class LootTests : StandInTest
 		UpgradeHeroUI ui = SkillTree((ComboCrit, new[] { Needs(Crit, 1, Bosses) }, new int[0]));
 		Press(ui, ComboCrit, 0);
 		Assert.Equal(0, Param(ComboCrit).value);
-		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled);
-		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled);
+		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled, 3);
 		Assert.True(Data.challenges[(int)Bosses].isCompleted);
 		Assert.True(Data.challenges[(int)Bosses].hadBeenCompletedThisSession);
-		StandIn.RunFrames(1);
-		Assert.True(GameMaster.gm.inGameUi.legendsGui.GetComponentInChildren<Animator>().GetBool("Visible"));
-		Assert.Equal("Boss hunter", GameMaster.gm.inGameUi.legendsGui.transform.Find("Title").GetComponent<Text>().text);
 		Press(ui, ComboCrit, 0);
 		Assert.Equal(1, Param(ComboCrit).value);
 		Data.Store();
@@ -635,28 +636,25 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
-	// The skill tree's challenge lock: grey while locked, red once its skill is bought, green when done.
+	// The boss hunt's lock in the skill tree: grey until Boss sense (after Ink magnet and See hidden) is
+	// bought, then red; green once its bosses are killed.
 	[Fact]
 	public void ChallengeLockShowsLockUnlockAndCompletion()
 	{
-		SkillRig();
-		Challenge(false);
-		Data.challenges[(int)Bosses].isUnlocked = false;
+		StartMenu();
 		Data.actualSkillPointCounter = 5;
-		ChallengeLockButton lockButton = Ui<ChallengeLockButton>();
-		lockButton.relatedChallengeType = Bosses;
-		lockButton.unlockButton = Box(Ui<UpgradeHeroUI>(), Crit).gameObject;
-		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]));
-		StandIn.RunFrames(1);
-		ui.SetSkillTreeEffects();
+		UpgradeHeroUI ui = SkillTree();
+		ChallengeLockButton lockButton = ui.transform.Find("Basic/ChallengeLock_KillBosses").GetComponent<ChallengeLockButton>();
+		Press(ui, Ink, 0);
+		Press(ui, GameData.PlayerParameterType.SeeHidden, 0);
 		Assert.Equal(new Color(0.3f, 0.3f, 0.3f, 1f), lockButton.lockImage.color);
-		Press(ui, Crit, 0);
+		Press(ui, GameData.PlayerParameterType.DetectBosses, 0);
 		Assert.True(Data.challenges[(int)Bosses].isUnlocked);
 		Assert.Equal(new Color(1f, 0f, 0f, 1f), lockButton.lockImage.color);
 		lockButton.ChallengeDescription();
-		Assert.Equal("0 / 2", ui.currentInfoText.text);
-		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled, 2);
-		ui.SetSkillTreeEffects();
+		Assert.Equal("0 / 3", ui.currentInfoText.text);
+		HeroStats.IncrementStat(HeroStats.StatsNames.BossesKilled, 3);
+		Press(ui, Ink, 0);
 		Assert.Equal(new Color(0f, 1f, 0f, 1f), lockButton.lockImage.color);
 		AssertNoErrors();
 	}
@@ -695,22 +693,41 @@ public class LootTests : StandInTest
 
 	const GameData.PlayerParameterType Crit = GameData.PlayerParameterType.CriticalChance;
 	const GameData.PlayerParameterType ComboCrit = GameData.PlayerParameterType.ComboCriticalChance;
+	const GameData.PlayerParameterType Ink = GameData.PlayerParameterType.InkPickupRange;
+	const GameData.PlayerParameterType Health = GameData.PlayerParameterType.HealthPoints;
+	const GameData.PlayerParameterType HealthDrops = GameData.PlayerParameterType.HealthDropChance;
 
 	void SkillRig()
 	{
 		StartMenu();
-		foreach (GameData.PlayerParameterType t in new[] { Crit, ComboCrit }) {
-			Param(t).typeOfSkillUpgrade = GameData.TypeOfSkillUpgrade.Percent;
-			Param(t).percentIncreasePerUpgrade = 5;
-		}
 		Param(Crit).costUpgradeValue = 2;
+	}
+
+	// The start's tree: Health drops wait for a level of Health; that level raises the hero's health by
+	// its 20 percent from the next run on.
+	[Fact]
+	public void ASkillWaitsForItsRequirementAndHealthRaisesMaxHealth()
+	{
+		StartRoom();
+		Data.actualSkillPointCounter = 5;
+		Press("Pause");
+		UpgradeHeroUI ui = SkillTree();
+		Press(ui, HealthDrops, 0);
+		Assert.Equal(0, Param(HealthDrops).value);
+		Press(ui, Health, 0);
+		Press(ui, HealthDrops, 0);
+		Assert.Equal((1, 1, 3), (Param(Health).value, Param(HealthDrops).value, Data.actualSkillPointCounter));
+		Press("Pause");
+		Die().playButton.onClick.Invoke();
+		Assert.Equal(120, Data.sessionData.GetMaxPlayerHP());
+		AssertNoErrors();
 	}
 
 	[Fact]
 	public void SkillTreeBuysAndRefundsALevelWithSkillPoints()
 	{
 		SkillRig();
-		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]));
+		UpgradeHeroUI ui = SkillTree();
 		Data.actualSkillPointCounter = 5;
 		Listen();
 		Press(ui, Crit, 0);
@@ -734,7 +751,6 @@ public class LootTests : StandInTest
 	// Each refusal: nothing is spent and the level stays.
 	[Theory]
 	[InlineData("points")]
-	[InlineData("parameter")]
 	[InlineData("challenge")]
 	[InlineData("max")]
 	[InlineData("heroLevel")]
@@ -743,11 +759,10 @@ public class LootTests : StandInTest
 		SkillRig();
 		Data.actualSkillPointCounter = rule == "points" ? 0 : 9;
 		Data.playerHeroLevel = 2;
-		Param(Crit).value = rule == "parameter" ? 0 : 1;
+		Param(Crit).value = 1;
 		Data.challenges[(int)GameData.ChallengeType.KillBosses].isCompleted = rule != "challenge";
 		if (rule == "max") Param(ComboCrit).value = 3;
-		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]),
-			(ComboCrit, new[] { Needs(Crit, 1, GameData.ChallengeType.KillBosses) }, new[] { rule == "heroLevel" ? 3 : 2 }));
+		UpgradeHeroUI ui = SkillTree((ComboCrit, new[] { Needs(Crit, 1, GameData.ChallengeType.KillBosses) }, new[] { rule == "heroLevel" ? 3 : 2 }));
 		int before = Param(ComboCrit).value;
 		Press(ui, ComboCrit, 0);
 		Assert.Equal(before, Param(ComboCrit).value);
@@ -762,16 +777,15 @@ public class LootTests : StandInTest
 	{
 		SkillRig();
 		Data.actualSkillPointCounter = 0;
-		Param(Crit).value = 2;
+		Param(Crit).value = 1;
 		Param(ComboCrit).value = 2;
-		UpgradeHeroUI ui = SkillTree((Crit, new SkillboxButton.UnlockRequirement[0], new int[0]),
-			(ComboCrit, new[] { Needs(Crit, 2) }, new int[0]));
+		UpgradeHeroUI ui = SkillTree();
 		Press(ui, Crit, 1);
 		Assert.Equal(0, Param(ComboCrit).value);
-		Assert.Equal(1, Param(Crit).value);
-		// ComboCrit levels 2 and 1 cost 2 and 1, Crit level 2 cost 1 + 1 * 2.
-		Assert.Equal(6, Data.actualSkillPointCounter);
-		Assert.Equal(-6, Spent(true));
+		Assert.Equal(0, Param(Crit).value);
+		// ComboCrit levels 2 and 1 cost 2 and 1, Crit level 1 cost 1.
+		Assert.Equal(4, Data.actualSkillPointCounter);
+		Assert.Equal(-4, Spent(true));
 		AssertNoErrors();
 	}
 }

@@ -360,9 +360,9 @@ public class PlayerTests : StandInTest
     public void MaxHealthComesFromTheHealthParameter()
     {
         PlayerPrefs.SetInt("HealthPoints", 2);
-        Build(r => r.gameData.GetPlayerParameter(GameData.PlayerParameterType.HealthPoints).percentIncreasePerUpgrade = 10);
-        Assert.Equal(120, rig.session.GetMaxPlayerHP());
-        Assert.Equal(120, rig.session.GetActualPlayerHP());
+        Build();
+        Assert.Equal(140, rig.session.GetMaxPlayerHP());
+        Assert.Equal(140, rig.session.GetActualPlayerHP());
     }
 
     [Fact]
