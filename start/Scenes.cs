@@ -948,19 +948,21 @@ public static class Scenes
 		stats.arrowR = Child(stats.gameObject, "ArrowR");
 	}
 
-	// What each skill box needs bought first (a level): the earlier skill its name and effect build on. The
-	// first skill of each branch (reload, health, criticals, ink, fire grenade, grenades, armor, power) needs none.
+	// What each skill box needs bought first (a level): the earlier skill its name and effect build on (grenade
+	// drops: the potion drops they share); the skills the expo build's developed hero gets (PlayerSaveInfoPopUP)
+	// hold their requirements among them. The first skill of each branch (reload, health, criticals, ink, teleport,
+	// fire grenade, grenades, armor, power) needs none.
 	static readonly Dictionary<string, string> skillNeeds = new Dictionary<string, string>
 	{
 		{ "CriticalDamage", "CriticalChance" }, { "ComboTime", "ReloadSpeed" }, { "InkLifeTime", "InkPickupRange" },
 		{ "HealthDropChance", "HealthPoints" }, { "SeeHidden", "InkPickupRange" }, { "ComboCriticalChance", "CriticalChance" },
-		{ "ComboReloadSpeed", "ComboTime" }, { "ComboShield", "ComboTime" }, { "Teleport", "SeeHidden" }, { "ComboShieldTime", "ComboShield" },
+		{ "ComboReloadSpeed", "ComboTime" }, { "ComboShield", "ComboTime" }, { "ComboShieldTime", "ComboShield" },
 		{ "StompComboTime", "ComboTime" }, { "DetectBosses", "SeeHidden" }, { "UnlockSniperRifle", "ReloadSpeed" },
 		{ "UnlockShotgun", "UnlockSniperRifle" }, { "GrenadesBonusInk", "GrenadesCapacity" }, { "GrenadesComboTime", "GrenadesCapacity" },
 		{ "GranadesOnNextWorld", "GrenadesCapacity" }, { "GranadesOnPackage", "GranadesOnNextWorld" }, { "ComboGrenades", "GrenadesComboTime" },
 		{ "SuperGrenade", "UnlockIncendiaryGranade" }, { "PotionsDrinker", "HealthDropChance" }, { "ComboRegen", "ComboTime" },
 		{ "SuperPowerBonusInk", "SuperPowerCooldown" }, { "SuperPowerAfterEffect", "SuperPowerCooldown" },
-		{ "SuperPowerBonusHealth", "SuperPowerCooldown" }, { "GranadesDropFromEnemies", "GrenadesCapacity" }, { "UnlockBazooka", "UnlockShotgun" },
+		{ "SuperPowerBonusHealth", "SuperPowerCooldown" }, { "GranadesDropFromEnemies", "PotionsDrinker" }, { "UnlockBazooka", "UnlockShotgun" },
 		{ "MultiKillComboTime", "ComboTime" }, { "SuperPowerUsages", "SuperPowerCooldown" }, { "ComboShieldInkRange", "ComboShield" },
 		{ "ComboShieldGrenadePower", "ComboShield" }, { "ArmorRepairOnNewPage", "ArmorDurability" }, { "SuperPowerShield", "SuperPowerUsages" }
 	};
