@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Transform (parent and children; local position, rotation
-// and scale, with the parents' applied for the world values) and RectTransform (a UI transform).
+// and scale, with the parents' applied for the world values, a mirrored parent mirroring its children's
+// world rotation) and RectTransform (a UI transform).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -89,10 +90,20 @@ namespace UnityEngine
             set { m_localPosition = m_parent is null ? value : m_parent.WorldToLocal(value); }
         }
 
+        // The world rotation is the one of the world matrix (TransformPoint) with the scale taken out: under a
+        // parent whose lossy scale is negative on one axis (mirrored), a local rotation turns the other way
+        // (its axis is mirrored with the parent's scale signs); the setter is the inverse.
         public Quaternion rotation
         {
-            get { return m_parent is null ? m_localRotation : m_parent.rotation * m_localRotation; }
-            set { m_localRotation = m_parent is null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+            get { return m_parent is null ? m_localRotation : m_parent.rotation * Mirrored(m_localRotation, m_parent.lossyScale); }
+            set { m_localRotation = m_parent is null ? value : Mirrored(Quaternion.Inverse(m_parent.rotation) * value, m_parent.lossyScale); }
+        }
+
+        // A rotation seen through a scale's signs: each axis component takes the sign of the other two scales.
+        static Quaternion Mirrored(Quaternion q, Vector3 scale)
+        {
+            float sx = scale.x < 0f ? -1f : 1f, sy = scale.y < 0f ? -1f : 1f, sz = scale.z < 0f ? -1f : 1f;
+            return new Quaternion(q.x * sy * sz, q.y * sx * sz, q.z * sx * sy, q.w);
         }
 
         public Vector3 eulerAngles
