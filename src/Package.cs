@@ -883,7 +883,10 @@ public class Package : MonoBehaviour
 		// do different logic for different items
 		if (item.GetComponent<Firearm>())
 		{
+			// The old gun is deactivated as well, so its ArmRotation (which reads the parent) no longer
+			// runs until the destroy.
 			playerWeaponController.firearm.transform.SetParent(null);
+			playerWeaponController.firearm.gameObject.SetActive(false);
 			Destroy(playerWeaponController.firearm.gameObject);
 			playerWeaponController.AssignNewWeapon(item.GetComponent<Firearm>());
 

@@ -1071,8 +1071,10 @@ public class PlatformerCharacter2D : MonoBehaviour {
 	private void ChangeWeaponTo(GameObject weapon)
 	{
 		// Destroy takes effect at the end of the frame. Unparenting first keeps the old firearm
-		// out of child lookups until then.
+		// out of child lookups until then; deactivating it stops its ArmRotation, which reads the
+		// parent, turning it in between.
 		playerWeaponController.firearm.transform.SetParent(null);
+		playerWeaponController.firearm.gameObject.SetActive(false);
 		Destroy(playerWeaponController.firearm.gameObject);
 		playerWeaponController.AssignNewWeapon(weapon.GetComponent<Firearm>());
 		weapon.GetComponent<Firearm>().isPlayerWeapon = true;
