@@ -245,7 +245,9 @@ public static class Scenes
 		GameObject consumables = StandIn.NewPrefab("ConsumablesPrefab");
 		SpawnConsumablesOnDestroy spawner = consumables.AddComponent<SpawnConsumablesOnDestroy>();
 		spawner.consumablesPrefabs = new List<GameObject> { Consumable("Potion") };
+		spawner.consumablesPrefabs[0].GetComponent<Consumable>().healingAmount = 25;
 		spawner.grenadesConsumable = Consumable("GrenadeConsumable");
+		spawner.grenadesConsumable.GetComponent<Consumable>().typeOfConsumable = global::Consumable.ConsumableType.Grenade;
 		reference.prefabs.Add(consumables);
 
 		GameObject cloud = StandIn.NewPrefab("TextCloud");
@@ -396,10 +398,8 @@ public static class Scenes
 		{
 			Child(graphics, part);
 		}
-		// The arm turns to the aim.
-		graphics.transform.Find("Arm_01_All").gameObject.AddComponent<ArmRotation>();
 		Child(graphics, "RenderTextureCamera").AddComponent<Camera>().gameObject.SetActive(false);
-		Firearm firearm = BuildFirearm("Firearm");
+		Firearm firearm = BuildFirearm("Firearm", WeaponType.Revolver, 10, 1, 10, 20);
 		GameObject weapon = UnityEngine.Object.Instantiate(firearm.gameObject);
 		weapon.name = "Firearm";
 		weapon.transform.SetParent(graphics.transform, false);
@@ -435,8 +435,16 @@ public static class Scenes
 		character.bloodOnFace = bloodOnFace;
 		character.headAnimator = headAnimator;
 		// The guns and grenade that skills unlock, in the loadout's order: shotgun, sniper rifle, bazooka; incendiary.
-		character.defaultFirearm = new[] { firearm.gameObject, BuildFirearm("Shotgun").gameObject, BuildFirearm("SniperRifle").gameObject, BuildFirearm("Bazooka").gameObject };
-		character.defaultGrenades = new[] { BuildGrenade(), BuildGrenade() };
+		// The shotgun fires five pellets over 20 degrees; the sniper rifle's shot is fast and pierces; the
+		// bazooka's single round is slow and counts as exploding ammo.
+		Firearm shotgun = BuildFirearm("Shotgun", WeaponType.Shotgun, 6, 5, 6, 20);
+		shotgun.angle = 20f;
+		Firearm sniperRifle = BuildFirearm("SniperRifle", WeaponType.SniperRifle, 40, 1, 4, 40);
+		sniperRifle.isPiercing = true;
+		Firearm bazooka = BuildFirearm("Bazooka", WeaponType.Bazooka, 50, 1, 1, 12);
+		bazooka.hasExplodingAmmo = true;
+		character.defaultFirearm = new[] { firearm.gameObject, shotgun.gameObject, sniperRifle.gameObject, bazooka.gameObject };
+		character.defaultGrenades = new[] { BuildGrenade("Grenade"), BuildGrenade("IncendiaryGrenade") };
 		character.superPowers = new List<SuperPower>();
 		character.superPowerIcons = Sprites(Enum.GetValues(typeof(PlatformerCharacter2D.Powers)).Length);
 		character.basicSuperPowersPrefabs = new List<GameObject>();
@@ -466,13 +474,20 @@ public static class Scenes
 		return character;
 	}
 
-	// A gun: its shot and the points along its barrel (the camera looks at the gun itself).
-	static Firearm BuildFirearm(string name)
+	// A gun of a kind: its shot and the points along its barrel, which lies along the gun's -x (the gun
+	// itself turns to the aim, by π more while the graphics are not mirrored; the camera looks at the gun).
+	static Firearm BuildFirearm(string name, WeaponType type, int damage, int bullets, int clip, int speed)
 	{
 		GameObject weapon = StandIn.NewPrefab(name);
 		Firearm firearm = weapon.AddComponent<Firearm>();
+		firearm.weaponType = type;
+		firearm.damage = damage;
+		firearm.numberOfBullets = bullets;
+		firearm.gunClipSize = clip;
+		firearm.minSpeed = firearm.maxSpeed = speed;
+		weapon.AddComponent<ArmRotation>();
 		string[] points = { "ShellPoint", "FirePoint", "FirePoint_02", "SpreadPoint", "CameraPoint" };
-		float[] x = { 0.5f, 1f, 2f, 2f, 0f };
+		float[] x = { -0.5f, -1f, -2f, -2f, 0f };
 		for (int i = 0; i < points.Length; i++)
 		{
 			StandIn.NewPrefab(points[i], weapon.transform).transform.localPosition = new Vector3(x[i], 0f, 0f);
@@ -490,14 +505,14 @@ public static class Scenes
 		shot.fxAmmoHit = StandIn.NewPrefab("AmmoHit").AddComponent<ParticleSystem>();
 		shot.fxAmmoHitEnemy = StandIn.NewPrefab("AmmoHitEnemy").AddComponent<ParticleSystem>();
 		firearm.ammo = ammo;
-		Item(weapon, "Revolver", ItemInfo.ItemType.Firearm);
+		Item(weapon, type.ToString(), ItemInfo.ItemType.Firearm);
 		return firearm;
 	}
 
-	// A grenade: thrown as a shot of the player's that explodes where it ends.
-	static GameObject BuildGrenade()
+	// A grenade: thrown as a shot of the player's that explodes where it ends; the incendiary one sets alight.
+	static GameObject BuildGrenade(string name)
 	{
-		GameObject grenade = StandIn.NewPrefab("Grenade");
+		GameObject grenade = StandIn.NewPrefab(name);
 		grenade.AddComponent<Rigidbody2D>();
 		grenade.AddComponent<CircleCollider2D>().isTrigger = true;
 		DamageInfo damageInfo = new DamageInfo { source = DamageSource.Player, weaponType = WeaponType.Grenade, type = DamageType.Explosion };
@@ -509,7 +524,10 @@ public static class Scenes
 		explosion.radius = 4f;
 		explosion.damage = 50;
 		explosion.collisionLayerMask = 1 << LayerMask.NameToLayer("Enemy") | 1 << LayerMask.NameToLayer("Player");
-		Item(grenade, "Grenade", ItemInfo.ItemType.Grenade);
+		explosion.incendiary = name == "IncendiaryGrenade";
+		explosion.burningDamage = 5;
+		explosion.burningDuration = 3f;
+		Item(grenade, name, ItemInfo.ItemType.Grenade);
 		return grenade;
 	}
 
@@ -660,6 +678,9 @@ public static class Scenes
 		inGameUi.potionInterfaceGameObjects = new List<GameObject> { potion };
 		inGameUi.itemUseCutscene = Child(go, "ItemUseCutscene");
 		inGameUi.itemUseCutscene.SetActive(false);
+		// It plays while the game is paused, and resumes it.
+		inGameUi.itemUseCutscene.AddComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+		inGameUi.itemUseCutscene.AddComponent<DisableAfterAnimation>();
 		inGameUi.armorShield = Child(go, "ArmorShield");
 		inGameUi.armorShield.AddComponent<Animator>();
 		Child(inGameUi.armorShield, "ArmorCount").AddComponent<Text>();
