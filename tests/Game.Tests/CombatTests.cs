@@ -106,23 +106,101 @@ public class CombatTests : StandInTest
 
 	// ---- 1. player weapon ----
 
-	[Fact]
-	public void HoldingFireShootsAmmoWithTheGunsDamageAlongTheAim()
+	// Aims with the stick (its y points down) and waits for the gun to turn.
+	static void Aim(float x, float y)
+	{
+		Input.SetAxis("AimX", x);
+		Input.SetAxis("AimY", y);
+		StandIn.RunFrames(30);
+	}
+
+	// An enemy this far from the gun along the aim.
+	DamageableObjectEnemy EnemyAlong(Vector3 aim, float distance, int health = 100)
+	{
+		DamageableObjectEnemy e = Enemy(0, health);
+		e.transform.position = gun.transform.position + aim * distance;
+		return e;
+	}
+
+	// The flight of a shot or grenade (no simulation): the first enemy along its velocity touches it.
+	static DamageableObjectEnemy Fly(Ammo shot)
+	{
+		RaycastHit2D hit = Physics2D.Raycast(shot.transform.position, shot.GetComponent<Rigidbody2D>().velocity, 50f, 1 << LayerMask.NameToLayer("Enemy"));
+		if (hit.collider) Hit(shot, hit.collider);
+		return hit.collider ? hit.collider.GetComponent<DamageableObjectEnemy>() : null;
+	}
+
+	// A save with every gun's skill bought and the gun at this place of the loadout chosen.
+	static void SavedGun(int choice)
+	{
+		foreach (string unlock in new[] { "UnlockShotgun", "UnlockSniperRifle", "UnlockBazooka" }) PlayerPrefs.SetInt(unlock, 1);
+		PlayerPrefs.SetInt("HC.Weapon", choice);
+		PlayerPrefs.Save();
+	}
+
+	// The gun turns to the crosshair on either side, level and upward: the shot leaves toward it at
+	// the gun's speed of 20 and hits the enemy standing there.
+	[Theory]
+	[InlineData(1f, 0f)]
+	[InlineData(-1f, 0f)]
+	[InlineData(0.6f, -0.8f)]
+	[InlineData(-0.6f, -0.8f)]
+	public void AnAimedShotLeavesTowardTheCrosshairAndHitsTheEnemyThere(float x, float y)
 	{
 		StartRoom();
-		weapon.firePoint_02.localPosition = weapon.firePoint.localPosition + new Vector3(3, 4, 0);
+		Vector3 aim = new Vector3(x, -y, 0);
+		Aim(x, y);
+		DamageableObjectEnemy enemy = EnemyAlong(aim, 8);
+		Assert.Equal(0f, Vector3.Distance(aim, (player.crosshair.transform.position - weapon.firePoint.position).normalized), 3);
 		Input.SetButton("Fire1", true);
 		StandIn.RunFrames(2);
 		Ammo[] shots = UnityEngine.Object.FindObjectsOfType<Ammo>();
-		AssertNoErrors();
 		Assert.Single(shots);
-		Assert.Equal(10, shots[0].hitDamage);
 		Assert.Equal(DamageSource.Player, shots[0].damageInfo.source);
-		// From FirePoint toward FirePoint_02 (3, 4 away) at the gun's speed of 20.
-		Assert.Equal(12f, shots[0].GetComponent<Rigidbody2D>().velocity.x, 3);
-		Assert.Equal(16f, shots[0].GetComponent<Rigidbody2D>().velocity.y, 3);
+		Assert.Equal(0f, Vector3.Distance(aim * 20, shots[0].GetComponent<Rigidbody2D>().velocity), 3);
 		Assert.Equal(9, gun.actualClipSize);
 		Assert.True(GameObject.FindWithTag("MainCamera").GetComponent<CameraShake>().Shaking);
+		Assert.Same(enemy, Fly(shots[0]));
+		Assert.Equal(90, enemy.Health);
+		AssertNoErrors();
+	}
+
+	// Each gun of the loadout has its own name there; the shotgun fires five pellets over 20 degrees.
+	[Theory]
+	[InlineData(0, "Revolver", 1)]
+	[InlineData(1, "Shotgun", 5)]
+	[InlineData(2, "Sniper rifle", 1)]
+	[InlineData(3, "Bazooka", 1)]
+	public void EachSavedGunIsNamedAndTheShotgunFiresSeveralPellets(int choice, string name, int pellets)
+	{
+		SavedGun(choice);
+		StartRoom();
+		Aim(1f, 0f);
+		Input.SetButton("Fire1", true);
+		StandIn.RunFrames(2);
+		Assert.Equal(name, SmartLocalization.LanguageManager.Instance.GetTextValue("Item." + player.defaultWeapon.GetComponent<ItemInfo>().nameOfItem));
+		Ammo[] shots = UnityEngine.Object.FindObjectsOfType<Ammo>();
+		Assert.Equal(pellets, shots.Length);
+		float[] angles = Array.ConvertAll(shots, a => Mathf.Atan2(a.GetComponent<Rigidbody2D>().velocity.y, a.GetComponent<Rigidbody2D>().velocity.x) * Mathf.Rad2Deg);
+		Array.Sort(angles);
+		// The fan is 20 degrees, give or take the spread of half a degree.
+		Assert.InRange(angles[^1] - angles[0], pellets > 1 ? 19.5f : 0f, pellets > 1 ? 20.5f : 0f);
+	}
+
+	// A sniper rifle's kill counts once in its kill stat (the stat its challenge counts).
+	[Fact]
+	public void ASniperRifleKillCountsAsOne()
+	{
+		SavedGun(2);
+		StartRoom();
+		Aim(1f, 0f);
+		DamageableObjectEnemy enemy = EnemyAlong(Vector3.right, 8, 30);
+		Input.SetButton("Fire1", true);
+		StandIn.RunFrames(2);
+		Fly(UnityEngine.Object.FindObjectOfType<Ammo>());
+		Assert.True(enemy.isDead);
+		Assert.Equal(1, Stat(HeroStats.StatsNames.SniperRifleKills));
+		AssertNoErrors();
 	}
 
 	[Theory]
@@ -477,14 +555,33 @@ public class CombatTests : StandInTest
 		AssertNoErrors();
 	}
 
+	// Thrown along the gun, a grenade lands on the crosshair's side: on the enemy there, and its blast
+	// spares the one behind.
+	[Theory]
+	[InlineData(1f)]
+	[InlineData(-1f)]
+	public void AGrenadeLandsOnTheCrosshairsSide(float side)
+	{
+		StartRoom();
+		Aim(side, 0f);
+		DamageableObjectEnemy there = EnemyAlong(Vector3.right * side, 6), behind = EnemyAlong(Vector3.left * side, 6);
+		Input.SetButton("SuperPower2", true);
+		StandIn.RunFrames(1);
+		Assert.Same(there, Fly(Array.Find(UnityEngine.Object.FindObjectsOfType<Ammo>(), a => a.GetComponent<Explosion>())));
+		StandIn.RunFrames(2);
+		Assert.True(there.Health < 100);
+		Assert.Equal(100, behind.Health);
+		AssertNoErrors();
+	}
+
+	// The incendiary grenade, its skill bought and chosen in the save.
 	[Fact]
 	public void AnIncendiaryGrenadeThrownBesideAnEnemyBurnsItAndSparesThePlayer()
 	{
+		PlayerPrefs.SetInt("UnlockIncendiaryGranade", 1);
+		PlayerPrefs.SetInt("HC.Grenade", 1);
+		PlayerPrefs.Save();
 		StartRoom();
-		Explosion fire = grenadePrefab.GetComponent<Explosion>();
-		fire.incendiary = true;
-		fire.burningDamage = 5;
-		fire.burningDuration = 2;
 		DamageableObjectEnemy near = Enemy(0);
 		near.transform.position = weapon.firePoint.position + new Vector3(1.5f, 0, 0);
 		Input.SetButton("SuperPower2", true);
@@ -598,7 +695,7 @@ public class CombatTests : StandInTest
 	public void AKickedBarrelFliesAlongTheAimLitAndBlowsOnTouchingAnEnemy()
 	{
 		StartRoom();
-		weapon.spreadPoint.localPosition = weapon.firePoint.localPosition + new Vector3(1, 0, 0);
+		Aim(1f, 0f);
 		DamageableObjectEnemy barrel = Enemy(20f, 100);
 		DamageableObjectEnemy enemy = Enemy(30f, 100);
 		ExplosiveBarrel fuse = Barrel(barrel, 5f);
@@ -798,6 +895,7 @@ public class CombatTests : StandInTest
 		Assert.Equal(6, orb.bonusHealth);
 	}
 
+	// The dropped grenade adds a grenade and the potion heals, once the player touches them.
 	[Fact]
 	public void KillCountdownsDropAGrenadeOrAPotion()
 	{
@@ -813,6 +911,14 @@ public class CombatTests : StandInTest
 		Hit(Shot(29), b);
 		Assert.Equal(2, Count<Consumable>());
 		Assert.Equal(1, Stat(HeroStats.StatsNames.ActivePotions));
+
+		Press("SuperPower2");
+		player.DamagePlayer(30, Vector3.zero, new DamageInfo { source = DamageSource.Spider });
+		int health = session.playerData.Health, usages = grenades.AvailableUsages;
+		foreach (Consumable drop in UnityEngine.Object.FindObjectsOfType<Consumable>()) drop.SendMessage("OnTriggerEnter2D", player.GetComponent<Collider2D>());
+		Assert.Equal(health + 25, session.playerData.Health);
+		Assert.Equal(usages + 1, grenades.AvailableUsages);
+		AssertNoErrors();
 	}
 
 	// ---- time ----

@@ -172,6 +172,7 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal(0f, Mathf.DeltaAngle(45f, arm.transform.rotation.eulerAngles.z), 1);
 
 		Input.SetAxis("AimY", 0f);
+		StandIn.RunFrames(30);
 		var holder = Go("Holder", Go("Sight", player.gameObject));
 		holder.transform.position = player.GetComponent<PlayerWeaponController>().firePoint.position;
 		var laser = Add<SpriteRenderer>("Laser", holder).gameObject.AddComponent<LaserSight>();

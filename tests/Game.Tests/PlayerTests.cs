@@ -353,6 +353,12 @@ public class PlayerTests : StandInTest
         Assert.Equal(max / 2, Health);
         Assert.Equal(0f, Modifiers[35]);
         Assert.True(rig.ui.itemUseCutscene.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        // The cutscene plays on unscaled time, resumes the game and hides.
+        StandIn.RunFrames(90);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(Player.isInControl);
+        Assert.False(rig.ui.itemUseCutscene.activeSelf);
         rig.AssertNoErrors();
     }
 
