@@ -280,7 +280,13 @@ public static class Scenes
 			reference.prefabs.Add(blocker);
 		}
 
-		referenceObject.AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance>();
+		// The named colours that room pieces ask for (ChooseColor and its kin): one colour per page, sub-index 0-3.
+		referenceObject.AddComponent<ColorManager>().availableColorsList = new List<ColorManager.ColorInstance> {
+			new ColorManager.ColorInstance { colorKeyName = "Background", pageColorsList = new List<Color> {
+				new Color(0.95f, 0.9f, 0.75f), new Color(0.75f, 0.85f, 0.95f), new Color(0.9f, 0.75f, 0.7f), new Color(0.6f, 0.55f, 0.7f) } },
+			new ColorManager.ColorInstance { colorKeyName = "Terrain", pageColorsList = new List<Color> {
+				new Color(0.4f, 0.3f, 0.2f), new Color(0.25f, 0.35f, 0.45f), new Color(0.45f, 0.25f, 0.2f), new Color(0.2f, 0.15f, 0.3f) } },
+		};
 	}
 
 	// A potion or grenade that an enemy drops.
@@ -915,7 +921,7 @@ public static class Scenes
 		CheatsPanel cheats = Panel<CheatsPanel>(ui, "CheatsPanel");
 		cheats.mainMenu = menu;
 		cheats.buttons = new List<GameObject>();
-		foreach (Action click in new Action[] { cheats.AddSkillPoint, cheats.MakePlayerImmortal, cheats.SkipTutorial })
+		foreach (Action click in new Action[] { cheats.AddSkillPoint, cheats.MakePlayerImmortal, cheats.SkipTutorial, cheats.AddInk, cheats.CheatItems, cheats.NextPage })
 		{
 			cheats.buttons.Add(TextButton(cheats.gameObject, click.Method.Name, click));
 		}
@@ -1023,8 +1029,9 @@ public static class Scenes
 		mainBoss.storyTexts = new List<Text> { Add<Text>(mainBoss.gameObject, "StoryText_1") };
 		mainBoss.heroName = Add<Text>(mainBoss.gameObject, "HeroName");
 
-		// The package window caches its title in Start and then hides itself.
+		// The package window caches its title in Start and then hides itself; the tutorial stays active and hides its canvas.
 		package.gameObject.SetActive(true);
+		tutorial.gameObject.SetActive(true);
 	}
 
 	static void BuildGameOverPanel(GameObject ui)
@@ -1067,7 +1074,20 @@ public static class Scenes
 		canvas.AddComponent<Canvas>();
 		canvas.AddComponent<Image>();
 		canvas.AddComponent<Text>();
-		cheat.packagePrefab.AddComponent<Package>();
+		// Its items: one list per kind of wear, each piece with its armour.
+		Package package = cheat.packagePrefab.AddComponent<Package>();
+		foreach (ItemInfo.ItemType type in new[] { ItemInfo.ItemType.Helmet, ItemInfo.ItemType.Body, ItemInfo.ItemType.Gloves, ItemInfo.ItemType.Shoes, ItemInfo.ItemType.Shoulder })
+		{
+			GameObject item = StandIn.NewPrefab(type.ToString());
+			item.AddComponent<InventoryItem>();
+			Item(item, type.ToString(), type);
+			ItemInfo info = item.GetComponent<ItemInfo>();
+			info.interfaceImage = Sprites(1)[0];
+			info.properties.Add(new ItemInfo.Property { modifier = Inventory.Modifier.Armor, modifierValue = 5f });
+			package.storedItemsByType.Add(new ListGameObjectWrapper { list = new List<GameObject> { item } });
+		}
+		cheat.textInfoGameObject = ItemPanel(cheat.gameObject, "TextInfo").gameObject;
+		cheat.textInfoGameObject.SetActive(false);
 	}
 
 	// A hidden panel of the UI.
@@ -1196,6 +1216,12 @@ public static class Scenes
 		Ferr2D_Path path = blockades.AddComponent<Ferr2D_Path>();
 		path.pathVerts = new List<Vector2> { new Vector2(0, 0), new Vector2(0, size.y), size, new Vector2(size.x, 0) };
 		blockades.AddComponent<Ferr2DT_PathTerrain>();
+		// The room's backdrop and its terrain take the page's named colours.
+		ChooseColor backdrop = new GameObject("Backdrop").AddComponent<SpriteRenderer>().gameObject.AddComponent<ChooseColor>();
+		ChooseColor terrain = blockades.AddComponent<ChooseFerrColor>();
+		(backdrop.isWorldColorable, backdrop.colorName, terrain.isWorldColorable, terrain.colorName) = (true, "Background", true, "Terrain");
+		// A page's first room holds the comic's text (hidden past the first page; the tutorial's map step closes its doors).
+		if (name.Contains("_Room_11_00")) new GameObject("Comic_Text");
 		// The main boss page's background, hidden by the loader.
 		if (name.StartsWith("W01_Room_21_MainBoss")) new GameObject("W01_Background_FERR_01");
 	}
