@@ -63,35 +63,30 @@ public class GameOverMoreTests : StandInTest
 		Assert.Same(upgradeHero ? Ui<HandbookPanel>().firstSkillButton : Ui<MainPanel>().buttons[0], EventSystem.current.currentSelectedGameObject);
 	}
 
-	static GameObject Item(ItemType type)
-	{
-		ItemInfo info = StandIn.NewPrefab(type.ToString()).AddComponent<ItemInfo>();
-		info.itemType = type; info.properties = new();
-		return info.gameObject.AddComponent<InventoryItem>().gameObject;
-	}
-
-	// An expo build's developer keys: Right Ctrl held, Scroll Lock; the spawner's package holds helmets and shoes.
+	// An expo build's developer keys: Right Ctrl held, Scroll Lock; the spawner's package holds a list per
+	// kind of wear. Selecting an item shows its info; the clicked one is worn, its armour counted.
 	[Fact]
 	public void ItemSpawnerListsEveryStoredItemAndEquipsTheClickedOne()
 	{
 		Play();
 		Data.BuildVersion.isExpoBuild = true;
 		CheatItemsPanel cheat = Ui<CheatItemsPanel>();
-		Package package = cheat.packagePrefab.GetComponent<Package>();
-		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Helmet), Item(ItemType.Helmet) } });
-		package.storedItemsByType.Add(new() { list = new() { Item(ItemType.Shoes) } });
 		Input.SetKey(KeyCode.RightControl, true);
 		Input.SetKey(KeyCode.ScrollLock, true);
 		StandIn.RunFrames(2);
 		Assert.Equal(0f, Time.timeScale);
-		Transform lists = cheat.scrolledListsGrid, old = lists.GetChild(1);
-		Assert.Equal((2, 2, 1), (lists.childCount, lists.GetChild(0).Find("Grid").childCount, old.Find("Grid").childCount));
-		old.Find("Grid").GetChild(0).GetComponent<Button>().onClick.Invoke();
+		Transform lists = cheat.scrolledListsGrid, old = lists.GetChild(3);
+		Assert.Equal((5, 1), (lists.childCount, old.Find("Grid").childCount));
+		GameObject shoes = old.Find("Grid").GetChild(0).gameObject;
+		EventSystem.current.SetSelectedGameObject(shoes);
+		Assert.True(cheat.textInfoGameObject.activeSelf);
+		shoes.GetComponent<Button>().onClick.Invoke();
 		StandIn.RunFrames(2);
 		Assert.Contains(Data.sessionData.inventory.inventoryItems, i => i.GetComponent<ItemInfo>().itemType == ItemType.Shoes);
+		Assert.Equal(5f, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.Armor]);
 		// Lists built again from a new package.
 		Assert.False(old);
-		Assert.Equal(2, lists.childCount);
+		Assert.Equal(5, lists.childCount);
 		Input.SetKey(KeyCode.ScrollLock, false);
 		Input.SetButton("Cancel", true);
 		StandIn.RunFrames(2);

@@ -192,11 +192,10 @@ public class InterfaceMoreTests : StandInTest
 	{
 		var world = Looks();
 		world.worldSubIndex = 1;
-		ColorManager.cm.availableColorsList = new List<ColorManager.ColorInstance> {
-			new ColorManager.ColorInstance { colorKeyName = "Leaf", pageColorsList = new List<Color> { Color.red, Color.cyan } } };
+		Color page1 = ColorManager.cm.GetValidColor("Background", 1);
 		var room = Go("Room", null, false);
 		ChooseColor[] colors = { Add<SpriteRenderer>("Leaf", room).gameObject.AddComponent<ChooseColor>(), Add<ParticleSystem>("Dust", room).gameObject.AddComponent<ChooseParticleColor>() };
-		foreach (ChooseColor c in colors) (c.isWorldColorable, c.colorName) = (true, "Leaf");
+		foreach (ChooseColor c in colors) (c.isWorldColorable, c.colorName) = (true, "Background");
 		var sky = Add<SpriteRenderer>("Sky", room);
 		var skies = sky.gameObject.AddComponent<ChooseWorldAppearance>().sprites = Sprites(2);
 		var ground = Add<Ferr2D_Path>("Ground", room).gameObject.AddComponent<Ferr2DT_PathTerrain>();
@@ -205,7 +204,7 @@ public class InterfaceMoreTests : StandInTest
 
 		room.SetActive(true);
 		StandIn.RunFrames(1);
-		Assert.Equal((Color.cyan, Color.cyan), (colors[0].GetComponent<SpriteRenderer>().color, (Color)colors[1].GetComponent<ParticleSystem>().startColor));
+		Assert.Equal((page1, page1), (colors[0].GetComponent<SpriteRenderer>().color, (Color)colors[1].GetComponent<ParticleSystem>().startColor));
 		Assert.True(skies[1] == sky.sprite && materials[1] == ground.TerrainMaterial && replacements == world.levelColorReplacements);
 	}
 

@@ -129,26 +129,49 @@ public class InterfaceTests : StandInTest
 		Assert.Equal(MainMenu.Panel.Main, Menu.actualPanel);
 	}
 
-	// The cheat panel's buttons; opening it pauses, Cancel closes it.
+	// The cheat panel's buttons (nothing in the game opens the panel); opening it pauses, Cancel closes it.
+	// Ink comes in 1000 at once, banked 3.5 s later; Cheat items swaps the panel for the item list.
 	[Fact]
 	public void CheatPanelButtonsChangeTheGameWhilePaused()
 	{
 		StartRoom();
 		CheatsPanel cheats = Ui<CheatsPanel>();
 		Immortal = false;
-		int points = Data.actualSkillPointCounter;
+		(int points, int ink) = (Data.actualSkillPointCounter, Data.ink);
 		cheats.gameObject.SetActive(true);
 		Assert.Equal(0f, Time.timeScale);
-		foreach (GameObject button in cheats.buttons) Click(button);
+		foreach (GameObject button in cheats.buttons.Take(5)) Click(button);
 
 		Assert.Equal(points + 10, Data.actualSkillPointCounter);
 		Assert.True(Immortal);
 		Assert.Equal(TutorialUI.LinearTutorialStep.NumSteps, Data.currentTutorialStep);
 		Immortal = false;
+		Assert.True(Ui<CheatItemsPanel>().gameObject.activeSelf);
+		Assert.False(cheats.gameObject.activeSelf);
 
 		Press("Cancel");
-		Assert.False(cheats.gameObject.activeSelf);
+		Assert.False(Ui<CheatItemsPanel>().gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
+		StandIn.RunFrames(220);
+		Assert.Equal(ink + 1000, Data.ink);
+	}
+
+	// The cheat panel's Next page (once the page's rooms are loaded): the next page's world, whose first
+	// room takes that page's colours.
+	[Fact]
+	public void NextPageCheatTurnsThePageAndItsRoomsColours()
+	{
+		StartRoom(60);
+		Color page0 = GameObject.Find("Backdrop").GetComponent<SpriteRenderer>().color;
+		Ui<CheatsPanel>().gameObject.SetActive(true);
+		Click(Ui<CheatsPanel>().buttons[5]);
+		Press("Cancel");
+		StandIn.RunFrames(2);
+		Assert.Equal(1, World.FindInstance().worldSubIndex);
+		Assert.StartsWith("W01_Room_11_00", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Color page1 = GameObject.Find("Backdrop").GetComponent<SpriteRenderer>().color;
+		Assert.NotEqual(page0, page1);
+		Assert.DoesNotContain(Color.magenta, new[] { page0, page1 });
 	}
 
 	// Developer keys work in an expo build only with Right Shift held.
@@ -192,33 +215,6 @@ public class InterfaceTests : StandInTest
 		StandIn.RunFrames(1);
 		Assert.Equal(music.clips[layer], source.clip);
 		Assert.True(source.isPlaying);
-	}
-
-	// The linear tutorial's map step: shown outside the tutorial world; holding ShowMap opens the
-	// room's blockades, hides the panel and moves on to the end of the linear tutorial, saved.
-	[Fact]
-	public void MapStepOpensTheBlockadesAndEndsTheLinearTutorial()
-	{
-		StartRoom();
-		TutorialUI tutorial = Ui<TutorialUI>();
-		new GameObject("Comic_Text");
-		BlockadeWall wall = new GameObject("Blockade").AddComponent<BlockadeWall>();
-		GameObject graphics = new GameObject("Graphics");
-		graphics.transform.SetParent(wall.transform, false);
-		Animator wallAnimator = graphics.AddComponent<Animator>();
-		wall.hideParticles = StandIn.NewPrefab("Dust").AddComponent<ParticleSystem>();
-		Data.currentTutorialStep = TutorialUI.LinearTutorialStep.Map;
-		Data.sessionData.sessionTime = 10f;
-		tutorial.gameObject.SetActive(true);
-		StandIn.RunFrames(2);
-		Assert.True(tutorial.canvas.activeSelf);
-
-		Input.SetButton("ShowMap", true);
-		StandIn.RunFrames(1);
-		Assert.True(wallAnimator.GetBool("Hide"));
-		Assert.False(tutorial.doneAnimator.GetBool("Visible"));
-		Assert.Equal(TutorialUI.LinearTutorialStep.NumSteps, Data.currentTutorialStep);
-		Assert.Equal((int)TutorialUI.LinearTutorialStep.NumSteps, PlayerPrefs.GetInt("ContextualTutorialStep2"));
 	}
 
 	[Fact]

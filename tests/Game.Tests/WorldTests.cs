@@ -42,8 +42,8 @@ public class WorldTests : StandInTest
 		player = GameData.FindInstance().sessionData.player;
 	}
 
-	// Rooms also hold a spot with two variants, the second holding a package.
-	bool packageSpots;
+	// Rooms also hold a spot with two variants, the second holding a package; or walls beside their doorways.
+	bool packageSpots, doorways;
 
 	void BuildRoom(LevelDescription room)
 	{
@@ -60,6 +60,7 @@ public class WorldTests : StandInTest
 			entrance.DisableIfActive = new List<GameObject> { Child(go, "Wall") };
 			entrance.DisableIfInactive = new List<GameObject>();
 			entrance.entranceLights = lights;
+			if (doorways) Doorway(room.entrancesPositions[i], -LevelEntrance.DirectionToVector(entrance.direction));
 		}
 		if (packageSpots)
 		{
@@ -73,6 +74,15 @@ public class WorldTests : StandInTest
 		{
 			new GameObject("Crate_" + id).AddComponent<PersistentObject>().SceneUniqueObjectID = id;
 		}
+	}
+
+	// Beside a doorway a jamb, and further along that side a wall: a door blocker fits where the jamb ends.
+	static void Doorway(Vector2 position, Vector2 inward)
+	{
+		Vector2 side = new Vector2(-inward.y, inward.x), across = new Vector2(Mathf.Abs(side.x), Mathf.Abs(side.y)), along = new Vector2(1f, 1f) - across;
+		BoxCollider2D jamb = new GameObject("Jamb").AddComponent<BoxCollider2D>(), wall = new GameObject("SideWall").AddComponent<BoxCollider2D>();
+		(jamb.offset, jamb.size) = (position + inward * 1.5f + side * 2.5f, along * 3f + across);
+		(wall.offset, wall.size) = (position + side * 10f, along * 200f + across);
 	}
 
 	static GameObject Child(GameObject parent, string name)
@@ -299,6 +309,34 @@ public class WorldTests : StandInTest
 	}
 
 	// ---- Page end and next page or world ----------------------------------------------------------
+
+	// A new game on a fresh save starts in the tutorial world. Walking out of its last room leads to the
+	// first page, whose first room closes its doors and shows the map step's panel (its Comic_Text is
+	// looked for in the frame the page changes too, before that room is there: one error logged). Holding
+	// ShowMap opens the doors, hides the panel and ends the linear tutorial, saved.
+	[Fact]
+	public void LeavingTheTutorialShowsTheMapStepAndShowMapEndsIt()
+	{
+		doorways = true;
+		Start(true);
+		GameplayTools.StartNewGame(0);
+		StandIn.RunFrames(30);
+		for (int room = 0; room < 9; room++) Walk(LevelEntrance.Direction.Right);
+		Assert.Equal(TutorialUI.LinearTutorialStep.Map, GameData.FindInstance().currentTutorialStep);
+		StandIn.RunFrames(150);
+		TutorialUI tutorial = UIRoot.Get.GetComponentInChildren<TutorialUI>();
+		Assert.False(world.isTutorial);
+		Assert.True(tutorial.canvas.activeSelf);
+		BlockadeWall[] doors = CommonTools.FindObjectsOfTypeInScene<BlockadeWall>(false);
+		Assert.NotEmpty(doors);
+
+		Input.SetButton("ShowMap", true);
+		StandIn.RunFrames(1);
+		Assert.All(doors, door => Assert.True(door.GetComponent<Animator>().GetBool("Hide")));
+		Assert.False(tutorial.doneAnimator.GetBool("Visible"));
+		Assert.Equal(TutorialUI.LinearTutorialStep.NumSteps, GameData.FindInstance().currentTutorialStep);
+		Assert.Equal((int)TutorialUI.LinearTutorialStep.NumSteps, PlayerPrefs.GetInt("ContextualTutorialStep2"));
+	}
 
 	// The player stands in the page's bottom-right room and walks out through its right exit.
 	void LeavePage(int page, int worldIndex = 0)
