@@ -65,9 +65,10 @@ public class CheatsMoreTests : StandInTest
 		}
 	}
 
-	// The boss button: a new world of the boss's world with the boss room as the current level and
-	// that boss placed in it, the additive scenes of that world, the room loaded, the panel closed
-	// and the game unpaused. Mini bosses are on page 2, main bosses on page 3.
+	// An expo build's developer keys open the panel (Right Ctrl held, Page Down). The boss button: a new
+	// world of the boss's world with the boss room as the current level and that boss placed in it, the
+	// additive scenes of that world, the room loaded, the panel closed and the game unpaused. Mini bosses
+	// are on page 2, main bosses on page 3.
 	[Theory]
 	[InlineData(DamageSource.BossSundew01, "W01_Room_04_02_01", 0, 2)]
 	[InlineData(DamageSource.W01BossMain01, "W01_Room_21_MainBoss_01_", 0, 3)]
@@ -77,8 +78,12 @@ public class CheatsMoreTests : StandInTest
 		StartRoom(60);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == room) BossSpot(); };
 		CheatsBossPanel panel = Ui<CheatsBossPanel>();
-		panel.gameObject.SetActive(true);
-		Assert.Equal(0f, Time.timeScale);
+		GameData.FindInstance().BuildVersion.isExpoBuild = true;
+		Input.SetKey(KeyCode.RightControl, true);
+		Input.SetKey(KeyCode.PageDown, true);
+		StandIn.RunFrames(1);
+		Input.SetKey(KeyCode.PageDown, false);
+		Assert.Equal((true, 0f), (panel.gameObject.activeSelf, Time.timeScale));
 		Sprite sprite = panel.bossElements.Single(b => b.bossSource == boss).bossSprite;
 		Button button = panel.listsGrid.Cast<Transform>().Single(e => e.GetComponentInChildren<Image>().sprite == sprite).GetComponentInChildren<Button>();
 		List<string> loaded = new List<string>();
