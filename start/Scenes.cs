@@ -1191,7 +1191,8 @@ public static class Scenes
 
 	/// <summary>
 	/// A room scene: the activator that hides it while it loads in the background, its loader, the
-	/// spawn point and its floor, the camera borders and the outline of its blockades, sized from its description.
+	/// spawn point and its floor, the camera borders and the outline of its blockades, sized from its description;
+	/// a backdrop, and in a page's first room the comic's text.
 	/// </summary>
 	public static void BuildRoom(string name)
 	{
@@ -1220,7 +1221,7 @@ public static class Scenes
 		ChooseColor backdrop = new GameObject("Backdrop").AddComponent<SpriteRenderer>().gameObject.AddComponent<ChooseColor>();
 		ChooseColor terrain = blockades.AddComponent<ChooseFerrColor>();
 		(backdrop.isWorldColorable, backdrop.colorName, terrain.isWorldColorable, terrain.colorName) = (true, "Background", true, "Terrain");
-		// A page's first room holds the comic's text (hidden past the first page; the tutorial's map step closes its doors).
+		// A page's first room holds the comic's text (hidden past the first page; the tutorial's map step puts the room's door closing on it).
 		if (name.Contains("_Room_11_00")) new GameObject("Comic_Text");
 		// The main boss page's background, hidden by the loader.
 		if (name.StartsWith("W01_Room_21_MainBoss")) new GameObject("W01_Background_FERR_01");
