@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.EventSystems): UIBehaviour, EventSystem (the current one and its
-// selected object; selecting sends OnSelect to the object's ISelectHandlers), EventTrigger (entries whose
+// selected object; selecting sends OnDeselect to the IDeselectHandlers of the object selected before, then
+// OnSelect to the new object's ISelectHandlers, each to active and enabled ones), EventTrigger (entries whose
 // callbacks run on the events they name), the event data and the handler interfaces. No input module: a host
 // or a test raises pointer and submit events by calling the handlers.
 using System.Collections.Generic;
@@ -45,6 +46,11 @@ namespace UnityEngine.EventSystems
         void OnSelect(BaseEventData eventData);
     }
 
+    public interface IDeselectHandler : IEventSystemHandler
+    {
+        void OnDeselect(BaseEventData eventData);
+    }
+
     public class EventSystem : UIBehaviour
     {
         // Enabled event systems, the current one first.
@@ -69,9 +75,15 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             if (m_CurrentSelected == selected) return;
+            BaseEventData data = new BaseEventData(this);
+            if (m_CurrentSelected != null) {
+                foreach (IDeselectHandler handler in m_CurrentSelected.GetComponents<IDeselectHandler>()) {
+                    if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
+                    handler.OnDeselect(data);
+                }
+            }
             m_CurrentSelected = selected;
             if (selected == null) return;
-            BaseEventData data = new BaseEventData(this);
             foreach (ISelectHandler handler in selected.GetComponents<ISelectHandler>()) {
                 if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
                 handler.OnSelect(data);
@@ -93,10 +105,11 @@ namespace UnityEngine.EventSystems
     public enum EventTriggerType
     {
         PointerEnter = 0,
-        Select = 9
+        Select = 9,
+        Deselect = 10
     }
 
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, ISelectHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, ISelectHandler, IDeselectHandler
     {
         [System.Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData>
@@ -130,5 +143,6 @@ namespace UnityEngine.EventSystems
 
         public virtual void OnPointerEnter(PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
         public virtual void OnSelect(BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
+        public virtual void OnDeselect(BaseEventData eventData) { Execute(EventTriggerType.Deselect, eventData); }
     }
 }
