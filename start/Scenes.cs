@@ -1063,9 +1063,14 @@ public static class Scenes
 		cheat.scrolledListsGrid = Child(cheat.gameObject, "Lists").transform;
 		cheat.scrolledItemsListPrefab = StandIn.NewPrefab("ScrolledItemsList");
 		StandIn.NewPrefab("Grid", cheat.scrolledItemsListPrefab.transform);
-		cheat.itemOnListPrefab = StandIn.NewPrefab("ItemOnList");
-		cheat.itemOnListPrefab.AddComponent<Button>();
-		cheat.itemOnListPrefab.AddComponent<EventTrigger>();
+		// The item's template lies in a hidden holder of the panel: its stored Deselect call reaches the panel,
+		// each copy's with the copy's own button.
+		GameObject templates = Child(cheat.gameObject, "Templates");
+		templates.SetActive(false);
+		cheat.itemOnListPrefab = Child(templates, "ItemOnList");
+		EventTrigger.Entry deselect = new EventTrigger.Entry { eventID = EventTriggerType.Deselect };
+		UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(deselect.callback, cheat.OnButtonDeselect, cheat.itemOnListPrefab.AddComponent<Button>());
+		cheat.itemOnListPrefab.AddComponent<EventTrigger>().triggers.Add(deselect);
 		cheat.itemOnListPrefab.AddComponent<Image>();
 		cheat.packagePrefab = StandIn.NewPrefab("Package");
 		cheat.packagePrefab.AddComponent<BoxCollider2D>();

@@ -64,7 +64,8 @@ public class GameOverMoreTests : StandInTest
 	}
 
 	// An expo build's developer keys: Right Ctrl held, Scroll Lock; the spawner's package holds a list per
-	// kind of wear. Selecting an item shows its info; the clicked one is worn, its armour counted.
+	// kind of wear. Selecting an item shows its info, deselecting hides it; the clicked one is worn, its
+	// armour counted.
 	[Fact]
 	public void ItemSpawnerListsEveryStoredItemAndEquipsTheClickedOne()
 	{
@@ -80,6 +81,8 @@ public class GameOverMoreTests : StandInTest
 		GameObject shoes = old.Find("Grid").GetChild(0).gameObject;
 		EventSystem.current.SetSelectedGameObject(shoes);
 		Assert.True(cheat.textInfoGameObject.activeSelf);
+		EventSystem.current.SetSelectedGameObject(null);
+		Assert.False(cheat.textInfoGameObject.activeSelf);
 		shoes.GetComponent<Button>().onClick.Invoke();
 		StandIn.RunFrames(2);
 		Assert.Contains(Data.sessionData.inventory.inventoryItems, i => i.GetComponent<ItemInfo>().itemType == ItemType.Shoes);
