@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop. It keeps the live objects, sends the
 // MonoBehaviour messages the way Unity does (Awake then OnEnable when a component becomes active, Start
-// once before its first Update, FixedUpdate on fixed steps, Update, coroutines, LateUpdate, OnDisable,
-// OnDestroy), lets the animators follow their controllers after Update and coroutines, and destroys objects
-// at the end of the frame. A behaviour enabled or created during a FixedUpdate, Update or LateUpdate pass
-// gets that message from the next such pass on.
+// once before its first FixedUpdate, Update or LateUpdate, so one enabled in an Update starts on that frame,
+// FixedUpdate on fixed steps, Update, coroutines, LateUpdate, OnDisable, OnDestroy), lets the animators
+// follow their controllers after Update and coroutines, and destroys objects at the end of the frame. A
+// behaviour enabled or created during a FixedUpdate, Update or LateUpdate pass gets that message from the
+// next such pass on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -178,6 +179,7 @@ namespace UnityEngine
             for (int i = 0; i < animators; i++) {
                 if (!s_animators[i].m_destroyed) s_animators[i].UpdateController();
             }
+            RunStarts();
             SendToRunning("LateUpdate");
             Coroutines.ResumeAtEndOfFrame();
             ProcessDestroys();
