@@ -1118,6 +1118,12 @@ public static class Scenes
 
 		GoldenPackageUI golden = Panel<GoldenPackageUI>(ui, "GoldenPackageUI");
 		golden.itemsInterfacePictures = new[] { Icon(golden.gameObject, "Item_0"), Icon(golden.gameObject, "Item_1") };
+		// An item's icon selected (or pointed at) shows its description and is the one Accept takes; the shop's too.
+		for (int i = 0; i < 2; i++)
+		{
+			int item = i;
+			Selected(golden.itemsInterfacePictures[i].gameObject, () => golden.ShowDesription(item));
+		}
 		golden.var1Description = ItemPanel(Child(golden.gameObject, "Var1"), "Description").gameObject;
 		GameObject goldenVar2 = Child(golden.gameObject, "Var2");
 		golden.var2Description_1 = ItemPanel(goldenVar2, "Description_1").gameObject;
@@ -1137,6 +1143,8 @@ public static class Scenes
 		{
 			GameObject slot = Child(shop.gameObject, "Slot_" + i);
 			shop.itemsInterfacePictures[i] = Icon(slot, "Icon");
+			int item = i;
+			Selected(shop.itemsInterfacePictures[i].gameObject, () => shop.ShowDesription(item));
 			shop.sold[i] = Child(slot, "Sold");
 			shop.sold[i].SetActive(false);
 			shop.itemsPriceText[i] = Add<Text>(Add<CanvasGroup>(slot, "Price").gameObject, "Text");

@@ -421,23 +421,14 @@ public class CombatTests : StandInTest
 		Assert.Equal(1, Stat(HeroStats.StatsNames.SuperPowerKills));
 	}
 
-	// The sniper rifle bought in the handbook (after Reload speed) opens its challenge: a rifle kill counts,
-	// the tenth completes it and its banner shows.
+	// The sniper challenge opened (as the handbook's sniper rifle opens it, see LootTests' challenge lock): a rifle
+	// kill counts, the tenth completes it and its banner shows.
 	[Fact]
 	public void SniperRifleKillsAfterItsUnlockCompleteTheSniperChallenge()
 	{
 		StartRoom();
-		gameData.actualSkillPointCounter = 2;
-		Press("Pause");
-		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
-		Ui<DeskPanel>().GoToHandbook();
-		StandIn.RunFrames(1);
-		foreach (string skill in new[] { "ReloadSpeed", "UnlockSniperRifle" }) {
-			Ui<UpgradeHeroUI>().transform.Find("Basic/" + skill).GetComponent<SkillboxButton>().ShowDesription();
-			Ui<MainMenu>().buttons.RightButtons[0].GetComponent<Button>().onClick.Invoke();
-		}
-		Press("Pause");
 		GameData.Challenge sniper = gameData.challenges[(int)GameData.ChallengeType.SniperRifleKills];
+		sniper.isUnlocked = true;
 		for (int kills = 1; kills <= 10; kills++) {
 			DamageableObjectEnemy enemy = Enemy(20, 10);
 			Hit(Shot(19, a => a.damageInfo.weaponType = WeaponType.SniperRifle), enemy);

@@ -22,11 +22,6 @@ public class InterfaceMoreTests : StandInTest
 	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
 	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
 	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
-	static void ClickOn(Component parent, string button)
-	{
-		parent.transform.Find(button).GetComponent<Button>().OnPointerClick(null);
-		StandIn.RunFrames(1);
-	}
 
 	// Play → intro (Submit skips it, Submit again ends it) → desk → Submit on a comic → Cancel back to the
 	// desk → Submit on it again → Submit starts the game.
@@ -34,11 +29,7 @@ public class InterfaceMoreTests : StandInTest
 	public void ComicPickedOnTheDeskStartsANewGame()
 	{
 		StartMenu();
-		Ui<MainPanel>().buttons[0].GetComponent<Button>().OnSubmit(null);
-		Press("Submit");
-		Press("Submit");
-		StandIn.RunFrames(70);
-		var (desk, play) = (Ui<DeskPanel>(), Ui<PlayGamePanel>());
+		var (desk, play) = (Desk<DeskPanel>(), Ui<PlayGamePanel>());
 		Assert.True(desk.gameObject.activeSelf && !Ui<IntroPanel>().gameObject.activeSelf);
 		Press("Submit");
 		Press("Cancel");
@@ -55,11 +46,10 @@ public class InterfaceMoreTests : StandInTest
 	public void DeskOpensAgain()
 	{
 		StartMenu();
-		var desk = Ui<DeskPanel>();
-		Menu.GoToPanel(MainMenu.Panel.Desk);
+		var desk = Desk<DeskPanel>();
 		Press("Cancel");
 		Assert.False(desk.gameObject.activeSelf);
-		Menu.GoToPanel(MainMenu.Panel.Desk);
+		Desk<DeskPanel>();
 		Assert.Equal("Upgrade hero", desk.arrows[0].GetComponentInChildren<Text>(true).text);
 	}
 
@@ -69,9 +59,7 @@ public class InterfaceMoreTests : StandInTest
 	public void HandbookPagesTurnAndCancelReturnsToTheDesk()
 	{
 		StartMenu();
-		var desk = Ui<DeskPanel>();
-		var upgrade = Ui<UpgradeHeroUI>();
-		Menu.GoToPanel(MainMenu.Panel.Desk);
+		var (desk, upgrade) = (Desk<DeskPanel>(), Ui<UpgradeHeroUI>());
 		Input.SetAxis("HorizontalMenu", -1f);
 		StandIn.RunFrames(1);
 		Input.SetAxis("HorizontalMenu", 0f);
@@ -87,7 +75,7 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal((false, true, true), (Ui<HandbookPanel>().gameObject.activeSelf, desk.gameObject.activeSelf, desk.isOnTop));
 	}
 
-	// Credits, attract screen, developed-hero save choice, the options' left/right rows, the desk's handbook button.
+	// Credits, attract screen (an expo build's main panel opens it), developed-hero save choice, the options' left/right rows.
 	[Fact]
 	public void SmallMenuPanelsWork()
 	{
@@ -95,19 +83,18 @@ public class InterfaceMoreTests : StandInTest
 		AttractMode attract = Menu.attractMode.GetComponent<AttractMode>();
 		PlayerSaveInfoPopUP popup = Ui<PlayerSaveInfoPopUP>();
 		CreditsPanel credits = Ui<CreditsPanel>();
-		Ui<MainPanel>().CreditsButton();
+		ClickOn(Ui<MainPanel>(), "Credits");
 		Assert.Equal("Made by the team", credits.text1.text);
 		Click(Menu.buttons.LeftButtons[0]);
 		Assert.True(Ui<MainPanel>().gameObject.activeSelf && !credits.gameObject.activeSelf);
 
-		Menu.GoToPanel(MainMenu.Panel.AttractMode);
+		Data.BuildVersion.isExpoBuild = true;
 		StandIn.RunFrames(2);
 		Assert.Equal("Press any key", attract.pressKeyText.text);
 		Input.SetKey(KeyCode.Space, true);
 		StandIn.RunFrames(1);
 		Assert.Equal((false, MainMenu.Panel.Main), (attract.gameObject.activeSelf, Menu.actualPanel));
 
-		Data.BuildVersion.isExpoBuild = true;
 		popup.gameObject.SetActive(true);
 		popup.OnSelectChosenButton(1);
 		Click(Menu.buttons.RightButtons[0]);
@@ -115,8 +102,7 @@ public class InterfaceMoreTests : StandInTest
 		Assert.Equal(new[] { 4, 5, 4, 3, 2, 3, 2, 2, 1, 1, 2 }, new[] { 0, 1, 2, 4, 5, 7, 11, 12, 13, 27, 33 }.Select(i => (int)Data.playerParameters[i].value));
 
 		// The options open on the resolution row: left once though held, right; then only the selected row answers.
-		Ui<MainPanel>().buttons[1].GetComponent<Button>().OnPointerClick(null);
-		StandIn.RunFrames(1);
+		ClickOn(Ui<MainPanel>(), "Options");
 		foreach (float axis in new[] { -1f, -1f, 0f, 1f, 0f, 9f, 1f, 0f })
 		{
 			if (axis == 9f) Events.SetSelectedGameObject(Ui<OptionsPanel>().crosshairTypeButtonText.transform.parent.gameObject);
@@ -124,12 +110,6 @@ public class InterfaceMoreTests : StandInTest
 			StandIn.RunFrames(1);
 		}
 		Assert.Equal((1280, Crosshair.CrosshairType.Crosshair_02), (Screen.width, Data.sessionData.player.crosshair.crosshairType));
-		Press("Cancel");
-
-		Menu.GoToPanel(MainMenu.Panel.Desk);
-		Ui<DeskPanel>().GoToHandbook();
-		Assert.Equal((DeskPanel.ActivePage.Handbook, false), (Ui<DeskPanel>().activePage, Ui<DeskPanel>().isOnTop));
-		Assert.Same(Ui<HandbookPanel>().firstSkillButton, Events.currentSelectedGameObject);
 	}
 
 	// End of a world: Submit turns each comic page once its animation is nearly over, then the next

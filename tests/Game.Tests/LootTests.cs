@@ -117,6 +117,10 @@ public class LootTests : StandInTest
 		Input.SetButton("Use", false);
 	}
 
+	// A click on a shown button; an item's icon selected (the EventSystem's selection).
+	static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
+	static void Select(Component icon) => EventSystem.current.SetSelectedGameObject(icon.gameObject);
+
 	List<ItemInfo> Equipped()
 	{
 		var list = new List<ItemInfo>();
@@ -140,7 +144,7 @@ public class LootTests : StandInTest
 		StandIn.RunFrames(1);
 		Assert.Equal("3", ui.var1picOfContent.displayedArmorValue.text);
 		Assert.Equal(1, Data.sessionData.heroStats.statsValues[7]);
-		ui.acceptButton.GetComponent<Button>().onClick.Invoke();
+		Click(ui.acceptButton);
 		Assert.False(ui.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Contains(Equipped(), i => i.nameOfItem == "Helmet");
@@ -163,7 +167,7 @@ public class LootTests : StandInTest
 			Open(package);
 			Assert.Same(ui.GetComponentInChildren<Button>().gameObject, EventSystem.current.currentSelectedGameObject);
 			StandIn.RunFrames(1);
-			ui.doAccept();
+			Click(ui.acceptButton);
 		}
 		AssertNoErrors();
 	}
@@ -189,7 +193,7 @@ public class LootTests : StandInTest
 		}
 		Open(package);
 		Firearm gun = package.instantiated.GetComponent<Firearm>();
-		ui.doAccept();
+		Click(ui.acceptButton);
 		StandIn.RunFrames(1);
 		Assert.Same(gun, Player.GetComponent<PlayerWeaponController>().firearm);
 		Assert.False(old);
@@ -235,7 +239,7 @@ public class LootTests : StandInTest
 		Open(package);
 		Listen();
 		GameObject item = package.instantiated;
-		ui.doChooseInk();
+		Click(ui.absorbButton);
 		Assert.Contains("parameters=Item name;Helmet;Item value;20", reports.WaitFor("ItemAbsorbed"));
 		Assert.Equal(20, package.packageValue);
 		Assert.Equal(20, Data.sessionData.heroStats.statsValues[(int)HeroStats.StatsNames.CurrentInk]);
@@ -266,7 +270,7 @@ public class LootTests : StandInTest
 		Assert.False(ui.var1MainBox.activeSelf);
 		Assert.Equal(better, ui.var2picOfContentNew.arrowArmorUp.activeSelf);
 		Assert.Equal(!better, ui.var2picOfContentNew.arrowArmorDown.activeSelf);
-		ui.doAccept();
+		Click(ui.acceptButton);
 		StandIn.RunFrames(1);
 		Assert.False(worn);
 		Assert.Equal(armor, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.Armor]);
@@ -295,9 +299,9 @@ public class LootTests : StandInTest
 		var offered = ui.itemsInPackage.ConvertAll(i => i.GetComponent<ItemInfo>().nameOfItem);
 		offered.Sort();
 		Assert.Equal(new List<string> { "L1", "L2" }, offered);
-		ui.ShowDesription(1);
+		Select(ui.itemsInterfacePictures[1]);
 		GameObject chosen = ui.itemsInPackage[1];
-		ui.doAccept();
+		Click(ui.acceptButton);
 		Assert.Contains(chosen.GetComponent<InventoryItem>(), Data.sessionData.inventory.inventoryItems);
 		Assert.Empty(blockade.ignoredCollisionVerts);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Dust(Clone)");
@@ -341,7 +345,7 @@ public class LootTests : StandInTest
 		ShopUI shop = OpenShop();
 		Assert.Equal(3, shop.itemsInShop.Count);
 		Assert.Equal("50", shop.itemsPriceText[2].text);
-		shop.ShowDesription(2);
+		Select(shop.itemsInterfacePictures[2]);
 		GameObject item = shop.itemsInShop[2];
 		Press("Submit");
 		Assert.Equal(70, Data.ink);
@@ -367,8 +371,7 @@ public class LootTests : StandInTest
 		StartRoom();
 		Data.ink = ink;
 		ShopUI shop = OpenShop();
-		shop.ShowDesription(0);
-		if (onScreenButton) { shop.buttons.RightButtons[0].GetComponent<Button>().onClick.Invoke(); StandIn.RunFrames(1); }
+		if (onScreenButton) { Click(shop.buttons.RightButtons[0]); StandIn.RunFrames(1); }
 		else Press("Submit");
 		Assert.Equal(ink == 50 ? 0 : 49, Data.ink);
 		Assert.Equal(ink == 50, shop.sold[0].activeSelf);
@@ -401,12 +404,12 @@ public class LootTests : StandInTest
 		Hold(Inventory.Modifier.FreeItemInShop, 1);
 		ShopUI shop = OpenShop();
 		Assert.True(shop.buttons.RightButtons[1].activeSelf);
-		shop.ShowDesription(1);
+		Select(shop.itemsInterfacePictures[1]);
 		Press("SuperPower2");
 		Assert.True(shop.sold[1].activeSelf);
 		Assert.Equal(0f, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.FreeItemInShop]);
 		Assert.DoesNotContain(Equipped(), i => i.nameOfItem == "FreeItemInShop");
-		shop.ShowDesription(2);
+		Select(shop.itemsInterfacePictures[2]);
 		Press("SuperPower2");
 		Assert.False(shop.sold[2].activeSelf);
 		AssertNoErrors();
@@ -438,7 +441,7 @@ public class LootTests : StandInTest
 		Data.ink = 150;
 		Package package = NewShop();
 		ShopUI shop = OpenShop(package);
-		for (int i = 0; i < 3; i++) { shop.ShowDesription(i); Press("Submit"); }
+		for (int i = 0; i < 3; i++) { Select(shop.itemsInterfacePictures[i]); Press("Submit"); }
 		Assert.Equal(0, Data.ink);
 		Press("Cancel");
 		StandIn.RunFrames(60);
@@ -530,8 +533,7 @@ public class LootTests : StandInTest
 	StatsPanel StatsScreen()
 	{
 		OpenPauseMenu();
-		Ui<PauseMenuPanel>().StatsButton();
-		StandIn.RunFrames(1);
+		ClickOn(Ui<PauseMenuPanel>(), "StatsButton");
 		return Ui<StatsPanel>();
 	}
 
@@ -667,10 +669,7 @@ public class LootTests : StandInTest
 			Box(ui, skill.type).requirements = new List<SkillboxButton.UnlockRequirement>(skill.reqs);
 			Box(ui, skill.type).requiredHeroLevelForUpgrade = new List<int>(skill.levels);
 		}
-		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
-		Ui<DeskPanel>().GoToHandbook();
-		StandIn.RunFrames(1);
-		return ui;
+		return Desk<UpgradeHeroUI>("HandBook");
 	}
 
 	static SkillboxButton.UnlockRequirement Needs(GameData.PlayerParameterType type, int value, GameData.ChallengeType challenge = GameData.ChallengeType.None)
@@ -682,11 +681,11 @@ public class LootTests : StandInTest
 
 	SkillboxButton Box(UpgradeHeroUI ui, GameData.PlayerParameterType type) => ui.transform.Find("Basic/" + type).GetComponent<SkillboxButton>();
 
-	// The player focuses the skill box and presses the Upgrade (0) or Downgrade (1) side button.
+	// The player focuses the skill box and clicks the Upgrade (0) or Downgrade (1) side button.
 	void Press(UpgradeHeroUI ui, GameData.PlayerParameterType type, int side)
 	{
 		EventSystem.current.SetSelectedGameObject(Box(ui, type).gameObject);
-		ui.mainMenu.buttons.RightButtons[side].GetComponent<Button>().onClick.Invoke();
+		ui.mainMenu.buttons.RightButtons[side].GetComponent<Button>().OnPointerClick(null);
 	}
 
 	int Spent(bool session) => (session ? Data.sessionData.heroStats : Data.heroStats).statsValues[(int)HeroStats.StatsNames.SkillPointsSpent];
@@ -704,21 +703,25 @@ public class LootTests : StandInTest
 	}
 
 	// The start's tree: Health drops wait for a level of Health; that level raises the hero's health by
-	// its 20 percent from the next run on.
+	// its 20 percent from the next run on (the handbook closed, the desk's comic started).
 	[Fact]
 	public void ASkillWaitsForItsRequirementAndHealthRaisesMaxHealth()
 	{
-		StartRoom();
+		StartMenu();
 		Data.actualSkillPointCounter = 5;
-		Press("Pause");
 		UpgradeHeroUI ui = SkillTree();
 		Press(ui, HealthDrops, 0);
 		Assert.Equal(0, Param(HealthDrops).value);
 		Press(ui, Health, 0);
 		Press(ui, HealthDrops, 0);
-		Assert.Equal((1, 1, 3), (Param(Health).value, Param(HealthDrops).value, Data.actualSkillPointCounter));
-		Press("Pause");
-		Die().playButton.onClick.Invoke();
+		Assert.Equal((1, 1, 3, 100), (Param(Health).value, Param(HealthDrops).value, Data.actualSkillPointCounter, Data.sessionData.GetMaxPlayerHP()));
+		Press("Cancel");
+		Input.SetAxis("HorizontalMenu", 1f);
+		StandIn.RunFrames(1);
+		Input.SetAxis("HorizontalMenu", 0f);
+		Press("Submit");
+		Press("Submit");
+		StandIn.RunFrames(80);
 		Assert.Equal(120, Data.sessionData.GetMaxPlayerHP());
 		AssertNoErrors();
 	}

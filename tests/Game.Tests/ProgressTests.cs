@@ -281,21 +281,10 @@ public class ProgressTests : StandInTest
 
 	// ---- Hero customisation and loadout ----
 
-	// A page of the handbook, opened from the main menu's desk: its handbook side (HorizontalMenu left),
-	// then a click on the desk's button for that page.
-	T Desk<T>(string button) where T : Component
-	{
-		Ui<MainMenu>().GoToPanel(MainMenu.Panel.Desk);
-		Step(null, -1f);
-		Ui<DeskPanel>().transform.Find(button).GetComponent<Button>().OnPointerClick(null);
-		StandIn.RunFrames(1);
-		return Ui<T>();
-	}
-
-	// The row selected (if one is named) and stepped with the "HorizontalMenu" axis.
+	// The row selected and stepped with the "HorizontalMenu" axis.
 	static void Step(Component row, float axis)
 	{
-		if (row != null) EventSystem.current.SetSelectedGameObject(row.gameObject);
+		EventSystem.current.SetSelectedGameObject(row.gameObject);
 		Input.SetAxis("HorizontalMenu", axis);
 		StandIn.RunFrames(1);
 		Input.SetAxis("HorizontalMenu", 0f);
