@@ -665,7 +665,11 @@ public static class Scenes
 		share.yesAnonymousText = ShareAnswer(share, "YesAnonymous", GameData.StatsSharingFlag.SharingAnonymous);
 		share.noDontShareText = ShareAnswer(share, "NoDontShare", GameData.StatsSharingFlag.NotSharing);
 
-		PlayerSaveInfoPopUP saveInfo = Texts(Panel<PlayerSaveInfoPopUP>(ui, "PlayerSaveInfoPopUP"));
+		// The expo's hero question: the developed hero (answer 1) or a clean one (answer 2).
+		PlayerSaveInfoPopUP saveInfo = Panel<PlayerSaveInfoPopUP>(ui, "PlayerSaveInfoPopUP");
+		saveInfo.developedCharacter = Answer(saveInfo.gameObject, "DevelopedCharacter", saveInfo.StartWithUpgradedCharacter, () => saveInfo.OnSelectChosenButton(1));
+		saveInfo.cleanCharacter = Answer(saveInfo.gameObject, "CleanCharacter", saveInfo.StartWithCleanCharacter, () => saveInfo.OnSelectChosenButton(2));
+		Texts(saveInfo);
 		saveInfo.mainMenu = menu;
 		saveInfo.buttons = sideButtons;
 
@@ -785,11 +789,17 @@ public static class Scenes
 		return inGameUi;
 	}
 
-	// An answer of the share question, its label on it: a click answers; selected (or pointed at), the side Select answers it.
+	// An answer of the share question.
 	static Text ShareAnswer(ShareInfoPopUP share, string name, GameData.StatsSharingFlag answer)
 	{
-		GameObject button = TextButton(share.gameObject, name, () => share.ClickShareStatsButton((int)answer));
-		Selected(button, () => share.OnSelectChosenButton((int)answer));
+		return Answer(share.gameObject, name, () => share.ClickShareStatsButton((int)answer), () => share.OnSelectChosenButton((int)answer));
+	}
+
+	// An answer of a question, its label on it: a click answers; selected (or pointed at), the side Select answers it.
+	static Text Answer(GameObject question, string name, Action click, Action select)
+	{
+		GameObject button = TextButton(question, name, click);
+		Selected(button, select);
 		return button.GetComponentInChildren<Text>(true);
 	}
 

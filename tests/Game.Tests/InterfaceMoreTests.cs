@@ -95,9 +95,9 @@ public class InterfaceMoreTests : StandInTest
 		StandIn.RunFrames(1);
 		Assert.Equal((false, MainMenu.Panel.Main), (attract.gameObject.activeSelf, Menu.actualPanel));
 
+		// Nothing in the game opens the expo's hero question: it is shown as its scene would show it.
 		popup.gameObject.SetActive(true);
-		popup.OnSelectChosenButton(1);
-		Click(Menu.buttons.RightButtons[0]);
+		ClickOn(popup, "DevelopedCharacter");
 		Assert.False(popup.gameObject.activeSelf);
 		Assert.Equal(new[] { 4, 5, 4, 3, 2, 3, 2, 2, 1, 1, 2 }, new[] { 0, 1, 2, 4, 5, 7, 11, 12, 13, 27, 33 }.Select(i => (int)Data.playerParameters[i].value));
 
