@@ -106,6 +106,8 @@ public static class Scenes
 		{
 			parameter.maxValue = parameter.name.StartsWith("Unlock") || Array.IndexOf(switches, parameter.name) >= 0 ? 1 : 3;
 			perLevel.TryGetValue(parameter.name, out parameter.percentIncreasePerUpgrade);
+			// A count shows its level in its own words (ComboRegen's as the seconds left), not as a percent.
+			if (parameter.percentIncreasePerUpgrade == 1) parameter.typeOfSkillUpgrade = GameData.TypeOfSkillUpgrade.Text;
 			for (int i = 0; i < parameter.maxValue; i++)
 			{
 				for (int point = 0; point <= i; point++) gameData.heroLevelCostList.Add(100 * (gameData.heroLevelCostList.Count + 1));

@@ -751,6 +751,19 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
+	// A count's levels in its own words; Combo regen's as the seconds between heals (4 less its level).
+	[Fact]
+	public void ACountSkillShowsItsLevelsInWords()
+	{
+		SkillRig();
+		UpgradeHeroUI ui = SkillTree();
+		EventSystem.current.SetSelectedGameObject(Box(ui, GameData.PlayerParameterType.ComboRegen).gameObject);
+		Assert.Equal("Current:  heals every 4 seconds \nNext:  heals every 3 seconds", ui.currentInfoText.text);
+		EventSystem.current.SetSelectedGameObject(Box(ui, GameData.PlayerParameterType.GrenadesCapacity).gameObject);
+		Assert.Equal("Current:  0 extra grenades \nNext:  1 extra grenades", ui.currentInfoText.text);
+		AssertNoErrors();
+	}
+
 	// Each refusal: nothing is spent and the level stays.
 	[Theory]
 	[InlineData("points")]
