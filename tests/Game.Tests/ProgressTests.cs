@@ -361,6 +361,7 @@ public class ProgressTests : StandInTest
 		Step(Row(loadout, "Weapon"), 1f);
 		Step(Row(loadout, "Grenade"), 1f);
 		Step(Row(loadout, "SuperPower"), 1f);
+		Assert.Equal(("Shotgun", "Incendiary grenade"), (loadout.weaponText.text, loadout.grenadeText.text));
 		Assert.StartsWith("Shotgun", Weapon);
 		Assert.Same(Player.defaultGrenades[1], Player.GetComponent<Granades>().usedGranade);
 		Assert.Equal(PlatformerCharacter2D.Powers.OverCharge, Player.power);
