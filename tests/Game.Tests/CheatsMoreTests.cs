@@ -89,7 +89,7 @@ public class CheatsMoreTests : StandInTest
 		Button button = panel.listsGrid.Cast<Transform>().Single(e => e.GetComponentInChildren<Image>().sprite == sprite).GetComponentInChildren<Button>();
 		List<string> loaded = new List<string>();
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-		button.onClick.Invoke();
+		button.OnPointerClick(null);
 		Program.Run(30);
 
 		World world = World.FindInstance();

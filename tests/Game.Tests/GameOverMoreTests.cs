@@ -32,7 +32,7 @@ public class GameOverMoreTests : StandInTest
 		(Data.ink, Data.heroStats.statsValues[(int)HeroStats.StatsNames.HandbookVersion]) = (350, 2);
 		GameMaster.gm.KillPlayer(Data.sessionData.player);
 		for (int i = 0; i < 600 && !panel.gameObject.activeSelf; i++) StandIn.RunFrames(1);
-		button().onClick.Invoke();
+		button().OnPointerClick(null);
 		Assert.Equal((2, 2, 50), (Data.playerHeroLevel, Data.actualSkillPointCounter, Data.ink));
 		StandIn.RunFrames(60);
 		Assert.False(panel.gameObject.activeSelf);
@@ -83,7 +83,7 @@ public class GameOverMoreTests : StandInTest
 		Assert.True(cheat.textInfoGameObject.activeSelf);
 		EventSystem.current.SetSelectedGameObject(null);
 		Assert.False(cheat.textInfoGameObject.activeSelf);
-		shoes.GetComponent<Button>().onClick.Invoke();
+		shoes.GetComponent<Button>().OnPointerClick(null);
 		StandIn.RunFrames(2);
 		Assert.Contains(Data.sessionData.inventory.inventoryItems, i => i.GetComponent<ItemInfo>().itemType == ItemType.Shoes);
 		Assert.Equal(5f, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.Armor]);

@@ -12,7 +12,7 @@ public class InterfaceTests : StandInTest
 	GameData Data => GameData.FindInstance();
 	static MainMenu Menu => Ui<MainMenu>();
 	static MainPanel Main => Ui<MainPanel>();
-	static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
+	static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
 
 	static readonly Type DevTools = typeof(GameMaster).Assembly.GetType("DeveloperTools");
 	static bool Immortal
@@ -231,7 +231,7 @@ public class InterfaceTests : StandInTest
 		Assert.True(Ui<QuitPanel>().gameObject.activeSelf);
 		Assert.False(Main.gameObject.activeSelf);
 
-		Ui<QuitPanel>().yesButton.onClick.Invoke();
+		Ui<QuitPanel>().yesButton.OnPointerClick(null);
 		Assert.True(StandIn.QuitRequested);
 	}
 
