@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -185,22 +186,6 @@ public class CombatTests : StandInTest
 		Array.Sort(angles);
 		// The fan is 20 degrees, give or take the spread of half a degree.
 		Assert.InRange(angles[^1] - angles[0], pellets > 1 ? 19.5f : 0f, pellets > 1 ? 20.5f : 0f);
-	}
-
-	// A sniper rifle's kill counts once in its kill stat (the stat its challenge counts).
-	[Fact]
-	public void ASniperRifleKillCountsAsOne()
-	{
-		SavedGun(2);
-		StartRoom();
-		Aim(1f, 0f);
-		DamageableObjectEnemy enemy = EnemyAlong(Vector3.right, 8, 30);
-		Input.SetButton("Fire1", true);
-		StandIn.RunFrames(2);
-		Fly(UnityEngine.Object.FindObjectOfType<Ammo>());
-		Assert.True(enemy.isDead);
-		Assert.Equal(1, Stat(HeroStats.StatsNames.SniperRifleKills));
-		AssertNoErrors();
 	}
 
 	[Theory]
@@ -499,20 +484,45 @@ public class CombatTests : StandInTest
 		Assert.Equal(1, Stat(HeroStats.StatsNames.SuperPowerKills));
 	}
 
-	// The sniper challenge opened (as the handbook's sniper rifle opens it, see LootTests' challenge lock): a rifle
-	// kill counts, the tenth completes it and its banner shows.
+	// The sniper rifle bought in the handbook (after Reload speed) opens its challenge and is chosen in the
+	// loadout; in the run each rifle kill counts once, the tenth completes the challenge and its banner shows.
 	[Fact]
 	public void SniperRifleKillsAfterItsUnlockCompleteTheSniperChallenge()
 	{
-		StartRoom();
-		GameData.Challenge sniper = gameData.challenges[(int)GameData.ChallengeType.SniperRifleKills];
-		sniper.isUnlocked = true;
-		for (int kills = 1; kills <= 10; kills++) {
-			DamageableObjectEnemy enemy = Enemy(20, 10);
-			Hit(Shot(19, a => a.damageInfo.weaponType = WeaponType.SniperRifle), enemy);
-			Assert.Equal((kills, kills == 10), (Stat(HeroStats.StatsNames.SniperRifleKills), sniper.isCompleted));
+		// A save past the tutorial.
+		PlayerPrefs.SetInt("ContextualTutorialStep2", (int)TutorialUI.LinearTutorialStep.NumSteps);
+		PlayerPrefs.Save();
+		StartMenu();
+		gameData.actualSkillPointCounter = 2;
+		UpgradeHeroUI handbook = Desk<UpgradeHeroUI>("HandBook");
+		foreach (string skill in new[] { "ReloadSpeed", "UnlockSniperRifle" }) {
+			EventSystem.current.SetSelectedGameObject(handbook.transform.Find("Basic/" + skill).gameObject);
+			handbook.mainMenu.buttons.RightButtons[0].GetComponent<Button>().OnPointerClick(null);
 		}
-		StandIn.RunFrames(1);
+		GameData.Challenge sniper = gameData.challenges[(int)GameData.ChallengeType.SniperRifleKills];
+		Assert.True(sniper.isUnlocked);
+		ClickOn(Ui<DeskPanel>(), "Loadout");
+		PushMenu(1f, Ui<LoadoutPanel>().transform.Find("Weapon").gameObject);
+		Assert.Equal("Sniper rifle", Ui<LoadoutPanel>().weaponText.text);
+		// The handbook closed, the desk's comic side, its comic started.
+		Press("Cancel");
+		PushMenu(1f);
+		Press("Submit");
+		Press("Submit");
+		StandIn.RunFrames(80);
+		Assert.Equal(WeaponType.SniperRifle, gun.weaponType);
+		Aim(1f, 0f);
+		for (int kills = 1; kills <= 10; kills++) {
+			DamageableObjectEnemy enemy = EnemyAlong(Vector3.right, 8, 30);
+			Ammo[] before = UnityEngine.Object.FindObjectsOfType<Ammo>();
+			Input.SetButton("Fire1", true);
+			StandIn.RunFrames(2);
+			Input.SetButton("Fire1", false);
+			Fly(Array.Find(UnityEngine.Object.FindObjectsOfType<Ammo>(), shot => Array.IndexOf(before, shot) < 0));
+			Assert.Equal((true, kills, kills == 10), (enemy.isDead, Stat(HeroStats.StatsNames.SniperRifleKills), sniper.isCompleted));
+			Press("Reload");
+			StandIn.RunFrames(120);
+		}
 		Assert.True(GameMaster.gm.inGameUi.legendsGui.GetComponentInChildren<Animator>().GetBool("Visible"));
 		Assert.Equal("Marksman", GameMaster.gm.inGameUi.legendsGui.transform.Find("Title").GetComponent<Text>().text);
 		AssertNoErrors();

@@ -60,9 +60,7 @@ public class InterfaceMoreTests : StandInTest
 	{
 		StartMenu();
 		var (desk, upgrade) = (Desk<DeskPanel>(), Ui<UpgradeHeroUI>());
-		Input.SetAxis("HorizontalMenu", -1f);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", 0f);
+		PushMenu(-1f);
 		Press("Submit");
 		Assert.True(upgrade.gameObject.activeInHierarchy);
 		ClickOn(desk, "Loadout");

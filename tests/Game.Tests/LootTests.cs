@@ -716,9 +716,7 @@ public class LootTests : StandInTest
 		Press(ui, HealthDrops, 0);
 		Assert.Equal((1, 1, 3, 100), (Param(Health).value, Param(HealthDrops).value, Data.actualSkillPointCounter, Data.sessionData.GetMaxPlayerHP()));
 		Press("Cancel");
-		Input.SetAxis("HorizontalMenu", 1f);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", 0f);
+		PushMenu(1f);
 		Press("Submit");
 		Press("Submit");
 		StandIn.RunFrames(80);

@@ -1,7 +1,6 @@
 using System.IO;
 using SmartLocalization;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -139,11 +138,7 @@ public class ProgressTests : StandInTest
 	// The row of a label selected as a pad does, then pushed left (-1) or right (1) on "HorizontalMenu".
 	static void Push(Text row, float axis)
 	{
-		EventSystem.current.SetSelectedGameObject(row.transform.parent.gameObject);
-		Input.SetAxis("HorizontalMenu", axis);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", 0f);
-		StandIn.RunFrames(1);
+		PushMenu(axis, row.transform.parent.gameObject);
 	}
 
 	Crosshair PlayerCrosshair => Player.crosshair;
@@ -284,11 +279,7 @@ public class ProgressTests : StandInTest
 	// The row selected and stepped with the "HorizontalMenu" axis.
 	static void Step(Component row, float axis)
 	{
-		EventSystem.current.SetSelectedGameObject(row.gameObject);
-		Input.SetAxis("HorizontalMenu", axis);
-		StandIn.RunFrames(1);
-		Input.SetAxis("HorizontalMenu", 0f);
-		StandIn.RunFrames(1);
+		PushMenu(axis, row.gameObject);
 	}
 
 	static Component Row(Component panel, string name) => panel.transform.Find(name);
