@@ -248,6 +248,8 @@ public static class Scenes
 		{
 			reference.prefabs.Add(StandIn.NewPrefab(icon));
 		}
+		// A killed boss's icon plays "Killed".
+		reference.prefabs[reference.prefabs.Count - 1].AddComponent<Animator>();
 
 		GameObject blood = StandIn.NewPrefab("BloodDebris_02");
 		blood.AddComponent<Rigidbody2D>();
@@ -466,13 +468,19 @@ public static class Scenes
 		character.headAnimator = headAnimator;
 		// The guns and grenade that skills unlock, in the loadout's order: shotgun, sniper rifle, bazooka; incendiary.
 		// The shotgun fires five pellets over 20 degrees; the sniper rifle's shot is fast and pierces; the
-		// bazooka's single round is slow and counts as exploding ammo.
+		// bazooka's single round is slow and blasts the enemies around where it strikes.
 		Firearm shotgun = BuildFirearm("Shotgun", WeaponType.Shotgun, 6, 5, 6, 20);
 		shotgun.angle = 20f;
 		Firearm sniperRifle = BuildFirearm("SniperRifle", WeaponType.SniperRifle, 40, 1, 4, 40);
 		sniperRifle.isPiercing = true;
 		Firearm bazooka = BuildFirearm("Bazooka", WeaponType.Bazooka, 50, 1, 1, 12);
 		bazooka.hasExplodingAmmo = true;
+		Explosion blast = bazooka.ammo.AddComponent<Explosion>();
+		blast.damageInfo = new DamageInfo { source = DamageSource.Player, weaponType = WeaponType.Bazooka, type = DamageType.Explosion };
+		blast.doExplode = true;
+		blast.radius = 3f;
+		blast.damage = 30;
+		blast.collisionLayerMask = 1 << LayerMask.NameToLayer("Enemy");
 		character.defaultFirearm = new[] { firearm.gameObject, shotgun.gameObject, sniperRifle.gameObject, bazooka.gameObject };
 		character.defaultGrenades = new[] { BuildGrenade("Grenade"), BuildGrenade("IncendiaryGrenade") };
 		character.superPowers = new List<SuperPower>();
@@ -517,7 +525,7 @@ public static class Scenes
 		firearm.minSpeed = firearm.maxSpeed = speed;
 		weapon.AddComponent<ArmRotation>();
 		string[] points = { "ShellPoint", "FirePoint", "FirePoint_02", "SpreadPoint", "CameraPoint" };
-		float[] x = { -0.5f, -1f, -2f, -2f, 0f };
+		float[] x = { -0.5f, -1f, -6f, -6f, 0f };
 		for (int i = 0; i < points.Length; i++)
 		{
 			StandIn.NewPrefab(points[i], weapon.transform).transform.localPosition = new Vector3(x[i], 0f, 0f);
@@ -611,6 +619,7 @@ public static class Scenes
 	{
 		GameObject eventSystem = new GameObject("EventSystem");
 		eventSystem.AddComponent<EventSystem>();
+		eventSystem.AddComponent<StandaloneInputModule>();
 		eventSystem.AddComponent<MyControllerManager>();
 		eventSystem.AddComponent<DontDestroyOnLoadScript>();
 
@@ -1138,15 +1147,15 @@ public static class Scenes
 		Child(package.gameObject, "Tutorial");
 		Add<Text>(package.gameObject, "TitleText");
 		package.var1MainBox = Child(package.gameObject, "Var1MainBox");
-		package.var1picOfContent = Icon(package.var1MainBox, "PicOfContent");
+		package.var1picOfContent = Icon(package.var1MainBox, "PicOfContent", false);
 		package.var1TxtInfo = Child(package.gameObject, "Var1TxtInfo");
 		ItemPanel(package.var1TxtInfo, "Panel_01");
 		package.originInfo = Child(package.gameObject, "OriginInfo");
 		package.issueNumberOriginText = Add<Text>(package.originInfo, "IssueNumber");
 		package.issueTitleOriginText = Add<Text>(package.originInfo, "IssueTitle");
 		package.var2MainBox = Child(package.gameObject, "Var2MainBox");
-		package.var2picOfContentNew = Icon(package.var2MainBox, "PicOfContentNew");
-		package.var2picOfContentCurrent = Icon(package.var2MainBox, "PicOfContentCurrent");
+		package.var2picOfContentNew = Icon(package.var2MainBox, "PicOfContentNew", false);
+		package.var2picOfContentCurrent = Icon(package.var2MainBox, "PicOfContentCurrent", false);
 		package.var2TxtInfo = Child(package.gameObject, "Var2TxtInfo");
 		ItemPanel(package.var2TxtInfo, "Panel_01");
 		ItemPanel(package.var2TxtInfo, "Panel_02");
@@ -1367,10 +1376,11 @@ public static class Scenes
 		click.AddListener(desk.OpenHandbook);
 	}
 
-	static ItemIcon Icon(GameObject parent, string name)
+	// An item's picture; a selectable one is a button (the package window's are not, so it highlights Accept).
+	static ItemIcon Icon(GameObject parent, string name, bool selectable = true)
 	{
 		GameObject go = Child(parent, name);
-		go.AddComponent<Button>();
+		if (selectable) go.AddComponent<Button>();
 		ItemIcon icon = go.AddComponent<ItemIcon>();
 		icon.itemPicture = go.AddComponent<Image>();
 		icon.icons = new[] { Add<Image>(go, "Modifier_01"), Add<Image>(go, "Modifier_02") };

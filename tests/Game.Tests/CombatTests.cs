@@ -123,11 +123,11 @@ public class CombatTests : StandInTest
 		return e;
 	}
 
-	// The flight of a shot or grenade (no simulation): the first enemy along its velocity touches it.
+	// The flight of a shot or grenade (no simulation): it reaches the first enemy along its velocity and touches it.
 	static DamageableObjectEnemy Fly(Ammo shot)
 	{
 		RaycastHit2D hit = Physics2D.Raycast(shot.transform.position, shot.GetComponent<Rigidbody2D>().velocity, 50f, 1 << LayerMask.NameToLayer("Enemy"));
-		if (hit.collider) Hit(shot, hit.collider);
+		if (hit.collider) { shot.transform.position = hit.point; Hit(shot, hit.collider); }
 		return hit.collider ? hit.collider.GetComponent<DamageableObjectEnemy>() : null;
 	}
 
@@ -186,6 +186,22 @@ public class CombatTests : StandInTest
 		Array.Sort(angles);
 		// The fan is 20 degrees, give or take the spread of half a degree.
 		Assert.InRange(angles[^1] - angles[0], pellets > 1 ? 19.5f : 0f, pellets > 1 ? 20.5f : 0f);
+	}
+
+	// The bazooka's round blasts where it strikes: the enemy just behind the one it hits is hurt too.
+	[Fact]
+	public void ABazookaRoundAlsoHurtsTheEnemyBehindItsTarget()
+	{
+		SavedGun(3);
+		StartRoom();
+		Aim(1f, 0f);
+		DamageableObjectEnemy target = EnemyAlong(Vector3.right, 8), behind = EnemyAlong(Vector3.right, 9);
+		Input.SetButton("Fire1", true);
+		StandIn.RunFrames(2);
+		Assert.Same(target, Fly(UnityEngine.Object.FindObjectOfType<Ammo>()));
+		Assert.InRange(target.Health, 1, 49);
+		Assert.InRange(behind.Health, 1, 99);
+		AssertNoErrors();
 	}
 
 	[Theory]

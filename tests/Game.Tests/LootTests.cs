@@ -155,7 +155,7 @@ public class LootTests : StandInTest
 	}
 
 	// Issue 21: the change button is hidden after the first opening; the next opening (a second
-	// helmet, compared with the one worn) still selects the first button of its screen.
+	// helmet, compared with the one worn) still highlights Accept, which Submit presses.
 	[Fact]
 	public void LootPackageOpenedAgainSelectsItsFirstButton()
 	{
@@ -165,9 +165,10 @@ public class LootTests : StandInTest
 			Package package = NewPackage(Item("Helmet" + i, ItemInfo.ItemType.Helmet));
 			StandIn.RunFrames(2);
 			Open(package);
-			Assert.Same(ui.GetComponentInChildren<Button>().gameObject, EventSystem.current.currentSelectedGameObject);
+			Assert.Same(ui.acceptButton, EventSystem.current.currentSelectedGameObject);
 			StandIn.RunFrames(1);
-			Click(ui.acceptButton);
+			Press("Submit");
+			Assert.Contains(Equipped(), item => item.nameOfItem == "Helmet" + i);
 		}
 		AssertNoErrors();
 	}

@@ -44,6 +44,23 @@ public class StartTests : StandInTest
 		AssertNoErrors();
 	}
 
+	// Submit presses the highlighted button: the pause panel's Continue resumes, the quit dialog's Yes leaves for the menu.
+	[Fact]
+	public void SubmitPressesTheHighlightedButton()
+	{
+		StartRoom();
+		OpenPauseMenu();
+		Press("Submit");
+		Assert.False(Ui<PauseMenuPanel>().gameObject.activeInHierarchy);
+		Assert.Equal(1f, Time.timeScale);
+		Press("Pause");
+		ClickOn(Ui<PauseMenuPanel>(), "QuitButton");
+		Press("Submit");
+		StandIn.RunFrames(2);
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		AssertNoErrors();
+	}
+
 	[Fact]
 	public void WithoutArgumentsSteamBuildQuitsAtSteamCheck()
 	{

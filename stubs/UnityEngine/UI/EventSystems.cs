@@ -1,8 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine.EventSystems): UIBehaviour, EventSystem (the current one and its
 // selected object; selecting sends OnDeselect to the IDeselectHandlers of the object selected before, then
 // OnSelect to the new object's ISelectHandlers, each to active and enabled ones), EventTrigger (entries whose
-// callbacks run on the events they name), the event data and the handler interfaces. No input module: a host
-// or a test raises pointer and submit events by calling the handlers.
+// callbacks run on the events they name), the event data and the handler interfaces, and the input module
+// that the current event system runs each frame. StandaloneInputModule sends only Submit: the frame its button
+// goes down, the selected object's active and enabled ISubmitHandlers get OnSubmit once. A host or a test
+// raises pointer events and moves the selection by calling the handlers.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -90,6 +92,14 @@ namespace UnityEngine.EventSystems
             }
         }
 
+        // The current event system's input module processes each frame.
+        protected virtual void Update()
+        {
+            if (current != this) return;
+            BaseInputModule module = GetComponent<BaseInputModule>();
+            if (module != null && module.isActiveAndEnabled) module.Process();
+        }
+
         protected virtual void OnEnable()
         {
             s_Systems.Remove(this);
@@ -99,6 +109,29 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable()
         {
             s_Systems.Remove(this);
+        }
+    }
+
+    public abstract class BaseInputModule : UIBehaviour
+    {
+        protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
+
+        public abstract void Process();
+    }
+
+    public class StandaloneInputModule : BaseInputModule
+    {
+        public string submitButton = "Submit";
+
+        public override void Process()
+        {
+            GameObject selected = eventSystem.currentSelectedGameObject;
+            if (selected == null || !selected.activeInHierarchy || !Input.GetButtonDown(submitButton)) return;
+            BaseEventData data = new BaseEventData(eventSystem);
+            foreach (ISubmitHandler handler in selected.GetComponents<ISubmitHandler>()) {
+                if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
+                handler.OnSubmit(data);
+            }
         }
     }
 
