@@ -246,10 +246,11 @@ public static class Scenes
 
 		foreach (string icon in new[] { "Icon_Package", "Icon_Shop", "Icon_Boss" })
 		{
-			reference.prefabs.Add(StandIn.NewPrefab(icon));
+			GameObject iconPrefab = StandIn.NewPrefab(icon);
+			// A killed boss's icon plays "Killed".
+			if (icon == "Icon_Boss") iconPrefab.AddComponent<Animator>();
+			reference.prefabs.Add(iconPrefab);
 		}
-		// A killed boss's icon plays "Killed".
-		reference.prefabs[reference.prefabs.Count - 1].AddComponent<Animator>();
 
 		GameObject blood = StandIn.NewPrefab("BloodDebris_02");
 		blood.AddComponent<Rigidbody2D>();

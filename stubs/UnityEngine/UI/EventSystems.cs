@@ -78,17 +78,17 @@ namespace UnityEngine.EventSystems
         {
             if (m_CurrentSelected == selected) return;
             BaseEventData data = new BaseEventData(this);
-            if (m_CurrentSelected != null) {
-                foreach (IDeselectHandler handler in m_CurrentSelected.GetComponents<IDeselectHandler>()) {
-                    if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
-                    handler.OnDeselect(data);
-                }
-            }
+            if (m_CurrentSelected != null) Execute<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(data));
             m_CurrentSelected = selected;
-            if (selected == null) return;
-            foreach (ISelectHandler handler in selected.GetComponents<ISelectHandler>()) {
+            if (selected != null) Execute<ISelectHandler>(selected, h => h.OnSelect(data));
+        }
+
+        // Sends an event to the object's handlers of its kind that are active and enabled.
+        internal static void Execute<T>(GameObject target, System.Action<T> send) where T : IEventSystemHandler
+        {
+            foreach (T handler in target.GetComponents<T>()) {
                 if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
-                handler.OnSelect(data);
+                send(handler);
             }
         }
 
@@ -128,10 +128,7 @@ namespace UnityEngine.EventSystems
             GameObject selected = eventSystem.currentSelectedGameObject;
             if (selected == null || !selected.activeInHierarchy || !Input.GetButtonDown(submitButton)) return;
             BaseEventData data = new BaseEventData(eventSystem);
-            foreach (ISubmitHandler handler in selected.GetComponents<ISubmitHandler>()) {
-                if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
-                handler.OnSubmit(data);
-            }
+            EventSystem.Execute<ISubmitHandler>(selected, h => h.OnSubmit(data));
         }
     }
 
