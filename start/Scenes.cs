@@ -494,7 +494,7 @@ public static class Scenes
 			if (power == PlatformerCharacter2D.Powers.Granades) continue;
 			GameObject item = StandIn.NewPrefab(power.ToString() + "Item");
 			item.AddComponent<InventoryItem>();
-			Item(item, null, ItemInfo.ItemType.SuperPower);
+			Item(item, (power == PlatformerCharacter2D.Powers.None ? PlatformerCharacter2D.Powers.IceBlast : power).ToString(), ItemInfo.ItemType.SuperPower);
 			SuperPowerParameters parameters = item.AddComponent<SuperPowerParameters>();
 			parameters.power = power;
 			parameters.duration = durations[(int)power];

@@ -173,6 +173,26 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
+	// Issue 32: a package offering a power shows the loadout's power, its basic item, as the one used now.
+	[Fact]
+	public void PowerPackageShowsTheLoadoutsPowerAsTheCurrentOne()
+	{
+		StartMenu();
+		PushMenu(1f, Desk<LoadoutPanel>("Loadout").transform.Find("SuperPower").gameObject);
+		Press("Cancel");
+		PushMenu(1f);
+		Press("Submit");
+		Press("Submit");
+		StandIn.RunFrames(80);
+		GameObject bulletTime = Item("BulletTime", ItemInfo.ItemType.SuperPower);
+		bulletTime.AddComponent<SuperPowerParameters>().power = PlatformerCharacter2D.Powers.BulletTime;
+		Package package = NewPackage(bulletTime);
+		StandIn.RunFrames(2);
+		Open(package);
+		Assert.Equal("Overcharge", Ui<PackageUI>().var2TxtInfo.transform.Find("Panel_02").GetComponent<ItemUI>().name.text);
+		AssertNoErrors();
+	}
+
 	// A gun rolls its damage from its own up to 1.2 times (world 1) and replaces the player's gun.
 	[Fact]
 	public void LootPackageGunGetsRandomStatsAndReplacesTheGun()
