@@ -487,7 +487,8 @@ public static class Scenes
 		character.superPowers = new List<SuperPower>();
 		character.superPowerIcons = Sprites(Enum.GetValues(typeof(PlatformerCharacter2D.Powers)).Length);
 		character.basicSuperPowersPrefabs = new List<GameObject>();
-		// The basic powers last as long as each power's own default (None stands for IceBlast).
+		// The basic powers, named after the power they give, last as long as each power's own default (None
+		// stands for IceBlast).
 		float[] durations = { 5f, 5f, 10f, 6f, 5f, 15f };
 		foreach (PlatformerCharacter2D.Powers power in Enum.GetValues(typeof(PlatformerCharacter2D.Powers)))
 		{
@@ -605,7 +606,7 @@ public static class Scenes
 		return number.transform;
 	}
 
-	// What the loadout and packages show of a weapon or grenade.
+	// What the loadout and packages show of a weapon, grenade or power.
 	static void Item(GameObject prefab, string name, ItemInfo.ItemType type)
 	{
 		ItemInfo info = prefab.AddComponent<ItemInfo>();

@@ -520,12 +520,7 @@ public class CombatTests : StandInTest
 		ClickOn(Ui<DeskPanel>(), "Loadout");
 		PushMenu(1f, Ui<LoadoutPanel>().transform.Find("Weapon").gameObject);
 		Assert.Equal("Sniper rifle", Ui<LoadoutPanel>().weaponText.text);
-		// The handbook closed, the desk's comic side, its comic started.
-		Press("Cancel");
-		PushMenu(1f);
-		Press("Submit");
-		Press("Submit");
-		StandIn.RunFrames(80);
+		PlayFromDesk();
 		Assert.Equal(WeaponType.SniperRifle, gun.weaponType);
 		Aim(1f, 0f);
 		for (int kills = 1; kills <= 10; kills++) {

@@ -21,7 +21,6 @@ public class InterfaceMoreTests : StandInTest
 	static T Add<T>(string name, GameObject parent = null, bool active = true) where T : Component => Go(name, parent, active).AddComponent<T>();
 	static List<Sprite> Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToList();
 	static EventSystem Events => MyControllerManager.Get.GetComponent<EventSystem>();
-	static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
 
 	// Play → intro (Submit skips it, Submit again ends it) → desk → Submit on a comic → Cancel back to the
 	// desk → Submit on it again → Submit starts the game.

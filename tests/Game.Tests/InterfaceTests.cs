@@ -12,7 +12,6 @@ public class InterfaceTests : StandInTest
 	GameData Data => GameData.FindInstance();
 	static MainMenu Menu => Ui<MainMenu>();
 	static MainPanel Main => Ui<MainPanel>();
-	static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
 
 	static readonly Type DevTools = typeof(GameMaster).Assembly.GetType("DeveloperTools");
 	static bool Immortal

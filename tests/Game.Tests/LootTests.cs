@@ -117,8 +117,7 @@ public class LootTests : StandInTest
 		Input.SetButton("Use", false);
 	}
 
-	// A click on a shown button; an item's icon selected (the EventSystem's selection).
-	static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
+	// An item's icon selected (the EventSystem's selection).
 	static void Select(Component icon) => EventSystem.current.SetSelectedGameObject(icon.gameObject);
 
 	List<ItemInfo> Equipped()
@@ -179,11 +178,7 @@ public class LootTests : StandInTest
 	{
 		StartMenu();
 		PushMenu(1f, Desk<LoadoutPanel>("Loadout").transform.Find("SuperPower").gameObject);
-		Press("Cancel");
-		PushMenu(1f);
-		Press("Submit");
-		Press("Submit");
-		StandIn.RunFrames(80);
+		PlayFromDesk();
 		GameObject bulletTime = Item("BulletTime", ItemInfo.ItemType.SuperPower);
 		bulletTime.AddComponent<SuperPowerParameters>().power = PlatformerCharacter2D.Powers.BulletTime;
 		Package package = NewPackage(bulletTime);
@@ -736,11 +731,7 @@ public class LootTests : StandInTest
 		Press(ui, Health, 0);
 		Press(ui, HealthDrops, 0);
 		Assert.Equal((1, 1, 3, 100), (Param(Health).value, Param(HealthDrops).value, Data.actualSkillPointCounter, Data.sessionData.GetMaxPlayerHP()));
-		Press("Cancel");
-		PushMenu(1f);
-		Press("Submit");
-		Press("Submit");
-		StandIn.RunFrames(80);
+		PlayFromDesk();
 		Assert.Equal(120, Data.sessionData.GetMaxPlayerHP());
 		AssertNoErrors();
 	}
