@@ -64,8 +64,8 @@ public class BossRail01StateMachine : BossStateMachine2
             StartCoroutine(DelayShootWhileBehindScene());
         }
 
-        // Going behind the scene again disables shooting right away; any pending delay can still
-        // turn it back on.
+        // Going behind the scene again disables shooting right away; a pending delay only
+        // turns it back on while the boss is in view.
         if (moveToPoint.isBehindScene)
         {
             canShoot = false;
@@ -75,6 +75,9 @@ public class BossRail01StateMachine : BossStateMachine2
     public IEnumerator DelayShootWhileBehindScene()
     {
         yield return new WaitForSeconds(1.5f);
-        canShoot = true;
+        if (!moveToPoint.isBehindScene)
+        {
+            canShoot = true;
+        }
     }
 }
