@@ -139,6 +139,7 @@ public class BossSpider01StateMachine : BossStateMachine {
         public override void OnEnter(State previousState) {
             // Animator
             machine.animator.SetTrigger("AttackClose");
+            machine.damageCollider.dealDamage = true;
 
             base.OnEnter(previousState);
         }

@@ -419,17 +419,22 @@ public class BossTests : StandInTest
 		var head = Add<Animator>(b, "Head");
 		var boss = Machine(b, kind);
 		Set(boss, "headAnimator", head);
+		Action frame = null;
 		if (boss is BossSpider01StateMachine s1) {
-			s1.damageCollider = Add<CheckPlayerTrigger>(b, "Body");
+			s1.damageCollider = Add<BoxCollider2D>(b, "Body").gameObject.AddComponent<CheckPlayerTrigger>();
+			(s1.damageCollider.dealDamage, s1.damageCollider.damageCooldownStart) = (true, 1f);   // as its prefab has them
 			s1.headDamageCollider = head.gameObject.AddComponent<CheckPlayerTrigger>();
+			// The player stands in its reach only while it strikes.
+			frame = () => s1.damageCollider.playerInside = s1.CurrentState.GetType().Name == "StateAttacking";
 		}
 		if (boss is BossSpider03StateMachine s3) {
 			s3.headFirearm = Gun(head.gameObject);
 			s3.handFirearms = new List<Firearm> { Gun(b, "HandL"), Gun(b, "HandR") };
 		}
 		Fitted(boss, SourceOf(kind), 100);
-		var seen = FightToDeath(boss, 8f);
+		var seen = FightToDeath(boss, 8f, frame);
 		Assert.Superset(new HashSet<string> { "StateInactive", first, second }, seen);
+		Assert.Equal(frame != null, data.sessionData.GetHealthPercent() < 100f);
 		AssertNoErrors();
 	}
 
