@@ -26,8 +26,8 @@ public class CameraShake : MonoBehaviour
             if(!returnToInitialPosition)
                 OriginalPos = transform.localPosition;
             Vector3 add = OriginalPos +(Random.insideUnitSphere * ShakeIntensity);
-            // The z position is taken from the world position but written as a local position.
-            transform.localPosition = new Vector3(add.x  ,add.y, transform.position.z);
+            // The z position is kept from the current local position.
+            transform.localPosition = new Vector3(add.x  ,add.y, transform.localPosition.z);
 
             // Intensity drops by 0.02 per physics step; for example 0.5 lasts 25 steps.
             ShakeIntensity -= ShakeDecay;
