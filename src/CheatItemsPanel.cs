@@ -38,8 +38,8 @@ public class CheatItemsPanel : MonoBehaviour {
 
     void OnEnable()
     {
-        // CreateNewLists below instantiates another package and overwrites pack, so only the last
-        // one is destroyed in OnDisable.
+        // CreateNewLists below destroys this package and instantiates another, which OnDisable
+        // destroys.
         pack = Instantiate(packagePrefab, transform.position, Quaternion.identity);
         package = pack.GetComponent<Package>();
         CreateNewLists();
@@ -162,6 +162,7 @@ public class CheatItemsPanel : MonoBehaviour {
 
         listOfScrolledLists.Clear();
 
+        Destroy(pack);
         pack = Instantiate(packagePrefab, transform.position, Quaternion.identity);
         package = pack.GetComponent<Package>();
         StartCoroutine(CreateItemsLists());
