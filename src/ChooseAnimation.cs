@@ -18,7 +18,9 @@ public class ChooseAnimation : MonoBehaviour , PersistentObject.IPersistentStatu
 	// Use this for initialization
 	void Start () {
         animator = GetComponent<Animator>();
-        animatorVariable = Random.Range(1,maxValue+1);
+        // A status applied before Start keeps its choice; 0 means none was chosen yet.
+        if (animatorVariable == 0)
+            animatorVariable = Random.Range(1,maxValue+1);
         // This assumes the state-selecting int is parameter 0 of the controller.
         animator.SetInteger(animator.GetParameter(0).name,animatorVariable);
     }
