@@ -185,7 +185,7 @@ public class DeskPanel : MonoBehaviour
       if (activePage == ActivePage.Comics)
       {
         mainMenu.buttons.SetSideButton(mainMenu.buttons.RightButtons[1], "Swap", 3, "R");
-        // Adds the listener on every frame the desk is on top, so listeners accumulate.
+        // SetSideButton clears the button's listeners first, so this keeps a single registration.
         mainMenu.buttons.RightButtons[1].GetComponent<Button>().onClick.AddListener(SwapComic);
       }
       else
