@@ -10,6 +10,7 @@ public class ExplosiveBarrel : MonoBehaviour
     public ParticleSystem particles;
     public CheckPlayerTrigger checkPlayerTriggerInKickRegion;
     private bool isPlayerGoingToKick;
+    private bool hasSetPlayerNearBarrel;
 
     public GameObject directionArrow;
     public GameObject barrelContour;
@@ -51,6 +52,7 @@ public class ExplosiveBarrel : MonoBehaviour
         if (checkPlayerTriggerInKickRegion.playerInside && Input.GetButtonDown("Use")&& !isPlayerGoingToKick && !isBurning && !GameData.FindInstance().sessionData.player.isKickingBarrel&& !GameData.FindInstance().sessionData.player.isNearPackage)
         {
             GameData.FindInstance().sessionData.player.isNearBarrel = true;
+            hasSetPlayerNearBarrel = true;
             isPlayerGoingToKick = true;
             GameData.FindInstance().sessionData.player.isKickingBarrel = true;
         }
@@ -78,9 +80,16 @@ public class ExplosiveBarrel : MonoBehaviour
         if(!checkPlayerTriggerInKickRegion.playerInside)
         {
             barrelContour.SetActive(false);
+            if (isPlayerGoingToKick)
+            {
+                GameData.FindInstance().sessionData.player.isKickingBarrel = false;
+            }
+            if (hasSetPlayerNearBarrel)
+            {
+                GameData.FindInstance().sessionData.player.isNearBarrel = false;
+                hasSetPlayerNearBarrel = false;
+            }
             isPlayerGoingToKick = false;
-            GameData.FindInstance().sessionData.player.isNearBarrel = false;
-            GameData.FindInstance().sessionData.player.isKickingBarrel = false;
             directionArrow.SetActive(false);
         }
         if (checkPlayerTriggerInKickRegion.playerInside && !isBurning)
