@@ -78,7 +78,6 @@ public class FlyingObject : MonoBehaviour, IOnDamage, IDisableOnFreeze, IOnChang
 
         player = GameData.FindInstance().sessionData.player;
         previousExplorationPoint = explorationPoint = transform.position;
-        idleBehaviourType = IdleBehaviourType.Explore;
         world = World.FindInstance();
     }
 
