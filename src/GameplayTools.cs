@@ -314,7 +314,7 @@ public class GameplayTools
 		for (int i = 0; i < 2; i++)
 		{
 			// i=0 casts toward +x and i=180 casts toward -x. A hit on the +x cast is reported as
-			// Left.
+			// Right.
 			Quaternion quaternion = Quaternion.AngleAxis((float)(i * 180), Vector3.forward);
 			Vector2 vector = quaternion * new Vector2(0.1f, 0f);
 			RaycastHit2D raycastHit2D = CommonTools.RaycastFromTo(CommonTools.ToVector2(position),
@@ -323,7 +323,7 @@ public class GameplayTools
 				new Color(1f, (float)i, 0f));
 			if (raycastHit2D.collider)
 			{
-				outflagDirection = ((i == 0) ? Direction.Left : Direction.Right);
+				outflagDirection = ((i == 0) ? Direction.Right : Direction.Left);
 				// Returns false when a wall is found and true when both sides are clear.
 				return false;
 			}
