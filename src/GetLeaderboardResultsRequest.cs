@@ -67,6 +67,11 @@ public class GetLeaderboardResultsRequest : OnlineRequest
             return;
         waitingForCallback = true;
         int avatarHandle = SteamFriends.GetMediumFriendAvatar(bestID);
+        if (avatarHandle == -1)
+        {
+            WaitForCallback();
+            avatarHandle = SteamFriends.GetMediumFriendAvatar(bestID);
+        }
         uint imageWidth;
         uint imageHeight;
         bool success = SteamUtils.GetImageSize(avatarHandle, out imageWidth, out imageHeight);
@@ -75,16 +80,23 @@ public class GetLeaderboardResultsRequest : OnlineRequest
         {
             success = SteamUtils.GetImageRGBA(avatarHandle, imageData, (int)(imageWidth * imageHeight * 4));
         }
+        if (!success)
+            failure = true;
     }
 
     private void OnLeaderboardScoresDownloaded(LeaderboardScoresDownloaded_t value, bool ioFailure)
     {
         waitingForCallback = false;
+        if (ioFailure)
+        {
+            failure = true;
+            return;
+        }
         int i;
         LeaderboardEntry_t leaderboardEntry = new LeaderboardEntry_t();
         // Scans the downloaded entries in rank order. The first one whose detail value equals
         // version is taken as the best.
-        for (i = 0; i < 150; i++)
+        for (i = 0; i < value.m_cEntryCount; i++)
         {
             int[] details = new int[1];
             SteamUserStats.GetDownloadedLeaderboardEntry(value.m_hSteamLeaderboardEntries,
@@ -123,5 +135,7 @@ public class GetLeaderboardResultsRequest : OnlineRequest
 
     private void OnAvatarImageLoaded(AvatarImageLoaded_t value)
     {
+        if (value.m_steamID == bestID)
+            waitingForCallback = false;
     }
 }

@@ -4,6 +4,12 @@ namespace Steamworks
 {
     public struct CSteamID
     {
+        public ulong m_SteamID;
+
+        public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
+        public static bool operator !=(CSteamID a, CSteamID b) => !(a == b);
+        public override bool Equals(object other) => other is CSteamID id && id == this;
+        public override int GetHashCode() => m_SteamID.GetHashCode();
     }
 
     public struct SteamAPICall_t
@@ -20,6 +26,7 @@ namespace Steamworks
 
     public struct AvatarImageLoaded_t
     {
+        public CSteamID m_steamID;
     }
 
     public struct LeaderboardEntry_t
@@ -44,6 +51,7 @@ namespace Steamworks
     public struct LeaderboardScoresDownloaded_t
     {
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
+        public int m_cEntryCount;
     }
 
     public enum ELeaderboardDataRequest
