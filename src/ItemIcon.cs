@@ -187,6 +187,7 @@ public class ItemIcon : MonoBehaviour {
 	/// modifiers are dropped without notice.
 	/// </summary>
 	public void setModIcon(Sprite icon){
+		hasBeenSet = false;
 		foreach(Image sprite in icons){
 			if(!sprite.gameObject.activeInHierarchy && !hasBeenSet){
 				sprite.gameObject.SetActive(true);
