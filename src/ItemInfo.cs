@@ -100,9 +100,8 @@ public class ItemInfo : MonoBehaviour {
 				return i;
 			}
 		}
-		// Returns 0 when nothing matches, which is the same as a match at index 0, so callers
-		// cannot tell the two apart.
-		return 0;
+		// Returns -1 when nothing matches, so callers can tell it apart from a match at index 0.
+		return -1;
 	}
 
 }
