@@ -268,6 +268,8 @@ public class ItemUI : MonoBehaviour {
 		// Names longer than 25 characters get a line break at the space nearest character 19.
 		if(propertyType != Property.PropertyType.PropertyText && newProperty.propertyNameText.cachedTextGenerator.characterCount > 25){
 			newProperty.propertyNameText.text = newProperty.propertyNameText.text.Insert(GetNearestSpaceIndex(newProperty.propertyNameText.text, 19),"\n");
+			newProperty.propertyNameText.cachedTextGenerator.Populate(newProperty.propertyNameText.text, 
+			                                                     newProperty.propertyNameText.GetGenerationSettings( newProperty.propertyNameText.rectTransform.sizeDelta));
 		}
 		
 		// A wrapped name is moved down by half a row step, and addOffset pushes every later row
