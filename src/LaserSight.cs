@@ -40,13 +40,16 @@ public class LaserSight : MonoBehaviour {
 		RaycastHit2D hitSight3 = CommonTools.RaycastFromTo ((Vector2)(startVector), (Vector2)endVector, collideWithLayers);
 			
 		if (hitSight2.collider || hitSight.collider || hitSight3.collider) {
-			// A ray that misses has distance 0, and a 0 can win these comparisons.
-			if(hitSight2.distance < hitSight.distance && hitSight2.distance < hitSight3.distance) {
-				maxLaserDistance = hitSight2.distance;
-			} else if(hitSight.distance < hitSight2.distance && hitSight.distance < hitSight3.distance) {
-				maxLaserDistance = hitSight.distance;
+			// A ray that misses has distance 0, so it counts as the full laser length here.
+			float dist1 = hitSight.collider ? hitSight.distance : maxLaserDistance;
+			float dist2 = hitSight2.collider ? hitSight2.distance : maxLaserDistance;
+			float dist3 = hitSight3.collider ? hitSight3.distance : maxLaserDistance;
+			if(dist2 <= dist1 && dist2 <= dist3) {
+				maxLaserDistance = dist2;
+			} else if(dist1 <= dist2 && dist1 <= dist3) {
+				maxLaserDistance = dist1;
 			} else {
-				maxLaserDistance = hitSight3.distance;
+				maxLaserDistance = dist3;
 			}
 			playerWeaponController.laserSightEnd.position = transform.position + dirLength.normalized * maxLaserDistance; 
 		}
