@@ -1071,17 +1071,19 @@ public class Level
             while (removedColliderVertsPositions.Count > 0)
             {
                 int i;
+                var found = false;
                 for (i = 0; i < colliderVerts.Count; i++)
                 {
                     if (colliderVerts[i] == removedColliderVertsPositions[0])
                     {
+                        found = true;
                         colliderVerts.RemoveAt(i);
                         removedColliderVertsPositions.RemoveAt(0);
                         break;
                     }
                 }
 
-                if (i == colliderVerts.Count)
+                if (!found)
                 {
                     break;
                 }
@@ -1325,10 +1327,16 @@ public class Level
             }
             else
             {
+                var persistentObject = enemy.GetComponent<PersistentObject>();
+                if (!persistentObject)
+                {
+                    continue;
+                }
+
                 foreach (var replacedEnemy in replacedEnemies)
                 {
                     if (replacedEnemy.objectID ==
-                        enemy.GetComponent<PersistentObject>().SceneUniqueObjectID)
+                        persistentObject.SceneUniqueObjectID)
                     {
                         createdReplacement = replacedEnemy;
                         break;
@@ -1340,6 +1348,7 @@ public class Level
             {
                 Debug.Log("No replacement for id " +
                           enemy.GetComponent<PersistentObject>().SceneUniqueObjectID);
+                continue;
             }
 
             GameObject replacementPrefab = null;
