@@ -26,8 +26,7 @@ public class MainPanel : MonoBehaviour {
 
 	private bool didGoToAttractMode;
 	/// <summary>
-	/// Intended idle time in seconds before attract mode; Update does not read it, because it
-	/// switches as soon as an expo build runs.
+	/// Idle time in seconds before an expo build switches to attract mode.
 	/// </summary>
 	private float idleToAttract = 30f;
 
@@ -92,6 +91,7 @@ public class MainPanel : MonoBehaviour {
 
 		if(GameData.FindInstance().BuildVersion.isExpoBuild && lastActivityTime!= Time.realtimeSinceStartup - 30f){
 			lastActivityTime = Time.realtimeSinceStartup;
+			didGoToAttractMode = false;
 		}
 	}
 
@@ -107,9 +107,10 @@ public class MainPanel : MonoBehaviour {
 
 		DeveloperTools.registerKey(KeyCode.N,"Attract mode");
 
-		// Runs once per component lifetime, because the flag is never cleared, so an expo build
-		// enters attract mode on the first frame.
-		if(GameData.FindInstance().BuildVersion.isExpoBuild && !didGoToAttractMode){
+		// An expo build enters attract mode once the menu has been idle for idleToAttract seconds;
+		// the flag is cleared when the panel is enabled again.
+		if(GameData.FindInstance().BuildVersion.isExpoBuild && !didGoToAttractMode
+			&& Time.realtimeSinceStartup - lastActivityTime > idleToAttract){
 			mainMenu.GoToPanel(MainMenu.Panel.AttractMode,MainMenu.Panel.Main, UIRoot.Get.transform.GetComponentInChildren<MainPanel>().gameObject);
 			isOnTop = false;
 			didGoToAttractMode = true;

@@ -87,6 +87,8 @@ public class InterfaceMoreTests : StandInTest
 
 		Data.BuildVersion.isExpoBuild = true;
 		StandIn.RunFrames(2);
+		Assert.False(attract.gameObject.activeInHierarchy);
+		StandIn.RunFrames(2, 16f);
 		Assert.Equal("Press any key", attract.pressKeyText.text);
 		Input.SetKey(KeyCode.Space, true);
 		StandIn.RunFrames(1);
