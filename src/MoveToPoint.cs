@@ -135,12 +135,12 @@ public class MoveToPoint : MonoBehaviour {
 
 		if(!stopped){
 			if(transform.position != toMovePoint.position){
-				// The value rises 0.5 per second and is held below 1, so a leg lasts about 2
+				// The value rises 0.5 per second and is held at 1, so a leg lasts about 2
 				// seconds. The cosine curve eases the start and the end; the value 0.5 gives the
 				// midpoint.
 				speedInterpolator+=Time.deltaTime*0.5f;
 				if(speedInterpolator>1f){
-					speedInterpolator = 0.99f;
+					speedInterpolator = 1f;
 				}
 				if(moveType == MoveType.PointsInZones){
 					transform.position = Vector3.Lerp(startPoint, toMovePoint.position, 1f-(Mathf.Cos(speedInterpolator*Mathf.PI)+1)/2f );
