@@ -19,6 +19,7 @@ public class MovieController : MonoBehaviour {
 			myAudioSource = gameObject.AddComponent<AudioSource>();
 			myAudioSource.clip = movie.audioClip;
 			myAudioSource.pitch = playbackSpeed;
+			myAudioSource.loop = true;
 			movie.Play();
 			movie.loop = true;
 			myAudioSource.Play();
