@@ -63,10 +63,20 @@ public class OnlineRequestsModule
                 if (request != null)
                 {
                     // Callbacks exist only for the duration of Process.
-                    request.AttachCallbacks();
-                    request.Process();
-                    request.DetachCallbacks();
-                    request.IsFinished = true;
+                    try
+                    {
+                        request.AttachCallbacks();
+                        request.Process();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.Log(e);
+                    }
+                    finally
+                    {
+                        request.DetachCallbacks();
+                        request.IsFinished = true;
+                    }
                 }
                 // A short sleep keeps the loop from spinning while the queue is empty.
                 Thread.Sleep(10);
