@@ -327,9 +327,8 @@ public class Package : MonoBehaviour
 			do
 			{
 
-				// If no item of the rolled type is available, a new type is rolled without
-				// counting an iteration. When nothing in the stored items can ever match, this
-				// branch keeps looping.
+				// If no item of the rolled type is available, a new type is rolled and the
+				// iteration still counts toward the limit.
 				if (objectsOfType.Count > 0)
 				{
 					List<int> itemRarityChances = new List<int>();
@@ -367,6 +366,7 @@ public class Package : MonoBehaviour
 				{
 					objectsOfType = ChooseObjectsOfType();
 					Debug.LogWarning("Choosing new object type...");
+					iteration++;
 					continue;
 				}
 
