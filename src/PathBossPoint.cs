@@ -49,6 +49,7 @@ public class PathBossPoint : MonoBehaviour
         {
             isBeingVisited = false;
             priority = 0;
+            highPriority = false;
         }
         
         if (IsPlayerClose() && !highPriority)
