@@ -16,7 +16,7 @@ public class PathDefinition : MonoBehaviour {
 
     /// <summary>
     /// Infinite enumerator. OneDirection jumps back to index 0 after the last point, TwoDirection
-    /// bounces between the ends, and with Circle the index runs past the array end. A single point
+    /// bounces between the ends, and Circle also wraps back to index 0 after the last point. A single point
     /// is yielded forever.
     /// </summary>
     public IEnumerator<Transform> GetPathEnumerator()
@@ -38,7 +38,7 @@ public class PathDefinition : MonoBehaviour {
             if (index <= 0)
                 direction = 1;
             else if (index >= Points.Length - 1)
-                if (moveType == MoveType.OneDirection)
+                if (moveType == MoveType.OneDirection || moveType == MoveType.Circle)
                     index = -1;
                 else if (moveType == MoveType.TwoDirection)
                     direction = -1;

@@ -219,6 +219,22 @@ public class HazardTests : StandInTest
 		Assert.Equal(7f, body.gravityScale);
 	}
 
+	// A Circle path runs on from its last point back to its first.
+	[Fact]
+	public void FollowPathGoesRoundACirclePath()
+	{
+		var root = new GameObject("Path");
+		var path = root.AddComponent<PathDefinition>();
+		path.moveType = PathDefinition.MoveType.Circle;
+		path.Points = new[] { Child(root, "A", Vector3.zero), Child(root, "B", new Vector3(5f, 0f, 0f)), Child(root, "C", new Vector3(5f, 5f, 0f)) };
+		var blade = new GameObject("Blade").AddComponent<FollowPath>();
+		(blade.Path, blade.Speed) = (path, 10f);
+		StandIn.RunFrames(80);   // A to B to C, then on toward A
+		Assert.InRange(blade.transform.position.x, 1f, 4f);
+		Assert.InRange(blade.transform.position.y, 1f, 4f);
+		AssertNoErrors();
+	}
+
 	// A Forward path spawns one platform at its start that runs to the end at platformSpeed and starts
 	// over; a player standing on it (on the ground, over its one-way collider) rides along.
 	[Fact]
