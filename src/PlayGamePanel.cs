@@ -22,8 +22,8 @@ public class PlayGamePanel : MonoBehaviour {
 
 	private void OnEnable() {
 		mainMenu.buttons.DeactivateAllButtons();
-		// Listeners are added on every enable and never removed here, so repeated visits to this
-		// panel stack extra Continue and Back handlers.
+		// SetSideButton clears each button's listeners first, so repeated visits to this panel keep
+		// a single Continue and Back handler.
 		mainMenu.buttons.SetSideButton(mainMenu.buttons.RightButtons[0], "Continue", 0);
 		mainMenu.buttons.RightButtons[0].GetComponent<Button>().onClick.AddListener(StartCoroutineStartingGame);
 		mainMenu.buttons.SetSideButton(mainMenu.buttons.LeftButtons[0], "Back", 1);
