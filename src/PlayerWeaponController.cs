@@ -112,6 +112,10 @@ public class PlayerWeaponController : MonoBehaviour {
 
     // Update is called once per frame
     void Update() {
+        if (!(bool)crosshair)
+        {
+            crosshair = GameData.FindInstance().sessionData.player.crosshair;
+        }
         crosshair.UpdateAmmoBar(firearm.actualClipSize, firearm.GetFinalClipSize());
 
 		// While the player lacks control only the ammo bar is refreshed; aiming, firing and spread
@@ -119,11 +123,6 @@ public class PlayerWeaponController : MonoBehaviour {
 		if (!character.isInControl) {
 			return;
 		}
-
-        if (!(bool)crosshair)
-        {
-            crosshair = GameData.FindInstance().sessionData.player.crosshair;
-        }
 
         crosshair.reloadingGraphic(firearm.isReloading);
         if (firearm.isReloading)
