@@ -62,7 +62,7 @@ public class Railgun : MonoBehaviour {
             // report.
             if (dealDamageOnContact && dealDamageOnContact.hitPlayer) {
                 dealDamageOnContact.hitPlayer = false;
-                Vector3 epicenter = railGunPivotTransform.transform.position + (GameData.FindInstance ().sessionData.player.playerCenter.position - railGunPivotTransform.transform.position).normalized * (GameData.FindInstance ().sessionData.player.playerCenter.position - railGunPivotTransform.position).magnitude;
+                Vector3 epicenter = railGunPivotTransform.transform.position + (railGun.transform.position - railGunPivotTransform.position).normalized * Vector3.Dot (GameData.FindInstance ().sessionData.player.playerCenter.position - railGunPivotTransform.position, (railGun.transform.position - railGunPivotTransform.position).normalized);
                 dealDamageOnContact.damageVelocity = (Vector2)(GameData.FindInstance ().sessionData.player.playerCenter.position - epicenter).normalized * 40; 
                 Instantiate (laserHitParticleSystem, epicenter, Quaternion.identity);
             }
@@ -106,6 +106,7 @@ public class Railgun : MonoBehaviour {
 
     public void InitShoot () {
         railGun.SetActive (true);
+        dealDamageOnContact = railGun.GetComponentInChildren<DealDamageOnContact> (true);
         isShooting = true;
     }
 }

@@ -501,6 +501,7 @@ public class EnemyTests : StandInTest
 		var beam = Child(rail, "Beam", Vector3.zero).gameObject;
 		beam.layer = LayerMask.NameToLayer("EnemyAmmo");
 		beam.AddComponent<BoxCollider2D>().enabled = false;
+		var burn = beam.AddComponent<DealDamageOnContact>();
 		beam.SetActive(false);
 		rail.SetActive(false);
 		var railgun = tank.AddComponent<Railgun>();
@@ -546,6 +547,11 @@ public class EnemyTests : StandInTest
 		Assert.True(beam.activeSelf);
 		Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("BeamHit")));
 		Assert.Equal(stoppedAt, tank.transform.localPosition.x);
+		// The beam burns the player: a hit flash on the beam, and a push away from it.
+		burn.SendMessage("OnTriggerEnter2D", arena.player.GetComponent<Collider2D>());
+		StandIn.RunFrames(1);
+		Assert.Equal(3, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("BeamHit")));
+		Assert.NotEqual(Vector2.zero, burn.damageVelocity);
 		railAnimator.Play("Hidden");
 		StandIn.RunFrames(3);
 
