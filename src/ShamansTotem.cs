@@ -47,7 +47,7 @@ public class ShamansTotem : MonoBehaviour
     void Update()
     {
         var distanceToPlayer = System.Math.Abs(Vector3.Distance(playerCenterPoint.position, transform.position));
-        if (!hasAppeared )
+        if (!hasAppeared && distanceToPlayer <= viewDistance)
         {
             totemsAnimator.SetTrigger("Show");
             Instantiate(totemShowParticleSystem, transform.position, Quaternion.identity);
