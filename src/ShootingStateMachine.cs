@@ -393,8 +393,8 @@ public class ShootingStateMachine : StateMachineComponent, IDisableOnFreeze, IOn
 
     public void HeadRotation(Transform point)
     {
-        // Limits of -360 and 360 are wide enough that the clamp never applies.
-        HeadRotation(point, -360, 360);
+        // Limits of 360 up and down are wide enough that the clamp never applies.
+        HeadRotation(point, 360, 360);
     }
 
     public void HeadRotation(Transform target, int upLimit, int downLimit)
@@ -495,7 +495,7 @@ public class ShootingStateMachine : StateMachineComponent, IDisableOnFreeze, IOn
 
         public override void Update()
         {
-            if (machine.SeePlayer && !machine.PlayerInCloseRange())
+            if (machine.SeePlayer && !(machine.hasAttackClose && machine.PlayerInCloseRange()))
             {
                 machine.RotateToPlayerDirection();
                 if (machine.TimeInActiveState >= machine.actualTimeToFire)

@@ -152,12 +152,14 @@ public class EnemyTests : StandInTest
 		return body;
 	}
 
+	// A machine without a close attack shoots a player in melee reach too.
 	[Theory]
-	[InlineData(false, 2)]
-	[InlineData(true, 0)]
-	public void ShootingMachineFiresAtThePlayerOnlyInSight(bool wallBetween, int expectedShots)
+	[InlineData(false, 2, 10f)]
+	[InlineData(true, 0, 10f)]
+	[InlineData(false, 2, 3f)]
+	public void ShootingMachineFiresAtThePlayerOnlyInSight(bool wallBetween, int expectedShots, float playerX)
 	{
-		var arena = new EnemyArena(new Vector3(10f, 0f, 0f));
+		var arena = new EnemyArena(new Vector3(playerX, 0f, 0f));
 		if (wallBetween) Wall(new Vector3(5f, 0f, 0f), new Vector2(1f, 10f));
 		var machine = Machine<ShootingStateMachine>("Turret");
 
