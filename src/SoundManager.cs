@@ -203,9 +203,9 @@ public class SoundManager : MonoBehaviour
                 }
             }
 
-            // A sequence is removed once its loop has faded out and its end sound, if any, has
-            // been started.
-            if (sequence.endInstance != null || sequence.end == null)
+            // A sequence is removed once its loop has faded out, after its end sound, if any, was
+            // tried, or once its loop failed to start.
+            if (sequence.loopInstance == null)
             {
                 if (sequence.fadeInTimer >= loopTrigger.fadeIn && sequence.loopInstance == null)
                 {
