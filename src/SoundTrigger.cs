@@ -62,9 +62,6 @@ public class SoundTrigger : MonoBehaviour {
         {
             component.pitch = (this.pitchMax - this.pitchMin) * UnityEngine.Random.Range(0f, 1f) + this.pitchMin;
         }
-        // Every pitch, fixed or ranged, is raised by half again, so a range of 0.8 to 1.2 actually
-        // plays between 1.2 and 1.8.
-        component.pitch *= 1.5f;
         component.Play();
         gameObject.AddComponent<DestroyAfterSoundPlayed>();
         return component;

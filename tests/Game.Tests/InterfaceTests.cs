@@ -70,7 +70,7 @@ public class InterfaceTests : StandInTest
 		AudioSource sound = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip == trigger.effects[0]);
 		Assert.True(sound.isPlaying);
 		Assert.Equal(0.4f, sound.volume, 4);
-		Assert.Equal(1.8f, sound.pitch, 4);
+		Assert.Equal(1.2f, sound.pitch, 4);
 		Assert.Equal(1f, sound.spatialBlend);
 	}
 
