@@ -73,6 +73,8 @@ public class SpiderPaths : MonoBehaviour
 			// The bisector of the two edge directions, scaled to 1 unit, pushes each corner off
 			// the surface so the path runs alongside the terrain.
 			Vector2 movingVector = (traversingSegment.normalized - incomingSegment.normalized).normalized * sphereRadius;
+			// On a straight run the bisector vanishes, so the left normal of the edge is used.
+			if (movingVector == Vector2.zero) movingVector = new Vector2(-traversingSegment.y, traversingSegment.x).normalized * sphereRadius;
 			//if isConvex exchange the side
 			movingVector = movingVector * (isConvex ? -1 : 1);
 			//if isInside exchange the side
