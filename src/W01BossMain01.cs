@@ -183,7 +183,7 @@ public class W01BossMain01 : MainBossStateMachine, IOnDamage
 			machine.leftFirearm.angle = 10 * (machine.leftFirearm.numberOfBullets - 1);
 			machine.rightFirearm.angle = 10 * (machine.rightFirearm.numberOfBullets - 1);
 			machine.leftFirearm.actualSpread = machine.leftFirearm.numberOfBullets > 1 ? 10 : 0;
-			machine.rightFirearm.angleSpread = machine.rightFirearm.numberOfBullets > 1 ? 10 : 0;
+			machine.rightFirearm.actualSpread = machine.rightFirearm.numberOfBullets > 1 ? 10 : 0;
 
 			if (machine.damageableObject.isFrozen)
 			{
