@@ -429,7 +429,7 @@ public class World : MonoBehaviour
 						}
 
 						Level level = levelsGrid[x, y];
-						if (level.loadedScene == null)
+						if (level != null && level.loadedScene == null)
 						{
 							level.StartLoading();
 							currentlyLoadedLevel = level;
