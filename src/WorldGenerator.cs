@@ -120,6 +120,7 @@ internal class WorldGenerator
             GenerateBosses();
         }
 
+        Level[,] fixedLevels = (Level[,])world.levelsGrid.Clone();
         bool success;
         int attempts = 0;
 
@@ -157,10 +158,10 @@ internal class WorldGenerator
                 {
                     for (int iy = 0; iy < world.worldHeight; iy++)
                     {
-                        // Only cells that hold the starting level are kept, so it stays at its
-                        // fixed position for the next round.
+                        // Only cells that held a room before the first round (starting, exit and
+                        // boss rooms) are kept, so they stay at their fixed positions for the next round.
                         if (world.levelsGrid[ix, iy] != world.currentLevel)
-                            world.levelsGrid[ix, iy] = null;
+                            world.levelsGrid[ix, iy] = fixedLevels[ix, iy];
                     }
                 }
             }
@@ -362,7 +363,10 @@ internal class WorldGenerator
             }
             if (bosses.Count > 0)
             {
+                int bossesBefore = neededBosses;
                 GenerateBoss(bosses[UnityEngine.Random.Range(0, bosses.Count)]);
+                if (neededBosses == bossesBefore)
+                    neededBosses--;
             }
             else
             {
@@ -758,6 +762,9 @@ internal class WorldGenerator
             Level level = world.levelsGrid[UnityEngine.Random.Range(0, world.worldWidth),
                                              UnityEngine.Random.Range(0, world.worldHeight)];
             // The starting room, the boss rooms and rooms that allow no packages never get one.
+            if (level == null)
+                continue;
+
             if (level.forceNoEnemies)
                 continue;
 
