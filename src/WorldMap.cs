@@ -240,6 +240,9 @@ public class WorldMap : MonoBehaviour {
 		if (world && world.levelsGrid != null) {
 			for (int x = 0; x < world.worldWidth; ++x) {
 				for (int y = 0; y < world.worldHeight; ++y) {
+					if (world.levelsGrid[x, y] == null) {
+						continue;
+					}
 					if (world.levelsGrid[x, y].packagePlacedOnMap && !world.levelsGrid[x, y].hasPackage) {
 						Destroy(packagesGameObjects[x, y]);
 					}
@@ -357,6 +360,13 @@ public class WorldMap : MonoBehaviour {
 		CommonTools.DestroyAllChildren(entrancesGroup);
 		CommonTools.DestroyAllChildren(packagesGroup.transform);
 		CommonTools.DestroyAllChildren(bossesGroup.transform);
+		foreach (Level clearedLevel in world.levelsGrid) {
+			if (clearedLevel != null) {
+				clearedLevel.haveEntrancesBeenPlacedOnMap = false;
+				clearedLevel.packagePlacedOnMap = false;
+				clearedLevel.bossPlacedOnMap = false;
+			}
+		}
 
 		for (int levelX = 0; levelX < world.levelsGrid.GetLength(0); ++levelX) {
 			for (int levelY = 0; levelY < world.levelsGrid.GetLength(1); ++levelY) {
