@@ -161,7 +161,7 @@ public class SkillboxButton : MonoBehaviour
             if (specificParameter.typeOfSkillUpgrade == GameData.TypeOfSkillUpgrade.Percent)
             {
                 // Shown value = startValue + percentIncreasePerUpgrade * value. Example: start 10,
-                // step 5, value 3 gives "15 %"... no: 10 + 5 * 3 = 25 %.
+                // step 5, value 3 gives 10 + 5 * 3 = 25 %.
                 upgradeHero.currentInfoText.text = "<color=orange>" + upgradeHero.languageManager.GetTextValue("PlayerParameter.Current") + ":  " + (specificParameter.startValue + specificParameter.percentIncreasePerUpgrade * specificParameter.value) + " %" + "\n" +
                                               upgradeHero.languageManager.GetTextValue("PlayerParameter.AlreadyMaximum") + "</color>";
             }

@@ -153,7 +153,7 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
-	// Issue 21: the change button is hidden after the first opening; the next opening (a second
+	// The change button is hidden after the first opening; the next opening (a second
 	// helmet, compared with the one worn) still highlights Accept, which Submit presses.
 	[Fact]
 	public void LootPackageOpenedAgainSelectsItsFirstButton()
@@ -172,7 +172,7 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
-	// Issue 32: a package offering a power shows the loadout's power, its basic item, as the one used now.
+	// A package offering a power shows the loadout's power, its basic item, as the one used now.
 	[Fact]
 	public void PowerPackageShowsTheLoadoutsPowerAsTheCurrentOne()
 	{

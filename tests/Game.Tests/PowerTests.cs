@@ -205,7 +205,7 @@ public class PowerTests : StandInTest
         Assert.True(rig.timeManager.enabled);
         Assert.True(Player.isInControl);
         Assert.False(pause.mainMenu.gameObject.activeSelf);
-        // Opened again, the panel does not take the opening press as a second one (issue 19.1).
+        // Opened again, the panel does not take the opening press as a second one.
         Press("Pause");
         Assert.True(pause.gameObject.activeInHierarchy);
         rig.AssertNoErrors();
