@@ -44,13 +44,7 @@ public class LaserSight : MonoBehaviour {
 			float dist1 = hitSight.collider ? hitSight.distance : maxLaserDistance;
 			float dist2 = hitSight2.collider ? hitSight2.distance : maxLaserDistance;
 			float dist3 = hitSight3.collider ? hitSight3.distance : maxLaserDistance;
-			if(dist2 <= dist1 && dist2 <= dist3) {
-				maxLaserDistance = dist2;
-			} else if(dist1 <= dist2 && dist1 <= dist3) {
-				maxLaserDistance = dist1;
-			} else {
-				maxLaserDistance = dist3;
-			}
+			maxLaserDistance = Mathf.Min(dist1, Mathf.Min(dist2, dist3));
 			playerWeaponController.laserSightEnd.position = transform.position + dirLength.normalized * maxLaserDistance; 
 		}
 		if(transform.parent.parent.parent) {

@@ -363,10 +363,7 @@ internal class WorldGenerator
             }
             if (bosses.Count > 0)
             {
-                int bossesBefore = neededBosses;
                 GenerateBoss(bosses[UnityEngine.Random.Range(0, bosses.Count)]);
-                if (neededBosses == bossesBefore)
-                    neededBosses--;
             }
             else
             {
@@ -404,11 +401,12 @@ internal class WorldGenerator
             {
                 AddLevelToWorld(level);
                 level.chosenBoss = chosenBoss;
-                neededBosses--;
                 GameData.FindInstance().sessionData.generatedBosses.Add(chosenBoss);
                 break;
             }
         }
+        // Each call uses up one needed boss, placed or not, so GenerateBosses always ends.
+        neededBosses--;
     }
 
 	private void GenerateLevel(int iX, int iY, int maxAttempts)
