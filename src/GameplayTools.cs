@@ -274,15 +274,16 @@ public class GameplayTools
 		RaycastHit2D hit;
 
 		// Steps the throw in 0.1 s increments with explicit Euler integration and casts a ray
-		// along each segment. The loop has no step limit, so it ends only when something on the
-		// layer mask is hit.
+		// along each segment, until something on the layer mask is hit or, after 100 steps (10 s),
+		// with an empty hit.
+		int steps = 0;
 		do {
 			Vector3 lastPosition=originalPosition;
 			originalPosition += velocity * dt;
 			velocity+=new Vector3(0.0f,gravityScale,0.0f)*Physics2D.gravity.y*dt;
 			hit=CommonTools.RaycastFromTo(lastPosition,originalPosition,collisionLayerMask);
 			Debug.DrawLine(lastPosition,originalPosition);
-		} while(!hit.transform);
+		} while(!hit.transform && ++steps < 100);
 		return hit;
 	}
 
@@ -290,6 +291,7 @@ public class GameplayTools
 		Vector3 originalPosition = initialPosition;
 		float dt = 0.1f;
 		RaycastHit2D hit,hitShifted;
+		int steps = 0;
 		
 		do {
 			Vector3 lastPosition=originalPosition;
@@ -298,7 +300,7 @@ public class GameplayTools
 			hit=CommonTools.RaycastFromTo(lastPosition,originalPosition,collisionLayerMask);
 			hitShifted=CommonTools.RaycastFromTo(lastPosition+shift,originalPosition+shift,collisionLayerMask);
 			Debug.DrawLine(lastPosition,originalPosition);
-		} while(!hit.transform && !hitShifted.transform);
+		} while(!hit.transform && !hitShifted.transform && ++steps < 100);
 		return hit;
 	}
 

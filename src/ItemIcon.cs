@@ -39,7 +39,7 @@ public class ItemIcon : MonoBehaviour {
 
 	/// <summary>
 	/// comparedGameObject is only read when the displayed item is the equipped one; it then stands
-	/// in as the comparison, so it must be non-null in that case.
+	/// in as the comparison. Without it the equipped item is compared with itself, so no arrow shows.
 	/// </summary>
 	public void SetDisplayedObject(GameObject displayedObject, GameObject comparedGameObject){
 		//Resetear el item container y los stats de arma
@@ -105,7 +105,7 @@ public class ItemIcon : MonoBehaviour {
 				Firearm comparedFirearm = GameData.FindInstance().sessionData.player.GetComponent<PlayerWeaponController>().firearm;
 				// Comparing the equipped gun with itself would always hide both arrows, so the
 				// caller's alternative is used instead.
-				if(comparedFirearm == displayedObjectFirearm){
+				if(comparedFirearm == displayedObjectFirearm && comparedGameObject){
 					comparedFirearm = comparedGameObject.GetComponent<Firearm>();
 				}
 				
@@ -134,7 +134,7 @@ public class ItemIcon : MonoBehaviour {
 				// Same rule as for firearms: the grenade in use is swapped for comparedGameObject
 				// when it is the one displayed.
 				Explosion comparedExplosion = GameData.FindInstance().sessionData.player.GetComponent<Granades>().usedGranade.GetComponent<Explosion>();
-				if(comparedExplosion == explosion){
+				if(comparedExplosion == explosion && comparedGameObject){
 					comparedExplosion = comparedGameObject.GetComponent<Explosion>();
 				}
 				
@@ -154,7 +154,7 @@ public class ItemIcon : MonoBehaviour {
 			
 			GameObject inventoryItem = GameData.FindInstance().sessionData.inventory.GetItemByType(itemInfo.itemType);
 			if(inventoryItem && arrowArmorUp){
-				if(inventoryItem == displayedObject){
+				if(inventoryItem == displayedObject && comparedGameObject){
 					inventoryItem = comparedGameObject;					
 				}
 				// Effective armour is Armor minus ArmorDamage; e.g. Armor 30 with ArmorDamage 12

@@ -151,11 +151,11 @@ public class ItemUI : MonoBehaviour {
 			break;		
 		case PlatformerCharacter2D.Powers.AutoDrone:
 			AddProperty("Package.SuperPower.Duration", itemInfo.duration, Property.PropertyType.PropertyInt);
-			AddProperty("Package.SuperPower.AutoDrone.Damage", itemInfo.duration, Property.PropertyType.PropertyInt);
+			AddProperty("Package.SuperPower.AutoDrone.Damage", itemInfo.droneDamage, Property.PropertyType.PropertyInt);
 			break;
 		case PlatformerCharacter2D.Powers.AutoTurret:
 			AddProperty("Package.SuperPower.Duration", itemInfo.duration, Property.PropertyType.PropertyInt);
-			AddProperty("Package.SuperPower.AutoTurret.Damage", itemInfo.duration, Property.PropertyType.PropertyInt);
+			AddProperty("Package.SuperPower.AutoTurret.Damage", itemInfo.turretDamage, Property.PropertyType.PropertyInt);
 			break;
 		}
 	}

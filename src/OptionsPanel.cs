@@ -98,8 +98,8 @@ public class OptionsPanel : MonoBehaviour
         mainMenu.buttons.ActiveButton(mainMenu.buttons.LeftButtons[0]);
         mainMenu.buttons.ActiveButton(mainMenu.buttons.RightButtons[0]);
         mainMenu.buttons.SetSideButton(mainMenu.buttons.LeftButtons[0], "Back", 1);
-        // Adds a listener without removing earlier ones, and OnEnable adds another, so Back can be
-        // called more than once per click.
+        // SetSideButton removes the button's listeners first, so this replaces OnEnable's, and
+        // one click calls Back once.
         mainMenu.buttons.LeftButtons[0].GetComponent<Button>().onClick.AddListener(() => mainMenu.Back(this.gameObject));
         mainMenu.buttons.SetSideButton(mainMenu.buttons.RightButtons[0], "Select", 0);
         mainMenu.buttons.DisableButtonComponent(mainMenu.buttons.RightButtons[0]);

@@ -308,7 +308,7 @@ public class ShopUI : MonoBehaviour
 
     public void useFreeItem(int itemIndex)
     {
-        if (hasFreeItem)
+        if (hasFreeItem && itemsInShop[itemIndex] != null)
         {
             // The break removes only the first gold coin per use, yet the whole list is cleared;
             // ShopState rebuilds it from the inventory afterwards.
@@ -389,15 +389,16 @@ public class ShopUI : MonoBehaviour
 
     void RecalculatePrices()
     {
-        // The discount is applied only when the modifier changes, so prices are not reduced again
-        // on every ShopState call. Example: a modifier of 20 turns a price of 150 into 120;
-        // truncation to int rounds down.
+        // The discount is applied only when the modifier changes, and always to the items' own
+        // prices, so a new modifier replaces the old discount. Example: a modifier of 20 turns a
+        // price of 150 into 120; truncation to int rounds down. Sold slots keep their price.
         if ((GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.ShopPrice] > 0) && (priceModificator != GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.ShopPrice]))
         {
             priceModificator = GameData.FindInstance().sessionData.inventory.modifiers[(int) Inventory.Modifier.ShopPrice];
             for (int i = 0; i < itemsPrice.Count; i++)
             {
-                itemsPrice[i] = (int)(itemsPrice[i] * (1.0 - 0.01 * (double)priceModificator));
+                if (itemsInShop[i] != null)
+                    itemsPrice[i] = (int)(itemsInShop[i].GetComponent<ItemInfo>().GetPrice() * (1.0 - 0.01 * (double)priceModificator));
                 itemsPriceText[i].text = itemsPrice[i].ToString();
             }
         }
@@ -405,8 +406,8 @@ public class ShopUI : MonoBehaviour
 
     void RerollShop()
     {
-        // Only unsold slots are replaced; sold slots stay null and marked. New prices are the
-        // undiscounted GetPrice values.
+        // Only unsold slots are replaced; sold slots stay null and marked. New prices get the
+        // discount again through ShopState.
         for (int i = 0; i < itemsInShop.Count; i++)
         {
             if (itemsInShop[i] != null)
@@ -421,5 +422,9 @@ public class ShopUI : MonoBehaviour
             }
         }
         rerolled = true;
+        if (!GameData.FindInstance().BuildVersion.isTrailerBuild)
+            buttons.DeactivateButton(buttons.LeftButtons[1]);
+        priceModificator = 0;
+        ShopState();
     }
 }

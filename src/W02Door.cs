@@ -61,10 +61,7 @@ public class W02Door : MonoBehaviour, PersistentObject.IPersistentStatus{
 	
 	public void GetStatus(ref PersistentObject.Status status) {
 		
-		// While the enemy is still referenced, it is saved as still inside.
-		if (enemyInside)
-			isAlreadyOut = false;
-
-		status.enemyInside = !isAlreadyOut;
+		// While the enemy is still referenced, it is saved as still inside; the open door stays open.
+		status.enemyInside = enemyInside || !isAlreadyOut;
 	}
 }

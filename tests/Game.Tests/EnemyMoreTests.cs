@@ -139,17 +139,20 @@ public class EnemyMoreTests : StandInTest
 	}
 
 	// Each frame it rolls a velocity around the gun's and lets the ShootingObject fire only while
-	// that arc (ammo falling under gravity, in a closed room) would land on the player.
+	// that arc (ammo falling under gravity, in a closed room or an open one) would land on the player.
 	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void RandomDirectionShooterFiresOnlyWhileARolledArcWouldHitThePlayer(bool wallBetween)
+	[InlineData(false, true)]
+	[InlineData(true, true)]
+	[InlineData(false, false)]
+	public void RandomDirectionShooterFiresOnlyWhileARolledArcWouldHitThePlayer(bool wallBetween, bool closed)
 	{
 		var arena = new EnemyArena(new Vector3(10f, 0f, 0f));
-		Wall(new Vector3(0f, -3f, 0f), new Vector2(60f, 1f));
-		Wall(new Vector3(0f, 15f, 0f), new Vector2(60f, 1f));
-		Wall(new Vector3(-25f, 5f, 0f), new Vector2(1f, 30f));
-		Wall(new Vector3(25f, 5f, 0f), new Vector2(1f, 30f));
+		if (closed) {
+			Wall(new Vector3(0f, -3f, 0f), new Vector2(60f, 1f));
+			Wall(new Vector3(0f, 15f, 0f), new Vector2(60f, 1f));
+			Wall(new Vector3(-25f, 5f, 0f), new Vector2(1f, 30f));
+			Wall(new Vector3(25f, 5f, 0f), new Vector2(1f, 30f));
+		}
 		if (wallBetween) Wall(new Vector3(5f, 0f, 0f), new Vector2(1f, 6f));
 		var shooter = EnemyTests.Shooter("Spitter");
 		shooter.reactionTimeFirst = 0.5f;
@@ -160,14 +163,17 @@ public class EnemyMoreTests : StandInTest
 		var random = shooter.gameObject.AddComponent<RandomDirectionShooter>();
 
 		int allowed = 0, denied = 0;
-		for (int i = 0; i < 120; i++) {
-			StandIn.RunFrames(1);
-			if (shooter.canShoot) allowed++; else denied++;
-			if (shooter.canShoot) {
-				var landing = GameplayTools.PredictCollisionOnDirection(shooter.firearm.firePoint.position, random.toShootVelocity, 1f, 1 | 1 << LayerMask.NameToLayer("Player"));
-				Assert.Equal(arena.player.gameObject, landing.collider.gameObject);
+		var frames = System.Threading.Tasks.Task.Run(() => {
+			for (int i = 0; i < 120; i++) {
+				StandIn.RunFrames(1);
+				if (shooter.canShoot) allowed++; else denied++;
+				if (shooter.canShoot) {
+					var landing = GameplayTools.PredictCollisionOnDirection(shooter.firearm.firePoint.position, random.toShootVelocity, 1f, 1 | 1 << LayerMask.NameToLayer("Player"));
+					Assert.Equal(arena.player.gameObject, landing.collider.gameObject);
+				}
 			}
-		}
+		});
+		Assert.True(frames.Wait(60000), "an arc that hits nothing is traced on and on");
 
 		Assert.True(denied > 0);
 		Assert.Equal(!wallBetween, allowed > 0);

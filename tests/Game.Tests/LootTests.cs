@@ -172,19 +172,25 @@ public class LootTests : StandInTest
 		AssertNoErrors();
 	}
 
-	// A package offering a power shows the loadout's power, its basic item, as the one used now.
+	// A package offering a power shows the loadout's power, its basic item, as the one used now, and
+	// the offered drone's rolled damage in its damage row.
 	[Fact]
 	public void PowerPackageShowsTheLoadoutsPowerAsTheCurrentOne()
 	{
 		StartMenu();
 		PushMenu(1f, Desk<LoadoutPanel>("Loadout").transform.Find("SuperPower").gameObject);
 		PlayFromDesk();
-		GameObject bulletTime = Item("BulletTime", ItemInfo.ItemType.SuperPower);
-		bulletTime.AddComponent<SuperPowerParameters>().power = PlatformerCharacter2D.Powers.BulletTime;
-		Package package = NewPackage(bulletTime);
+		GameObject drone = Item("AutoDrone", ItemInfo.ItemType.SuperPower);
+		SuperPowerParameters offered = drone.AddComponent<SuperPowerParameters>();
+		offered.power = PlatformerCharacter2D.Powers.AutoDrone;
+		offered.droneDamage = 40;
+		Package package = NewPackage(drone);
 		StandIn.RunFrames(2);
 		Open(package);
-		Assert.Equal("Overcharge", Ui<PackageUI>().var2TxtInfo.transform.Find("Panel_02").GetComponent<ItemUI>().name.text);
+		Transform info = Ui<PackageUI>().var2TxtInfo.transform;
+		Assert.Equal("Overcharge", info.Find("Panel_02").GetComponent<ItemUI>().name.text);
+		ItemUI.Property damage = info.Find("Panel_01").GetComponent<ItemUI>().properties.Find(p => p.propertyName == "Package.SuperPower.AutoDrone.Damage");
+		Assert.Equal(package.instantiated.GetComponent<SuperPowerParameters>().droneDamage.ToString(), damage.propertyValueText.text);
 		AssertNoErrors();
 	}
 
@@ -400,15 +406,22 @@ public class LootTests : StandInTest
 	{
 		StartRoom();
 		Hold(Inventory.Modifier.ShopPrice, 20);
-		ShopUI shop = OpenShop();
+		Package first = NewShop();
+		ShopUI shop = OpenShop(first);
 		Assert.Equal(new List<int> { 40, 40, 40 }, shop.itemsPrice);
 		Assert.Equal("40", shop.itemsPriceText[0].text);
 		Press("Cancel");
-		// The next page restocks the shop (World.GoToNextWorld).
+		// The next page (World.GoToNextWorld) has another shop, here with discounts of 10 more.
+		UnityEngine.Object.Destroy(first.gameObject);
 		shop.needsNewItems = true;
-		OpenShop();
+		Package discounts = NewPackage(Item("D1", ItemInfo.ItemType.Other, armor: 10), Item("D2", ItemInfo.ItemType.Other, armor: 10), Item("D3", ItemInfo.ItemType.Other, armor: 10));
+		discounts.isShop = true;
+		OpenShop(discounts);
 		Assert.Equal(new List<int> { 40, 40, 40 }, shop.itemsPrice);
 		Assert.Equal("40", shop.itemsPriceText[1].text);
+		Data.ink = 40;
+		Press("Submit");
+		Assert.Equal(new List<int> { 40, 35, 35 }, shop.itemsPrice);
 		AssertNoErrors();
 	}
 
@@ -420,6 +433,10 @@ public class LootTests : StandInTest
 		Hold(Inventory.Modifier.FreeItemInShop, 1);
 		ShopUI shop = OpenShop();
 		Assert.True(shop.buttons.RightButtons[1].activeSelf);
+		Data.ink = 50;
+		Press("Submit");
+		Press("SuperPower2");   // on the sold first slot: the coin stays
+		Assert.Equal(1f, Data.sessionData.inventory.modifiers[(int)Inventory.Modifier.FreeItemInShop]);
 		Select(shop.itemsInterfacePictures[1]);
 		Press("SuperPower2");
 		Assert.True(shop.sold[1].activeSelf);
@@ -437,13 +454,17 @@ public class LootTests : StandInTest
 		StartRoom();
 		Data.ink = 50;
 		Hold(Inventory.Modifier.RerollableShop, 1);
+		Hold(Inventory.Modifier.ShopPrice, 20);
 		ShopUI shop = OpenShop();
 		Press("Submit");
 		var before = new List<GameObject>(shop.itemsInShop);
-		Press("SuperPower1");
+		Click(shop.buttons.LeftButtons[1]);
+		StandIn.RunFrames(1);
+		Assert.False(shop.buttons.LeftButtons[1].activeSelf);
 		Assert.Null(shop.itemsInShop[0]);
 		Assert.NotSame(before[1], shop.itemsInShop[1]);
 		Assert.False(before[1]);
+		Assert.Equal("40", shop.itemsPriceText[1].text);
 		var after = new List<GameObject>(shop.itemsInShop);
 		Press("SuperPower1");
 		Assert.Equal(after, shop.itemsInShop);
@@ -559,14 +580,17 @@ public class LootTests : StandInTest
 		StartRoom();
 		Data.playerHeroLevel = 4;
 		Data.actualSkillPointCounter = 3;
-		foreach (GameObject item in new[] { Item("Helmet", ItemInfo.ItemType.Helmet), Item("Coin", ItemInfo.ItemType.Other), Item("Coin", ItemInfo.ItemType.Other) })
+		GameObject coin = Item("Coin", ItemInfo.ItemType.Other);
+		coin.GetComponent<ItemInfo>().properties.Add(new ItemInfo.Property { modifier = Inventory.Modifier.Armor, modifierValue = 2 });
+		foreach (GameObject item in new[] { Item("Helmet", ItemInfo.ItemType.Helmet), coin, coin })
 			Data.sessionData.inventory.inventoryItems.Add(UnityEngine.Object.Instantiate(item).GetComponent<InventoryItem>());
 		Data.sessionData.inventory.RecalculateModifiers();
 		StatsPanel panel = StatsScreen();
 		StandIn.RunFrames(1);
 		Assert.Equal("4", panel.playerLevelValue.text);
 		Assert.Equal("3", panel.actualSkillPointsValue.text);
-		Assert.Equal("3/3", panel.armorValue.text);
+		Assert.Equal("7/7", panel.armorValue.text);
+		Assert.Equal("2", panel.inventoryItemIcons[0].displayedArmorValue.text);
 		Assert.Equal("Hero level:", panel.statsText[6].text);
 		Assert.True(panel.helmet.background.gameObject.activeSelf);
 		Assert.False(panel.body.background.gameObject.activeSelf);
