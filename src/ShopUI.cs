@@ -71,6 +71,9 @@ public class ShopUI : MonoBehaviour
         for (int i = 0; i < itemsInShop.Count; i++)
             itemsPriceText[i].text = itemsPrice[i].ToString();
 
+        // A stock about to be replaced (needsNewItems) has not been rerolled.
+        if (needsNewItems)
+            rerolled = false;
         // The same condition gates the keyboard shortcut in Update; keep both in step. Trailer
         // builds may reroll without limit because rerolled is ignored there.
         if ((GameData.FindInstance().sessionData.inventory.modifiers[(int)Inventory.Modifier.RerollableShop] > 0 && !rerolled) || GameData.FindInstance().BuildVersion.isTrailerBuild)

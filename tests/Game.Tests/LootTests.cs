@@ -455,7 +455,8 @@ public class LootTests : StandInTest
 		Data.ink = 50;
 		Hold(Inventory.Modifier.RerollableShop, 1);
 		Hold(Inventory.Modifier.ShopPrice, 20);
-		ShopUI shop = OpenShop();
+		Package first = NewShop();
+		ShopUI shop = OpenShop(first);
 		Press("Submit");
 		var before = new List<GameObject>(shop.itemsInShop);
 		Click(shop.buttons.LeftButtons[1]);
@@ -468,6 +469,12 @@ public class LootTests : StandInTest
 		var after = new List<GameObject>(shop.itemsInShop);
 		Press("SuperPower1");
 		Assert.Equal(after, shop.itemsInShop);
+		// The next page's shop may be rerolled again.
+		Press("Cancel");
+		UnityEngine.Object.Destroy(first.gameObject);
+		shop.needsNewItems = true;
+		OpenShop();
+		Assert.True(shop.buttons.LeftButtons[1].activeSelf);
 		AssertNoErrors();
 	}
 
