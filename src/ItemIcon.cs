@@ -104,7 +104,7 @@ public class ItemIcon : MonoBehaviour {
 				Firearm displayedObjectFirearm = displayedObject.GetComponent<Firearm>();
 				Firearm comparedFirearm = GameData.FindInstance().sessionData.player.GetComponent<PlayerWeaponController>().firearm;
 				// Comparing the equipped gun with itself would always hide both arrows, so the
-				// caller's alternative is used instead.
+				// caller's alternative, when given, is used instead.
 				if(comparedFirearm == displayedObjectFirearm && comparedGameObject){
 					comparedFirearm = comparedGameObject.GetComponent<Firearm>();
 				}
@@ -131,8 +131,8 @@ public class ItemIcon : MonoBehaviour {
 			}
 			
 			if(displayedDMGValue){
-				// Same rule as for firearms: the grenade in use is swapped for comparedGameObject
-				// when it is the one displayed.
+				// Same rule as for firearms: the grenade in use is swapped for comparedGameObject,
+				// when given, if it is the one displayed.
 				Explosion comparedExplosion = GameData.FindInstance().sessionData.player.GetComponent<Granades>().usedGranade.GetComponent<Explosion>();
 				if(comparedExplosion == explosion && comparedGameObject){
 					comparedExplosion = comparedGameObject.GetComponent<Explosion>();
